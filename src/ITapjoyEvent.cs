@@ -1,0 +1,12 @@
+/// <summary>
+/// Callbacks for the outcome and display lifecycle of a sent event.
+/// </summary>
+public interface ITapjoyEvent
+{
+    void SendEventSucceeded(TapjoyEvent tapjoyEvent, bool contentIsAvailable);
+    void SendEventFailed(TapjoyEvent tapjoyEvent, string error);
+    void ContentIsReady(TapjoyEvent tapjoyEvent, int status);
+    void ContentDidAppear(TapjoyEvent tapjoyEvent);
+    void ContentDidDisappear(TapjoyEvent tapjoyEvent);
+    void DidRequestAction(TapjoyEvent tapjoyEvent, TapjoyEventRequest tapjoyEventRequest);
+}

@@ -1,0 +1,35 @@
+using System.Linq.Expressions;
+
+namespace Rebar.Util.CTL.ExpressionTree
+{
+   /// <summary>
+   /// Expression for the '||' operator.
+   /// </summary>
+   public class ShortCircuitOrExpression : AbstractEvaluatorExpression<double>
+   {
+      private readonly IEvaluatorExpression<double> A;
+      private readonly IEvaluatorExpression<double> B;
+
+      public ShortCircuitOrExpression(IEvaluatorExpression<double> argA, IEvaluatorExpression<double> argB)
+      {
+         A = argA;
+         B = argB;
+      }
+
+      public override double GetValue(ref EvaluatorVariables context)
+      {
+         // B is evaluated only when A is zero. The result is always 1 or 0.
+         return NumberUtil.IsNonZero(A.GetValue(ref context)) || NumberUtil.IsNonZero(B.GetValue(ref context)) ? 1 : 0;
+      }
+
+      public override bool IsConstant
+      {
+         get
+         {
+            // Constant when A is constant and non-zero, or when both are constant. A is evaluated
+            // here with no context.
+            return A.IsConstant && (NumberUtil.IsNonZero(A.GetValue()) || B.IsConstant);
+         }
+      }
+   }
+}
