@@ -5,7 +5,6 @@ using Rebar;
 using Rebar.Util;
 using System;
 using Rebar.Saving;
-using Facebook;
 using Prime31;
 
 public class AcceptQuestDialog : StaticDialog

@@ -5,7 +5,6 @@ using Rebar;
 using System;
 using System.Text.RegularExpressions;
 using Rebar.Saving;
-using Tapjoy;
 
 public class AcceptQuestDialogRow : MonoBehaviour
 {

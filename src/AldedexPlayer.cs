@@ -2,13 +2,9 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 using Rebar.Sauron.TeamPlay;
-using Gamebryo;
-using Facebook.MiniJSON;
 using Rebar.Util;
 using Facebook.Unity;
 using UnityEngine.UI;
-using Aldedex.AldedexMissions;
-using Bullhorn;
 
 /// <summary>
 /// Contains extension methods and constants that make it easier to work with the data from a TeamPlay Player.

@@ -4,7 +4,6 @@ using UnityEngine.SceneManagement;
 
 using Rebar;
 using Rebar.Saving;
-using Rebar.Commerce;
 using Rebar.Sauron;
 using Rebar.Util;
 

@@ -1,6 +1,5 @@
 using Rebar.Config;
 using System.Collections.Generic;
-using Rebar.CurrencyExpression;
 using Rebar.Analytics;
 using Rebar;
 using UnityEngine;

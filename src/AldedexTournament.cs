@@ -1,4 +1,3 @@
-using Skookum;
 using System;
 using Rebar.Sauron.TeamPlay;
 using Rebar.Saving;

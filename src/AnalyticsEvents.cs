@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Rebar;
 using Rebar.Analytics;
 using Rebar.Saving;
-using TeamPlay;
 
 /// <summary>
 /// Builds EventParameters for gameplay, tournament, challenge, ad and level events and passes them

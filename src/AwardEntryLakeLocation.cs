@@ -1,5 +1,5 @@
 using Rebar.Config;
-using Rebar.Localization;
+using Rebar.Util;
 using Rebar.Saving;
 using System.Collections.Generic;
 public class AwardEntryLakeLocation : AwardEntry

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Rebar.RebarDebug;
 using Rebar.Ui;
 using Rebar;
 using System.Collections.Generic;

@@ -6,9 +6,7 @@ using System.Linq;
 using System;
 using Prime31;
 using Rebar;
-using Rebar.Commerce;
 using Rebar.Saving;
-using Rebar.UI;
 using Rebar.Util;
 
 public class ClaimDialog : StaticDialog

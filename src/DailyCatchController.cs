@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using Rebar.Ui;
 using Rebar.Util;
-using P31RestKit;
 using Rebar.Saving;
 using Rebar.Config;
 using System.Linq;

@@ -1,11 +1,8 @@
 using System;
 using System.Linq;
 
-using Rebar.Exceptions;
-using Rebar.RemoteData;
 using Rebar.Saving;
 using Rebar.Util;
-using Rebar.Util.Exceptions;
 
 using UnityEngine;
 

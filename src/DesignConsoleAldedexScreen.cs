@@ -1,10 +1,8 @@
 using System.Linq;
-using Rebar.Snap;
 using Rebar.Sauron;
 using Rebar.Util;
 using UnityEngine;
 using Rebar.Util.DesignConsole;
-using Rebar.Social;
 
 /// <summary>
 /// Root console menu; each button pushes its sub-screen onto the displayer's stack.

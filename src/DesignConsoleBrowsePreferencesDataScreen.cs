@@ -1,12 +1,10 @@
 using UnityEngine;
 using UnityEngine.Advertisements;
-using UnityEngine.SocialPlatforms;
 
 using System;
 using System.Linq;
 
 using Rebar;
-using Rebar.RpgMovement;
 using Rebar.Util;
 using Rebar.Util.DesignConsole;
 

@@ -1,5 +1,4 @@
 using System;
-using Rebar.SaveLoad;
 using Rebar.Util;
 using Rebar.Util.DesignConsole;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 
 using Rebar;
-using Rebar.RpgMovement;
 using Rebar.Util;
 using Rebar.Util.DesignConsole;
 

@@ -1,7 +1,6 @@
 using Rebar.Util;
 using Rebar.Config;
 using Rebar.Util.DesignConsole;
-using Rebar.SaveLoad;
 
 /// <summary>
 /// Configuration screen for the TackleBox file, titled "Tacklebox" and keyed "tacklebox".

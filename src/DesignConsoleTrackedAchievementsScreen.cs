@@ -1,5 +1,3 @@
-using Rebar.Snap;
-using Rebar.SaveLoad;
 using Rebar.Util.DesignConsole;
 
 public class DesignConsoleTrackedAchievementsScreen : DesignConsoleScreen

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using FishCake.PellaRaLib;
 using Rebar.Util.DesignConsole;
 using UnityEngine.UI;
 

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using Rebar;
 using Rebar.Util;
-using Rebar.Util.Multiplayer.Client;
 
 public class DownloadingSceneController : SceneController {
 

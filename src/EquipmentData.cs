@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 
-using Rebar.Exceptions;
 using Rebar.Saving;
 using Rebar.Util;
-using Rebar.Util.Exceptions;
 
 public class EquipmentData : ReflectionSerializable
 {

@@ -1,7 +1,5 @@
 using Rebar.Ui;
 using UnityEngine;
-using P31.MiniGames.FishingMinigame;
-using P31.Rebar;
 
 public class FirstTimeTutorialsNew : TutorialsController.AbstractTutorialsDisplayer
 {

@@ -2,8 +2,6 @@ using System.Linq;
 using Rebar.Sauron;
 using Rebar.Util;
 using Rebar;
-using Boomlagoon.JSON;
-using Rebar.Util.Json;
 using UnityEngine;
 
 public class FishCaughtPhase : InputPhase

@@ -1,6 +1,5 @@
 using Rebar.Ui;
 using UnityEngine;
-using P31.MiniGames.FishingMinigame;
 
 public class ForceHotspotTutorial : TutorialsController.AbstractTutorialsDisplayer
 {

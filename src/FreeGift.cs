@@ -3,7 +3,6 @@ using UnityEngine;
 using Rebar;
 using Rebar.Util;
 using Rebar.Saving;
-using Rebar.Saving.Achievements;
 
 public class FreeGift : MonoBehaviour 
 {

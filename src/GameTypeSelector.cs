@@ -3,10 +3,8 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Rebar;
-using Rebar.Common;
 using Rebar.Util;
 using Rebar.Sauron;
-using Rebar.Sauron.UI;
 using Rebar.Sauron.TeamPlay;
 
 public class GameTypeSelector : MonoBehaviour

@@ -1,8 +1,6 @@
 using System;
 using Rebar.Util;
 using UnityEngine;
-using Boomlagoon.JSON;
-using Rebar.Util.Json;
 
 /// <summary>
 /// The GenericPhase is a generic class that implements some common logic needed to move from one

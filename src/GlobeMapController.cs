@@ -8,12 +8,8 @@ using Rebar;
 using Rebar.Util;
 using Rebar.Saving;
 using Rebar.Config;
-using Rebar.Agorameter;
 using Rebar.Sauron;
-using Rebar.RebarMath;
-using Rebar.Networking;
 using Rebar.Sauron.TeamPlay;
-using Rebar.Agorameter.AccountExecutives;
 
 public class GlobeMapController : SceneController
 {

@@ -5,12 +5,9 @@ using System.Linq;
 
 using Rebar;
 using Rebar.Util;
-using Rebar.Adventure;
 using Rebar.Saving;
 using Rebar.Sauron;
 
-using Rebar.Saving.Tutorials;
-using Rebar.Saving.Achievements;
 
 using Rebar.Config;
 

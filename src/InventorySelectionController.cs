@@ -1,19 +1,12 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System;
-using P31;
 using System.Collections.Generic;
 using System.Linq;
 using Rebar;
 using Rebar.Config;
-using Rebar.Unity;
 using Rebar.Saving;
-using Rebar.Unity.Saving;
 using Rebar.Util;
-using Rebar.VersionTwo;
-using Rebar.VersionTwo.Tutorials;
-using Rebar.VersionTwo.Components.Gameplay;
-using Rebar.VersionTwo.UI;
 
 /// <summary>
 /// Drives the lure inventory screen: a grid of toggle cells, a fish filter dropdown and a detail

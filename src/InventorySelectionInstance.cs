@@ -1,14 +1,10 @@
 using UnityEngine;
 using UnityEngine.UI;
-using P31;
 
 using Rebar;
 using Rebar.Config;
-using Rebar.Unity;
 using Rebar.Saving;
-using Rebar.Unity.Saving;
 using Rebar.Util;
-using Rebar.VersionTwo;
 
 
 [RequireComponent(typeof(Toggle))]

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Rebar.Exceptions;
 using Rebar.Saving;
 using Rebar.Util;
-using Rebar.Util.Exceptions;
 
 [Serializable]
 public class LakeData : ReflectionSerializable

@@ -1,6 +1,5 @@
 using Rebar;
 using Rebar.Config;
-using Rebar.Content;
 using Rebar.Util;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using MiniJSON;
 using Rebar.Util;
 using System;
 using System.Collections.Generic;

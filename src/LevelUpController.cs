@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using Rebar;
-using Rebar.Common;
 using UnityEngine;
 using UnityEngine.UI;
 using Rebar.Config;

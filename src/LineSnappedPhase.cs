@@ -1,12 +1,9 @@
 using System;
 using UnityEngine;
 using Rebar.Sauron;
-using Rebar.Objects;
 using Rebar.Ui;
 using Rebar.Util;
 using Rebar;
-using Rebar.Library;
-using FisherTitan.Util;
 
 /// <summary>
 /// Runs after the line snaps. Big fish get up to MulligansAllowed (default 3) retries per lure,

@@ -1,10 +1,7 @@
 using UnityEngine;
 using Rebar;
-using Rebar.Common;
 using Rebar.Ui;
 using Rebar.Util;
-using Rebar.Evt;
-using Rebar.RebarDebug;
 public class LineSpitPhase : GenericPhase {
 	
 	GameObject SinkingLineEnd;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using P31.MiniGames.FishingMinigame;
 
 public class LineTensionTutorial : TutorialsController.AbstractTutorialsDisplayer
 {

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Rebar;
-using Rebar.Common;
 using Rebar.Config;
 using Rebar.Ui;
 using Rebar.Saving;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Rebar.Common;
 using Rebar.Util;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using P31;
 
 /// <summary>
 /// Renders one lure under Pivot for RenderCamera and lets it be rotated by dragging.

@@ -1,15 +1,10 @@
 using System;
 
-using Rebar.Exceptions;
-using Rebar.Notify;
 using Rebar.Saving;
 using Rebar.Util;
-using Rebar.Util.Encryption;
-using Rebar.Util.Parsing;
 
 using UnityEngine;
 
-using Rebar.RemoteData;
 
 [Serializable]
 public class MainData : MainDataBase<GameData, MergedTransactionData>

@@ -5,7 +5,6 @@ using Rebar.Sauron;
 using Rebar.Util;
 using UnityEngine;
 using UnityEngine.UI;
-using Stopwatch = Rebar.Util.Stopwatch;
 
 public abstract class OverlaySceneController : SceneController
 {

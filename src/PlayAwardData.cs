@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Rebar.Exceptions;
-using Rebar.Notify;
 using Rebar.Saving;
 using Rebar.Util;
-using Rebar.Util.Exceptions;
 
 [Serializable]
 public class PlayAwardData : ReflectionSerializable

@@ -9,7 +9,6 @@ using Rebar.Saving;
 using Rebar.Sauron;
 using Rebar.Sauron.TeamPlay;
 using Rebar.Util;
-using Calrotix;
 
 /// <summary>
 /// Used to display a player's level, global level leaderboard, fish caught, player stats, and tournament stats.

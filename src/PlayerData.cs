@@ -1,5 +1,3 @@
-using Rebar.Exceptions;
-using Rebar.Util.Exceptions;
 using Rebar.Saving;
 using System;
 using Rebar.Util;

@@ -1,4 +1,3 @@
-using Rebar.Localization;
 using Rebar.Sauron;
 using Rebar.Util;
 using System;

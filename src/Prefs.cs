@@ -1,7 +1,6 @@
 using Rebar;
 using Rebar.Saving;
 using System.Collections.Generic;
-using Rebar.Commerce;
 using UnityEngine.SceneManagement;
 
 public class Prefs

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Rebar.Ui;
 using Rebar.Util;
-using Rebar.Audio;
 
 public class SecondTimeTutorials : TutorialsController.AbstractTutorialsDisplayer
 {

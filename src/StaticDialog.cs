@@ -1,5 +1,4 @@
 using Rebar;
-using Rebar.RebarDebug;
 using Rebar.Util;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Rebar.RefLib;
 
 public class SwearFilter : MonoBehaviour
 {

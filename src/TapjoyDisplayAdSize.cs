@@ -1,6 +1,5 @@
 using UnityEngine;
 #if UNITY_ANDROID
-using P31RestKit;
 #endif
 
 public enum TapjoyDisplayAdSize

@@ -8,11 +8,7 @@ using Prime31;
 using UnityEngine;
 
 using Random = System.Random;
-using Rebar.RemoteConfiguration;
-using Rebar.Ads;
 using Rebar.Util;
-using Rebar.Titillate;
-using Rebar.Marketing;
 using Rebar.Saving;
 
 public class TeamPlay

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Rebar.Saving;
 using UnityEngine.UI;
-using Rebar.RefLib;
 using Rebar.Util;
 
 public class TournamentPrizeRow : MonoBehaviour

@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Rebar.Saving;
-using Rebar.Commerce;
-using Rebar.RefLib;
 using Rebar;
 using Rebar.Util;
 

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Collections.Generic;
 using Rebar;
 using Rebar.Util;
-using Rebar.GameLogic;
 using Rebar.Sauron.TeamPlay;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using SimpleJSON;
 
 namespace Rebar.Analytics {
 	using KeyValueDictionary = Dictionary<string, object>;

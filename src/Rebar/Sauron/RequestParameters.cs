@@ -6,21 +6,6 @@ using Rebar.Util;
 
 namespace Rebar.Sauron
 {
-    /// <summary>
-    /// Determines which server request is being sent.
-    /// </summary>
-    public enum RequestType
-    {
-        /// <summary>
-        /// General device information.
-        /// </summary>
-        SessionControl,
-        /// <summary>
-        /// A request to transfer the data from one device to another, before a deliberate save.
-        /// </summary>
-        GameDataTransfer,
-    }
-
     public enum UserSizeCategory
     {
         Unspecified,

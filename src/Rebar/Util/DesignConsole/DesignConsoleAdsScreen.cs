@@ -1,4 +1,3 @@
-using Rebar.RebarDI;
 using Rebar.Saving;
 using Rebar.Sauron;
 using UnityEngine;

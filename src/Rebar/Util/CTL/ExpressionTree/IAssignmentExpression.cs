@@ -1,0 +1,9 @@
+namespace Rebar.Util.CTL.ExpressionTree
+{
+    /// <summary>
+    /// Marks an expression that writes to its target (=, ++, --).
+    /// </summary>
+    public interface IAssignmentExpression
+    {
+    }
+}

@@ -1,0 +1,236 @@
+// Stand-in for Prime31's Google Play Game Services plugin (PlayGameServices, GPGManager): sign-in, achievements, leaderboards, quests and events, kept locally; nothing calls the network.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Prime31 {
+	public enum GPGLeaderboardTimeScope {
+		Today = 1,
+		ThisWeek = 2,
+		AllTime = 3,
+	}
+
+	public class GPGPlayerInfo {
+		public string playerId;
+		public string name;
+	}
+
+	public class GPGAchievementMetadata {
+		public string achievementId;
+		public int completedSteps;
+		public bool isUnlocked;
+	}
+
+	public class GPGScore {
+		public string leaderboardId;
+		public string playerId;
+		public string displayName;
+		public long value;
+		/// <summary>1 for the best score of the loaded scope.</summary>
+		public long rank;
+		public string scoreTag;
+	}
+
+	/// <summary>
+	/// Signed out until authenticate() is called; it then signs in as the local user named by the
+	/// environment variables GAME_TEST_USER_ID and GAME_TEST_USER_NAME, and fails as cancelled where
+	/// those are unset. It keeps what it is handed (unlocked achievements and steps per player, submitted
+	/// scores per leaderboard, quest progress) so that loading returns what was submitted. Calls complete
+	/// at once and raise their GPGManager events on the caller's (main) thread.
+	/// </summary>
+	public static class PlayGameServices {
+		class Submission {
+			public string leaderboardId;
+			public GPGPlayerInfo player;
+			public long value;
+			public string scoreTag;
+			public DateTime time;
+		}
+
+		static GPGPlayerInfo signedIn;
+		static readonly Dictionary<string, GPGAchievementMetadata> achievements = new Dictionary<string, GPGAchievementMetadata>();
+		static readonly List<Submission> submissions = new List<Submission>();
+		static readonly List<GPGQuest> quests = new List<GPGQuest>();
+
+		public static void authenticate() {
+			string id = Environment.GetEnvironmentVariable("GAME_TEST_USER_ID");
+			string name = Environment.GetEnvironmentVariable("GAME_TEST_USER_NAME");
+			if (string.IsNullOrEmpty(id) || string.IsNullOrEmpty(name)) {
+				signedIn = null;
+				GPGManager.AuthenticationFailed("Sign-in cancelled");
+				return;
+			}
+			signedIn = new GPGPlayerInfo { playerId = id, name = name };
+			GPGManager.AuthenticationSucceeded(id);
+		}
+
+		public static void signOut() {
+			signedIn = null;
+		}
+
+		public static bool isSignedIn() {
+			return signedIn != null;
+		}
+
+		/// <summary>The signed-in player, or null.</summary>
+		public static GPGPlayerInfo getLocalPlayerInfo() {
+			return signedIn == null ? null : new GPGPlayerInfo { playerId = signedIn.playerId, name = signedIn.name };
+		}
+
+		#region Achievements
+
+		static GPGAchievementMetadata Achievement(string achievementId) {
+			string key = signedIn.playerId + "\n" + achievementId;
+			GPGAchievementMetadata achievement;
+			if (!achievements.TryGetValue(key, out achievement)) {
+				achievement = new GPGAchievementMetadata { achievementId = achievementId };
+				achievements[key] = achievement;
+			}
+			return achievement;
+		}
+
+		/// <summary>Ignored while signed out.</summary>
+		public static void unlockAchievement(string achievementId, bool showsCompletionNotification = true) {
+			if (signedIn != null) {
+				Achievement(achievementId).isUnlocked = true;
+			}
+		}
+
+		/// <summary>Adds steps; ignored while signed out. The caller unlocks the achievement when its steps are complete.</summary>
+		public static void incrementAchievement(string achievementId, int numSteps) {
+			if (signedIn != null) {
+				Achievement(achievementId).completedSteps += numSteps;
+			}
+		}
+
+		/// <summary>The signed-in player's achievements that were unlocked or stepped; empty while signed out.</summary>
+		public static List<GPGAchievementMetadata> getAllAchievementMetadata() {
+			if (signedIn == null) {
+				return new List<GPGAchievementMetadata>();
+			}
+			string prefix = signedIn.playerId + "\n";
+			return achievements.Where(e => e.Key.StartsWith(prefix, StringComparison.Ordinal))
+				.Select(e => new GPGAchievementMetadata { achievementId = e.Value.achievementId, completedSteps = e.Value.completedSteps, isUnlocked = e.Value.isUnlocked })
+				.ToList();
+		}
+
+		#endregion
+
+		#region Leaderboards
+
+		public static void submitScore(string leaderboardId, long score, string scoreTag = "") {
+			if (signedIn == null) {
+				GPGManager.SubmitScoreFailed(leaderboardId, "Not signed in");
+				return;
+			}
+			submissions.Add(new Submission { leaderboardId = leaderboardId, player = getLocalPlayerInfo(), value = score, scoreTag = scoreTag, time = DateTime.UtcNow });
+			GPGManager.SubmitScoreSucceeded(leaderboardId);
+		}
+
+		/// <summary>
+		/// Each player's best score submitted in the time scope (days and weeks, from Sunday, in UTC), best
+		/// first. Social scores are the signed-in player's own, the only player in the stand-in's circles.
+		/// </summary>
+		public static void loadScoresForLeaderboard(string leaderboardId, GPGLeaderboardTimeScope timeScope, bool isSocial) {
+			if (signedIn == null) {
+				GPGManager.LoadScoresFailed(leaderboardId, "Not signed in");
+				return;
+			}
+			DateTime today = DateTime.UtcNow.Date;
+			DateTime from = timeScope == GPGLeaderboardTimeScope.Today ? today
+				: timeScope == GPGLeaderboardTimeScope.ThisWeek ? today.AddDays(-(int)today.DayOfWeek)
+				: DateTime.MinValue;
+			List<GPGScore> scores = submissions
+				.Where(s => s.leaderboardId == leaderboardId && s.time >= from && (!isSocial || s.player.playerId == signedIn.playerId))
+				.GroupBy(s => s.player.playerId)
+				.Select(g => g.OrderByDescending(s => s.value).First())
+				.OrderByDescending(s => s.value)
+				.Select((s, i) => new GPGScore { leaderboardId = leaderboardId, playerId = s.player.playerId, displayName = s.player.name, value = s.value, rank = i + 1, scoreTag = s.scoreTag })
+				.ToList();
+			GPGManager.LoadScoresSucceeded(leaderboardId, scores);
+		}
+
+		#endregion
+
+		#region Quests and events
+
+		/// <summary>The quests known to the stand-in; empty while signed out.</summary>
+		public static List<GPGQuest> getAllQuests() {
+			return signedIn == null ? new List<GPGQuest>() : new List<GPGQuest>(quests);
+		}
+
+		/// <summary>Accepts an open quest; false when signed out or the quest is not open.</summary>
+		public static bool acceptQuest(string questId) {
+			GPGQuest quest = signedIn == null ? null : quests.Find(q => q.questId == questId);
+			if (quest == null || quest.stateEnum != GPGQuestState.Open) {
+				return false;
+			}
+			quest.stateEnum = GPGQuestState.Accepted;
+			quest.acceptedTimestamp = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+			quest.currentMilestone.stateEnum = GPGQuestMilestoneState.Accepted;
+			return true;
+		}
+
+		/// <summary>
+		/// Counts the steps towards the milestones of accepted quests that follow this event. A milestone that
+		/// reaches its target completes its quest and raises GPGManager.questCompletedEvent. Ignored while
+		/// signed out.
+		/// </summary>
+		public static void incrementEvent(string eventId, int steps) {
+			if (signedIn == null) {
+				return;
+			}
+			foreach (GPGQuest quest in quests.ToList()) {
+				GPGQuestMilestone milestone = quest.currentMilestone;
+				if (quest.stateEnum == GPGQuestState.Accepted && milestone.stateEnum == GPGQuestMilestoneState.Accepted && milestone.eventId == eventId) {
+					milestone.currentCount = Math.Min(milestone.currentCount + steps, milestone.targetCount);
+					if (milestone.currentCount >= milestone.targetCount) {
+						milestone.stateEnum = GPGQuestMilestoneState.Completed;
+						quest.stateEnum = GPGQuestState.Completed;
+						GPGManager.QuestCompleted(quest);
+					}
+				}
+			}
+		}
+
+		/// <summary>Claims the reward of a completed quest's milestone once; false otherwise.</summary>
+		public static bool claimQuestMilestone(string questId) {
+			GPGQuest quest = signedIn == null ? null : quests.Find(q => q.questId == questId);
+			if (quest == null || quest.currentMilestone.stateEnum != GPGQuestMilestoneState.Completed) {
+				return false;
+			}
+			quest.currentMilestone.stateEnum = GPGQuestMilestoneState.REPORTED;
+			return true;
+		}
+
+		// Test-only (not Prime31 API): quests are defined on the Play Games console; a test's own call adds one.
+		public static void TestAddQuest(GPGQuest quest) {
+			quests.Add(quest);
+		}
+
+		#endregion
+	}
+
+	public static class GPGManager {
+		/// <summary>The signed-in player's id.</summary>
+		public static event Action<string> authenticationSucceededEvent;
+		public static event Action<string> authenticationFailedEvent;
+		/// <summary>The leaderboard's id.</summary>
+		public static event Action<string> submitScoreSucceededEvent;
+		/// <summary>The leaderboard's id and the error.</summary>
+		public static event Action<string, string> submitScoreFailedEvent;
+		/// <summary>The leaderboard's id and its scores, best first.</summary>
+		public static event Action<string, List<GPGScore>> loadScoresSucceededEvent;
+		/// <summary>The leaderboard's id and the error.</summary>
+		public static event Action<string, string> loadScoresFailedEvent;
+		public static event Action<GPGQuest> questCompletedEvent;
+
+		internal static void AuthenticationSucceeded(string playerId) { authenticationSucceededEvent?.Invoke(playerId); }
+		internal static void AuthenticationFailed(string error) { authenticationFailedEvent?.Invoke(error); }
+		internal static void SubmitScoreSucceeded(string leaderboardId) { submitScoreSucceededEvent?.Invoke(leaderboardId); }
+		internal static void SubmitScoreFailed(string leaderboardId, string error) { submitScoreFailedEvent?.Invoke(leaderboardId, error); }
+		internal static void LoadScoresSucceeded(string leaderboardId, List<GPGScore> scores) { loadScoresSucceededEvent?.Invoke(leaderboardId, scores); }
+		internal static void LoadScoresFailed(string leaderboardId, string error) { loadScoresFailedEvent?.Invoke(leaderboardId, error); }
+		internal static void QuestCompleted(GPGQuest quest) { questCompletedEvent?.Invoke(quest); }
+	}
+}

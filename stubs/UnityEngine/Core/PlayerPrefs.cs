@@ -1,0 +1,84 @@
+// Stand-in for the Unity engine (UnityEngine.PlayerPrefs): key/value preferences kept in a JSON file in Application.persistentDataPath.
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
+
+namespace UnityEngine
+{
+	public static class PlayerPrefs
+	{
+		static Dictionary<string, JsonElement> values;
+
+		static string FilePath
+		{
+			get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); }
+		}
+
+		static Dictionary<string, JsonElement> Values
+		{
+			get
+			{
+				if (values == null)
+					values = File.Exists(FilePath)
+						? JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(FilePath))
+						: new Dictionary<string, JsonElement>();
+				return values;
+			}
+		}
+
+		internal static void Unload()
+		{
+			values = null;
+		}
+
+		static void Set(string key, object value)
+		{
+			Values[key] = JsonSerializer.SerializeToElement(value);
+			Save();
+		}
+
+		public static void Save()
+		{
+			File.WriteAllText(FilePath, JsonSerializer.Serialize(Values));
+		}
+
+		public static int GetInt(string key, int defaultValue = 0)
+		{
+			JsonElement e;
+			return Values.TryGetValue(key, out e) && e.ValueKind == JsonValueKind.Number && e.TryGetInt32(out int v) ? v : defaultValue;
+		}
+
+		public static float GetFloat(string key, float defaultValue = 0f)
+		{
+			JsonElement e;
+			return Values.TryGetValue(key, out e) && e.ValueKind == JsonValueKind.Number ? e.GetSingle() : defaultValue;
+		}
+
+		public static string GetString(string key, string defaultValue = "")
+		{
+			JsonElement e;
+			return Values.TryGetValue(key, out e) && e.ValueKind == JsonValueKind.String ? e.GetString() : defaultValue;
+		}
+
+		public static void SetInt(string key, int value) { Set(key, value); }
+		public static void SetFloat(string key, float value) { Set(key, value); }
+		public static void SetString(string key, string value) { Set(key, value); }
+
+		public static bool HasKey(string key)
+		{
+			return Values.ContainsKey(key);
+		}
+
+		public static void DeleteKey(string key)
+		{
+			if (Values.Remove(key))
+				Save();
+		}
+
+		public static void DeleteAll()
+		{
+			Values.Clear();
+			Save();
+		}
+	}
+}
