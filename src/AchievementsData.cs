@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Rebar.Util;
+using Rebar.Saving;
 
 /// <summary>
 /// Stores data related to achievements in the save game.

@@ -131,7 +131,7 @@ public class CharacterAppearanceDialog : StaticDialog {
 
         MessageQueue.GameMessages.QueueMessage ( new DialogMessage ( "Do you want to change your name" + priceString, "Confirm", "Yes", "No" ),
                 ( MessageQueue.MessageResult result ) => {
-                    if ( result.Result == DialogMessage.ResultDialogYes ) {
+                    if ( result.Result == DialogResult.Yes ) {
 
                         int balance = SaveGame.Currency.GetCurrency ( editNameCurrency ).Balance;
                         // A zero price never starts a purchase, even with a zero balance.

@@ -126,7 +126,7 @@ public class ChooseEquipmentPhase : GenericPhase
             MessageQueue.GameMessages.QueueMessage("The local Tackle Shop noticed your empty tacklebox and wallet. The manager has offered you " + needed +
                                                    " if you watch a short video ad.", "Handouts!", delegate (MessageQueue.MessageResult r)
             {
-                if (r.Result == MessageQueue.MessageResult.ResultType.Ok)
+                if (r.Result == DialogResult.OK)
                 {
                     PoorHouse.PoorHouseWorkFinished += AwardFreeEquipmentToThePoor;
                     PoorHouse.PutThePoorToWork();

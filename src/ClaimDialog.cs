@@ -482,7 +482,7 @@ public class ClaimDialog : StaticDialog
     // Yes closes the dialog and records the close before the scene changes.
     Yes ();
   
-    Owner.GotoScene("GlobeMap", "GlobeMapSceneLoaded", GlobeMapController.Settings(tournament:tournamentRow.Tournament, showStandings:true));
+    Owner.GotoScene("GlobeMap", "GlobeMapSceneLoaded", GlobeMapController.Settings(null, tournamentRow.Tournament, false));
   }
   
   public void ViewTournamentResults( ClaimDialogTournamentRow tournamentRow )

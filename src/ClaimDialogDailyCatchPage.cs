@@ -87,7 +87,7 @@ public class ClaimDialogDailyCatchPage : MonoBehaviour
             return;
         }
 
-        StoreItemPurchaseData data = si.Purchase(Owner.Owner.SaveGame, "RedeemFish", 1);
+        IPurchaseResult data = si.Purchase(Owner.Owner.SaveGame, "RedeemFish", 1);
         // Rebuilding after the purchase lets a pending fish drop into the newly bought slot.
         data.HandlePurchaseResult(Owner.Owner.SaveGame, InitializeCells);
     }

@@ -33,13 +33,13 @@ public class DesignConsoleAldedexDataRecoveryScreen : Rebar.Util.DesignConsole.D
 		) );
 		controls.Add( CreateIntTextField(
 			"Tournament Points",
-			delegate { return LoadedGame.GameData.Player.GetLakeTournamentPoints(); },
+			delegate { return LoadedGame.GameData.Player.GetLakeTournamentPoints( null ); },
 			delegate( int points )
 			{
 				// The earlier support adjustment is dropped first so the total below reflects only
 				// other entries.
 				LoadedGame.GameData.Player.LakeTournamentPoints.Remove( SupportTournamentPointsID );
-				int currentPoints = LoadedGame.GameData.Player.GetLakeTournamentPoints();
+				int currentPoints = LoadedGame.GameData.Player.GetLakeTournamentPoints( null );
 				// If GetLakeTournamentPoints sums the entries, other lakes at 120 and a target of
 				// 150 store 30 under the support ID, and a target of 100 stores -20. A zero delta
 				// leaves no support entry.
@@ -66,7 +66,7 @@ public class DesignConsoleAldedexDataRecoveryScreen : Rebar.Util.DesignConsole.D
 
 	protected override void GotoBrowseAllDataScreen( Rebar.Util.DesignConsole.DesignConsoleButtonControl.ButtonClickParameters parameters, SaveGame saveGame )
 	{
-		parameters.Displayer.PushScreen( new DesignConsoleBrowseDataScreen( saveGame ) );
+		parameters.Displayer.PushScreen( new DesignConsoleBrowseGameDataScreen( saveGame ) );
 	}
 
 	private void GotoInventory( Rebar.Util.DesignConsole.DesignConsoleButtonControl.ButtonClickParameters parameters )

@@ -18,7 +18,7 @@ public class DesignConsoleUserDataScreen : DesignConsoleScreen
 	private void GotoBrowseDataScreen(DesignConsoleButtonControl.ButtonClickParameters parameters)
 	{
 		// The browse screen gets the save game that is current when the button is clicked.
-		parameters.Displayer.PushScreen(new DesignConsoleBrowseDataScreen(AldedexSaveManager.Instance.CurrentSaveGame));
+		parameters.Displayer.PushScreen(new DesignConsoleBrowseGameDataScreen(AldedexSaveManager.Instance.CurrentSaveGame));
 	}
 	
     //------------------------------------------------------------------------------

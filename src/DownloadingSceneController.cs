@@ -75,7 +75,7 @@ public class DownloadingSceneController : SceneController {
 
     private static void StartGame(Game game) {
         SceneLoadHelper.RunOnLoad(
-            GameSceneController.LoadedNotification,
+            LakeController.LoadedNotification,
             game.SaveGame,
             LakeController.Settings(game));
         SceneManager.LoadScene("FishingUI");

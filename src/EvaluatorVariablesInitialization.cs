@@ -54,10 +54,10 @@ public class EvaluatorVariablesInitialization : MonoBehaviour
 
 		// Status values are stored as plain numbers so rules can compare them with the results of
 		// @Lake.Status and @Location.Status.
-		EvaluatorVariables.Instance["Status.New"] = (int)LocationUnlockStatus.New;
-		EvaluatorVariables.Instance["Status.Available"] = (int)LocationUnlockStatus.Available;
-		EvaluatorVariables.Instance["Status.Locked"] = (int)LocationUnlockStatus.Locked;
-		EvaluatorVariables.Instance["Status.TemporarilyAvailable"] = (int)LocationUnlockStatus.TemporarilyAvailable;
+		EvaluatorVariables.Instance["Status.New"] = (int)LakeData.LocationStatus.New;
+		EvaluatorVariables.Instance["Status.Available"] = (int)LakeData.LocationStatus.Available;
+		EvaluatorVariables.Instance["Status.Locked"] = (int)LakeData.LocationStatus.Locked;
+		EvaluatorVariables.Instance["Status.TemporarilyAvailable"] = (int)LakeData.LocationStatus.TemporarilyAvailable;
 		
 		// The evaluator works with numbers, so this flag is exposed as 1 or 0.
 		EvaluatorVariables.Instance.SetVariable("TipSheet.DiscountAvailable", new ContextVariableGetter((ref EvaluatorVariables context) => {

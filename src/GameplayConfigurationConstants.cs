@@ -61,6 +61,7 @@ public class GameplayConfigurationConstants : DefaultGameplayConfigurationConsta
 	public bool ShowTwirlAndVortex = false;
 	public bool ShowBetaLakesInNonBeta = false;
 	public bool UseTestTeamPlayServer = false;
+	public bool AlwaysOnRecording = false;
 
 	public float DefaultTournamentOutingLength = 600f;
 	public float CameraOnCastTimeScaleWhenSlowed = 0.27f;

@@ -284,7 +284,7 @@ public class GlobeMapController : SceneController
 			if (discountTipSheet != null && !discountTipSheet.GetHidden(SaveGame))
 			{
 				discountTipSheet.Purchase(SaveGame, "worldMap", 1).
-					HandlePurchaseResult(SaveGame, FinishPurchaseDiscountTipSheet, canceled:CanceledDiscountTipSheet);
+					HandlePurchaseResult(SaveGame, FinishPurchaseDiscountTipSheet, onCancel:CanceledDiscountTipSheet);
 				return true;
 			}
 		}

@@ -735,7 +735,7 @@ public class LakeController : SceneController
 
 		MessageQueue.MessageCallback callback = delegate(MessageQueue.MessageResult result)
 		{
-			if (result.Result == MessageQueue.MessageResult.Values.Confirm)
+			if (result.Result == DialogResult.Yes)
 			{
 				var loader = new IncentivizedVideoLoader("keepSecretHotspot", delegate (IncentivizedAdResult videoResult)
 				{
@@ -800,7 +800,7 @@ public class LakeController : SceneController
 	{
 		MessageQueue.GameMessages.QueueMessage("Return to the Map?", "Confirm", delegate(MessageQueue.MessageResult result) {
 
-			if (result.Result == MessageQueue.MessageResult.Values.Confirm)
+			if (result.Result == DialogResult.Yes)
 			{
 				FinishFishing(false);
 			}

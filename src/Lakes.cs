@@ -313,7 +313,7 @@ public class LakeLocation : Rebar.Config.Item {
                 sizeLevel = FishSize.Level.Medium;
             } else if (roll <= sizeCutoffs[1]) {
                 sizeLevel = FishSize.Level.Large;
-            } else if (roll <= sizeCutoffs[2] || castResult.Hotspot == HotspotType.NoHotspot || castResult.Hotspot == HotspotType.SmartZone) {
+            } else if (roll <= sizeCutoffs[2] || castResult.Hotspot == HotspotType.None || castResult.Hotspot == HotspotType.SmartZone) {
                 sizeLevel = FishSize.Level.Monster;
             } else {
                 sizeLevel = FishSize.Level.Legendary;

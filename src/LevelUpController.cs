@@ -170,7 +170,7 @@ public class LevelUpController : OverlaySceneController
 		(
 			item =>
 			{
-				int itemsUnlockedLevel = tacklebox.GetIntValue(item.UnlockedVariable, level: null);
+				int itemsUnlockedLevel = tacklebox.GetIntValue(item.UnlockedVariable, null);
 				// Items without an icon resource are left out.
 				return itemsUnlockedLevel > oldLevel && itemsUnlockedLevel <= level && !string.IsNullOrEmpty(item.IconResource);
 			}

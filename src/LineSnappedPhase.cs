@@ -33,7 +33,7 @@ public class LineSnappedPhase : GenericPhase
 				"Line Snapped!",
 				(result) =>
 				{
-					if (result.Result == MessageQueue.MessageResult.MessageResultType.Affirmative)
+					if (result.Result == DialogResult.Affirmitive)
 					{
 						var cost = (int) TackleBox.Instance.GetValue("FishFight.MulliganCost", null, MulliganDefaultCost);
 
@@ -48,7 +48,7 @@ public class LineSnappedPhase : GenericPhase
 								"A Golden Opportunity",
 								choice =>
 								{
-									if (choice.Result == MessageQueue.MessageResult.MessageResultType.Affirmative)
+									if (choice.Result == DialogResult.Affirmitive)
 									{
 										TrySpendForMulligan(saveGame, cost);
 									} else
@@ -97,7 +97,7 @@ public class LineSnappedPhase : GenericPhase
 
 	bool CanMulliganBeforeSnap(out int mulligansAvailable)
 	{
-		if (Fish.FishEntry.Size.FishLevel >= FishSize.FishSizeLevel.Big)
+		if (Fish.FishEntry.Size.FishLevel >= FishSize.Level.Monster)
 		{
 			var mulligansAllowed = TackleBox.Instance.GetIntValue("MulligansAllowed", null, 3);
 			// For example, 3 allowed with 1 used leaves 2, which is the number shown in the

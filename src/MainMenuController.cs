@@ -135,13 +135,13 @@ public class MainMenuController : SceneController {
     private void SetupAwardCounter() {
         NotificationCenter.DefaultCenter.AddObserver(
             UpdateAwardCountLater,
-            ClaimableRow.ClaimRowClaimed);
+            GenericClaimDialogRow.ClaimedNotification);
         NotificationCenter.DefaultCenter.AddObserver(
             UpdateAwardCountLater,
-            PromoCodeRow.PromoCodeRedeemed);
+            ClaimDialog.UnclaimedTransactionAddedNotification);
         NotificationCenter.DefaultCenter.AddObserver(
             UpdateAwardCountLater,
-            FishRedeemOverlay.OverlayDismissed);
+            ClaimDialogDailyCatchPage.FishRedeemOverlayDismissedNotification);
         UpdateAwardCount();
     }
 
@@ -349,7 +349,7 @@ public class MainMenuController : SceneController {
     }
 
     public void PressedShop() {
-        Overlay.ActiveOverlay.DisplayShop(ItemShop.Analytics.ScreenType.MainMenu);
+        Overlay.ActiveOverlay.DisplayShop("MainMenu", null);
     }
 
     public override void EscapePressed() {

@@ -286,7 +286,7 @@ public class Overlay : MonoBehaviour
                                 if (tournament != null)
                                 {
                                     SceneLoadHelper.LoadWithBusyIndicator("GlobeMap", "GlobeMapSceneLoaded",
-                                        saveGame, GlobeMapController.Settings(null, tournament as AldedexTournament, storeHomeOnDismiss: true));
+                                        saveGame, GlobeMapController.Settings(null, tournament as AldedexTournament, true));
                                 }
                                 else
                                 {

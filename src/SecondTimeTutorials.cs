@@ -59,7 +59,7 @@ public class SecondTimeTutorials : TutorialsController.AbstractTutorialsDisplaye
                 // reminder, is closed.
                 castPhase.InputDisabled = true;
 
-                MessageQueue.GameMessages.QueueGUSAlert(TutorialScript.Instance["COMPLETE_CHALLENGES"], 0, GUSFlags.ExplicitNonModal, (Rebar.Util.MessageQueue.MessageResult result) =>
+                MessageQueue.GameMessages.QueueGUSAlert(TutorialScript.Instance["COMPLETE_CHALLENGES"], 0, GUSFlags.ExplicitNonModal, (MessageQueue.MessageResult result) =>
                 {
                     UserFunnel.ActivateFunnelEvent(UserFunnelEvent.CompleteChallenges);
                 });
@@ -101,7 +101,7 @@ public class SecondTimeTutorials : TutorialsController.AbstractTutorialsDisplaye
                 // Time stays stopped while the advice alert is open and resumes in its callback.
                 phase.StopTime();
 
-                MessageQueue.GameMessages.QueueGUSAlert(TutorialScript.Instance["JIG_PATTERN_ADVICE"], 0, GUSFlags.None, (Rebar.Util.MessageQueue.MessageResult result) =>
+                MessageQueue.GameMessages.QueueGUSAlert(TutorialScript.Instance["JIG_PATTERN_ADVICE"], 0, GUSFlags.None, (MessageQueue.MessageResult result) =>
                 {
                     phase.ResumeTime();
                     // These positions become the anchor that Update holds the lure and fish area

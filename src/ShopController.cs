@@ -136,7 +136,7 @@ public class ShopController : OverlaySceneController
 						}),
 				    delegate (MessageQueue.MessageResult result) {
 						GUSDialog.MakeGUSSay(null);
-						if(result.Result == MessageQueue.MessageResult.ResultType.Positive)
+						if(result.Result == DialogResult.Positive)
 						{
 							// Declining marks the bundle as seen at once. Accepting marks it seen
 							// only from the purchase-result callback.

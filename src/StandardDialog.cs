@@ -24,7 +24,7 @@ public static class StandardDialog
 
         foreach(AwardEntry entry in toAward)
         {
-            if(entry.GetValidity(saveGame) != ValidityCode.Valid)
+            if(entry.GetValidity(saveGame) != AwardEntry.Validity.Valid)
             {
                 CurrencyType type;
                 // Percent entries are checked first and reported as the basic currency.

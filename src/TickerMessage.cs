@@ -7,7 +7,7 @@ using UnityEngine.EventSystems;
 /// <summary>
 /// A message that can be shown by a <see cref="TickerMessageDisplayer"/>.
 /// </summary>
-public interface ITickerMessage {
+public partial interface ITickerMessage {
 	/// <summary>
 	/// The text to display to the user, including embedded links.
 	/// </summary>

@@ -351,7 +351,7 @@ public class TutorialManager {
                 // the reverse.
                 controller.FishCaught.ReleaseButton.interactable = false;
             }
-            if (CanStartTutorial(Tutorial.ReleaseFish) && CurrentGame.FishBucket.LastFish.Size.FishLevel < FishLevel.Keepable) {
+            if (CanStartTutorial(Tutorial.ReleaseFish) && CurrentGame.FishBucket.LastFish.Size.FishLevel < FishSize.Level.Large) {
                 ShowGUSTutorialMessage(Tutorial.ReleaseFish, Name.DailyCatchRelease, "RELEASE_FISH");
                 LakeController controller = context as LakeController;
                 controller.FishCaught.KeepButton.interactable = false;
@@ -437,7 +437,7 @@ public class TutorialManager {
             DisplayShop(AldedexInventoryItems.GetDefaultLure(TackleBox.Instance.Inventory).GetStoreItem(SaveGame), "shoptutorial");
             // Registered before the tutorial starts so the first purchase reaches
             // ShopItemPurchased.
-            NotificationCenter.DefaultCenter.AddObserver(ShopItemPurchased, ShopController.ShopItemPurchased);
+            NotificationCenter.DefaultCenter.AddObserver(ShopItemPurchased, ShopDisplayItem.ShopItemPurchasedNotification);
             // The next line needs ActiveTutorial to already be the shop prefab. That holds only if
             // PrefabLoader.Load ran its callback before returning.
             BeginTutorial(Tutorial.HowToShop, Name.ShopPurchase);
@@ -461,7 +461,7 @@ public class TutorialManager {
     private void ShopItemPurchased(Notification note) {
         // The observer is removed first, so only one purchase is handled. A non-lure purchase does
         // not resume the walkthrough.
-        NotificationCenter.DefaultCenter.RemoveObserver(this, ShopController.ShopItemPurchased);
+        NotificationCenter.DefaultCenter.RemoveObserver(this, ShopDisplayItem.ShopItemPurchasedNotification);
         AldedexStoreItemBundle item = note.UserInfo.Get("item", (AldedexStoreItemBundle)null);
         InventoryItem tutorial = TackleBox.Instance.Inventory.Get(item.PrimaryInventoryItem);
         if (tutorial is Lure) {

@@ -73,7 +73,7 @@ namespace Rebar.Analytics
 		/// Sent through LogEvent, so it reaches Adjust only if a token is set up for "Transaction
 		/// Completed". The purchase is not sent.
 		/// </summary>
-		public void LogTransaction(global::IAPPurchase purchase, global::IAPProduct product)
+		public void LogTransaction(IAPPurchase purchase, IAPProduct product)
 		{
 			if (sessionStarted)
 			{

@@ -148,14 +148,14 @@ namespace Rebar.Sauron
 			string sku = purchase.ProductId;
 			// SingleOrDefault throws InvalidOperationException if more than one store item
 			// matches. No match records InvalidProduct.
-			StoreItem storeItem = ConfigurationFile.Instance.Store.SingleOrDefault(e => e.Product != null && !e.HasInvalidProduct() && e.Product.ProductID == sku && e.CanPurchase(saveGame, context));
+			StoreItem storeItem = ConfigurationFile.Instance.Store.SingleOrDefault(e => e.Product != null && !e.HasInvalidProduct() && e.Product.ProductId == sku && e.CanPurchase(saveGame, context));
 			if (storeItem == null)
 			{
 				purchase.RecordResolution(PurchaseResolutionType.InvalidProduct);
 				return;
 			}
 			
-			AwardContainer result = storeItem.Purchase(saveGame, "iapAd", 1, context);
+			IPurchaseResult result = storeItem.Purchase(saveGame, "iapAd", 1, context);
 			// Exactly one resolution is recorded, chosen by whichever outcome callback runs.
 			result.HandlePurchaseResult(saveGame, 
 			                            () => purchase.RecordResolution(PurchaseResolutionType.Success),

@@ -66,7 +66,7 @@ public class AppInstanceManager {
 	    IDictionary<string, object> info = note.UserInfo;
 	    ulong userID = info.Get("UserIDKey", 0UL);
 		ulong appInstanceID = info.Get("AppInstanceIDKey", 0UL);
-		AppConfig appConfig = info.Get("AppConfigKey", null);
+		AppConfig appConfig = info.Get<AppConfig>("AppConfigKey", null);
 		long appConfigID = appConfig != null ? appConfig.appConfigID : 0L;
 	
 		// Only an unset install id is filled in, so a nonzero id is never overwritten by later

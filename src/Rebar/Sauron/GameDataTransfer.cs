@@ -44,8 +44,8 @@ namespace Rebar.Sauron
     private const byte ResponseTypeError = 1;
     private const byte ResponseTypeGameData = 2;
 
-    private readonly string UploadURL = "https://" + Sauron.HostName + "/uploadGameData";
-    private readonly string DownloadURL = "https://" + Sauron.HostName + "/downloadGameData";
+    private readonly string UploadURL = Sauron.Scheme + Sauron.HostName + "/uploadGameData";
+    private readonly string DownloadURL = Sauron.Scheme + Sauron.HostName + "/downloadGameData";
 
     ////////////////////////////////////////////////////////////////////////////
 

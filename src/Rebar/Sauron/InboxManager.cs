@@ -15,6 +15,7 @@ namespace Rebar.Sauron
 	public class InboxManager : ContentListDownloader<InboxMessage>
 	{
 		public const string InboxMessagesLoadedNotification = "InboxManagerMessagesReloaded";
+		public const string InboxMessagesReloaded = InboxMessagesLoadedNotification;
 		public const string MustShowKey = "forceShow";
 
 		/// <summary>
@@ -23,7 +24,7 @@ namespace Rebar.Sauron
 		/// </summary>
 		private bool checkingForMail;
         
-		private readonly string InboxRequestURL = "https://" + Sauron.HostName + "/inbox";
+		private readonly string InboxRequestURL = Sauron.Scheme + Sauron.HostName + "/inbox";
 
 		private InboxManager() : base()
 		{

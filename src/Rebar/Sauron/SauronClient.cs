@@ -33,7 +33,7 @@ namespace Rebar.Sauron
         public const string ErrorBadResponse = "Bad response code: ";
         public const string ErrorNoConnection = "No Connection";
         public const string ErrorClient = "Client Error: ";
-        readonly string serverURL = "https://" + Sauron.HostName + "/sessionControl";
+        readonly string serverURL = Sauron.Scheme + Sauron.HostName + "/sessionControl";
 
         public SauronClient()
         {

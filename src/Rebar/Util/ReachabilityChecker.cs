@@ -21,7 +21,7 @@ namespace Rebar.Util
         /// false whenever unreachable.
         /// </summary>
         public bool? HeadersMangled { get; private set; }
-        readonly string TestInternetConnectivityURL = "https://connectivity.example/ConnectionTest.txt";
+        public static string TestInternetConnectivityURL = "https://connectivity.example/ConnectionTest.txt";
         readonly string TestInternetConnectivityExpectedResult = "Success!";
         readonly string TestInternetConnectivityHeaderKey = "x-amz-meta-test-header";
         readonly string TestInternetConnectivityExpectedHeaderValue = "correct";

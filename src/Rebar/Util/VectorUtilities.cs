@@ -138,7 +138,7 @@ namespace Rebar.Util
 
 		// Calculate the frustum of a given camera, test whether a point is in view
 		// Checks first the x and y, then the z coordinate in the viewport.
-		public static bool IsInCameraFrustum (Vector3 point, Camera camera)
+		public static bool IsInCameraFrustum (this Vector3 point, Camera camera)
 		{
 			Vector3 screenPoint = camera.WorldToViewportPoint (point);
 			// Viewport z is the distance from the camera in world units, so it is compared to the
@@ -147,7 +147,7 @@ namespace Rebar.Util
 			        screenPoint.z > camera.nearClipPlane && screenPoint.z < camera.farClipPlane);
 		}
 
-        public static Vector2 Clamp01(Vector2 point)
+        public static Vector2 Clamp01(this Vector2 point)
         {
             point.x = Mathf.Clamp01(point.x);
             point.y = Mathf.Clamp01(point.y);

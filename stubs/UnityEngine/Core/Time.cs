@@ -42,9 +42,10 @@ namespace UnityEngine
 			levelLoadTime = time;
 		}
 
+		/// <summary>Restarts game time; realtimeSinceStartup is the process's clock and keeps going.</summary>
 		internal static void ResetClock()
 		{
-			time = deltaTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = fixedTime = levelLoadTime = 0f;
+			time = deltaTime = unscaledTime = unscaledDeltaTime = fixedTime = levelLoadTime = 0f;
 			frameCount = 0;
 			scale = 1f;
 		}

@@ -1,0 +1,7 @@
+namespace Rebar.Sauron {
+	public enum AnalyticsAdCategory {
+		Interstitial,
+		Incentivized,
+		Banner
+	}
+}

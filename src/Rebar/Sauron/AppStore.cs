@@ -1,0 +1,11 @@
+namespace Rebar.Sauron
+{
+	public enum AppStore
+	{
+		Apple,
+		Google,
+		Amazon,
+		Fuhu,
+		Generic,
+	}
+}

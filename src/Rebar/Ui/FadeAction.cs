@@ -1,0 +1,65 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Rebar.Ui
+{
+	/// <summary>
+	/// Fades the alpha of a CanvasGroup, a Graphic (Image, RawImage, Text) or a SpriteRenderer.
+	/// Without a from value the fade starts at the alpha the target has when the fade begins.
+	/// </summary>
+	public class FadeAction : BezierAction
+	{
+		private readonly Component target;
+		private readonly bool fromCurrent;
+
+		public FadeAction(Component target, float duration, float to) : this(target, duration, 0f, to)
+		{
+			fromCurrent = true;
+		}
+
+		public FadeAction(Component target, float duration, float from, float to) : base(duration, new[] { new[] { from, to } })
+		{
+			this.target = target;
+		}
+
+		protected override void PrepareForFirstUpdate()
+		{
+			if (fromCurrent)
+				ControlPoints[0][0] = Alpha;
+		}
+
+		protected override void Update(float[] values)
+		{
+			Alpha = values[0];
+		}
+
+		private float Alpha
+		{
+			get
+			{
+				var group = target as CanvasGroup;
+				if (group != null)
+					return group.alpha;
+				var graphic = target as Graphic;
+				return graphic != null ? graphic.color.a : ((SpriteRenderer)target).color.a;
+			}
+			set
+			{
+				var group = target as CanvasGroup;
+				if (group != null)
+				{
+					group.alpha = value;
+					return;
+				}
+				var graphic = target as Graphic;
+				var sprite = target as SpriteRenderer;
+				var color = graphic != null ? graphic.color : sprite.color;
+				color.a = value;
+				if (graphic != null)
+					graphic.color = color;
+				else
+					sprite.color = color;
+			}
+		}
+	}
+}

@@ -1,0 +1,38 @@
+/// <summary>
+/// Events the tutorials react to (TutorialManager.Step).
+/// </summary>
+public enum TutorialStep
+{
+	AboutToFlee,
+	AchievementsDisplayed,
+	ChallengeCompleted,
+	ChooseLure,
+	ChooseLureFilter,
+	ClaimDialogDismissed,
+	ClaimDialogDisplayed,
+	DismissedOfferwall,
+	EndClaimTutorial,
+	FinishLureTutorial,
+	FishCaught,
+	FishKept,
+	FishReleased,
+	FundsDisplayed,
+	GameTypeSelectorDisplayed,
+	GlobeMapDisplayed,
+	LakeMapDisplayed,
+	LevelUp,
+	LinesDisplayed,
+	LiveWellViewed,
+	LoadoutDisplayed,
+	LuresDisplayed,
+	OpenLureFilter,
+	PhaseChange,
+	QuestAccepted,
+	ReeledIn,
+	RewardClaimed,
+	RodsDisplayed,
+	ShopDisplayed,
+	TournamentListDisplayed,
+	TournamentPosterDisplayed,
+	UseLure,
+}

@@ -1,0 +1,323 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Threading;
+using Rebar.Config;
+using Rebar.Saving;
+using Rebar.Util;
+using Servers;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// The framework's saving (Rebar.Saving) through a small save type of the tests' own, since the
+	/// game's SaveGame needs the whole game (see /work/notes/pending-tests/SavingGameTests.cs).
+	/// </summary>
+	public class SaveTests
+	{
+		public class TestGameData : GameDataBase
+		{
+			public PlayerData Player = new PlayerData();
+		}
+
+		public class TestTransactions : MergedTransactionDataBase
+		{
+		}
+
+		[Serializable]
+		public class TestMainData : MainDataBase<TestGameData, TestTransactions>
+		{
+			public TestMainData(SerializationInfo info, StreamingContext context) : base(info, context) { }
+			public TestMainData(TestSave game, Metadata metadata) : base(game.Identity, metadata, game.GameData, game.Transactions) { }
+		}
+
+		public class TestRedeemer : PromoCodeRedeemer
+		{
+			protected override string PromoCodeURLPrefix { get { return "test://codes?"; } }
+			protected override bool CheckConnectedForDateAvailability() { return true; }
+			protected override void ClaimPromoCodes() { }
+			protected override void DisplayErrorMesssage(PromoCodeResult result) { }
+		}
+
+		public class TestSave : SaveGameBase<TestMainData, TestGameData, TestTransactions, TestRedeemer>
+		{
+			public TestSave(TestMainData data) : base(data) { LastSaveData = data; }
+			public TestSave() : base(new TestGameData(), new IdentityData(), new TestTransactions()) { }
+		}
+
+		/// <summary>
+		/// Every conflict between named players goes to the player; a game without a name loses.
+		/// </summary>
+		public class TestSaveManager : SaveManager<TestMainData, TestSave, TestGameData, TestTransactions, TestRedeemer>
+		{
+			public string PresentedKey;
+			public int IncompatibleReports;
+			protected override TestSave CreateNewSaveGame() { return new TestSave(); }
+			protected override TestMainData CreateDataFromSaveGame(TestSave game, Metadata metadata) { return new TestMainData(game, metadata); }
+			protected override TestSave CreateSaveGameFromData(TestMainData data) { return new TestSave(data); }
+			protected override bool ConflictResolutionRequiresUserAction(TestMainData local, TestMainData remote) { return true; }
+			protected override ConflictResolution AutomaticResolution(TestMainData local, TestMainData remote) { return ConflictResolution.LocalResolution; }
+			protected override void PresentConflictToUser(TestMainData local, TestMainData remote, string resolutionKey) { PresentedKey = resolutionKey; }
+			protected override bool IsNonmergeableDataTrivial(TestMainData data) { return string.IsNullOrEmpty(data.GameData.Player.PlayerName); }
+			protected override bool ShouldReplaceCurrentGameWithGame(TestSave currentGame, TestSave newGame) { return newGame.GameData.DiffersFrom(currentGame.GameData); }
+			protected override void DisplayMessage(Message message, params object[] formatArguments) { }
+			protected override void ReportIncompatibleVersion(Message message, params object[] formatArguments) { IncompatibleReports++; }
+		}
+
+		class TestConfig : ConfigurationFile
+		{
+			public TestConfig(Dictionary<string, object> root) : base(root) { }
+		}
+
+		static string Reset(string dataDir = null)
+		{
+			StandInEngine.Reset();
+			dataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "SaveTests", Guid.NewGuid().ToString("N"));
+			Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
+			ReflectionSerialization.Strategy = new SaveDataPlistSerializerStrategy();
+			ConfigurationFile.Instance = null;
+			return dataDir;
+		}
+
+		static TestSaveManager StartManager()
+		{
+			return new GameObject("SaveManager").AddComponent<TestSaveManager>();
+		}
+
+		static bool StepUntil(Func<bool> done)
+		{
+			DateTime end = DateTime.Now.AddSeconds(10);
+			while (!done() && DateTime.Now < end)
+			{
+				StandInEngine.Step();
+				Thread.Sleep(2);
+			}
+			return done();
+		}
+
+		[Fact]
+		public void NewSaveIsChangedSavedAndLoadedBackEqual()
+		{
+			string dataDir = Reset();
+			TestSaveManager manager = StartManager();
+			Assert.True(File.Exists(TestSaveManager.SaveFilePath));
+			TestSave game = manager.CurrentSaveGame;
+			game.GameData.Player.PlayerName = "Ann";
+			game.GameData.Player.Raputation = 450;
+			game.Currency.Basic.AwardInGame(120, "test");
+			game.Inventory.AwardInGame("lure", 3);
+			game.Transactions.AddTransaction(new TransactionData("order1", GameTime.Now, new AwardData().AddCurrency(CurrencyType.Premium, 7), true));
+			StandInEngine.SendApplicationPause(true);
+			Assert.Equal(AbstractSaveManager.SaveResult.NotRequired, manager.SaveData());
+			Assert.True(manager.LoadDataFromString(manager.SaveCurrentDataToString()).DataIdenticalExceptMetadata(game.LastSaveData));
+
+			Reset(dataDir);
+			TestSave loaded = StartManager().CurrentSaveGame;
+			Assert.NotSame(game, loaded);
+			Assert.False(loaded.GameData.DiffersFrom(game.GameData));
+			Assert.Equal(game.GameData.SaveID, loaded.GameData.SaveID);
+			Assert.Equal(450, (int)loaded.GameData.Player.Raputation);
+			Assert.Equal(120, loaded.Currency.Basic.Balance);
+			Assert.Equal(7, loaded.Currency.Premium.Balance);
+			Assert.Equal(3, loaded.Inventory["lure"]);
+			Assert.True(loaded.HasNontrivialData());
+		}
+
+		[Fact]
+		public void SaveOfANewerVersionIsRefusedAndKept()
+		{
+			string dataDir = Reset();
+			var newer = new TestMainData(new TestSave(), new Metadata(DateTime.UtcNow, "other", "Other", AbstractSaveManager.DataVersion + 1));
+			var stream = new MemoryStream();
+#pragma warning disable SYSLIB0011
+			new BinaryFormatter().Serialize(stream, newer);
+#pragma warning restore SYSLIB0011
+			File.WriteAllBytes(TestSaveManager.SaveFilePath, stream.ToArray());
+
+			TestSaveManager manager = StartManager();
+			Assert.Equal(1, manager.IncompatibleReports);
+			Assert.Equal(AbstractSaveManager.SaveResult.Failed, manager.SaveData());
+			Assert.Equal(stream.ToArray(), File.ReadAllBytes(TestSaveManager.SaveFilePath));
+		}
+
+		[Fact]
+		public void CloudConflictGoesToThePlayerAndKeepsBothSidesTransactions()
+		{
+			using (var server = new CloudSaveServer(Path.Combine(Path.GetTempPath(), "SaveTests", Guid.NewGuid().ToString("N"))))
+			{
+				CognitoUnitySaveBacking.ServerURL = server.BaseURL;
+				Environment.SetEnvironmentVariable("GAME_TEST_USER_ID", "1001");
+				Environment.SetEnvironmentVariable("GAME_TEST_USER_NAME", "Ann Angler");
+				IdentityProviderFacebook facebook = IdentityProviderFacebook.Instance;
+				try
+				{
+					// Device A: plays, signs in, links; the cloud has nothing yet, so A uploads.
+					Reset();
+					facebook.Logout(null);
+					TestSaveManager a = StartManager();
+					a.CurrentSaveGame.GameData.Player.PlayerName = "Ann";
+					a.CurrentSaveGame.Transactions.AddTransaction(new TransactionData("orderA", GameTime.Now, new AwardData().AddCurrency(CurrencyType.Premium, 5), true));
+					facebook.Login(null);
+					AbstractSaveManager.SyncResult? linked = null;
+					a.LinkAccount(facebook, r => linked = r);
+					Assert.True(StepUntil(() => linked != null));
+					Assert.Equal(AbstractSaveManager.SyncResult.Success, linked);
+
+					// Device B: plays its own game, then links the same account: both sides hold data.
+					Reset();
+					facebook.Logout(null);
+					TestSaveManager b = StartManager();
+					b.CurrentSaveGame.GameData.Player.PlayerName = "Bob";
+					b.CurrentSaveGame.Transactions.AddTransaction(new TransactionData("orderB", GameTime.Now, new AwardData().AddCurrency(CurrencyType.Premium, 7), true));
+					facebook.Login(null);
+					linked = null;
+					b.LinkAccount(facebook, r => linked = r);
+					Assert.True(StepUntil(() => linked != null));
+					Assert.Equal(AbstractSaveManager.SyncResult.Conflict, linked);
+					Assert.NotNull(b.PresentedKey);
+
+					var reloads = new List<string>();
+					NotificationCenter.NotificationHandler onReload = n => reloads.Add(n.Name);
+					NotificationCenter.DefaultCenter.AddObserver(onReload, AbstractSaveManager.SaveManagerDataWillReload);
+					b.Resolve(false, b.PresentedKey);
+					Assert.Single(reloads);
+					Assert.Equal("Ann", b.CurrentSaveGame.GameData.Player.PlayerName);
+					Assert.Equal(12, b.CurrentSaveGame.Currency.Premium.Balance);
+					NotificationCenter.DefaultCenter.RemoveObserver(onReload.Target);
+					Assert.True(StepUntil(() => b.SaveData() == AbstractSaveManager.SaveResult.NotRequired));
+				}
+				finally
+				{
+					facebook.Logout(null);
+					CognitoUnitySaveBacking.ServerURL = null;
+				}
+			}
+		}
+
+		[Fact]
+		public void KnownCodeRedeemedOnceBecomesClaimableOthersAreRefused()
+		{
+			Reset();
+			string codes = Path.Combine(Path.GetTempPath(), "SaveTests", Guid.NewGuid().ToString("N") + ".json");
+			File.WriteAllText(codes, "{\"SPRING\": {\"awd\": {\"basic\": 500, \"inv\": [{\"id\": \"line\", \"amt\": 5}]}}}");
+			using (var server = new PromoCodeServer(codes))
+			{
+				PromoCodeRedeemer.ServerURL = server.BaseURL;
+				try
+				{
+					var game = new TestSave();
+					Func<TestSave, string, PromoCodeResult?> redeem = (save, code) =>
+					{
+						PromoCodeResult? result = null;
+						save.PromoCodes.HandleCode(code, r => result = r);
+						StepUntil(() => result != null);
+						return result;
+					};
+
+					Assert.Equal(PromoCodeResult.Available, redeem(game, " spring "));
+					TransactionData transaction = game.Transactions.GetUnclaimedTransactions().Single();
+					Assert.Equal(500, transaction.GetCurrency(CurrencyType.Basic));
+					Assert.Equal(0, game.Currency.Basic.Balance);
+					game.Transactions.ClaimTransaction(transaction);
+					Assert.Equal(500, game.Currency.Basic.Balance);
+					Assert.Equal(5, game.Inventory["line"]);
+					Assert.Empty(game.Transactions.GetUnclaimedTransactions());
+
+					Assert.Equal(PromoCodeResult.AlreadyRedeemed, redeem(game, "SPRING"));
+					var other = new TestSave();
+					other.Identity.ID = "another player";
+					Assert.Equal(PromoCodeResult.AlreadyRedeemed, redeem(other, "SPRING"));
+					Assert.Equal("That code has already been redeemed.", PromoCodeResult.AlreadyRedeemed.GetErrorMessage());
+					Assert.Equal(PromoCodeResult.Invalid, redeem(other, "WINTER"));
+					Assert.Equal("That code is not valid.", PromoCodeResult.Invalid.GetErrorMessage());
+					Assert.Empty(other.Transactions.GetUnclaimedTransactions());
+				}
+				finally
+				{
+					PromoCodeRedeemer.ServerURL = null;
+				}
+			}
+		}
+
+		[Fact]
+		public void AwardsChangeCurrencyAndInventoryUpToTheWalletLimit()
+		{
+			Reset();
+			ConfigurationFile.Instance = new TestConfig(new Dictionary<string, object> {
+				{ "values", new Dictionary<string, object> { { "Currency.Basic.Max", "1000" }, { "Currency.Basic.Name", "Silver" } } },
+			});
+			var game = new TestSave();
+			AwardData award = AwardDataParser.Instance.ConstructFromDictionary(new Dictionary<string, object> {
+				{ "basic", "300 * 3" }, { "premium", 4 }, { "inv", new List<object> { "lure", new Dictionary<string, object> { { "id", "line" }, { "amt", 2 } } } },
+			});
+			Assert.Equal("900 Silver, 4 Premium, lure, 2 line", award.GetList());
+			Assert.True(award.ApplyAwards(game, "test"));
+			Assert.Equal(900, game.Currency.Basic.Balance);
+			Assert.Equal(4, game.Currency.Premium.Balance);
+			Assert.True(game.Inventory.OwnAny("lure"));
+			Assert.Equal(2, game.Inventory["line"]);
+
+			// The wallet stops at its limit; a full wallet refuses the award.
+			Assert.True(award.ApplyAwards(game, "test"));
+			Assert.Equal(1000, game.Currency.Basic.Balance);
+			Assert.True(game.Currency.Basic.MaxedOut);
+			Assert.False(award.IsValid(game));
+			Assert.False(award.ApplyAwards(game, "test"));
+			Assert.Equal(8, game.Currency.Premium.Balance);
+
+			Assert.True(game.Inventory.Spend("line", 4));
+			Assert.False(game.Inventory.Spend("line", 1));
+			Assert.True(game.Currency.Basic.Spend(1000, "test"));
+			Assert.False(game.Currency.Basic.Spend(1, "test"));
+		}
+
+		[Fact]
+		public void LicenceBoughtWithCurrencyRunsUntilItExpiresAndAShortBalanceIsRefused()
+		{
+			Reset();
+			ItemDatabase<ExpirableItem>.AddItemFactory((index, type, dict, config) => type == "date" ? new ExpireOnDayOfWeekItem(dict, index) : null);
+			ItemDatabase<StoreItem>.AddItemFactory((index, type, dict, config) => type == "bundle" ? new StoreItemBundle(config, dict, index) : null);
+			ConfigurationFile.Instance = new TestConfig(new Dictionary<string, object> {
+				{ "expirables", new List<object> { new Dictionary<string, object> { { "id", "lakeLicense" }, { "type", "date" }, { "date", "Monday" } } } },
+				{ "store", new List<object> { new Dictionary<string, object> {
+					{ "id", "buyLakeLicense" }, { "type", "bundle" }, { "price", 100 }, { "currency", "basic" },
+					{ "contents", new Dictionary<string, object> { { "exp", new List<object> { "lakeLicense" } } } } } } },
+			});
+			var constants = GameplayConfigurationConstants.Instance;
+			constants.UseLocalTime = true;
+			constants.LocalTimeDayOffset = 0;
+			try
+			{
+				var game = new TestSave();
+				game.Currency.Basic.AwardInGame(150, "test");
+				ExpirableItem licence = ConfigurationFile.Instance.Expirables.Get("lakeLicense");
+				StoreItem item = ConfigurationFile.Instance.Store.Get("buyLakeLicense");
+				Assert.False(licence.IsActive(game));
+
+				bool succeeded = false, failed = false;
+				item.Purchase(game, "test").HandlePurchaseResult(game, () => succeeded = true, () => failed = true);
+				Assert.True(succeeded);
+				Assert.Equal(50, game.Currency.Basic.Balance);
+				Assert.True(licence.IsActive(game));
+				Assert.Equal(DayOfWeek.Monday, game.Expirables.GetExpirationDate(licence).DayOfWeek);
+
+				item.Purchase(game, "test").HandlePurchaseResult(game, () => succeeded = false, () => failed = true);
+				Assert.True(failed && succeeded);
+				Assert.Equal(50, game.Currency.Basic.Balance);
+
+				constants.LocalTimeDayOffset = 7;
+				Assert.False(licence.IsActive(game));
+			}
+			finally
+			{
+				constants.UseLocalTime = false;
+				constants.LocalTimeDayOffset = 0;
+			}
+		}
+	}
+}
