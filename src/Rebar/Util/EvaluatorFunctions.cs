@@ -11,6 +11,15 @@ namespace Rebar.Util
     {
         static readonly Dictionary<string, Delegate> Functions = new Dictionary<string, Delegate>();
 
+        /// <summary>
+        /// The language's own functions: @lerp(from, to, t) with t clamped to 0..1, and @rand(), a random value in 0..1.
+        /// </summary>
+        static EvaluatorFunctions()
+        {
+            Functions["@lerp"] = new Func<double, double, double, double>((from, to, t) => from + (to - from) * Mathd.Clamp01(t));
+            Functions["@rand"] = new Func<double>(() => UnityEngine.Random.value);
+        }
+
         public static void AddFunction(string name, Func<EvaluatorVariables, string, double> function)
         {
             Functions[name] = function;

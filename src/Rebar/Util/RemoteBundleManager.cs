@@ -73,7 +73,7 @@ namespace Rebar.Util
 
         private static string URL(RemoteContentIdentifier rci)
         {
-            return (rci.BaseURL ?? "https://" + Sauron.Sauron.HostName + "/content") + "/" + rci.ContentName;
+            return (rci.BaseURL ?? Sauron.Sauron.Scheme + Sauron.Sauron.HostName + "/content") + "/" + rci.ContentName;
         }
 
         private RemoteContentToken Token(string path)

@@ -32,6 +32,7 @@ namespace Tests
         [InlineData("x ?? 7", 3)]
         [InlineData("unknown ?? 7", 7)]
         [InlineData("unknown", 0)]
+        [InlineData("@lerp(0, 10, x / 6) + @lerp(0, 10, x) + @rand() * 0", 15)]
         public void PrecedenceConditionalAndCoalescing(string text, double expected)
         {
             Assert.Equal(expected, Eval(text, new EvaluatorVariables { { "x", 3 } }));
