@@ -113,6 +113,7 @@ namespace Tests
 			game.Inventory.AwardInGame("lure", 3);
 			game.Transactions.AddTransaction(new TransactionData("order1", GameTime.Now, new AwardData().AddCurrency(CurrencyType.Premium, 7), true));
 			StandInEngine.SendApplicationPause(true);
+			StandInEngine.SendApplicationPause(false);
 			Assert.Equal(AbstractSaveManager.SaveResult.NotRequired, manager.SaveData());
 			Assert.True(manager.LoadDataFromString(manager.SaveCurrentDataToString()).DataIdenticalExceptMetadata(game.LastSaveData));
 
