@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
-using System.Text.Json;
+using System.Text;
+using Rebar.Util;
 using ICSharpCode.SharpZipLib.GZip;
 
 namespace Rebar.Config {
@@ -20,32 +20,11 @@ namespace Rebar.Config {
 	public class JSONConfigurationFileReader : IConfigurationFileReader {
 
 		public Dictionary<string, object> Read(byte[] data) {
-			using (JsonDocument document = JsonDocument.Parse(data)) {
-				if (document.RootElement.ValueKind != JsonValueKind.Object) {
-					throw new InvalidDataException("The configuration's root is not an object");
-				}
-				return (Dictionary<string, object>)Convert(document.RootElement);
+			JSONObject root = JSONObject.Parse(Encoding.UTF8.GetString(data));
+			if (root == null) {
+				throw new InvalidDataException("The configuration is not a JSON object");
 			}
-		}
-
-		static object Convert(JsonElement element) {
-			switch (element.ValueKind) {
-			case JsonValueKind.Object:
-				return element.EnumerateObject().ToDictionary(e => e.Name, e => Convert(e.Value));
-			case JsonValueKind.Array:
-				return element.EnumerateArray().Select(Convert).ToList();
-			case JsonValueKind.String:
-				return element.GetString();
-			case JsonValueKind.Number:
-				long whole;
-				return element.TryGetInt64(out whole) ? (object)whole : element.GetDouble();
-			case JsonValueKind.True:
-				return true;
-			case JsonValueKind.False:
-				return false;
-			default:
-				return null;
-			}
+			return root.ToDictionary();
 		}
 	}
 
