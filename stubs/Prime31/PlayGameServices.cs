@@ -17,6 +17,9 @@ namespace Prime31 {
 
 	public class GPGAchievementMetadata {
 		public string achievementId;
+		public string name;
+		public string achievementDescription;
+		public int numberOfSteps;
 		public int completedSteps;
 		public bool isUnlocked;
 	}
@@ -49,6 +52,7 @@ namespace Prime31 {
 
 		static GPGPlayerInfo signedIn;
 		static readonly Dictionary<string, GPGAchievementMetadata> achievements = new Dictionary<string, GPGAchievementMetadata>();
+		static readonly Dictionary<string, GPGAchievementMetadata> definedAchievements = new Dictionary<string, GPGAchievementMetadata>();
 		static readonly List<Submission> submissions = new List<Submission>();
 		static readonly List<GPGQuest> quests = new List<GPGQuest>();
 
@@ -103,15 +107,25 @@ namespace Prime31 {
 			}
 		}
 
-		/// <summary>The signed-in player's achievements that were unlocked or stepped; empty while signed out.</summary>
+		/// <summary>The defined achievements and those the signed-in player unlocked or stepped, with the player's progress; empty while signed out.</summary>
 		public static List<GPGAchievementMetadata> getAllAchievementMetadata() {
 			if (signedIn == null) {
 				return new List<GPGAchievementMetadata>();
 			}
 			string prefix = signedIn.playerId + "\n";
-			return achievements.Where(e => e.Key.StartsWith(prefix, StringComparison.Ordinal))
-				.Select(e => new GPGAchievementMetadata { achievementId = e.Value.achievementId, completedSteps = e.Value.completedSteps, isUnlocked = e.Value.isUnlocked })
-				.ToList();
+			var ids = definedAchievements.Keys.Concat(achievements.Where(e => e.Key.StartsWith(prefix, StringComparison.Ordinal)).Select(e => e.Value.achievementId)).Distinct();
+			return ids.Select(id => {
+				GPGAchievementMetadata defined, progress;
+				definedAchievements.TryGetValue(id, out defined);
+				achievements.TryGetValue(prefix + id, out progress);
+				return new GPGAchievementMetadata { achievementId = id, name = defined?.name, achievementDescription = defined?.achievementDescription, numberOfSteps = defined?.numberOfSteps ?? 0,
+					completedSteps = progress?.completedSteps ?? 0, isUnlocked = progress?.isUnlocked ?? false };
+			}).ToList();
+		}
+
+		// Test-only (not Prime31 API): achievements are defined on the Play Games console; a test's own call defines one.
+		public static void TestDefineAchievement(string achievementId, string name, string description, int numberOfSteps) {
+			definedAchievements[achievementId] = new GPGAchievementMetadata { achievementId = achievementId, name = name, achievementDescription = description, numberOfSteps = numberOfSteps };
 		}
 
 		#endregion

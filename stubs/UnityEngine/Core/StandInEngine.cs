@@ -36,6 +36,7 @@ namespace UnityEngine
 		}
 
 		static readonly Dictionary<string, Action<Scene>> sceneTable = new Dictionary<string, Action<Scene>>();
+		static readonly Dictionary<string, Type[]> prefabTable = new Dictionary<string, Type[]>();
 		static readonly List<SceneData> loadedScenes = new List<SceneData>();
 		static readonly List<PendingLoad> pendingLoads = new List<PendingLoad>();
 		static readonly List<KeyValuePair<Object, float>> pendingDestroys = new List<KeyValuePair<Object, float>>();
@@ -103,6 +104,12 @@ namespace UnityEngine
 				foreach (Type t in rootComponents)
 					AddSceneObject(t.Name, t);
 			});
+		}
+
+		/// <summary>Registers the components that an unwritten prefab holds: a blank placeholder loaded under that name carries them.</summary>
+		public static void RegisterPrefab(string name, params Type[] components)
+		{
+			prefabTable[name] = components;
 		}
 
 		/// <summary>Creates a scene object as a scene load would: its unassigned serialized engine-type fields get blank placeholders before Awake.</summary>
@@ -817,10 +824,15 @@ namespace UnityEngine
 			if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
 			{
 				GameObject go = new GameObject(name, true);
+				Type[] held;
+				if (prefabTable.TryGetValue(name, out held))
+					foreach (Type t in held)
+						FillPlaceholders(go.AddComponent(t));
 				if (type == typeof(GameObject))
 					return go;
-				Component c = go.AddComponent(type);
-				FillPlaceholders(c);
+				Component c = go.GetComponent(type);
+				if (c == null)
+					FillPlaceholders(c = go.AddComponent(type));
 				return c;
 			}
 			if (type.IsAbstract || type.GetConstructor(Type.EmptyTypes) == null)
