@@ -194,7 +194,7 @@ public class FacebookSigninFlow {
 				}
 
 				//Set the default character based on their gender
-				if(saveGame.GameData.Player.Character == PlayerData.PlayerCharacterType.None) {
+				if(saveGame.GameData.Player.Character == PlayerData.PlayerCharacterType.Undefined) {
 					if(IdentityProviderFacebook.Instance.ExplicitlyMale) {
 						saveGame.GameData.Player.Character = PlayerData.PlayerCharacterType.HumanMale;
 					} else if(IdentityProviderFacebook.Instance.ExplicitlyFemale) {

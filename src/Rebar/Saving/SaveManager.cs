@@ -57,6 +57,13 @@ namespace Rebar.Saving
             get { return LastSyncKey + IdentityProvider.ProviderKey + ":" + IdentityProvider.Identity; }
         }
 
+        /// <summary>The save date of the data last synced with the account; MinValue if never.</summary>
+        public static DateTime GetLastSyncDate(IdentityData identity)
+        {
+            long ticks;
+            return long.TryParse(PlayerPrefs.GetString(LastSyncKey + identity.Provider + ":" + identity.ID, null), out ticks) ? new DateTime(ticks) : DateTime.MinValue;
+        }
+
         protected virtual void Awake()
         {
             Instance = this;
