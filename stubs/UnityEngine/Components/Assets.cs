@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): the art assets Texture, Texture2D, Sprite, Material, Mesh, Font. They hold their data;
+// Stand-in for the Unity engine (UnityEngine): the art assets Texture, Texture2D, Sprite, Material, Mesh, Font, with Shader globals and MaterialPropertyBlock. They hold their data;
 // no pixels are decoded or uploaded. Each has a public parameterless constructor for the engine's blank placeholders.
 using System.Collections.Generic;
 
@@ -52,6 +52,33 @@ namespace UnityEngine
 		public void SetColor(string name, Color value)
 		{
 			colors[name] = value;
+		}
+	}
+
+	/// <summary>Global shader values; kept, not drawn.</summary>
+	public static class Shader
+	{
+		static readonly Dictionary<string, Vector4> vectors = new Dictionary<string, Vector4>();
+
+		public static void SetGlobalVector(string name, Vector4 value)
+		{
+			vectors[name] = value;
+		}
+	}
+
+	/// <summary>Per-renderer material values; kept, not drawn.</summary>
+	public class MaterialPropertyBlock
+	{
+		readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
+
+		public void SetTexture(string name, Texture value)
+		{
+			textures[name] = value;
+		}
+
+		public void Clear()
+		{
+			textures.Clear();
 		}
 	}
 

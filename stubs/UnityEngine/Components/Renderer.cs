@@ -35,6 +35,13 @@ namespace UnityEngine
 			get { return new Bounds(transform.position, Vector3.zero); }
 		}
 
+		[System.NonSerialized] MaterialPropertyBlock propertyBlock;
+
+		public void SetPropertyBlock(MaterialPropertyBlock properties)
+		{
+			propertyBlock = properties;
+		}
+
 		public bool isVisible
 		{
 			get
