@@ -16,7 +16,7 @@ public static class AldedexPlayer
 	/// </summary>
 	/// <returns>The experience.</returns>
 	/// <param name="player">Player.</param>
-	public static int GetExperience(this Player player)
+	public static int GetExperience(this Rebar.Sauron.TeamPlay.Player player)
 	{
 		// Every profile getter returns 0 when its key is absent. A new or partial profile reads as
 		// all zero rather than failing.
@@ -28,7 +28,7 @@ public static class AldedexPlayer
 	/// </summary>
 	/// <returns>The level.</returns>
 	/// <param name="player">Player.</param>
-	public static int GetLevel(this Player player)
+	public static int GetLevel(this Rebar.Sauron.TeamPlay.Player player)
 	{
 		return RaputationCalculator.LevelForRaputation(player.GetExperience());
 	}
@@ -38,7 +38,7 @@ public static class AldedexPlayer
 	/// </summary>
 	/// <returns>The title.</returns>
 	/// <param name="player">Player.</param>
-	public static string GetTitle(this Player player)
+	public static string GetTitle(this Rebar.Sauron.TeamPlay.Player player)
 	{
 		int level = player.GetLevel();
 		// Level 0 shows the title alone. Higher levels append the rank, as in "Title - Rank".
@@ -57,7 +57,7 @@ public static class AldedexPlayer
 	/// </summary>
 	/// <returns>The tournaments entered.</returns>
 	/// <param name="player">Player.</param>
-	public static int GetTournamentsEntered(this Player player)
+	public static int GetTournamentsEntered(this Rebar.Sauron.TeamPlay.Player player)
 	{
 		return player.ProfileData.Get("entered", 0);
 	}
@@ -67,7 +67,7 @@ public static class AldedexPlayer
 	/// </summary>
 	/// <returns>The tournaments placed.</returns>
 	/// <param name="player">Player.</param>
-	public static int GetTournamentsPlaced(this Player player)
+	public static int GetTournamentsPlaced(this Rebar.Sauron.TeamPlay.Player player)
 	{
 		return player.ProfileData.Get("placed", 0);
 	}
@@ -77,7 +77,7 @@ public static class AldedexPlayer
 	/// </summary>
 	/// <returns>The tournaments won.</returns>
 	/// <param name="player">Player.</param>
-	public static int GetTournamentsWon(this Player player)
+	public static int GetTournamentsWon(this Rebar.Sauron.TeamPlay.Player player)
 	{
 		return player.ProfileData.Get("won", 0);
 	}
@@ -87,7 +87,7 @@ public static class AldedexPlayer
 	/// </summary>
 	/// <returns>The tournament points.</returns>
 	/// <param name="player">Player.</param>
-	public static int GetTournamentPoints(this Player player)
+	public static int GetTournamentPoints(this Rebar.Sauron.TeamPlay.Player player)
 	{
 		return player.ProfileData.Get("points", 0);
 	}
@@ -97,7 +97,7 @@ public static class AldedexPlayer
 	/// </summary>
 	/// <returns>The fish.</returns>
 	/// <param name="player">Player.</param>
-	public static List<FishCaughtData.FishCaughtEntry> GetFish(this Player player)
+	public static List<FishCaughtData.FishCaughtEntry> GetFish(this Rebar.Sauron.TeamPlay.Player player)
 	{
 		var list = new List<FishCaughtData.FishCaughtEntry>();
 		// Returns an empty list when ProfileData is null.
@@ -137,7 +137,7 @@ public static class AldedexPlayer
 	/// </summary>
 	/// <returns>The sponsors.</returns>
 	/// <param name="player">Player.</param>
-	public static IEnumerable<Sponsorship> GetSponsors(this Player player)
+	public static IEnumerable<Sponsorship> GetSponsors(this Rebar.Sauron.TeamPlay.Player player)
 	{
 		ulong sponsors = player.ProfileData.Get("sponsors", 0ul);
 		// A sponsorship's position after sorting by SortOrder is the bit index tested in the
@@ -151,7 +151,7 @@ public static class AldedexPlayer
 	/// </summary>
 	/// <returns>The character.</returns>
 	/// <param name="player">Player.</param>
-	public static PlayerData.PlayerCharacterType GetCharacter(this Player player)
+	public static PlayerData.PlayerCharacterType GetCharacter(this Rebar.Sauron.TeamPlay.Player player)
 	{
 		return (PlayerData.PlayerCharacterType)player.ProfileData.Get("character", 0);
 	}
@@ -161,12 +161,12 @@ public static class AldedexPlayer
 	/// </summary>
 	/// <returns>The skin.</returns>
 	/// <param name="player">Player.</param>
-	public static PlayerData.PlayerSkinColor GetSkin(this Player player)
+	public static PlayerData.PlayerSkinColor GetSkin(this Rebar.Sauron.TeamPlay.Player player)
 	{
 		return (PlayerData.PlayerSkinColor)player.ProfileData.Get("skin", 0);
 	}
 
-	public static bool HasPlayerHighlights(this Player player)
+	public static bool HasPlayerHighlights(this Rebar.Sauron.TeamPlay.Player player)
 	{
 		// Tests only that the key exists. A stored fish count of 0 still counts as having
 		// highlights.
@@ -178,7 +178,7 @@ public static class AldedexPlayer
 	/// </summary>
 	/// <returns>The fish count.</returns>
 	/// <param name="player">Player.</param>
-	public static int GetFishCount(this Player player)
+	public static int GetFishCount(this Rebar.Sauron.TeamPlay.Player player)
 	{
 		return player.ProfileData.Get("fishcount", 0);
 	}
@@ -188,7 +188,7 @@ public static class AldedexPlayer
 	/// </summary>
 	/// <returns>The challenges completed.</returns>
 	/// <param name="player">Player.</param>
-	public static int GetChallengesCompleted(this Player player)
+	public static int GetChallengesCompleted(this Rebar.Sauron.TeamPlay.Player player)
 	{
 		return player.ProfileData.Get("challenges", 0);
 	}
@@ -198,7 +198,7 @@ public static class AldedexPlayer
 	/// </summary>
 	/// <returns>The achievements unlocked.</returns>
 	/// <param name="player">Player.</param>
-	public static int GetAchievementsUnlocked(this Player player)
+	public static int GetAchievementsUnlocked(this Rebar.Sauron.TeamPlay.Player player)
 	{
 		return player.ProfileData.Get("achievements", 0);
 	}
@@ -209,7 +209,7 @@ public static class AldedexPlayer
 	/// <param name="player">Player.</param>
 	/// <param name="rect">Requested size for the image.</param>
 	/// <param name="callback">Callback to invoke upon success or failure.</param>
-	public static void FetchFacebookAvatar(this Player player, Rect rect, System.Action<Texture2D> callback)
+	public static void FetchFacebookAvatar(this Rebar.Sauron.TeamPlay.Player player, Rect rect, System.Action<Texture2D> callback)
 	{
 		// The callback is invoked once on every path, either directly or by being handed to
 		// LoadPlayerAvatar. Here it gets null without any request.
@@ -301,7 +301,7 @@ public static class AldedexPlayer
 	/// <param name="player">Player to load.</param>
 	/// <param name="image">Image to load picture into.</param>
 	/// <param name="resultCallback">Result callback, invoked with true if load succeeded or false if it failed.</param>
-	public static void FetchFacebookAvatar(this Player player, Image image, System.Action<bool> resultCallback)
+	public static void FetchFacebookAvatar(this Rebar.Sauron.TeamPlay.Player player, Image image, System.Action<bool> resultCallback)
 	{
 		player.FetchFacebookAvatar(image.GetPixelAdjustedRect(), tex => 
 		{

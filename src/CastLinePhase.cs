@@ -295,7 +295,7 @@ public class CastLinePhase : InputPhase
         float hit;
         // The upward shift cancels the one baked into ReticleDragOffset. As a result, the reticle
         // moves by exactly the finger's movement since the grab.
-        Vector2 revealPosition = this.CurrentPosition - ReticleDragOffset;
+        Vector2 revealPosition = (Vector2)this.CurrentPosition - ReticleDragOffset;
         revealPosition.y = revealPosition.y + ReticleOffsetFromTouch; // So the user can see what they're aiming at.
         Ray touchToWater = this.Lake.Camera3D.ViewportPointToRay(revealPosition);
         if (waterSurface.Raycast(touchToWater, out hit))

@@ -256,7 +256,7 @@ public class CharacterAppearanceDialog : StaticDialog {
             }
         }
 
-        SaveGame.TeamPlay.UpdateProfileIfNecessary ();
+        SaveGame.TeamPlay.UpdateProfileIfNecessary ( null, false );
 
         base.Yes ();
     }

@@ -359,7 +359,7 @@ public class ClaimDialog : StaticDialog
       foreach(var item in quests)
       {
         var thisQuest = item;
-        quests_l.Add(new RewardRowInfo(() => Instantiate(QuestRow).Setup(saveGame, thisQuest), item.acceptedTimestamp));
+        quests_l.Add(new RewardRowInfo(() => Instantiate(QuestRow).Setup(saveGame, thisQuest), DateTimeOffset.FromUnixTimeMilliseconds(item.acceptedTimestamp).UtcDateTime));
       }
     }
   

@@ -77,7 +77,7 @@ public class DailyCatchManager
 	/// Gets the inventory item for the specified slot.
 	/// </summary>
 	/// <param name="slot">The index of the inventory item.</param>
-	public Config.InventoryItem GetInventoryItemForSlot(int slot)
+	public Rebar.Config.InventoryItem GetInventoryItemForSlot(int slot)
 	{
 		// For example, slot 2 maps to the item ID "dailycatch_slot2".
 		var inventoryID = string.Format(SlotInventoryItemIDFormat, slot);

@@ -14,7 +14,7 @@ public class DesignConsoleAutoPayoutDataScreen: DesignConsoleScreen
 			// Each toggle's closures capture their own id and read and write the award flag live.
 			string id = awardData.ID;
 			AddToggle(id, () => { return saveGame.GameData.PlayAwards.HasBeenAwarded(id); }, value => saveGame.GameData.PlayAwards.SetAwarded(id, value));
-			AddText("Payout: " + awardData.GetAward().GetList(",", true), false);
+			AddText("Payout: " + awardData.GetAward(null).GetList(",", true), false);
 		}
 	}
 }

@@ -399,7 +399,7 @@ public class FishCaughtController : MonoBehaviour
                     UserFunnel.ActivateFunnelEvent(UserFunnelEvent.FinishedFirstChallenge);
                 }
 
-                if (result.Result == button_name.ok)
+                if (result.Result == DialogResult.OK)
                 {
                     ClaimDialog.Show(this.Lake);
                 }
@@ -476,7 +476,7 @@ public class FishCaughtController : MonoBehaviour
                     "Confirm Release",
                     delegate(MessageQueue.MessageResult result)
                                                        {
-                                                           if (result.Result == button_name.ok)
+                                                           if (result.Result == DialogResult.OK)
                                                            {
                                                                this.AwardAndRelease();
                                                            }
@@ -518,7 +518,7 @@ public class FishCaughtController : MonoBehaviour
         else 
         {
             // Open a dialog for the player to choose where to put the fish.
-            ClaimDialog.ShowDailyCatch(this.Lake, fish: this.Fish);
+            ClaimDialog.ShowDailyCatch(this.Lake, toPlace: this.Fish);
 
             bool availabelToUnlock = false;
             bool ready = false;

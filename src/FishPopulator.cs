@@ -183,8 +183,8 @@ public class FishPopulator
 		foreach (var entry in entries) {
 			Debug.AssertFormat(entry.Fish.ReferenceFish != null, "Reference fish is null for {0}", entry.Fish);
 			if (entry.Fish.ReferenceFish != null) {
-				// Prefabs arrive through a callback, so fish may appear after this returns and in
-				// any order. SetFishEntry sets the scale before parenting, and assigning parent
+				// Loaded synchronously, so every fish is in the area when CastLinePhase broadcasts the
+				// lure and lake to it. SetFishEntry sets the scale before parenting, and assigning parent
 				// keeps world scale, so the area's own scale does not change the fish's size.
 				entry.Fish.ReferenceFish.LoadPrefab(fishPrefab => {
 					if (fishPrefab == null) {
@@ -198,7 +198,7 @@ public class FishPopulator
 					}
 					fish.transform.parent = populationArea.transform;
 					fish.transform.position = populationArea.RandomPositionInside;
-				});
+				}, false);
 			}
 		}
 	}

@@ -178,7 +178,7 @@ public class GUSDialog : Dialog {
 	}
 
 	private static GUSMessage lastMessage;
-	public static GUSDialog MakeGUSSay(GUSMessage message, float displayDelay = 0, GUSFlags flags = GUSFlags.None, System.Action onDismiss = null) {
+	public static GUSDialog MakeGUSSay(GUSMessage message = null, float displayDelay = 0, GUSFlags flags = GUSFlags.None, System.Action onDismiss = null) {
 		lastMessage = message;
 		if (message == null) {
 			// A null message dismisses whatever is showing.

@@ -9,7 +9,7 @@ public enum GameFishingEndReason
 {
 	Cancelled,
 	LineCut,
-	FishEscaped
+	FishEscaped, None, ReeledIn, FishCaught, ResetAfterCast, ResetDuringJig, LineSnapped, LineSpit
 }
 
 public abstract class Game

@@ -76,7 +76,7 @@ public class GameTypeSelector : MonoBehaviour
             return;
         }
 
-        if (Owner.AuthenticateIfNecessary(displayErrors: false))
+        if (Owner.AuthenticateIfNecessary(mustLogin: false))
             return;
         if (DefaultTournament == null)
             Owner.SaveGame.Tutorials.Step(TutorialStep.TournamentListDisplayed, null);

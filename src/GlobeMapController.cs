@@ -134,7 +134,7 @@ public class GlobeMapController : SceneController
 						DefaultLake = null;
 						if (! AldedexExpirableItems.HasMadeRecentLargePurchase(SaveGame.Expirables, GameTime.Now))
 						{
-							AdManager.Instance.ShowInterstitial("exitFishing", null);
+							AdManager.Instance.ShowInterstitial("exitFishing", null, false);
 						}
 					}
 				});

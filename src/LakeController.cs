@@ -491,10 +491,10 @@ public class LakeController : SceneController
 
         //Skin texture
         Texture skinTexture = null;
-        // Fixed1 keeps the prefab's own skin. Any other colour loads a texture named from the
+        // White keeps the prefab's own skin. Any other colour loads a texture named from the
         // character and the enum's number. For example, "FishingGal" with value 3 gives
         // "FishingGalSkin3".
-        if (SaveGame.GameData.Player.SkinColor != PlayerData.PlayerSkinColor.Fixed1)
+        if (SaveGame.GameData.Player.SkinColor != PlayerData.PlayerSkinColor.White)
         {
             string skinTextureName = characterName + "Skin" + ((int)SaveGame.GameData.Player.SkinColor).ToString();
 
@@ -1036,7 +1036,7 @@ public class LakeController : SceneController
 	/// Ends the current fishing attempt, shows the optional message, and returns to casting
 	/// or to choosing equipment
 	/// </summary>
-	public void ResetToFirstPhase(GameFishingEndReason reason, string message = null)
+	public void ResetToFirstPhase(GameFishingEndReason reason = GameFishingEndReason.None, string message = null)
 	{
 		// Recorded before the attempt is ended below.
 		SaveGame.Prefs.SetLastLocation(this);

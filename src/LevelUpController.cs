@@ -67,7 +67,7 @@ public class LevelUpController : OverlaySceneController
 			// false even while this one is still loading.
 			saveGame.GameData.Player.LastLevelUpDisplayed = newLevel;
 
-			Overlay.ActiveOverlay.LoadOverlay("LevelUp", LoadedNotification, Settings(lastLevel, newLevel), runAfter: runAfter);
+			Overlay.ActiveOverlay.LoadOverlay("LevelUp", LoadedNotification, Settings(lastLevel, newLevel), onDismiss: runAfter);
 			return true;
 		}
 

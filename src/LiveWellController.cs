@@ -166,7 +166,7 @@ public class LiveWellController : OverlaySceneController
 			DisplayedFish.transform.SetParent(FishSpawnLocation);
 
 			//Scale
-			Vector3 displayScale = Vector3.one * referenceFish.ScaleFactor[new FishEntry(referenceFish, new FishSize(FishSize.Level.Medium))];
+			Vector3 displayScale = Vector3.one * referenceFish.ScaleFactor[new FishEntry(referenceFish, new FishSize(FishSize.Level.Medium, 0))];
 			// Every catch is scaled with the Medium-size factor, doubled for legends.
 			if (legend) { displayScale *= 2; }
 
@@ -204,7 +204,7 @@ public class LiveWellController : OverlaySceneController
 			lure.LoadOverrideIcon(LureIconImage);
 			LureNameText.text = lure.Name;
 
-			FishEntry entry = data.Fish;
+			FishEntry entry = (FishEntry)data.Fish;
 			FishWeightText.text = Units.GetWeightString(referenceFish.Weight[entry]);
 			FishLengthText.text = Units.GetLengthString(referenceFish.Length[entry]);
 			DateCaughtText.text = data.DateCaught.ToLongDateString();

@@ -32,7 +32,7 @@ public static class LostIAPConsumer
                 // matching item is neither consumed nor offered.
                 foreach (StoreItem storeItem in ConfigurationFile.Instance.Store)
                 {
-                    if (storeItem.Product != null && storeItem.Product.ProductID.Equals(unconsumedPurchase.ProductID))
+                    if (storeItem.Product != null && storeItem.Product.ProductId.Equals(unconsumedPurchase.ProductID))
                     {
                         // this store item has the same purchase ID as the unconsumed purchase
                         if (unconsumedItem == null)

@@ -7,5 +7,5 @@ using UnityEngine;
 public class LureDecorations : MonoBehaviour
 {
 	public GameObject WakeParticle;
-	public GameObject LureGlow;
+	public Animator LureGlow;
 }

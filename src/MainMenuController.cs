@@ -83,7 +83,7 @@ public class MainMenuController : SceneController {
         // LastFishCaught is null until a fish is caught, so the prompt needs a level 2 or higher
         // catch.
         var lastCaught = saveGame.GameData.Fish.LastFishCaught;
-        return lastCaught != null && lastCaught.Fish.Level >= 2;
+        return lastCaught != null && (int)lastCaught.Fish.Level >= 2;
     }
 
     private void SetupOverlay() {
@@ -326,7 +326,7 @@ public class MainMenuController : SceneController {
             PrefabLoader.LoadCallback<GameObject> loaded = loadedObject => {
                 var leaderboards = Instantiate(loadedObject).GetComponent<LeaderboardsDialog>();
                 leaderboards.transform.SetParent(MessageQueue.DialogRoot.transform, false);
-                leaderboards.Initialize(SaveGame);
+                leaderboards.Initialize(SaveGame, null);
             };
             PrefabLoader.Load("LeaderboardsDialog", loaded);
         } else {

@@ -59,7 +59,7 @@ public class PlayerCardDialog : Dialog
     /// <summary>
     /// loadPlayer must call its callback once with the player, or null if not found.
     /// </summary>
-    public static void LoadAndShowPlayer(Action<Action<Player>> loadPlayer)
+    public static void LoadAndShowPlayer(Action<Action<Rebar.Sauron.TeamPlay.Player>> loadPlayer)
     {
 
         // We want the player card to except synchronously after we make
@@ -111,7 +111,7 @@ public class PlayerCardDialog : Dialog
         });
     }
 
-    public void Initialize(Player player, bool editable = false)
+    public void Initialize(Rebar.Sauron.TeamPlay.Player player, bool editable = false)
     {
         int level = AldedexPlayer.GetLevel(player);
         int experience = AldedexPlayer.GetExperience(player);
@@ -137,7 +137,7 @@ public class PlayerCardDialog : Dialog
         {
             if( IdentityProviderFacebook.Instance.Authenticated )
             {
-                AldedexPlayer.FetchFacebookAvatar( player, PlayerFace );
+                AldedexPlayer.FetchFacebookAvatar( player, PlayerFace, null );
             }
             else if( GameServices.IsLoggedIn() )
             {
@@ -152,7 +152,7 @@ public class PlayerCardDialog : Dialog
             {
                 if( player.HasSocialNetwork( SocialNetwork.Facebook ) )
                 {
-                    AldedexPlayer.FetchFacebookAvatar( player, PlayerFace );
+                    AldedexPlayer.FetchFacebookAvatar( player, PlayerFace, null );
                 }
                 else if( player.HasSocialNetwork( SocialNetwork.GooglePlus ) )
                 {
@@ -333,7 +333,7 @@ public class PlayerCardDialog : Dialog
 
     public void EditPlayer()
     {
-        CharacterAppearanceDialog.Show(AldedexSaveManager.Instance.CurrentSaveGame, editProfile: true);
+        CharacterAppearanceDialog.Show(AldedexSaveManager.Instance.CurrentSaveGame, redisplayPlayerCard: true);
         // Dismissed after the appearance dialog is queued, so the card does not stay behind it.
         Dismiss();
     }

@@ -39,7 +39,7 @@ public class PlayerCardDialogFishRow : MonoBehaviour
         var fish = (FishEntry)fishData.Fish;
 
         // Weight is shown to two decimal places.
-        Weight.text = Units.GetWeightString( fishConfig.Weight[ fish ], 2, decimalPlaces: 2 );
+        Weight.text = Units.GetWeightString( fishConfig.Weight[ fish ], 2, kgDecimals: 2 );
         Length.text = Units.GetLengthString( fishConfig.Length[ fish ], 1 );
     }
 }

@@ -14,7 +14,7 @@ public class PrefabDialogMessage : IQueueableMessage {
 	/// </summary>
 	/// <param name="prefabName">The name of the prefab to load.</param>
 	/// <param name="configureCallback">A function to run after loading the prefab.</param>
-	public PrefabDialogMessage(string prefabName, System.Action<GameObject> configureCallback) {
+	public PrefabDialogMessage(string prefabName, System.Action<GameObject> configureCallback = null) {
         this.PrefabName = prefabName;
 		this.ConfigureCallback = configureCallback;
     }

@@ -65,7 +65,7 @@ public class SecondTimeTutorials : TutorialsController.AbstractTutorialsDisplaye
                 });
 
 
-                MessageQueue.GameMessages.QueueAlert(string.Format(FIRST_CHALLENGE, ((TutorialGame)Lake.Game).CurrentChallenge.GetGoalText()), "Challenges", (result) =>
+                MessageQueue.GameMessages.QueueAlert(string.Format(FIRST_CHALLENGE, ((TutorialGame)Lake.Game).CurrentChallenge.GetGoalText(Lake.SaveGame)), "Challenges", (result) =>
                 {
                     UserFunnel.ActivateFunnelEvent(UserFunnelEvent.ChallengeMessage);
                 });

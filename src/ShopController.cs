@@ -271,7 +271,7 @@ public class ShopController : OverlaySceneController
 	public void ShowArbitraryIncentivizedVideo()
 	{
 		var ad = new IncentivizedVideoLoader(ShopController.ArbitraryVideoAdPointName,
-             delegate {
+             delegate () {
 				GiveAward();
 			 	//Pre-cache another ad.
 				Rebar.Sauron.AdManager.Instance.EnsureIncentivizedInterstitialLoading(

@@ -66,7 +66,7 @@ public class ShopDisplayItemFishingLine : ShopDisplayItem
 		}
 		// The bar shows stock against one pack. For example, 3 left of a 5-pack gives 0.6. A
 		// zero-size pack shows an empty bar, and Full is then always true.
-		int numPerPack = (int)sbw.Contents[0].Amount;
+		int numPerPack = (int)System.Linq.Enumerable.First(sbw.Contents).Amount;
 		if (numPerPack > 0)
 		{
 			DurabilityBar.fillAmount = ((float)quantity) / ((float)numPerPack);

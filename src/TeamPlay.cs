@@ -266,7 +266,7 @@ public class TeamPlay
     public void ValidateSaveGameData()
     {
         var retrievedTournaments = new HashSet<long>();
-        int remainingCount = TackleBox.Instance.Lakes.Count - 1;
+        int remainingCount = TackleBox.Instance.Lakes.Count() - 1;
 
         foreach(var lake in TackleBox.Instance.Lakes) {
             session.TournamentScheduleFactory.Get(lake.TournamentScheduleID, TeamPlaySession.NoTimeRequirement, null, delegate(Response<TournamentSchedule> response, TournamentSchedule schedule) {
@@ -412,7 +412,7 @@ public class TeamPlay
         // Owning the first and third in that order sets bits 0 and 2, giving 5.
         profile["sponsors"] = TackleBox.Instance.Inventory.GetItems<Sponsorship>()
             .OrderBy(e => e.SortOrder)
-            .Select((sponsorship, index) => new ls<Sponsorship,int>(sponsorship, index))
+            .Select((sponsorship, index) => new { sponsorship, index })
             .Where(e => SaveGame.Inventory.OwnAny(e.sponsorship.ID))
             .Aggregate(0UL, (value, entry) => value.SetBit(entry.index));
 
@@ -428,7 +428,7 @@ public class TeamPlay
         }
 
         profile["fish"] = fish;
-        if(SaveGame.GameData.Player.Character != Character.None)
+        if(SaveGame.GameData.Player.Character != PlayerData.PlayerCharacterType.Undefined)
             profile["character"] = (int)SaveGame.GameData.Player.Character;
         profile["skin"] = (int)SaveGame.GameData.Player.SkinColor;
         profile["fishcount"] = SaveGame.GameData.Fish.FishCount.Values.Sum();

@@ -61,7 +61,7 @@ public class TipSheet : MonoBehaviour
 	{
 		Animator = GetComponent<Animator>();
 		// Every lake except the last one in TackleBox gets a page.
-		Lakes = TackleBox.Instance.Lakes.Take(TackleBox.Instance.Lakes.Count - 1).ToArray();
+		Lakes = TackleBox.Instance.Lakes.Take(TackleBox.Instance.Lakes.Count() - 1).ToArray();
 		// There is one ad slot between each pair of neighbouring lakes, so there is one fewer slot
 		// than lakes. An entry stays null when no placement is configured for it.
 		AllAdPages = new TipSheetAdPage[Lakes.Length - 1];

@@ -34,7 +34,7 @@ public class TournamentPrizeRow : MonoBehaviour
 		int textIndex = 0;
         for(; textIndex < teamPlayPrizeGroup.Prizes.Count; textIndex++)
         {
-            AwardEntry entry = teamPlayPrizeGroup.Prizes[textIndex];
+            AwardEntry entry = System.Linq.Enumerable.ElementAt(teamPlayPrizeGroup.Prizes, textIndex);
             Text textRow;
 			if(textIndex < textRows.Length)
 			{

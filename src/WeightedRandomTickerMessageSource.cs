@@ -17,7 +17,7 @@ public class WeightedRandomTickerMessageSource : ITickerMessageSource {
     /// <summary>
     /// Extra weights or extra sources beyond the shorter array are ignored.
     /// </summary>
-    public WeightedRandomTickerMessageSource(float[] weights, ITickerMessageSource[] sources) {
+    public WeightedRandomTickerMessageSource(float[] weights, params ITickerMessageSource[] sources) {
         var count = Mathf.Min(weights.Length, sources.Length);
         Sources = new List<WeightedTickerMessageSource>(count);
         for (var i = 0; i < count; ++i) {

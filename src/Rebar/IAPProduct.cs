@@ -29,6 +29,10 @@ namespace Rebar {
 		public string Description { get; private set; }
 		public string CurrencyCode { get; private set; }
 		/// <summary>
+		/// A product exists only once the platform store has listed it, so it can be bought.
+		/// </summary>
+		public InAppPurchaseValidity Validity { get { return InAppPurchaseValidity.Valid; } }
+		/// <summary>
 		/// Yields 0 when Price does not parse, because TryParse leaves d at zero on failure.
 		/// </summary>
 		public decimal ParsedPrice {

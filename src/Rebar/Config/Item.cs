@@ -27,8 +27,8 @@ namespace Rebar.Config {
 
 		public string ID { get; private set; }
 		public int NumericID { get; private set; }
-		public string Name { get; private set; }
-		public string Description { get; private set; }
+		public string Name { get; set; }
+		public string Description { get; set; }
 		public int SortOrder { get; private set; }
 		public string IconResource { get; private set; }
 
@@ -52,6 +52,15 @@ namespace Rebar.Config {
 			LoadIcon(sprite => {
 				if (image) {
 					image.sprite = sprite;
+					image.color = darken ? DarkenedColor : Color.white;
+				}
+			});
+		}
+
+		public void LoadIcon(RawImage image, bool darken = false) {
+			LoadIcon(sprite => {
+				if (image) {
+					image.texture = sprite.texture;
 					image.color = darken ? DarkenedColor : Color.white;
 				}
 			});

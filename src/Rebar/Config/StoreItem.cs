@@ -97,17 +97,15 @@ namespace Rebar.Config {
 		}
 
 		/// <summary>
-		/// A locked or hidden item gives the invalid result. In-app items need the platform's
-		/// billing, which is not connected here, so they end unpaid.
+		/// A locked or hidden item gives the invalid result. In-app items are paid through the
+		/// platform's billing (IAP).
 		/// </summary>
 		public virtual IPurchaseResult Purchase(ISaveGameBase saveGame, string source, int quantity = 1, EvaluatorVariables context = null) {
 			if (!CanPurchase(saveGame, context)) {
 				return PurchaseResultFactory.CreateInvalidPurchaseResult();
 			}
 			if (ProductID != null) {
-				IDeferredPurchaseResult unpaid = PurchaseResultFactory.CreateDeferredPurchaseResult();
-				unpaid.Finish(DeferredPurchaseResultState.Failure, "In-app purchases are not available");
-				return unpaid;
+				return IAP.Purchase(this, saveGame, transaction => AwardGoods(saveGame, quantity, transaction));
 			}
 			return ExecutePurchase(saveGame, source, quantity);
 		}

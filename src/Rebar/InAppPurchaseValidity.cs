@@ -1,0 +1,6 @@
+namespace Rebar {
+	public enum InAppPurchaseValidity {
+		Invalid,
+		Valid
+	}
+}

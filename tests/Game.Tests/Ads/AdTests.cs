@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Text;
+using GoogleMobileAds.Api;
+using Rebar.Saving;
+using Rebar.Sauron;
+using Rebar.Util;
+using UnityEngine;
+using UnityEngine.Advertisements;
+using Xunit;
+
+namespace Tests
+{
+	public class AdTests
+	{
+		// The engine, Sauron holding this app config as the server would send it, and the ad manager.
+		static void Start(string configJson)
+		{
+			Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
+			StandInEngine.Reset();
+			ThreadingUtil.Instance.RunLater(() => { });
+			StandInEngine.Step();
+			Sauron.Initialize("test", "1", AppStore.Google, 1);
+			NotificationCenter.DefaultCenter.PostNotification("SessionControlResponseNotification", null,
+				new Dictionary<string, object> { { "AppConfigKey", new AppConfig(1, Encoding.UTF8.GetBytes(configJson.Replace('\'', '"'))) } });
+			typeof(AdManager).GetMethod("Initialize", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+		}
+
+		static void Wait(float seconds)
+		{
+			StandInEngine.Run((int)Math.Ceiling(seconds / StandInEngine.FrameLength) + 1);
+		}
+
+		[Fact]
+		public void AnAdPointFromTheAppConfigLoadsThroughItsAdapters()
+		{
+			Start("{'adPoints': {'exitFishing': {'configs': {'admob': {'type': 'AdMobInterstitial', 'key': 'unit-without-ads'}, 'unity': {'type': 'Unity', 'zoneID': 'exit'}}}}}");
+			Advertisement.MakeReadyForTest("exit");
+			AdManager.Instance.EnsureInterstitialLoading("exitFishing");
+			Wait(0.1f);
+			var status = AdManager.Instance.GetAdPointStatus("exitFishing");
+			// AdMob had no fill, so the next network in the list served the ad.
+			Assert.True(status.HasAd);
+			Assert.Equal("Unity", status.CurrentAdAdapter);
+			Assert.True(AdManager.Instance.IsInterstitialReady("exitFishing"));
+		}
+
+		[Fact]
+		public void AnInterstitialIsNotShownAgainBeforeItsSpacingTime()
+		{
+			Start("{'app': {'adInfo': {'timeInterval': 100}}, 'adPoints': {'afterCatch': {'configs': {'unity': {'type': 'Unity', 'zoneID': 'catch'}}}}}");
+			Advertisement.MakeReadyForTest("catch");
+			AdManager.Instance.EnsureInterstitialLoading("afterCatch");
+			int done = 0;
+			Wait(101);
+			AdManager.Instance.ShowInterstitial("afterCatch", () => done++, false);
+			Assert.False(Advertisement.IsReady("catch"));
+
+			// Shown, so the next one is loaded; 50 s later it is still too soon.
+			Advertisement.MakeReadyForTest("catch");
+			Wait(50);
+			Assert.True(AdManager.Instance.IsInterstitialReady("afterCatch"));
+			AdManager.Instance.ShowInterstitial("afterCatch", () => done++, false);
+			Assert.Equal(2, done);
+			Assert.True(Advertisement.IsReady("catch"));
+
+			Wait(51);
+			AdManager.Instance.ShowInterstitial("afterCatch", () => done++, false);
+			Assert.Equal(3, done);
+			Assert.False(Advertisement.IsReady("catch"));
+		}
+
+		[Fact]
+		public void ACompletedRewardedVideoRewardsOnceAndACancelledOneNot()
+		{
+			Start("{'adPoints': {'bonus': {'configs': {'video': {'type': 'AdMobVideo', 'key': 'bonus-unit'}}}, 'later': {'configs': {'unity': {'type': 'Unity', 'zoneID': 'later'}}}}}");
+			RewardBasedVideoAd.TestMakeAdAvailable("bonus-unit", "premium", 5);
+			var results = new List<IncentivizedAdResult>();
+			var awards = new List<AwardData>();
+			AdManager.Instance.LoadAndShowIncentivizedInterstitial(CurrencyType.Premium, "bonus", (result, award) => { results.Add(result); awards.Add(award); });
+			Wait(1);
+			Assert.Equal(new[] { IncentivizedAdResult.Completed }, results);
+			Assert.NotNull(awards[0]);
+
+			// Cancelled while the ad is still loading: the ad that arrives later is not shown.
+			var later = new List<IncentivizedAdResult>();
+			AdManager.Instance.LoadAndShowIncentivizedInterstitial(CurrencyType.Premium, "later", (result, award) => later.Add(result));
+			Wait(0.1f);
+			AdManager.Instance.CancelLoadAndShowIncentivizedInterstitial("later");
+			Advertisement.MakeReadyForTest("later");
+			Wait(4);
+			Assert.Equal(new[] { IncentivizedAdResult.Cancelled }, later);
+			Assert.True(Advertisement.IsReady("later"));
+		}
+
+		[Fact]
+		public void WithNoAdAvailableTheCallerGoesOnAtOnce()
+		{
+			Start("{'adPoints': {'poorhouse': {'configs': {'admob': {'type': 'AdMobInterstitial', 'key': 'unit-without-ads'}}}}}");
+			var results = new List<IncentivizedAdResult>();
+			AdManager.Instance.LoadAndShowIncentivizedInterstitial(CurrencyType.Premium, "poorhouse", (result, award) => results.Add(result));
+			Wait(0.1f);
+			Assert.Equal(new[] { IncentivizedAdResult.ContentUnavailable }, results);
+
+			bool done = false;
+			AdManager.Instance.ShowInterstitial("exitFishing", () => done = true, false, true);
+			Assert.True(done);
+		}
+	}
+}
