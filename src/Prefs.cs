@@ -60,7 +60,7 @@ public class Prefs
 		{
 			if(!this.Game.Tutorials.HasSeenTutorial(Tutorial.Fishing))
 			{
-				if (AldedexSaveManager.Instance.IdentityProvider.AuthenticationState == IdentityProvider.State.NotAuthenticated) {
+				if (AldedexSaveManager.Instance.IdentityProvider.AuthenticationState == IdentityProvider.State.NotAttempted) {
 					FacebookSigninDialogManager.DisplayFacebookDialog(this.Game, FacebookSigninFlowType.BeforeTutorial, MessageQueue.GameMessages);
 				} else {
 					GotoFirstTutorial(false);

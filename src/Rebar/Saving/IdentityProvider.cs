@@ -28,8 +28,10 @@ namespace Rebar.Saving
     {
         public const string AuthenticationChangedNotification = "IdentityProviderAuthenticationChangedNotification";
 
+        /// <summary>NotAttempted: no sign-in or session restore has been tried yet.</summary>
         public enum State
         {
+            NotAttempted,
             NotAuthenticated,
             Authenticated,
             PreviouslyAuthenticated,
@@ -126,6 +128,7 @@ namespace Rebar.Saving
         {
             if (PlayerPrefs.GetInt(SignedInKey, 0) == 0)
             {
+                AuthenticationState = State.NotAuthenticated;
                 return;
             }
             AuthenticationState = State.PreviouslyAuthenticated;

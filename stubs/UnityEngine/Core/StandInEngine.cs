@@ -36,7 +36,7 @@ namespace UnityEngine
 		}
 
 		static readonly Dictionary<string, Action<Scene>> sceneTable = new Dictionary<string, Action<Scene>>();
-		static readonly Dictionary<string, Type[]> prefabTable = new Dictionary<string, Type[]>();
+		static readonly Dictionary<string, Action<GameObject>> prefabTable = new Dictionary<string, Action<GameObject>>();
 		static readonly List<SceneData> loadedScenes = new List<SceneData>();
 		static readonly List<PendingLoad> pendingLoads = new List<PendingLoad>();
 		static readonly List<KeyValuePair<Object, float>> pendingDestroys = new List<KeyValuePair<Object, float>>();
@@ -92,6 +92,9 @@ namespace UnityEngine
 			QuitRequested = false;
 		}
 
+		/// <summary>Asked for a scene that is not registered by name (e.g. scenes the game's data names); null: not known.</summary>
+		public static Func<string, Action<Scene>> SceneResolver;
+
 		public static void RegisterScene(string name, Action<Scene> build)
 		{
 			sceneTable[name] = build;
@@ -109,7 +112,16 @@ namespace UnityEngine
 		/// <summary>Registers the components that an unwritten prefab holds: a blank placeholder loaded under that name carries them.</summary>
 		public static void RegisterPrefab(string name, params Type[] components)
 		{
-			prefabTable[name] = components;
+			RegisterPrefab(name, go => {
+				foreach (Type t in components)
+					go.AddComponent(t);
+			});
+		}
+
+		/// <summary>Registers how to build an unwritten prefab on its blank GameObject (components and their settings), as the prefab asset would hold them.</summary>
+		public static void RegisterPrefab(string name, Action<GameObject> build)
+		{
+			prefabTable[name] = build;
 		}
 
 		/// <summary>Creates a scene object as a scene load would: its unassigned serialized engine-type fields get blank placeholders before Awake.</summary>
@@ -621,7 +633,7 @@ namespace UnityEngine
 				activeScene = scene;
 			Action<Scene> build;
 			Debug.Log("SceneManager: loading scene '" + name + "' (" + mode + ")");
-			if (sceneTable.TryGetValue(name, out build))
+			if (sceneTable.TryGetValue(name, out build) || (SceneResolver != null && (build = SceneResolver(name)) != null))
 			{
 				sceneBeingBuilt = scene;
 				try
@@ -818,16 +830,26 @@ namespace UnityEngine
 
 		// ---- placeholders ----
 
+		/// <summary>The type itself, or for an abstract engine type (Graphic, Selectable, Renderer, ...) its first concrete engine subclass by name (null if none).</summary>
+		static Type Concrete(Type type)
+		{
+			return !type.IsAbstract ? type : typeof(Object).Assembly.GetTypes()
+				.Where(t => !t.IsAbstract && type.IsAssignableFrom(t)).OrderBy(t => t.Name).FirstOrDefault();
+		}
+
 		/// <summary>A blank object of an engine type: an asset, or a prefab-like GameObject (holding the component when a component type is asked for).</summary>
 		public static Object CreatePlaceholder(Type type, string name = "")
 		{
 			if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
 			{
 				GameObject go = new GameObject(name, true);
-				Type[] held;
-				if (prefabTable.TryGetValue(name, out held))
-					foreach (Type t in held)
-						FillPlaceholders(go.AddComponent(t));
+				Action<GameObject> build;
+				if (prefabTable.TryGetValue(name, out build))
+				{
+					build(go);
+					foreach (Component held in go.components.ToArray())
+						FillPlaceholders(held);
+				}
 				if (type == typeof(GameObject))
 					return go;
 				Component c = go.GetComponent(type);
@@ -835,7 +857,8 @@ namespace UnityEngine
 					FillPlaceholders(c = go.AddComponent(type));
 				return c;
 			}
-			if (type.IsAbstract || type.GetConstructor(Type.EmptyTypes) == null)
+			type = Concrete(type);
+			if (type == null || type.GetConstructor(Type.EmptyTypes) == null)
 				return null;
 			Object asset = (Object)Activator.CreateInstance(type);
 			asset.name = name;
@@ -860,11 +883,11 @@ namespace UnityEngine
 						value = Activator.CreateInstance(ft);
 					else if (ft == typeof(string))
 						value = "";
-					else if (IsEngineType(ft) && (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)) && !ft.IsAbstract)
+					else if (IsEngineType(ft) && (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)) && Concrete(ft) != null)
 					{
 						GameObject child = new GameObject(f.Name, component.gameObject.isAsset);
 						Reparent(child.transform, component.transform);
-						value = ft == typeof(GameObject) ? (object)child : child.GetComponent(ft) ?? child.AddComponent(ft);
+						value = ft == typeof(GameObject) ? (object)child : child.GetComponent(ft) ?? child.AddComponent(Concrete(ft));
 					}
 					else if (IsEngineType(ft) && typeof(Object).IsAssignableFrom(ft))
 						value = CreatePlaceholder(ft, f.Name);

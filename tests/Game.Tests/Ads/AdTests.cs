@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using System.Text;
 using GoogleMobileAds.Api;
 using Rebar.Saving;
 using Rebar.Sauron;
@@ -15,16 +14,25 @@ namespace Tests
 {
 	public class AdTests
 	{
-		// The engine, Sauron holding this app config as the server would send it, and the ad manager.
+		static readonly Servers.SauronServer server = new Servers.SauronServer();
+
+		// The engine, Sauron with this app config from the server stand-in, and the ad manager.
 		static void Start(string configJson)
 		{
 			Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
 			StandInEngine.Reset();
 			ThreadingUtil.Instance.RunLater(() => { });
 			StandInEngine.Step();
+			Sauron.Scheme = "http://";
+			Sauron.HostName = server.HostName;
+			server.AppConfigJson = configJson.Replace('\'', '"');
 			Sauron.Initialize("test", "1", AppStore.Google, 1);
-			NotificationCenter.DefaultCenter.PostNotification("SessionControlResponseNotification", null,
-				new Dictionary<string, object> { { "AppConfigKey", new AppConfig(1, Encoding.UTF8.GetBytes(configJson.Replace('\'', '"'))) } });
+			DateTime end = DateTime.Now.AddSeconds(10);
+			while (Sauron.Instance.GetConfig(false).Count == 0 && DateTime.Now < end)
+			{
+				StandInEngine.Step();
+				System.Threading.Thread.Sleep(2);
+			}
 			typeof(AdManager).GetMethod("Initialize", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
 		}
 

@@ -1,0 +1,32 @@
+// The engine's part of the start: which root components each scene that the game names holds, and what the game's unwritten
+// prefabs hold. Scenes and prefabs themselves are art and are not written; the engine stand-in gives their unassigned
+// engine-type fields blank placeholders.
+using System.Linq;
+using UnityEngine;
+
+public static partial class GameScenes
+{
+	public static void Register()
+	{
+		StandInEngine.RegisterScene("GameSplashScene", typeof(SplashSceneController));
+		StandInEngine.RegisterScene("LoadingScene", typeof(SplashSceneController));
+		StandInEngine.RegisterScene("MainMenu", typeof(MainMenuController), typeof(Overlay));
+		StandInEngine.RegisterScene("MainMenuBackground");
+		StandInEngine.RegisterScene("GlobeMap", typeof(GlobeMapController), typeof(Overlay));
+		StandInEngine.RegisterScene("DownloadingScene", typeof(DownloadingSceneController));
+		StandInEngine.RegisterScene("ConflictScene", typeof(ConflictSceneController));
+		StandInEngine.RegisterScene("ShopHome", typeof(ShopController));
+		StandInEngine.RegisterScene("LiveWell", typeof(LiveWellController));
+		StandInEngine.RegisterScene("LevelUp", typeof(LevelUpController));
+		StandInEngine.RegisterScene("RedeemFish", typeof(DailyCatchController));
+		StandInEngine.RegisterScene("FishingUI", typeof(LakeController), typeof(Overlay));
+		// A lake's map scene and a fishing spot's content scene are named by the game's configuration.
+		StandInEngine.SceneResolver = name => {
+			if (TackleBox.Instance.Lakes.GetItems().Any(lake => lake.MapScene == name))
+				return scene => StandInEngine.AddSceneObject(name, typeof(LakeMapController), typeof(Overlay));
+			if (TackleBox.Instance.LakeLocations.GetItems().Any(location => location.LocationScene == name))
+				return scene => StandInEngine.AddSceneObject(name, typeof(LocationContentController));
+			return null;
+		};
+	}
+}
