@@ -6,6 +6,9 @@ using UnityEngine;
 
 public static partial class GameScenes
 {
+	static partial void RegisterFishing();
+	static partial void RegisterScreens();
+
 	public static void Register()
 	{
 		StandInEngine.RegisterScene("GameSplashScene", typeof(SplashSceneController));
@@ -28,5 +31,7 @@ public static partial class GameScenes
 				return scene => StandInEngine.AddSceneObject(name, typeof(LocationContentController));
 			return null;
 		};
+		RegisterFishing();
+		RegisterScreens();
 	}
 }
