@@ -3,10 +3,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
-using System.Threading;
 
 namespace Servers
 {
@@ -16,9 +14,8 @@ namespace Servers
 	/// dataset (bytes as sent; 404 when there is none). Identities and datasets are files in the
 	/// folder given, so they outlive the server. The client's setting is BaseURL.
 	/// </summary>
-	public class CloudSaveServer : IDisposable
+	public class CloudSaveServer : StandInServer
 	{
-		readonly HttpListener listener = new HttpListener();
 		readonly object gate = new object();
 		readonly string folder;
 		readonly Dictionary<string, string> identities;
@@ -29,55 +26,26 @@ namespace Servers
 			this.folder = folder;
 			Directory.CreateDirectory(folder);
 			identities = File.Exists(IdentitiesFile) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(IdentitiesFile)) : new Dictionary<string, string>();
-			if (port == 0)
-			{
-				var probe = new TcpListener(IPAddress.Loopback, 0);
-				probe.Start();
-				port = ((IPEndPoint)probe.LocalEndpoint).Port;
-				probe.Stop();
-			}
-			BaseURL = "http://127.0.0.1:" + port;
-			listener.Prefixes.Add(BaseURL + "/");
-			listener.Start();
-			new Thread(Serve) { IsBackground = true, Name = "CloudSaveServer" }.Start();
+			Start(port);
 		}
-
-		public string BaseURL { get; private set; }
 
 		string IdentitiesFile
 		{
 			get { return Path.Combine(folder, "identities.json"); }
 		}
 
-		public void Dispose()
+		protected override void Answer(HttpListenerContext context)
 		{
-			listener.Close();
-		}
-
-		void Serve()
-		{
-			while (true)
+			HttpListenerResponse response = context.Response;
+			byte[] answer;
+			lock (gate)
 			{
-				HttpListenerContext context;
-				try
-				{
-					context = listener.GetContext();
-				}
-				catch (Exception)
-				{
-					return;
-				}
-				HttpListenerResponse response = context.Response;
-				byte[] answer;
-				lock (gate)
-				{
-					answer = Answer(context.Request, response);
-				}
-				response.Headers["Date"] = DateTime.UtcNow.ToString("r");
-				response.ContentLength64 = answer.Length;
-				response.OutputStream.Write(answer, 0, answer.Length);
-				response.Close();
+				answer = Answer(context.Request, response);
 			}
+			response.Headers["Date"] = DateTime.UtcNow.ToString("r");
+			response.ContentLength64 = answer.Length;
+			response.OutputStream.Write(answer, 0, answer.Length);
+			response.Close();
 		}
 
 		byte[] Answer(HttpListenerRequest request, HttpListenerResponse response)

@@ -3,11 +3,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using System.Threading;
 
 namespace Servers
 {
@@ -19,9 +17,8 @@ namespace Servers
 	/// a used-up one "AlreadyRedeemed", a late one "Expired". Redemptions last while it runs. The
 	/// client's setting is BaseURL.
 	/// </summary>
-	public class PromoCodeServer : IDisposable
+	public class PromoCodeServer : StandInServer
 	{
-		readonly HttpListener listener = new HttpListener();
 		readonly object gate = new object();
 		readonly Dictionary<string, JsonObject> codes = new Dictionary<string, JsonObject>();
 		readonly Dictionary<string, HashSet<string>> redeemed = new Dictionary<string, HashSet<string>>();
@@ -31,57 +28,28 @@ namespace Servers
 		{
 			foreach (var code in JsonNode.Parse(File.ReadAllText(codesFile)).AsObject())
 				codes[code.Key.ToUpperInvariant()] = code.Value.AsObject();
-			if (port == 0)
-			{
-				var probe = new TcpListener(IPAddress.Loopback, 0);
-				probe.Start();
-				port = ((IPEndPoint)probe.LocalEndpoint).Port;
-				probe.Stop();
-			}
-			BaseURL = "http://127.0.0.1:" + port;
-			listener.Prefixes.Add(BaseURL + "/");
-			listener.Start();
-			new Thread(Serve) { IsBackground = true, Name = "PromoCodeServer" }.Start();
+			Start(port);
 		}
 
-		public string BaseURL { get; private set; }
-
-		public void Dispose()
+		protected override void Answer(HttpListenerContext context)
 		{
-			listener.Close();
-		}
-
-		void Serve()
-		{
-			while (true)
+			string[] segments = context.Request.Url.AbsolutePath.Trim('/').Split('/');
+			JsonObject answer;
+			if (segments.Length == 2 && segments[0] == "codes")
 			{
-				HttpListenerContext context;
-				try
-				{
-					context = listener.GetContext();
-				}
-				catch (Exception)
-				{
-					return;
-				}
-				string[] segments = context.Request.Url.AbsolutePath.Trim('/').Split('/');
-				JsonObject answer;
-				if (segments.Length == 2 && segments[0] == "codes")
-				{
-					lock (gate)
-						answer = Redeem(Uri.UnescapeDataString(segments[1]).ToUpperInvariant(), context.Request.QueryString["player"] ?? string.Empty);
-				}
-				else
-				{
-					context.Response.StatusCode = 404;
-					answer = new JsonObject { ["result"] = "Invalid" };
-				}
-				byte[] bytes = Encoding.UTF8.GetBytes(answer.ToJsonString());
-				context.Response.ContentType = "application/json";
-				context.Response.ContentLength64 = bytes.Length;
-				context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-				context.Response.Close();
+				lock (gate)
+					answer = Redeem(Uri.UnescapeDataString(segments[1]).ToUpperInvariant(), context.Request.QueryString["player"] ?? string.Empty);
 			}
+			else
+			{
+				context.Response.StatusCode = 404;
+				answer = new JsonObject { ["result"] = "Invalid" };
+			}
+			byte[] bytes = Encoding.UTF8.GetBytes(answer.ToJsonString());
+			context.Response.ContentType = "application/json";
+			context.Response.ContentLength64 = bytes.Length;
+			context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+			context.Response.Close();
 		}
 
 		JsonObject Redeem(string code, string player)

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
 using System.Threading;
@@ -17,11 +16,10 @@ namespace Servers
 	/// and app instance IDs, serves the app config and inbox messages it is given, and keeps each
 	/// uploaded save under a key of its own. The host and tests point the client at HostName.
 	/// </summary>
-	public class SauronServer : IDisposable
+	public class SauronServer : StandInServer
 	{
 		const byte ProtocolVersion = 1;
 
-		readonly HttpListener listener = new HttpListener();
 		readonly object gate = new object();
 		long lastUserID, lastAppInstanceID, appConfigID = 1;
 		string appConfigJson = "{}";
@@ -29,24 +27,7 @@ namespace Servers
 		/// <summary>Starts serving at once; port 0 takes a free port.</summary>
 		public SauronServer(int port = 0)
 		{
-			if (port == 0)
-			{
-				var probe = new TcpListener(IPAddress.Loopback, 0);
-				probe.Start();
-				port = ((IPEndPoint)probe.LocalEndpoint).Port;
-				probe.Stop();
-			}
-			Port = port;
-			listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-			listener.Start();
-			new Thread(Serve) { IsBackground = true, Name = "SauronServer" }.Start();
-		}
-
-		public int Port { get; private set; }
-
-		public string HostName
-		{
-			get { return "127.0.0.1:" + Port; }
+			Start(port);
 		}
 
 		/// <summary>The app config (a JSON object's text) sent to clients; each new value gets a new config ID.</summary>
@@ -62,29 +43,7 @@ namespace Servers
 		/// <summary>Uploaded saves by key. Lock it while reading it.</summary>
 		public Dictionary<string, byte[]> Saves { get; } = new Dictionary<string, byte[]>();
 
-		public void Dispose()
-		{
-			listener.Close();
-		}
-
-		void Serve()
-		{
-			while (true)
-			{
-				HttpListenerContext context;
-				try
-				{
-					context = listener.GetContext();
-				}
-				catch (Exception)
-				{
-					return;
-				}
-				Answer(context);
-			}
-		}
-
-		void Answer(HttpListenerContext context)
+		protected override void Answer(HttpListenerContext context)
 		{
 			HttpListenerResponse response = context.Response;
 			byte[] answer;

@@ -4,11 +4,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using System.Threading;
 
 namespace Servers
 {
@@ -22,7 +20,7 @@ namespace Servers
 	/// submitted; the rank is 1 + the number of entrants with a higher score. The client's setting
 	/// is HostName.
 	/// </summary>
-	public class TeamPlayServer : IDisposable
+	public class TeamPlayServer : StandInServer
 	{
 		// The client's ErrorType values.
 		const int BadRequest = 5, TournamentsNotFound = 6, TournamentClosed = 7, TournamentFull = 8,
@@ -62,7 +60,6 @@ namespace Servers
 			}
 		}
 
-		readonly HttpListener listener = new HttpListener();
 		readonly object gate = new object();
 		readonly List<PlayerRecord> players = new List<PlayerRecord>();
 		readonly List<TournamentRecord> tournaments = new List<TournamentRecord>();
@@ -83,24 +80,7 @@ namespace Servers
 					Data = node["data"].ToJsonString(),
 				});
 			}
-			if (port == 0)
-			{
-				var probe = new TcpListener(IPAddress.Loopback, 0);
-				probe.Start();
-				port = ((IPEndPoint)probe.LocalEndpoint).Port;
-				probe.Stop();
-			}
-			Port = port;
-			listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-			listener.Start();
-			new Thread(Serve) { IsBackground = true, Name = "TeamPlayServer" }.Start();
-		}
-
-		public int Port { get; private set; }
-
-		public string HostName
-		{
-			get { return "127.0.0.1:" + Port; }
+			Start(port);
 		}
 
 		/// <summary>A copy of what the server keeps of a player (playerID, name, profile, ...); null if unknown.</summary>
@@ -125,29 +105,7 @@ namespace Servers
 			}
 		}
 
-		public void Dispose()
-		{
-			listener.Close();
-		}
-
-		void Serve()
-		{
-			while (true)
-			{
-				HttpListenerContext context;
-				try
-				{
-					context = listener.GetContext();
-				}
-				catch (Exception)
-				{
-					return;
-				}
-				Answer(context);
-			}
-		}
-
-		void Answer(HttpListenerContext context)
+		protected override void Answer(HttpListenerContext context)
 		{
 			var answer = new JsonObject();
 			try
