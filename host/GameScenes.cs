@@ -8,30 +8,24 @@ public static partial class GameScenes
 {
 	static partial void RegisterFishing();
 	static partial void RegisterScreens();
+	static partial void RegisterOnline();
 
 	public static void Register()
 	{
 		StandInEngine.RegisterScene("GameSplashScene", typeof(SplashSceneController));
 		StandInEngine.RegisterScene("LoadingScene", typeof(SplashSceneController));
-		StandInEngine.RegisterScene("MainMenu", typeof(MainMenuController), typeof(Overlay));
-		StandInEngine.RegisterScene("MainMenuBackground");
-		StandInEngine.RegisterScene("GlobeMap", typeof(GlobeMapController), typeof(Overlay));
-		StandInEngine.RegisterScene("DownloadingScene", typeof(DownloadingSceneController));
-		StandInEngine.RegisterScene("ConflictScene", typeof(ConflictSceneController));
-		StandInEngine.RegisterScene("ShopHome", typeof(ShopController));
-		StandInEngine.RegisterScene("LiveWell", typeof(LiveWellController));
-		StandInEngine.RegisterScene("LevelUp", typeof(LevelUpController));
-		StandInEngine.RegisterScene("RedeemFish", typeof(DailyCatchController));
-		StandInEngine.RegisterScene("FishingUI", typeof(LakeController), typeof(Overlay));
+		// The screens' scenes and prefabs: GameScenes.Screens.cs.
+		// "FishingUI" and the fishing spots' content scenes: GameScenes.Fishing.cs.
 		// A lake's map scene and a fishing spot's content scene are named by the game's configuration.
 		StandInEngine.SceneResolver = name => {
 			if (TackleBox.Instance.Lakes.GetItems().Any(lake => lake.MapScene == name))
-				return scene => StandInEngine.AddSceneObject(name, typeof(LakeMapController), typeof(Overlay));
+				return scene => AddLakeMap(TackleBox.Instance.Lakes.GetItems().First(lake => lake.MapScene == name).GetLocations().Count);
 			if (TackleBox.Instance.LakeLocations.GetItems().Any(location => location.LocationScene == name))
 				return scene => StandInEngine.AddSceneObject(name, typeof(LocationContentController));
 			return null;
 		};
 		RegisterFishing();
 		RegisterScreens();
+		RegisterOnline();
 	}
 }

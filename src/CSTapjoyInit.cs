@@ -24,7 +24,7 @@ public class CSTapjoyInit : MonoBehaviour
     /// </summary>
     void DoInitialization()
     {
-        // Create GameObject 'TapjoyPlugin' with the CSTapjoyCallbackHandler to listen to callback events.
-        new GameObject("TapjoyPlugin", new Type[] { typeof(CSTapjoyCallbackHandler) });;
+        // Create GameObject 'TapjoyPlugin' with the CSTapjoyCallbackHandler to listen to callback events for the whole run.
+        DontDestroyOnLoad(new GameObject("TapjoyPlugin", new Type[] { typeof(CSTapjoyCallbackHandler) }));
     }
 }

@@ -62,7 +62,7 @@ public class ChallengeData : ReflectionSerializable
 	{
 		// Resolved by ID on every access, so a renamed or removed challenge surfaces here without
 		// changing the save.
-		get { return TackleBox.Instance.Challenges.Get(this.ChallengeID); }
+		get { return TackleBox.Instance.Challenges.Get(this.ChallengeID) ?? (this.ChallengeID == Challenge.DefaultChallenge.ID ? Challenge.DefaultChallenge : null); }
 		set
 		{
 			if (value == null)

@@ -18,7 +18,7 @@ namespace Rebar.Util
 
     /// <summary>
     /// Keeps the schedule of the app's local notifications. Showing them at their time is the
-    /// device's job and is not done here, so nothing is ever received.
+    /// device's job and is not done here; the device reports the ones the app was opened from.
     /// </summary>
     public static class LocalNotificationManager
     {
@@ -49,6 +49,14 @@ namespace Rebar.Util
         public static void CancelLocalNotification(LocalNotification notification)
         {
             lock (scheduled) scheduled.Remove(notification);
+        }
+
+        /// <summary>
+        /// The device reports a notification the app was opened from.
+        /// </summary>
+        public static void ReceiveLocalNotification(LocalNotification notification)
+        {
+            lock (received) received.Add(notification);
         }
 
         /// <summary>

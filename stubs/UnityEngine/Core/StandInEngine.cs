@@ -75,8 +75,10 @@ namespace UnityEngine
 		public static void Reset()
 		{
 			mainThreadId = System.Threading.Thread.CurrentThread.ManagedThreadId;
-			foreach (GameObject root in LiveRoots().ToArray())
-				DestroyNow(root);
+			// Until none is left: OnDestroy may create objects (e.g. a singleton reached from it).
+			for (List<GameObject> roots = LiveRoots().ToList(); roots.Count > 0; roots = LiveRoots().ToList())
+				foreach (GameObject root in roots)
+					DestroyNow(root);
 			loadedScenes.Clear();
 			pendingLoads.Clear();
 			pendingDestroys.Clear();

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
+using System.Text.Json;
 using GoogleMobileAds.Api;
 using Rebar.Saving;
 using Rebar.Sauron;
@@ -14,25 +14,15 @@ namespace Tests
 {
 	public class AdTests
 	{
-		static readonly Servers.SauronServer server = new Servers.SauronServer();
-
-		// The engine, Sauron with this app config from the server stand-in, and the ad manager.
+		// The engine, Sauron with this app config from the server stand-in, and the ad manager. The framework keeps its data
+		// folder for the process, so the config stored by an earlier test is there at first: wait for this one.
 		static void Start(string configJson)
 		{
-			Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
-			StandInEngine.Reset();
-			ThreadingUtil.Instance.RunLater(() => { });
-			StandInEngine.Step();
-			Sauron.Scheme = "http://";
-			Sauron.HostName = server.HostName;
-			server.AppConfigJson = configJson.Replace('\'', '"');
+			TestSupport.Reset();
+			TestSupport.SauronServer.AppConfigJson = configJson.Replace('\'', '"');
+			string expected = JsonSerializer.Serialize(JSONObject.Parse(TestSupport.SauronServer.AppConfigJson).ToDictionary());
 			Sauron.Initialize("test", "1", AppStore.Google, 1);
-			DateTime end = DateTime.Now.AddSeconds(10);
-			while (Sauron.Instance.GetConfig(false).Count == 0 && DateTime.Now < end)
-			{
-				StandInEngine.Step();
-				System.Threading.Thread.Sleep(2);
-			}
+			Assert.True(TestSupport.StepUntil(() => JsonSerializer.Serialize(Sauron.Instance.GetConfig(false)) == expected));
 			typeof(AdManager).GetMethod("Initialize", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
 		}
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using com.adjust.sdk;
@@ -47,8 +46,7 @@ namespace Tests
 		[Fact]
 		public void FunnelStepsAreSentOnceInFunnelOrderUntilTheUserLeavesTheFunnel()
 		{
-			Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
-			StandInEngine.Reset();
+			TestSupport.Reset();
 			var backEnd = ClearBackEnd();
 			AnalyticsManager.AnalyticsInstance = backEnd;
 			UserFunnel.Initialize();

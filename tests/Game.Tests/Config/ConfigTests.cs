@@ -55,9 +55,7 @@ namespace Tests
 
         static ConfigurationFileLoader<Config> NewLoader()
         {
-            StandInEngine.Reset();
-            Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "config-tests-" + Guid.NewGuid()));
-            ConfigurationFileLoader.ServerBaseUrl = null;
+            TestSupport.Reset();
             asked.Clear();
             return new ConfigurationFileLoader<Config>("tacklebox", new GZippedConfigurationFileReader(new JSONConfigurationFileReader()),
                 "https://config.example/configuration/tacklebox {0}.json.gz", "https://mirror.example/tacklebox {0}.json.gz",
@@ -142,11 +140,7 @@ namespace Tests
                 ConfigurationFileLoader.ServerBaseUrl = "http://127.0.0.1:" + port;
                 loader.InitializeConfigurationFile();
                 Assert.Equal(1, loader.LoadedRevision);
-                for (int i = 0; i < 500 && asked.Count == 0; i++)
-                {
-                    StandInEngine.Step();
-                    Thread.Sleep(10);
-                }
+                Assert.True(TestSupport.StepUntil(() => asked.Count > 0));
             }
             finally
             {
@@ -191,15 +185,24 @@ namespace Tests
             var config = new Config(Root("{\"store\": [{\"id\": \"rod\", \"item\": \"rod_x\", \"currency\": \"basic\", \"price\": 30}," +
                 " {\"id\": \"gems\", \"iapID\": \"com.example.gems\", \"item\": \"gems_x\"}]}"));
             ConfigurationFile.Instance = config;
+            // The framework's results (the game's, installed with its config, ask the player first).
+            IPurchaseResultFactory gameFactory = StoreItem.PurchaseResultFactory;
+            StoreItem.PurchaseResultFactory = new DefaultPurchaseResultFactory();
             var save = new Save();
             save.GameDataBase.Currency.Earn(CurrencyType.Basic, 50);
             var results = new List<string>();
             Action<string> buy = id => config.Store.Get(id).Purchase(save, "test").HandlePurchaseResult(save, () => results.Add("paid"), () => results.Add("failed"), () => results.Add("cancelled"));
-
-            buy("rod");
-            buy("rod");
-            buy("gems");
-            ConfigurationFile.Instance = null;
+            try
+            {
+                buy("rod");
+                buy("rod");
+                buy("gems");
+            }
+            finally
+            {
+                ConfigurationFile.Instance = null;
+                StoreItem.PurchaseResultFactory = gameFactory;
+            }
             Assert.Equal(new[] { "paid", "failed", "failed" }, results);
             Assert.Equal(20, save.Currency.Basic.Balance);
             Assert.Equal(1, save.Inventory["rod_x"]);

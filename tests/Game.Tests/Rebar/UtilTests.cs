@@ -99,12 +99,20 @@ namespace Tests
         [Fact]
         public void SignedPurchaseVerifiesAndTamperedOneIsRefused()
         {
+            string gameKey = InAppPurchaseDatabase.PublicKey;
             using (RSA key = RSA.Create(2048))
             {
-                InAppPurchaseDatabase.PublicKey = Convert.ToBase64String(key.ExportSubjectPublicKeyInfo());
-                string json = "{\"orderId\":\"GPA.1234\",\"productId\":\"coins_100\",\"purchaseState\":0}";
-                Assert.Equal("ok", Verify(json, json, key));
-                Assert.Equal("Could not verify purchase from signature", Verify(json.Replace("coins_100", "coins_999"), json, key));
+                try
+                {
+                    InAppPurchaseDatabase.PublicKey = Convert.ToBase64String(key.ExportSubjectPublicKeyInfo());
+                    string json = "{\"orderId\":\"GPA.1234\",\"productId\":\"coins_100\",\"purchaseState\":0}";
+                    Assert.Equal("ok", Verify(json, json, key));
+                    Assert.Equal("Could not verify purchase from signature", Verify(json.Replace("coins_100", "coins_999"), json, key));
+                }
+                finally
+                {
+                    InAppPurchaseDatabase.PublicKey = gameKey;
+                }
             }
         }
 

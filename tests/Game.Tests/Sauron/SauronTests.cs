@@ -4,7 +4,6 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using Rebar.Saving;
 using Rebar.Sauron;
 using Rebar.Util;
@@ -16,16 +15,12 @@ namespace Tests
 {
 	public class SauronTests
 	{
-		static readonly SauronServer server = new SauronServer();
+		static readonly SauronServer server = TestSupport.SauronServer;
 
 		/// <summary>A fresh engine and data folder, the client pointed at the server stand-in.</summary>
 		static void Reset(string appConfigJson = "{}")
 		{
-			StandInEngine.Reset();
-			Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "SauronTests", Guid.NewGuid().ToString("N")));
-			Sauron.Scheme = "http://";
-			Sauron.HostName = server.HostName;
-			ReachabilityChecker.TestInternetConnectivityURL = "http://" + server.HostName + "/ConnectionTest.txt";
+			TestSupport.Reset();
 			server.AppConfigJson = appConfigJson;
 		}
 
@@ -34,17 +29,6 @@ namespace Tests
 			// No app name: with one, RequestParameters asks DeviceUID for the device IDs, which reads
 			// null from the Java stand-in and throws, so no request would leave (see report).
 			Sauron.Initialize(null, "test", AppStore.Google, 0);
-		}
-
-		static bool StepUntil(Func<bool> done)
-		{
-			DateTime end = DateTime.Now.AddSeconds(10);
-			while (!done() && DateTime.Now < end)
-			{
-				StandInEngine.Step();
-				Thread.Sleep(2);
-			}
-			return done();
 		}
 
 		static List<Dictionary<string, object>> SessionResponses()
@@ -60,7 +44,7 @@ namespace Tests
 			Reset("{\"app\":{\"ratingsPromptEnabled\":true},\"adPoints\":{\"Menu\":{\"app\":{\"timeInterval\":90}}}}");
 			var responses = SessionResponses();
 			Initialize();
-			Assert.True(StepUntil(() => responses.Count > 0));
+			Assert.True(TestSupport.StepUntil(() => responses.Count > 0));
 			Assert.False(responses[0].ContainsKey("ErrorKey"));
 			Assert.NotEqual(0UL, RequestParameters.Instance.UserID);
 			Assert.Equal(responses[0]["UserIDKey"], RequestParameters.Instance.UserID);
@@ -73,7 +57,10 @@ namespace Tests
 		public void FailedSessionRequestIsRetriedOnTheTimer()
 		{
 			Reset();
+			var responses = SessionResponses();
 			Initialize();
+			// Sauron's own timer has answered and waits its normal five minutes: the errors below are the test timer's.
+			Assert.True(TestSupport.StepUntil(() => responses.Count == 1));
 			var probe = new TcpListener(IPAddress.Loopback, 0);
 			probe.Start();
 			Sauron.HostName = "127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -81,15 +68,22 @@ namespace Tests
 			var timer = new SauronTimer(new SauronClient());
 			var errors = new List<object>();
 			NotificationCenter.DefaultCenter.AddObserver(note => { if (note.UserInfo.ContainsKey("ErrorKey")) errors.Add(note.UserInfo["ErrorKey"]); }, "SessionControlResponseNotification");
-			timer.TestingSetNormalDelayAsSeconds(2);
-			timer.Start();
-			Assert.True(StepUntil(() => errors.Count == 1));
-			Assert.True(timer.IsRunning());
-			Assert.False(timer.UnitTestRunLaterReceiptIsNull());
-			float failedAt = Time.time;
-			Assert.True(StepUntil(() => errors.Count == 2));
-			Assert.True(Time.time - failedAt >= 2f);
-			timer.TestingSetNormalDelayAsSeconds(300);
+			try
+			{
+				timer.TestingSetNormalDelayAsSeconds(2);
+				timer.Start();
+				Assert.True(TestSupport.StepUntil(() => errors.Count == 1));
+				Assert.True(timer.IsRunning());
+				Assert.False(timer.UnitTestRunLaterReceiptIsNull());
+				float failedAt = Time.time;
+				Assert.True(TestSupport.StepUntil(() => errors.Count == 2));
+				Assert.True(Time.time - failedAt >= 2f);
+			}
+			finally
+			{
+				timer.TestingSetNormalDelayAsSeconds(300);
+				Sauron.HostName = server.HostName;
+			}
 		}
 
 		/// <summary>The save manager as GameDataTransfer sees it, holding one game's JSON.</summary>
@@ -117,7 +111,7 @@ namespace Tests
 			PlayerPrefs.SetInt(lastUploadKey, today - 1);
 			Assert.True(transfer.AutoTransferSaveGame());
 			Assert.False(transfer.AutoTransferSaveGame());
-			Assert.True(StepUntil(() => { lock (server.Saves) return server.Saves.Count == 1; }));
+			Assert.True(TestSupport.StepUntil(() => { lock (server.Saves) return server.Saves.Count == 1; }));
 
 			string key;
 			lock (server.Saves)
@@ -125,13 +119,13 @@ namespace Tests
 			byte[] recovered = null;
 			GameDataTransfer.Error error = new GameDataTransfer.Error(GameDataTransfer.Error.Type.NetworkError, null);
 			transfer.TransferFromServer(key, (data, e) => { recovered = data; error = e; });
-			Assert.True(StepUntil(() => recovered != null));
+			Assert.True(TestSupport.StepUntil(() => recovered != null));
 			Assert.Equal(GameDataTransfer.Error.Type.NoError, error.ErrorType);
 			Assert.Equal("{\"level\":12}", Encoding.UTF8.GetString(recovered));
 			Assert.Equal(today, PlayerPrefs.GetInt(lastUploadKey));
 
 			transfer.TransferFromServer("unknown", (data, e) => error = e);
-			Assert.True(StepUntil(() => error.ErrorType == GameDataTransfer.Error.Type.ServerError));
+			Assert.True(TestSupport.StepUntil(() => error.ErrorType == GameDataTransfer.Error.Type.ServerError));
 		}
 
 		static string Message(int id, string date, string extra = "")
@@ -153,7 +147,7 @@ namespace Tests
 			NotificationCenter.DefaultCenter.AddObserver(note => reloads++, InboxManager.InboxMessagesReloaded);
 			InboxManager inbox = InboxManager.Instance;
 			inbox.CheckForMailNow();
-			Assert.True(StepUntil(() => reloads == 1));
+			Assert.True(TestSupport.StepUntil(() => reloads == 1));
 			List<InboxMessage> messages = inbox.GetAvailableMessages();
 			Assert.Equal(new[] { 2, 1 }, messages.ConvertAll(m => m.ID));
 			Assert.Equal(2, inbox.CountUnreadMessages());
@@ -165,7 +159,7 @@ namespace Tests
 				server.InboxMessages.AddRange(new[] { Message(1, "2016-05-01"), Message(4, "2016-08-01") });
 			}
 			inbox.CheckForMailNow();
-			Assert.True(StepUntil(() => reloads == 2));
+			Assert.True(TestSupport.StepUntil(() => reloads == 2));
 			messages = inbox.GetAvailableMessages();
 			Assert.Equal(new[] { 4, 1 }, messages.ConvertAll(m => m.ID));
 			Assert.True(messages[1].IsRead);
@@ -179,33 +173,41 @@ namespace Tests
 		{
 			const string promptedKey = "RatingsPromptManager:lastPromptedTime";
 			Reset("{\"app\":{\"ratingsPromptEnabled\":\"true\"}}");
-			Application.version = "2.0";
-			PlayerPrefs.SetString("RatingsPromptManager:lastRatedVersion", "2.0");
-			Initialize();
-			Assert.True(StepUntil(() => Sauron.Instance.GetAppDictionary().ContainsKey("ratingsPromptEnabled")));
-			StandInEngine.FrameLength = 25 * 60;
-			StandInEngine.Step();
-			StandInEngine.FrameLength = 1f / 30f;
-			RatingsPromptManager.Show();
-			StandInEngine.Step();
-			Assert.False(PlayerPrefs.HasKey(promptedKey));
+			string version = Application.version;
+			try
+			{
+				Application.version = "2.0";
+				PlayerPrefs.SetString("RatingsPromptManager:lastRatedVersion", "2.0");
+				Initialize();
+				Assert.True(TestSupport.StepUntil(() => Sauron.Instance.GetAppDictionary().ContainsKey("ratingsPromptEnabled")));
+				StandInEngine.FrameLength = 25 * 60;
+				StandInEngine.Step();
+				StandInEngine.FrameLength = 1f / 30f;
+				RatingsPromptManager.Show();
+				StandInEngine.Step();
+				Assert.False(PlayerPrefs.HasKey(promptedKey));
 
-			Application.version = "2.1";
-			StandInEngine.Reset();
-			Initialize();
-			RatingsPromptManager.Show();
-			StandInEngine.Step();
-			Assert.False(PlayerPrefs.HasKey(promptedKey));
-			StandInEngine.FrameLength = 25 * 60;
-			StandInEngine.Step();
-			StandInEngine.FrameLength = 1f / 30f;
-			RatingsPromptManager.Show();
-			StandInEngine.Step();
-			Assert.True(PlayerPrefs.HasKey(promptedKey));
-			PlayerPrefs.DeleteKey(promptedKey);
-			RatingsPromptManager.Show();
-			StandInEngine.Step();
-			Assert.False(PlayerPrefs.HasKey(promptedKey));
+				Application.version = "2.1";
+				StandInEngine.Reset();
+				Initialize();
+				RatingsPromptManager.Show();
+				StandInEngine.Step();
+				Assert.False(PlayerPrefs.HasKey(promptedKey));
+				StandInEngine.FrameLength = 25 * 60;
+				StandInEngine.Step();
+				StandInEngine.FrameLength = 1f / 30f;
+				RatingsPromptManager.Show();
+				StandInEngine.Step();
+				Assert.True(PlayerPrefs.HasKey(promptedKey));
+				PlayerPrefs.DeleteKey(promptedKey);
+				RatingsPromptManager.Show();
+				StandInEngine.Step();
+				Assert.False(PlayerPrefs.HasKey(promptedKey));
+			}
+			finally
+			{
+				Application.version = version;
+			}
 
 			PushManager.Instance.SetPushesEnabled(false);
 			Assert.False(new PushManager().ArePushesEnabled());

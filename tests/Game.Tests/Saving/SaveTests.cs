@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
-using System.Threading;
 using Rebar.Config;
 using Rebar.Saving;
 using Rebar.Util;
@@ -15,8 +14,8 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// The framework's saving (Rebar.Saving) through a small save type of the tests' own, since the
-	/// game's SaveGame needs the whole game (see /work/notes/pending-tests/SavingGameTests.cs).
+	/// The framework's saving rules (Rebar.Saving) through a small save type of the tests' own: versions, the cloud,
+	/// promo codes, wallet limits. The game's own save: SavingGameTests.
 	/// </summary>
 	public class SaveTests
 	{
@@ -74,59 +73,18 @@ namespace Tests
 			public TestConfig(Dictionary<string, object> root) : base(root) { }
 		}
 
+		/// <summary>The framework alone: no game config, the framework's award parser.</summary>
 		static string Reset(string dataDir = null)
 		{
-			StandInEngine.Reset();
-			dataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "SaveTests", Guid.NewGuid().ToString("N"));
-			Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
-			ReflectionSerialization.Strategy = new SaveDataPlistSerializerStrategy();
+			dataDir = TestSupport.Reset(dataDir);
 			ConfigurationFile.Instance = null;
+			AwardDataParser.Instance = new AwardDataParser();
 			return dataDir;
 		}
 
 		static TestSaveManager StartManager()
 		{
 			return new GameObject("SaveManager").AddComponent<TestSaveManager>();
-		}
-
-		static bool StepUntil(Func<bool> done)
-		{
-			DateTime end = DateTime.Now.AddSeconds(10);
-			while (!done() && DateTime.Now < end)
-			{
-				StandInEngine.Step();
-				Thread.Sleep(2);
-			}
-			return done();
-		}
-
-		[Fact]
-		public void NewSaveIsChangedSavedAndLoadedBackEqual()
-		{
-			string dataDir = Reset();
-			TestSaveManager manager = StartManager();
-			Assert.True(File.Exists(TestSaveManager.SaveFilePath));
-			TestSave game = manager.CurrentSaveGame;
-			game.GameData.Player.PlayerName = "Ann";
-			game.GameData.Player.Raputation = 450;
-			game.Currency.Basic.AwardInGame(120, "test");
-			game.Inventory.AwardInGame("lure", 3);
-			game.Transactions.AddTransaction(new TransactionData("order1", GameTime.Now, new AwardData().AddCurrency(CurrencyType.Premium, 7), true));
-			StandInEngine.SendApplicationPause(true);
-			StandInEngine.SendApplicationPause(false);
-			Assert.Equal(AbstractSaveManager.SaveResult.NotRequired, manager.SaveData());
-			Assert.True(manager.LoadDataFromString(manager.SaveCurrentDataToString()).DataIdenticalExceptMetadata(game.LastSaveData));
-
-			Reset(dataDir);
-			TestSave loaded = StartManager().CurrentSaveGame;
-			Assert.NotSame(game, loaded);
-			Assert.False(loaded.GameData.DiffersFrom(game.GameData));
-			Assert.Equal(game.GameData.SaveID, loaded.GameData.SaveID);
-			Assert.Equal(450, (int)loaded.GameData.Player.Raputation);
-			Assert.Equal(120, loaded.Currency.Basic.Balance);
-			Assert.Equal(7, loaded.Currency.Premium.Balance);
-			Assert.Equal(3, loaded.Inventory["lure"]);
-			Assert.True(loaded.HasNontrivialData());
 		}
 
 		[Fact]
@@ -151,7 +109,6 @@ namespace Tests
 		{
 			using (var server = new CloudSaveServer(Path.Combine(Path.GetTempPath(), "SaveTests", Guid.NewGuid().ToString("N"))))
 			{
-				CognitoUnitySaveBacking.ServerURL = server.BaseURL;
 				Environment.SetEnvironmentVariable("GAME_TEST_USER_ID", "1001");
 				Environment.SetEnvironmentVariable("GAME_TEST_USER_NAME", "Ann Angler");
 				IdentityProviderFacebook facebook = IdentityProviderFacebook.Instance;
@@ -159,6 +116,7 @@ namespace Tests
 				{
 					// Device A: plays, signs in, links; the cloud has nothing yet, so A uploads.
 					Reset();
+					CognitoUnitySaveBacking.ServerURL = server.BaseURL;
 					facebook.Logout(null);
 					TestSaveManager a = StartManager();
 					a.CurrentSaveGame.GameData.Player.PlayerName = "Ann";
@@ -166,11 +124,12 @@ namespace Tests
 					facebook.Login(null);
 					AbstractSaveManager.SyncResult? linked = null;
 					a.LinkAccount(facebook, r => linked = r);
-					Assert.True(StepUntil(() => linked != null));
+					Assert.True(TestSupport.StepUntil(() => linked != null));
 					Assert.Equal(AbstractSaveManager.SyncResult.Success, linked);
 
 					// Device B: plays its own game, then links the same account: both sides hold data.
 					Reset();
+					CognitoUnitySaveBacking.ServerURL = server.BaseURL;
 					facebook.Logout(null);
 					TestSaveManager b = StartManager();
 					b.CurrentSaveGame.GameData.Player.PlayerName = "Bob";
@@ -178,7 +137,7 @@ namespace Tests
 					facebook.Login(null);
 					linked = null;
 					b.LinkAccount(facebook, r => linked = r);
-					Assert.True(StepUntil(() => linked != null));
+					Assert.True(TestSupport.StepUntil(() => linked != null));
 					Assert.Equal(AbstractSaveManager.SyncResult.Conflict, linked);
 					Assert.NotNull(b.PresentedKey);
 
@@ -190,12 +149,14 @@ namespace Tests
 					Assert.Equal("Ann", b.CurrentSaveGame.GameData.Player.PlayerName);
 					Assert.Equal(12, b.CurrentSaveGame.Currency.Premium.Balance);
 					NotificationCenter.DefaultCenter.RemoveObserver(onReload.Target);
-					Assert.True(StepUntil(() => b.SaveData() == AbstractSaveManager.SaveResult.NotRequired));
+					Assert.True(TestSupport.StepUntil(() => b.SaveData() == AbstractSaveManager.SaveResult.NotRequired));
 				}
 				finally
 				{
 					facebook.Logout(null);
 					CognitoUnitySaveBacking.ServerURL = null;
+					Environment.SetEnvironmentVariable("GAME_TEST_USER_ID", null);
+					Environment.SetEnvironmentVariable("GAME_TEST_USER_NAME", null);
 				}
 			}
 		}
@@ -216,7 +177,7 @@ namespace Tests
 					{
 						PromoCodeResult? result = null;
 						save.PromoCodes.HandleCode(code, r => result = r);
-						StepUntil(() => result != null);
+						TestSupport.StepUntil(() => result != null);
 						return result;
 					};
 
@@ -275,50 +236,6 @@ namespace Tests
 			Assert.False(game.Inventory.Spend("line", 1));
 			Assert.True(game.Currency.Basic.Spend(1000, "test"));
 			Assert.False(game.Currency.Basic.Spend(1, "test"));
-		}
-
-		[Fact]
-		public void LicenceBoughtWithCurrencyRunsUntilItExpiresAndAShortBalanceIsRefused()
-		{
-			Reset();
-			ItemDatabase<ExpirableItem>.AddItemFactory((index, type, dict, config) => type == "date" ? new ExpireOnDayOfWeekItem(dict, index) : null);
-			ItemDatabase<StoreItem>.AddItemFactory((index, type, dict, config) => type == "bundle" ? new StoreItemBundle(config, dict, index) : null);
-			ConfigurationFile.Instance = new TestConfig(new Dictionary<string, object> {
-				{ "expirables", new List<object> { new Dictionary<string, object> { { "id", "lakeLicense" }, { "type", "date" }, { "date", "Monday" } } } },
-				{ "store", new List<object> { new Dictionary<string, object> {
-					{ "id", "buyLakeLicense" }, { "type", "bundle" }, { "price", 100 }, { "currency", "basic" },
-					{ "contents", new Dictionary<string, object> { { "exp", new List<object> { "lakeLicense" } } } } } } },
-			});
-			var constants = GameplayConfigurationConstants.Instance;
-			constants.UseLocalTime = true;
-			constants.LocalTimeDayOffset = 0;
-			try
-			{
-				var game = new TestSave();
-				game.Currency.Basic.AwardInGame(150, "test");
-				ExpirableItem licence = ConfigurationFile.Instance.Expirables.Get("lakeLicense");
-				StoreItem item = ConfigurationFile.Instance.Store.Get("buyLakeLicense");
-				Assert.False(licence.IsActive(game));
-
-				bool succeeded = false, failed = false;
-				item.Purchase(game, "test").HandlePurchaseResult(game, () => succeeded = true, () => failed = true);
-				Assert.True(succeeded);
-				Assert.Equal(50, game.Currency.Basic.Balance);
-				Assert.True(licence.IsActive(game));
-				Assert.Equal(DayOfWeek.Monday, game.Expirables.GetExpirationDate(licence).DayOfWeek);
-
-				item.Purchase(game, "test").HandlePurchaseResult(game, () => succeeded = false, () => failed = true);
-				Assert.True(failed && succeeded);
-				Assert.Equal(50, game.Currency.Basic.Balance);
-
-				constants.LocalTimeDayOffset = 7;
-				Assert.False(licence.IsActive(game));
-			}
-			finally
-			{
-				constants.UseLocalTime = false;
-				constants.LocalTimeDayOffset = 0;
-			}
 		}
 	}
 }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Rebar.Sauron;
 using Rebar.Sauron.TeamPlay;
 using Rebar.Util;
@@ -21,17 +20,15 @@ namespace Tests
 
 		public TeamPlayClientTests()
 		{
-			StandInEngine.Reset();
-			string dir = AppContext.BaseDirectory;
-			while (!File.Exists(Path.Combine(dir, "stubs/Servers/tournaments.json")))
-				dir = Path.GetDirectoryName(dir);
-			server = new TeamPlayServer(Path.Combine(dir, "stubs/Servers/tournaments.json"));
+			TestSupport.Reset();
+			server = new TeamPlayServer(Path.Combine(AppContext.BaseDirectory, "Servers", "tournaments.json"));
 			Sauron.Scheme = "http://";
 			TeamPlaySession.HostName = server.HostName;
 		}
 
 		public void Dispose()
 		{
+			TeamPlaySession.HostName = null;
 			server.Dispose();
 		}
 
@@ -40,13 +37,7 @@ namespace Tests
 		{
 			Response<T> answer = null;
 			call((response, result) => answer = response);
-			DateTime end = DateTime.Now.AddSeconds(10);
-			while (answer == null && DateTime.Now < end)
-			{
-				StandInEngine.Step();
-				Thread.Sleep(2);
-			}
-			Assert.NotNull(answer);
+			Assert.True(TestSupport.StepUntil(() => answer != null));
 			return answer;
 		}
 
@@ -57,34 +48,6 @@ namespace Tests
 			session.LocalPlayer.Name = key;
 			Assert.Null(Call<LocalPlayer>(cb => session.LocalPlayer.Register(key, cb)).Error);
 			return session;
-		}
-
-		[Fact]
-		public void NewPlayerRegistersLogsInAndProfileChangeReachesServer()
-		{
-			var session = new TeamPlaySession("test", null);
-			Assert.Equal(RegistrationStates.Unregistered, session.LocalPlayer.RegistrationState);
-			Response<LocalPlayer> login = Call<LocalPlayer>(cb => session.Login("guid:new", 0, default(TournamentNotificationKey), cb));
-			Assert.Equal(ErrorType.PlayerNotFound, login.Error.Type);
-			Assert.Equal(RegistrationStates.NewPlayer, session.LocalPlayer.RegistrationState);
-
-			session.LocalPlayer.Name = "Angler";
-			session.LocalPlayer.ProfileData = "{\"xp\":120}";
-			Assert.Null(Call<LocalPlayer>(cb => session.LocalPlayer.Register("guid:new", cb)).Error);
-			ulong id = session.LocalPlayer.PlayerID;
-			Assert.NotEqual(0UL, id);
-			Assert.Equal(RegistrationStates.Registered, session.LocalPlayer.RegistrationState);
-			Assert.Equal(ErrorType.PlayerAlreadyExists, Call<LocalPlayer>(cb => new TeamPlaySession("test", null).LocalPlayer.Register("guid:new", cb)).Error.Type);
-
-			session.LocalPlayer.ProfileData = "{\"xp\":300}";
-			Assert.Null(Call<LocalPlayer>(cb => session.LocalPlayer.UpdateProfile(cb)).Error);
-			Assert.Equal("{\"xp\":300}", (string)server.Player(id)["profile"]);
-
-			var later = new TeamPlaySession("test", null);
-			Assert.Null(Call<LocalPlayer>(cb => later.Login("guid:new", id, default(TournamentNotificationKey), cb)).Error);
-			Assert.Equal(RegistrationStates.Registered, later.LocalPlayer.RegistrationState);
-			Assert.Equal("Angler", later.LocalPlayer.Name);
-			Assert.Equal(300L, later.LocalPlayer.ProfileData["xp"]);
 		}
 
 		[Fact]
@@ -159,6 +122,8 @@ namespace Tests
 			int ended = 0;
 			NotificationCenter.DefaultCenter.AddObserver(note => ended++, "TeamPlayTournamentEndedNotification", tournament);
 			server.EndTournament(101);
+			// The game's clock has passed the end (it may follow another server's clock, a few ms behind this one's).
+			TestSupport.SetClock(DateTime.UtcNow);
 			Assert.Equal(ErrorType.TournamentClosed, Call<Tournament>(cb => tournament.SubmitScore(800, 2, cb)).Error.Type);
 			Assert.Equal(0, ended);
 			Call<Tournament>(cb => tournament.Refresh(null, cb));

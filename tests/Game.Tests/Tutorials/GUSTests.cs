@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -8,30 +7,12 @@ namespace Tests
 {
 	public class GUSTests
 	{
-		/// <summary>The GUS dialog prefab, wired as its art would be (Resources hands out the same blank object each time).</summary>
-		internal static void WireGUSPrefab()
-		{
-			var prefab = Resources.Load<GUSDialog>("GUSDialog");
-			if (prefab.FaceIcon != null)
-				return;
-			prefab.DialogBox.gameObject.AddComponent<CanvasGroup>();
-			prefab.FaceIcon = prefab.Face.gameObject.AddComponent<GUSFace>();
-			prefab.FaceIcon.Faces = new[] { new Sprite(), new Sprite(), new Sprite() };
-			var buttons = new GameObject("Buttons");
-			buttons.transform.SetParent(prefab.transform, false);
-			var ok = new GameObject("OK", typeof(Button));
-			ok.transform.SetParent(buttons.transform, false);
-			new GameObject("Label", typeof(Text)).transform.SetParent(ok.transform, false);
-			prefab.Buttons = new[] { ok.GetComponent<Button>() };
-		}
-
 		[Fact]
 		public void AScriptedGUSLineShowsUntilItsButtonDismissesIt()
 		{
-			Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
-			StandInEngine.Reset();
+			TestSupport.Reset();
+			GameScenes.Register();
 			MessageQueue.DialogRoot = new GameObject("Overlay");
-			WireGUSPrefab();
 			bool dismissed = false;
 
 			GUSMessage welcome = TutorialScript.Instance["WELCOME"];

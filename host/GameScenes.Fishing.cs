@@ -1,0 +1,234 @@
+// The fishing scenes and the prefabs their flow loads, as their scene and prefab files would hold them: the "FishingUI" scene (the
+// lake controller, its UI controllers, the Input object with the phases and their cameras), each fishing spot's content scene
+// (named by the config), the fisherman, the tutorials and the config-named fish, lure and rod prefabs. Objects are linked as the
+// files link them; the engine fills the remaining engine-type fields (art) with blank placeholders.
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityStandardAssets.Water;
+
+public static partial class GameScenes
+{
+	static readonly Type[] FishingPhases =
+	{
+		typeof(WelcomePhase), typeof(ChooseEquipmentPhase), typeof(CastLinePhase), typeof(BeforeJiggingPhase), typeof(JiggingPhase),
+		typeof(HookPhase), typeof(FightingPhase), typeof(NetPhase), typeof(FishCaughtPhase), typeof(LineSnappedPhase),
+		typeof(LineSpitPhase), typeof(PausedPhase), typeof(TournamentProgressPhase)
+	};
+
+	static partial void RegisterFishing()
+	{
+		StandInEngine.RegisterScene("FishingUI", scene => BuildFishingUI());
+		Func<string, Action<Scene>> resolve = StandInEngine.SceneResolver;
+		StandInEngine.SceneResolver = name => TackleBox.Instance.LakeLocations.GetItems().Any(location => location.LocationScene == name)
+			? scene => BuildLocation() : resolve(name);
+
+		StandInEngine.RegisterPrefab("FishingGuy", BuildFisherman);
+		StandInEngine.RegisterPrefab("FishingGal", BuildFisherman);
+		StandInEngine.RegisterPrefab("ShirtTextureCreator", typeof(ShirtTextureCreator));
+		StandInEngine.RegisterPrefab("ShirtTextureCreator_f", typeof(ShirtTextureCreator));
+		StandInEngine.RegisterPrefab("InitialTutorials", go => {
+			var first = Tutorials<FirstTimeTutorialsNew>(go);
+			first.FingerPointer = Part<TutorialFinger>(first, "Finger");
+			first.HotspotPointer.AddComponent<ParticleSystem>();
+		});
+		StandInEngine.RegisterPrefab("SecondTimeTutorials", go => {
+			var second = Tutorials<SecondTimeTutorials>(go, typeof(LineTensionTutorial));
+			second.FingerPointer = Part<TutorialFinger>(second, "Finger");
+		});
+		StandInEngine.RegisterPrefab("ReminderTutorials", go => Tutorials<EarlyTutorials>(go, typeof(LineTensionTutorial)));
+		StandInEngine.RegisterPrefab("MessageTutorials", go => Tutorials<MessagingTutorials>(go, typeof(LineTensionTutorial)));
+		StandInEngine.RegisterPrefab("RescueHotspotTutorial", typeof(ForceHotspotTutorial));
+	}
+
+	/// <summary>
+	/// The fish, lure and rod prefabs, named by the config (read once the game has started): registered by the scenes that load them.
+	/// </summary>
+	internal static void RegisterItemPrefabs()
+	{
+		foreach (Fish fish in TackleBox.Instance.Fish)
+			StandInEngine.RegisterPrefab(fish.ResourceName, BuildFish);
+		foreach (Lure lure in TackleBox.Instance.Inventory.GetItems<Lure>())
+			StandInEngine.RegisterPrefab(lure.ResourceName, BuildLure);
+		foreach (Rod rod in TackleBox.Instance.Inventory.GetItems<Rod>())
+			StandInEngine.RegisterPrefab(rod.ResourceName, BuildRod);
+	}
+
+	/// <summary>A child of a scene object, holding a T (it wakes with the scene's root).</summary>
+	static T Child<T>(Component parent, string name) where T : Component
+	{
+		var go = new GameObject(name, typeof(RectTransform));
+		go.transform.SetParent(parent.transform, false);
+		return go.GetComponent<T>() ?? go.AddComponent<T>();
+	}
+
+	/// <summary>A child of a prefab, holding a T.</summary>
+	static T Part<T>(Component parent, string name) where T : Component
+	{
+		var part = (T)StandInEngine.CreatePlaceholder(typeof(T), name);
+		part.transform.SetParent(parent.transform, false);
+		return part;
+	}
+
+	/// <summary>A scene's root: built inactive, its objects' unassigned engine-type fields filled, then woken.</summary>
+	static void Wake(GameObject root)
+	{
+		foreach (Component component in root.GetComponentsInChildren<Component>(true))
+			StandInEngine.FillPlaceholders(component);
+		root.SetActive(true);
+	}
+
+	static void BuildFishingUI()
+	{
+		RegisterItemPrefabs();
+		var root = new GameObject("FishingUI");
+		root.SetActive(false);
+		LakeController lake = root.AddComponent<LakeController>();
+		root.AddComponent<AssetLibraryController>().Lake = lake;
+		lake.Camera2D = Child<Camera>(lake, "Camera2D");
+		lake.Camera2D.orthographic = true;
+		lake.UI = Child<Canvas>(lake, "UI");
+
+		lake.Loadout = Child<LoadoutController>(lake.UI, "Loadout");
+		lake.Loadout.Lake = lake;
+		lake.Loadout.ChallengeDisplayer = Child<ChallengeDisplayer>(lake.Loadout, "Challenge");
+		lake.Loadout.ChallengeDisplayer.Controller = lake;
+		lake.FishCaught = Child<FishCaughtController>(lake.UI, "FishCaught");
+		lake.FishCaught.Lake = lake;
+		lake.FishCaught.gameObject.AddComponent<ShareController>();
+		lake.FishCaught.gameObject.AddComponent<Animator>();
+		lake.FishCaught.Measurement = Child<MeasurementBar>(lake.FishCaught, "Measurement");
+		lake.FishCaught.Measurement.Sizes = Enumerable.Range(0, 4).Select(i => Child<RectTransform>(lake.FishCaught.Measurement, "Size" + i)).ToArray();
+		lake.Findicator = Child<FindicatorController>(lake.UI, "Findicator");
+		lake.Findicator.AccuracyDisplayer = Child<AccuracyDisplayer>(lake.Findicator, "Accuracy");
+		lake.Status = Child<PersistentStatusController>(lake.UI, "Status");
+		lake.Status.Lake = lake;
+		lake.Status.Timer = Child<GameTimeDisplayer>(lake.Status, "Timer");
+		lake.Status.Timer.Lake = lake;
+		lake.Status.WelcomeBar = Child<Animator>(lake.Status, "WelcomeBar").gameObject;
+		lake.PauseController = Child<PauseController>(lake.UI, "Pause");
+		lake.TournamentProgress = Child<TournamentProgressController>(lake.UI, "TournamentProgress");
+		TournamentProgressFishingUIDelegate progress = Child<TournamentProgressFishingUIDelegate>(lake.TournamentProgress, "Delegate");
+		progress.Lake = lake;
+		lake.TournamentProgress.Delegate = progress;
+		lake.TournamentProgress.CountdownTimer = Child<CountdownTimer>(lake.TournamentProgress, "Countdown");
+		lake.Ring = Child<FightingRing>(lake.UI, "Ring");
+		lake.Ring.Input = Child<FightingRingButton>(lake.Ring, "Button");
+		lake.Ring.MoveablePartOfRing = Child<RectTransform>(lake.Ring, "Moveable").gameObject;
+		lake.JigDisplayer = Child<JigDisplayer>(lake.UI, "JigDisplayer");
+		lake.JigDisplayer.Arrows = Enumerable.Range(0, 4).Select(i => Child<JigArrow>(lake.JigDisplayer, "Arrow" + i)).ToArray();
+
+		// Prefabs the scene links: instantiated by the phases and the lake.
+		lake.TargetingReticle = ((TargetingReticle)StandInEngine.CreatePlaceholder(typeof(TargetingReticle), "TargetingReticle")).gameObject;
+		lake.SwipeTrailRenderer = ((TrailRenderer)StandInEngine.CreatePlaceholder(typeof(TrailRenderer), "SwipeTrail")).gameObject;
+		lake.HotspotPrefabs = new[] { (HotspotMarker)StandInEngine.CreatePlaceholder(typeof(HotspotMarker), "Hotspot") };
+		lake.SecretHotspotPrefab = (HotspotMarker)StandInEngine.CreatePlaceholder(typeof(HotspotMarker), "SecretHotspot");
+
+		// The Input object: the phase machine, its sounds, the phases (off until switched to) and their cameras.
+		lake.Input = Child<GamePhaseController>(lake, "Input");
+		lake.Input.LakeController = lake;
+		lake.Input.gameObject.AddComponent<FishingSoundManager>();
+		lake.Input.gameObject.AddComponent<ReelSoundManager>();
+		foreach (Type phase in FishingPhases)
+			((GenericPhase)lake.Input.gameObject.AddComponent(phase)).enabled = false;
+		lake.Input.GetComponent<CastLinePhase>().ViewportReticleTouchArea = new Rect(-0.1f, -0.1f, 0.2f, 0.2f);
+		TimeScaleController time = Child<TimeScaleController>(lake.Input, "Cameras");
+		T View<T, TPhase>() where T : CameraController where TPhase : GenericPhase
+		{
+			T controller = time.gameObject.AddComponent<T>();
+			controller.enabled = false;
+			lake.Input.GetComponent<TPhase>().CameraController = controller;
+			return controller;
+		}
+		View<StaticCameraController, CastLinePhase>();
+		View<FollowLureOnCastCameraController, BeforeJiggingPhase>().TimeController = time;
+		View<JiggingCameraController, JiggingPhase>();
+		View<FishFightCameraController, FightingPhase>();
+		FollowLureCameraController net = View<FollowLureCameraController, NetPhase>();
+		net.StayUnderWater = false;
+		net.FollowSpeed = 100;
+		View<FishCaughtCameraController, FishCaughtPhase>();
+
+		// The scene's overlay ("screens") is awake first: the lake shows its HUD on waking.
+		AddOverlay(lake);
+		Wake(root);
+	}
+
+	/// <summary>
+	/// A fishing spot: the boat at the origin facing +z with the fisherman's place on it, the 3D (main) camera with the water
+	/// transition, a cast area with four hotspots over the fish population, the line, the water's surface and ripples.
+	/// </summary>
+	static void BuildLocation()
+	{
+		var root = new GameObject("Location");
+		root.SetActive(false);
+		LocationContentController content = root.AddComponent<LocationContentController>();
+		content.GameplayContent = root;
+		content.Camera3D = Child<Camera>(content, "Camera3D");
+		content.Camera3D.tag = "MainCamera";
+		content.WaterTransition = content.Camera3D.gameObject.AddComponent<WaterTransitionDetector>();
+
+		content.LakeCastArea = Child<LakeCastArea>(content, "CastArea");
+		content.LakeCastArea.CastAreas = new[] { -20f, -8f, 8f, 20f }.Select((angle, i) => new LakeCastArea.CastArea { Angle = angle, Distance = 18 + 2 * i, Radius = 3 }).ToArray();
+		content.LakeCastArea.PopulationArea = Child<FishPopulationArea>(content.LakeCastArea, "Population");
+		content.LakeCastArea.PopulationArea.transform.position = new Vector3(0, -4, 20);
+
+		content.Boat = Child<Transform>(content, "Boat").gameObject;
+		content.FishermanPlaceholder = Child<Transform>(content.Boat.transform, "Fisherman");
+		content.AboveWater = Child<Transform>(content, "AboveWater").gameObject;
+		Child<Water>(content.AboveWater.transform, "Water").gameObject.AddComponent<MeshRenderer>();
+		content.UnderWater = Child<Transform>(content, "UnderWater").gameObject;
+		content.Splasher = Child<rippleSharp>(content, "Splasher");
+		content.Splasher.gameObject.AddComponent<MeshRenderer>();
+		content.FishingLine = Child<FishingLineBehavior>(content.UnderWater.transform, "Line");
+		content.FishingLine.Boat = content.Boat.transform;
+		Wake(root);
+	}
+
+	/// <summary>The fisherman: the camera mount above and behind him looking down the lake, the place a caught fish is shown.</summary>
+	static void BuildFisherman(GameObject go)
+	{
+		Fisherman fisherman = go.AddComponent<Fisherman>();
+		StandInEngine.FillPlaceholders(fisherman);
+		fisherman.CameraPivot.localPosition = new Vector3(0, 4, -2);
+		fisherman.CameraPivot.localRotation = Quaternion.Euler(20, 0, 0);
+		fisherman.DisplayFishPosition.localPosition = new Vector3(0, 2, 1);
+	}
+
+	/// <summary>A tutorials prefab: its controller on a canvas, its displayers beneath it.</summary>
+	static T Tutorials<T>(GameObject go, params Type[] more) where T : Component
+	{
+		go.AddComponent<TutorialsController>();
+		go.AddComponent<Canvas>();
+		foreach (Type displayer in more)
+			((Component)StandInEngine.CreatePlaceholder(displayer, "Displayer")).transform.SetParent(go.transform, false);
+		return Part<T>(go.transform, "Displayer");
+	}
+
+	/// <summary>A fish: it swims (character controller, animator) with its decorations; fighting and thrashing wait until hooked and landed.</summary>
+	static void BuildFish(GameObject go)
+	{
+		go.AddComponent<CharacterController>();
+		go.AddComponent<Animator>();
+		FishSwimBehavior swim = go.AddComponent<FishSwimBehavior>();
+		swim.Decorations = Part<FishDecorations>(swim, "Decorations");
+		swim.Decorations.FishAngrySonar.AddComponent<SpriteRenderer>();
+		go.AddComponent<FishFightBehavior>().enabled = false;
+		go.AddComponent<FishThrashBehavior>().enabled = false;
+	}
+
+	static void BuildLure(GameObject go)
+	{
+		LureBehavior lure = go.AddComponent<LureBehavior>();
+		lure.Decorations = Part<LureDecorations>(lure, "Decorations");
+	}
+
+	/// <summary>A rod: the line leaves it at the nub, its tip.</summary>
+	static void BuildRod(GameObject go)
+	{
+		RodBehavior rod = go.AddComponent<RodBehavior>();
+		rod.Nub = Part<Transform>(rod, "Nub");
+		rod.Nub.localPosition = new Vector3(0, 3, 2);
+	}
+}

@@ -1,0 +1,388 @@
+// The screens' scenes and the dialogs and widgets the game loads by name, as their scene and prefab files would hold them: the root
+// components, the children the code reaches by field (and by hierarchy: badges, button rows, templates), the links between them.
+// Every other engine-type field is left to the engine's blank placeholders.
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static partial class GameScenes
+{
+	static partial void RegisterScreens()
+	{
+		StandInEngine.RegisterScene("MainMenu", scene => AddMainMenu());
+		StandInEngine.RegisterScene("MainMenuBackground", scene => {
+			// The 3D background: its root first (the menu takes the scene's first root), the animated main camera in it.
+			var background = new GameObject("Background");
+			Camera camera = Attach<Camera>(background, "Main Camera");
+			camera.tag = "MainCamera";
+			camera.gameObject.AddComponent<Animator>();
+			camera.gameObject.AddComponent<AudioListener>();
+		});
+		StandInEngine.RegisterScene("GlobeMap", scene => AddGlobe());
+		StandInEngine.RegisterScene("DownloadingScene", scene => AddScene<DownloadingSceneController>());
+		StandInEngine.RegisterScene("ConflictScene", scene => {
+			// Shown before any save is bound: no overlay.
+			GameObject root = Root("ConflictScene", typeof(Canvas), typeof(ConflictSceneController));
+			var conflict = root.GetComponent<ConflictSceneController>();
+			conflict.Local = Attach<ConflictDataSetDisplayer>(root, "Local");
+			conflict.Remote = Attach<ConflictDataSetDisplayer>(root, "Remote");
+			root.SetActive(true);
+		});
+		StandInEngine.RegisterScene("ShopHome", scene => AddShop());
+		StandInEngine.RegisterScene("LiveWell", scene => AddLiveWell());
+		StandInEngine.RegisterScene("LevelUp", scene => AddLevelUp());
+		StandInEngine.RegisterScene("RedeemFish", scene => AddRedeemFish());
+		RegisterScreenPrefabs();
+	}
+
+	// ---- building blocks ----
+
+	/// <summary>A scene root, inactive while its parts are added (they wake together when the caller activates it).</summary>
+	static GameObject Root(string name, params Type[] components)
+	{
+		var go = new GameObject(name);
+		go.SetActive(false);
+		foreach (Type t in components)
+			StandInEngine.FillPlaceholders(go.AddComponent(t));
+		return go;
+	}
+
+	/// <summary>A child object: in a prefab, itself a prefab object (its components wake only in an instance).</summary>
+	static GameObject NewChild(GameObject parent, string name)
+	{
+		GameObject go = parent.scene.IsValid() ? new GameObject(name) : (GameObject)StandInEngine.CreatePlaceholder(typeof(GameObject), name);
+		go.transform.SetParent(parent.transform, false);
+		return go;
+	}
+
+	/// <summary>A child object holding T, its unassigned engine-type fields blank placeholders.</summary>
+	static T Attach<T>(GameObject parent, string name = null) where T : Component
+	{
+		GameObject go = NewChild(parent, name ?? typeof(T).Name);
+		T c = go.GetComponent<T>() ?? (T)go.AddComponent(typeof(T));
+		StandInEngine.FillPlaceholders(c);
+		return c;
+	}
+
+	static T Attach<T>(Component parent, string name = null) where T : Component
+	{
+		return Attach<T>(parent.gameObject, name);
+	}
+
+	/// <summary>A label placed on a badge of its own (the code shows or hides the badge, its parent).</summary>
+	static void OnBadge(Component label)
+	{
+		GameObject badge = NewChild(label.transform.parent.gameObject, label.name + "Badge");
+		label.transform.SetParent(badge.transform, false);
+	}
+
+	/// <summary>
+	/// The persistent overlay every scene holds (the first one kept across loads, later copies hand it their owner): the canvas,
+	/// HUD with its level ring and free gift banner, bottom bar, quest banner and the overlay camera with its listener.
+	/// </summary>
+	internal static Overlay AddOverlay(SceneController owner)
+	{
+		GameObject go = Root("Overlay", typeof(Canvas), typeof(Overlay));
+		// First among the scene's roots, so a copy hands over its owner before the scene's controller starts.
+		go.transform.SetAsFirstSibling();
+		var overlay = go.GetComponent<Overlay>();
+		overlay.Owner = owner;
+		overlay.OverlayCamera = Attach<Camera>(go, "Overlay Camera");
+		overlay.OverlayCamera.gameObject.AddComponent<AudioListener>();
+		HUDController hud = overlay.HUD = Attach<HUDController>(go, "HUD");
+		hud.Owner = overlay;
+		hud.RaputationDisplayer = Attach<LevelCircle>(hud, "Level");
+		hud.FreeGiftBanner = Attach<FreeGift>(hud, "FreeGift");
+		hud.FreeGiftBanner.gameObject.AddComponent<Animator>();
+		hud.FreeGiftBanner.Owner = hud;
+		overlay.BottomBar = Attach<BottomBar>(go);
+		overlay.QuestNotifier = Attach<QuestNotification>(go);
+		go.SetActive(true);
+		return overlay;
+	}
+
+	/// <summary>A screen scene: its controller on a canvas (wire adds the scene's other parts) and the scene's overlay.</summary>
+	static T AddScene<T>(Action<T> wire = null) where T : SceneController
+	{
+		GameObject go = Root(typeof(T).Name, typeof(Canvas), typeof(T));
+		T controller = go.GetComponent<T>();
+		if (wire != null)
+			wire(controller);
+		AddOverlay(controller);
+		go.SetActive(true);
+		return controller;
+	}
+
+	// ---- scenes ----
+
+	static MainMenuController AddMainMenu()
+	{
+		return AddScene<MainMenuController>(menu => OnBadge(menu.AwardsCount));
+	}
+
+	/// <summary>The globe: the lake icons and the daily spin button on the scrolling globe, the tip sheet button's timer and banner.</summary>
+	static GlobeMapController AddGlobe()
+	{
+		return AddScene<GlobeMapController>(globe => {
+			globe.TipSheetTimer = Attach<CountdownTimer>(globe, "TipSheetTimer");
+			globe.TipSheetSaleBanner = Attach<SaleBanner>(globe, "TipSheetSaleBanner");
+			var viewport = Attach<ScrollableViewport>(globe, "Globe");
+			RectTransform content = viewport.GetComponent<ScrollRect>().content = Attach<RectTransform>(viewport, "Content");
+			globe.DailySpinButtons = new[] { Attach<Button>(content, "DailySpin").gameObject };
+			globe.LakeIconsOnGlobe = new[] { "lakeMinnetonka", "lakePowell" }.Select((id, i) => {
+				var icon = Attach<LakeIconIdentifier>(content, id);
+				icon.tackleBoxID = id;
+				icon.transform.localPosition = new Vector3(100 * (i + 1), 0, 0);
+				icon.gameObject.AddComponent<SaturationBrightnessContrast>();
+				icon.SaleBanner = Attach<SaleBanner>(icon);
+				return icon;
+			}).ToArray();
+		});
+	}
+
+	/// <summary>
+	/// A lake's map: a spot with its screenshot per fishing spot, the spot button templates (the locked one with its level label and
+	/// sale banner), the info panel and the hidden tournament progress panel.
+	/// </summary>
+	static LakeMapController AddLakeMap(int spots)
+	{
+		return AddScene<LakeMapController>(map => {
+			map.Spots = Enumerable.Range(0, spots).Select(i => Attach<RawImage>(map, "Spot" + i).transform).ToArray();
+			map.Screenshots = Enumerable.Range(0, spots).Select(i => Attach<RawImage>(map, "Screenshot" + i)).ToArray();
+			GameObject templates = NewChild(map.gameObject, "Templates");
+			templates.SetActive(false);
+			map.NewButton = Attach<Button>(templates, "NewButton");
+			map.AvailableButton = Attach<Button>(templates, "AvailableButton");
+			map.LockedButton = Attach<Button>(templates, "LockedButton");
+			foreach (Button b in new[] { map.NewButton, map.AvailableButton, map.LockedButton })
+				b.gameObject.AddComponent<Animator>();
+			Attach<Text>(map.LockedButton, "Level");
+			Attach<SaleBanner>(map.LockedButton);
+			map.Info = Attach<LakeMapInfoPanel>(map, "Info");
+			map.Info.ChallengeDisplayer = Attach<ChallengeDisplayer>(map.Info);
+			map.Info.SaleBanner = Attach<SaleBanner>(map.Info);
+			map.TournamentProgress = Attach<TournamentProgressController>(map, "TournamentProgress");
+			map.TournamentProgress.gameObject.SetActive(false);
+			map.TournamentProgress.CountdownTimer = Attach<CountdownTimer>(map.TournamentProgress);
+		});
+	}
+
+	/// <summary>The shop: its home menu and the hidden pages (the lure page with its preview, pattern and filter row).</summary>
+	static ShopController AddShop()
+	{
+		return AddScene<ShopController>(shop => {
+			InventorySelectionController lures = shop.Lures = Attach<InventorySelectionController>(shop, "Lures");
+			lures.gameObject.SetActive(false);
+			lures.SelectedPreview = Attach<LurePreview>(lures);
+			lures.PatternDisplay = Attach<LurePatternDisplayer>(lures);
+			lures.PatternDisplay.Displayer = Attach<JigDisplayer>(lures.PatternDisplay);
+			lures.ActiveFilterRow = Attach<InventoryFilterRow>(lures);
+			foreach (string page in new[] { "Rods", "Line", "BasicFunds", "PremiumFunds", "Other" })
+			{
+				var p = Attach<ShopPage>(shop, page);
+				p.gameObject.SetActive(false);
+				typeof(ShopController).GetField(page).SetValue(shop, p);
+			}
+		});
+	}
+
+	/// <summary>The live well: the first record row (button, name label) and the 3D view with its camera; it shows the config's fish.</summary>
+	static LiveWellController AddLiveWell()
+	{
+		RegisterItemPrefabs();
+		return AddScene<LiveWellController>(well => {
+			well.FirstRow = Attach<LiveWellRecordDisplayer>(well, "FirstRow");
+			well.FirstRow.gameObject.AddComponent<Button>();
+			Attach<Text>(well.FirstRow, "Name");
+			Camera camera = Attach<Camera>(well.Content3D, "Camera");
+			camera.tag = "MainCamera";
+		});
+	}
+
+	/// <summary>
+	/// The level-up screen: each unlock list holds its template item (label, icon) inside an animated panel; the reward label sits
+	/// three levels down in its animated panel.
+	/// </summary>
+	static LevelUpController AddLevelUp()
+	{
+		return AddScene<LevelUpController>(levelUp => {
+			levelUp.UnlockedContainer = UnlockList(levelUp, "Unlocked");
+			levelUp.NextLevelUnlockedContainer = UnlockList(levelUp, "NextLevelUnlocked");
+			var reward = Attach<Animator>(levelUp, "Reward");
+			levelUp.LevelUpReward = Attach<Text>(Attach<RectTransform>(Attach<RectTransform>(reward, "Panel"), "Row"), "LevelUpReward");
+		});
+	}
+
+	static GameObject UnlockList(Component owner, string name)
+	{
+		var panel = Attach<Animator>(owner, name);
+		var list = Attach<RectTransform>(panel, "List");
+		var item = Attach<Animator>(list, "Item");
+		Attach<Text>(item, "Name");
+		Attach<Image>(item, "Icon");
+		return list.gameObject;
+	}
+
+	/// <summary>The daily catch redemption: its reward displayer and redeem animation on the root, the timer, the bonus button's label.</summary>
+	static DailyCatchController AddRedeemFish()
+	{
+		RegisterItemPrefabs();
+		return AddScene<DailyCatchController>(redeem => {
+			redeem.gameObject.AddComponent<Animator>().enabled = false;
+			RewardDisplayer(redeem.gameObject.AddComponent<DailyCatchRewardDisplayer>());
+			Attach<Text>(redeem.BonusCollectionButton, "Label");
+		});
+	}
+
+	static void RewardDisplayer(DailyCatchRewardDisplayer displayer)
+	{
+		StandInEngine.FillPlaceholders(displayer);
+		displayer.Timer = Attach<CountdownTimer>(displayer, "Timer");
+	}
+
+	// ---- prefabs loaded by name ----
+
+	static readonly string[] YesNoCancel = { "Yes", "No", "Cancel" };
+
+	/// <summary>A dialog prefab: its component, its buttons (yes/no/cancel, each with its label) in a row, then its own parts.</summary>
+	static void DialogPrefab<T>(string name, Action<T> wire = null, string[] buttons = null) where T : Dialog
+	{
+		StandInEngine.RegisterPrefab(name, go => {
+			T dialog = go.AddComponent<T>();
+			StandInEngine.FillPlaceholders(dialog);
+			GameObject row = NewChild(go, "Buttons");
+			dialog.Buttons = (buttons ?? YesNoCancel).Select(label => {
+				Button button = Attach<Button>(row, label);
+				Attach<Text>(button, "Label");
+				return button;
+			}).ToArray();
+			if (wire != null)
+				wire(dialog);
+		});
+	}
+
+	static void RegisterScreenPrefabs()
+	{
+		// Dialogs that are the plain alert with their own text and art.
+		// (WaitDialog and SwitchAccountDialog: GameScenes.Online.cs.)
+		foreach (string name in new[] { "CloudSavingDialog", "CompletedChallengeDialog", "KeepHotspotDialog", "SignInDialog", "StaticAd",
+			"StoreOfferDialog", "TutorialOrLogin", "UpgradingUser1_4Dialog" })
+			DialogPrefab<Dialog>(name);
+		DialogPrefab<ConfirmDialog>("ConfirmDialog");
+		DialogPrefab<CurrencyInfoDialog>("CurrencyInfo");
+		DialogPrefab<StartDialog>("StartDialog");
+		DialogPrefab<SignInErrorDialog>("SignInErrorDialog");
+		DialogPrefab<LureWonDialog>("LureWonDialog");
+		DialogPrefab<RedeemCodeDialog>("RedeemCodeDialog");
+		DialogPrefab<RewardNotificationDialog>("RewardNotificationDialog");
+		DialogPrefab<TournamentStandingsDialog>("TournamentStandingsDialog");
+		DialogPrefab<TournamentSubmissionDialog>("TournamentSubmissionDialog");
+		DialogPrefab<SettingsDialog>("SettingsDialog", settings => {
+			// The volume sliders span the mixer's -40..0 dB (the left end mutes).
+			foreach (Slider slider in new[] { settings.SoundVolume, settings.MusicVolume, settings.BackgroundVolume })
+			{
+				slider.minValue = -40;
+				slider.maxValue = 0;
+			}
+		});
+		DialogPrefab<LeaderboardsDialog>("LeaderboardsDialog");
+		DialogPrefab<PickOneDialog>("PickOneDialog");
+		DialogPrefab<TournamentPrizesDialog>("TournamentPrizesDialog", prizes => {
+			prizes.FirstPlace = Attach<TournamentPrizeRow>(prizes, "FirstPlace");
+			prizes.OtherPlaces = Attach<TournamentPrizeRow>(prizes, "OtherPlaces");
+		});
+		DialogPrefab<AcceptQuestDialog>("AcceptQuestDialog", quests => quests.FirstRow = Attach<AcceptQuestDialogRow>(quests, "FirstRow"));
+		DialogPrefab<ClaimDialog>("ClaimDialog", WireClaimDialog);
+		DialogPrefab<PlayerCardDialog>("PlayerCard", WirePlayerCard);
+		DialogPrefab<CharacterAppearanceDialog>("CharacterAppearanceDialog", appearance => {
+			appearance.Characters = new[] { Attach<Toggle>(appearance, "Character1"), Attach<Toggle>(appearance, "Character2") };
+			appearance.SkinColors = new[] { Attach<Toggle>(appearance, "Skin1"), Attach<Toggle>(appearance, "Skin2") };
+			// The avatar sharing toggle on its own row (shown only with an identity).
+			GameObject row = NewChild(appearance.gameObject, "ShareAvatarRow");
+			appearance.ShareAvatar.transform.SetParent(row.transform, false);
+		});
+		foreach (string name in new[] { "GUSDialog", "GUSAltDialog" })
+			DialogPrefab<GUSDialog>(name, gus => {
+				gus.DialogBox.gameObject.AddComponent<CanvasGroup>();
+				gus.FaceIcon = gus.Face.gameObject.AddComponent<GUSFace>();
+				gus.FaceIcon.Faces = new[] { new Sprite(), new Sprite(), new Sprite() };
+			}, new[] { "OK" });
+		StandInEngine.RegisterPrefab("Tip Sheet", go => {
+			var tipSheet = go.AddComponent<TipSheet>();
+			StandInEngine.FillPlaceholders(tipSheet);
+			tipSheet.NormalPage = Attach<TipSheetNormalPage>(go, "NormalPage");
+			tipSheet.NormalPage.Owner = tipSheet;
+			tipSheet.AdPage = Attach<TipSheetAdPage>(go, "AdPage");
+			tipSheet.SaleBanner = Attach<SaleBanner>(go);
+			foreach (GameObject buy in new[] { tipSheet.BuyButton, tipSheet.BuyOnSaleButton })
+				Attach<Text>(buy, "Label");
+		});
+		StandInEngine.RegisterPrefab("TournamentPoster", go => {
+			var poster = go.AddComponent<TournamentPoster>();
+			StandInEngine.FillPlaceholders(poster);
+			poster.CountdownTimer = Attach<CountdownTimer>(go);
+		});
+		StandInEngine.RegisterPrefab("GameTypeSelector", go => {
+			// The selector's panel fades in: its background image.
+			go.AddComponent<RawImage>();
+			var selector = go.AddComponent<GameTypeSelector>();
+			StandInEngine.FillPlaceholders(selector);
+			MapPanelController panel = selector.SoloLakeInfo = Attach<MapPanelController>(go, "SoloLakeInfo");
+			panel.Owner = selector;
+			panel.ExpirationTimer = Attach<CountdownTimer>(panel, "ExpirationTimer");
+			panel.UnlockSaleBanner = Attach<SaleBanner>(panel, "UnlockSaleBanner");
+			panel.PermitSaleBanner = Attach<SaleBanner>(panel, "PermitSaleBanner");
+		});
+		foreach (string name in new[] { "Inbox", "SocialInbox" })
+			StandInEngine.RegisterPrefab(name, go => {
+				var inbox = go.AddComponent<Rebar.Sauron.InboxDisplayer>();
+				StandInEngine.FillPlaceholders(inbox);
+				inbox.LoadingPrefab = Attach<Rebar.Sauron.InboxMessageDisplayer>(go, "LoadingPrefab");
+				inbox.NoActionPrefab = Attach<Rebar.Sauron.InboxMessageDisplayer>(go, "NoActionPrefab");
+				inbox.ActionPrefab = Attach<Rebar.Sauron.InboxMessageDisplayer>(go, "ActionPrefab");
+			});
+	}
+
+	/// <summary>
+	/// The claim dialog: the rewards list holding the bonus-day row and the template rows (in that order: the list keeps its
+	/// first five children), the counts on their badges, the hidden daily catch page with a cell per slot, the achievements list.
+	/// </summary>
+	static void WireClaimDialog(ClaimDialog dialog)
+	{
+		dialog.RewardView = Attach<LazyScrollViewContentGenerator>(dialog, "RewardView");
+		GameObject list = dialog.RewardView.ContentView.gameObject;
+		dialog.DoublePayoutWatchVideoRow.transform.SetParent(list.transform, false);
+		dialog.ChallengeRow = Attach<ClaimDialogRow>(list, "ChallengeRow");
+		dialog.QuestRow = Attach<ClaimDialogRow>(list, "QuestRow");
+		dialog.TournamentRow = Attach<ClaimDialogTournamentRow>(list, "TournamentRow");
+		dialog.PromoCodeRow = Attach<ClaimDialogPromoCodeRow>(list, "PromoCodeRow");
+		foreach (GenericClaimDialogRow row in list.GetComponentsInChildren<GenericClaimDialogRow>(true))
+			row.gameObject.AddComponent<Animator>();
+		ClaimDialogDailyCatchPage page = dialog.DailyCatch = Attach<ClaimDialogDailyCatchPage>(dialog, "DailyCatch");
+		page.Owner = dialog;
+		page.gameObject.SetActive(false);
+		for (int i = 0; i < 6; i++)
+		{
+			var cell = Attach<ClaimDialogDailyCatchCell>(page, "Slot" + i);
+			cell.CellIndex = i;
+			RewardDisplayer(cell.gameObject.AddComponent<DailyCatchRewardDisplayer>());
+		}
+		GameObject achievements = NewChild(dialog.gameObject, "Achievements");
+		dialog.AchievementRow = Attach<TieredAchievementRow>(achievements, "AchievementRow");
+		dialog.AchievementRow.gameObject.AddComponent<Animator>();
+		foreach (Text label in new[] { dialog.AwardCountLabel, dialog.DailyCatchCountLabel, dialog.AchievementCountLabel })
+			OnBadge(label);
+	}
+
+	/// <summary>The player card: its level ring, the template fish rows in the fish list, a sponsor cell and a border colour per rank.</summary>
+	static void WirePlayerCard(PlayerCardDialog card)
+	{
+		card.Level = Attach<LevelCircle>(card, "Level");
+		card.LegendaryFishRow = Attach<PlayerCardDialogFishRow>(card.FishList, "LegendaryFishRow");
+		card.MonsterFishRow = Attach<PlayerCardDialogFishRow>(card.FishList, "MonsterFishRow");
+		card.NormalFishRow = Attach<PlayerCardDialogFishRow>(card.FishList, "NormalFishRow");
+		Attach<PlayerCardSponsorCell>(card.SponsorList);
+		card.BorderLevelColors = new[] { Color.white, Color.green, Color.blue, Color.red, Color.black };
+	}
+}

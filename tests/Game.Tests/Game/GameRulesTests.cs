@@ -1,0 +1,168 @@
+using System;
+using Rebar;
+using Rebar.Util;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class GameRulesTests
+    {
+        static readonly DateTime Start = new DateTime(2020, 6, 1, 12, 0, 0, DateTimeKind.Utc);
+
+        static SaveGame NewSave()
+        {
+            return TestSupport.NewSave(Start);
+        }
+
+        static SoloGame NewGame(SaveGame save)
+        {
+            var location = TackleBox.Instance.LakeLocations.Get<LakeLocation>("lakeMinnetonkaSpot0");
+            return new SoloGame(save, location.Lake, location, GameTime.Now);
+        }
+
+        static FishEntry Bass()
+        {
+            return new FishEntry(TackleBox.Instance.Fish.Get("largemouthbass"), new FishSize(FishSize.Level.Medium, 0.5f));
+        }
+
+        // Job 16
+        [Fact]
+        public void SoloGameSpendsLineOnceBucketsCatchesAndRecordsTheOuting()
+        {
+            var save = NewSave();
+            var game = NewGame(save);
+            string line = game.Player.SelectedLine.ID;
+            save.Inventory.AwardInGame(line, 5);
+            var cast = new CastResult(Vector3.zero, 1f, 0, 0, HotspotType.Normal, 10f);
+
+            game.StartFishing(cast);
+            game.StartFishing(cast);
+            Assert.Equal(4, save.Inventory[line]);
+
+            // The config's actions report to the game services, so the player is signed in.
+            Environment.SetEnvironmentVariable("GAME_TEST_USER_ID", Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("GAME_TEST_USER_NAME", "Ann Angler");
+            GameServices.Authenticate();
+            try
+            {
+                var bass = Bass();
+                game.CaughtFish(bass);
+                Assert.Same(bass, game.FishBucket.LastFish);
+                // After the catch: the 100-fish achievement tracks it and the lake's bass leaderboard gets its weight.
+                Assert.Equal(1, save.GameData.Achievements.GetTrackedData("fishCaught"));
+                Assert.Equal(1, save.GameData.Player.TotalLeaderboardScoresSubmitted);
+
+                // After the outing: the fish-caught leaderboard.
+                game.EndOuting();
+                Assert.Equal(2, save.GameData.Player.TotalLeaderboardScoresSubmitted);
+                Assert.Equal(1, save.GameData.Schedule.ConsecutiveSoloGames);
+            }
+            finally
+            {
+                GameServices.LogOut();
+                Environment.SetEnvironmentVariable("GAME_TEST_USER_ID", null);
+                Environment.SetEnvironmentVariable("GAME_TEST_USER_NAME", null);
+            }
+        }
+
+        // Job 17
+        [Fact]
+        public void MetChallengeBecomesAnUnclaimedAwardAndASkippedOneIsReplaced()
+        {
+            var save = NewSave();
+            var game = NewGame(save);
+            var catchBass = TackleBox.Instance.Challenges.Get("catchBass");
+            save.Challenges.SetActiveChallenge(game.Location, catchBass);
+
+            game.CaughtFish(Bass());
+            game.CaughtFish(Bass());
+            Assert.Equal(2, game.CurrentChallenge.CountFishCaught());
+            Assert.Empty(save.GameData.UnclaimedAwards);
+
+            game.CaughtFish(Bass());
+            Assert.Same(catchBass, game.FinishedChallenge.Challenge);
+            Assert.Equal("catchBass", Assert.Single(save.GameData.UnclaimedAwards).ID);
+            Assert.NotSame(catchBass, game.CurrentChallenge.Challenge);
+
+            // Skipping (ChallengeDisplayer.SelectNewChallenge) picks another challenge.
+            var skipped = game.CurrentChallenge.Challenge;
+            Assert.NotSame(skipped, save.Challenges.SelectActiveChallenge(game.Location, true).Challenge);
+
+            // Where no other challenge is valid (the tutorial's second spot), the default challenge stands in.
+            var reeds = TackleBox.Instance.LakeLocations.Get<LakeLocation>("lakeTutorialSpot1");
+            save.Challenges.SetActiveChallenge(reeds, TackleBox.Instance.Challenges.Get("tutorialChallenge"));
+            Assert.Same(Challenge.DefaultChallenge, save.Challenges.SelectActiveChallenge(reeds, true).Challenge);
+        }
+
+        // Job 19
+        [Fact]
+        public void RaputationCrossingALevelUnlocksThatLevelsSpots()
+        {
+            var save = NewSave();
+            var spot1 = TackleBox.Instance.LakeLocations.Get<LakeLocation>("lakeMinnetonkaSpot1");
+            var powell = TackleBox.Instance.LakeLocations.Get<LakeLocation>("lakePowellSpot0");
+            Assert.Equal(LakeData.LocationStatus.Locked, save.Lakes.GetPermanentLocationStatus(spot1));
+
+            save.Raputation.AwardRaputation(RaputationCalculator.TotalRaputationForLevel(3));
+
+            Assert.Equal(3, save.GameData.Player.Level);
+            Assert.Equal(LakeData.LocationStatus.New, save.Lakes.GetPermanentLocationStatus(spot1));
+            Assert.Equal(LakeData.LocationStatus.Locked, save.Lakes.GetPermanentLocationStatus(powell));
+        }
+
+        // Job 22
+        [Fact]
+        public void KeptFishMaturesIntoItsRewardAndFullSlotsRefuseMore()
+        {
+            var save = NewSave();
+            var game = NewGame(save);
+            Assert.True(save.DailyCatch.SaveFishForLaterRedemptionInAnySlot(Bass(), game));
+            var entry = save.DailyCatch.GetFishInSlot(0);
+            Assert.Equal(0f, save.DailyCatch.GetCurrentRedemptionPercent(entry));
+
+            TestSupport.SetClock(save.DailyCatch.GetRedemptionTime(entry));
+            Assert.Equal(1f, save.DailyCatch.GetCurrentRedemptionPercent(entry));
+            int basic = save.Currency.Basic.Balance;
+            Assert.True(save.DailyCatch.ClaimFish(entry, false));
+            // A medium fish's full reward: "Awards.DailyCatch.Medium.Basic" at 100%.
+            Assert.Equal(basic + 20, save.Currency.Basic.Balance);
+            Assert.Null(save.DailyCatch.GetFishInSlot(0));
+
+            for (int slot = 0; slot < 6; slot++)
+            {
+                Assert.True(save.DailyCatch.SaveFishForLaterRedemptionInAnySlot(Bass(), game));
+            }
+            Assert.False(save.DailyCatch.SaveFishForLaterRedemptionInAnySlot(Bass(), game));
+        }
+
+        // Job 23
+        [Fact]
+        public void DailySpinPaysFromTheMatrixOnceADayAndReturnsTheNextDay()
+        {
+            var save = NewSave();
+            var spin = save.GameData.DailySpin;
+            Assert.True(save.Schedule.UpdateDailySpinAvailable());
+            Assert.Equal(DailySpinData.NumberOfOptions, spin.GetAvailableIndices().Length);
+
+            var context = new EvaluatorVariables();
+            save.AddToContext(context);
+            var dialog = new GameObject("PickOne").AddComponent<PickOneDialog>();
+            // Luck 0 of the size-0 payouts lands on the first one, spinCoins: 25 coins.
+            var award = dialog.GetAward(context, 0, 0);
+            int basic = save.Currency.Basic.Balance;
+            spin.ChoseEntry(0);
+            save.Schedule.DailySpinActivated();
+            Assert.True(award.ApplyAwards(save, "dailySpin"));
+            Assert.Equal(basic + 25, save.Currency.Basic.Balance);
+
+            // The same day: no second free pick (PickOneDialog needs all nine or a retry).
+            save.Schedule.UpdateDailySpinAvailable();
+            Assert.False(spin.GetAvailableIndices().Length == DailySpinData.NumberOfOptions || spin.HasRetry);
+
+            TestSupport.SetClock(Start.AddDays(1));
+            Assert.True(save.Schedule.UpdateDailySpinAvailable());
+            Assert.Equal(DailySpinData.NumberOfOptions, spin.GetAvailableIndices().Length);
+        }
+    }
+}

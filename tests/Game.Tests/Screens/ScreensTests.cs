@@ -1,0 +1,377 @@
+using System;
+using System.IO;
+using System.Linq;
+using Rebar.Saving;
+using Rebar.Util;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Tests
+{
+	/// <summary>The screens through the host's scenes and prefabs, as the game loads them.</summary>
+	public class ScreensTests : IDisposable
+	{
+		readonly ITestOutputHelper output;
+
+		public ScreensTests(ITestOutputHelper output)
+		{
+			this.output = output;
+			StandInEngine.LogReceived += Log;
+		}
+
+		public void Dispose()
+		{
+			StandInEngine.LogReceived -= Log;
+			LetTheInboxCheckFinish();
+		}
+
+		/// <summary>
+		/// The main menu checks the inbox on the process-wide InboxManager, which drops a check while one runs: a check
+		/// that a test's engine reset cut off would block every later one, so a test lets the menu's check finish.
+		/// </summary>
+		internal static void LetTheInboxCheckFinish()
+		{
+			TestSupport.StepUntil(() => !InboxChecking);
+		}
+
+		internal static bool InboxChecking
+		{
+			get { return (bool)InboxCheckingField.GetValue(Rebar.Sauron.InboxManager.Instance); }
+			set { InboxCheckingField.SetValue(Rebar.Sauron.InboxManager.Instance, value); }
+		}
+
+		static readonly System.Reflection.FieldInfo InboxCheckingField =
+			typeof(Rebar.Sauron.InboxManager).GetField("checkingForMail", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
+		// Warnings and errors go to the test's output.
+		void Log(LogType type, string message)
+		{
+			if (type != LogType.Log)
+				output.WriteLine(type + ": " + message);
+		}
+
+		/// <summary>What the boot sets up, the host's scenes and prefabs, and a returning player's save that has seen every tutorial.</summary>
+		static SaveGame NewSave()
+		{
+			TestSupport.Reset();
+			// A fresh launch: no inbox check is running (one an earlier test left was cut off by the reset).
+			InboxChecking = false;
+			GameScenes.Register();
+			// The bundle cache folder is the first test's for the whole process.
+			RemoteBundleManager.Instance.UnloadAll(true);
+			string bundles = Path.Combine(ApplicationUtils.TemporaryCachePath, "RemoteBundles");
+			if (Directory.Exists(bundles))
+				Directory.Delete(bundles, true);
+			SoundManager.Initialize(new UnityEngine.Audio.AudioMixer());
+			Rebar.Sauron.Sauron.Initialize(null, "test", Rebar.Sauron.AppStore.Google, 0);
+			typeof(Rebar.Sauron.AdManager).GetMethod("Initialize", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null);
+			Dialog.InitializeWithDialogPrefab(null);
+			MessageQueue.DialogRoot = null;
+			MessageQueue.SystemMessages.Clear();
+			MessageQueue.GameMessages.Clear();
+			MessageQueue.LowPriorityGameMessages.Clear();
+			new GameObject("SaveManager").AddComponent<AldedexSaveManager>();
+			SaveGame save = AldedexSaveManager.Instance.CurrentSaveGame;
+			foreach (Tutorial t in Enum.GetValues(typeof(Tutorial)))
+				save.Tutorials.SetHasSeenTutorial(t, true);
+			save.GameData.Player.PlayerName = "Ann";
+			SetLevel(save, 1);
+			return save;
+		}
+
+		/// <summary>A player who has reached the level and seen its level-up.</summary>
+		static void SetLevel(SaveGame save, int level)
+		{
+			save.GameData.Player.Raputation = RaputationCalculator.TotalRaputationForLevel(level);
+			save.GameData.Player.LastLevelUpDisplayed = level;
+		}
+
+		/// <summary>Loads the scene as the game does and runs its first frames; its controller.</summary>
+		static T Open<T>(string scene) where T : SceneController
+		{
+			SceneManager.LoadScene(scene);
+			StandInEngine.Run(2);
+			return Find<T>();
+		}
+
+		/// <summary>Catches recorded as the catch screen records them.</summary>
+		static void Catch(SaveGame save, params FishEntry[] fish)
+		{
+			var spot = TackleBox.Instance.LakeLocations.Get<LakeLocation>("lakeMinnetonkaSpot0");
+			var game = new SoloGame(save, spot.Lake, spot, GameTime.Now);
+			foreach (FishEntry f in fish)
+				game.UpdateRecord(f, null);
+		}
+
+		/// <summary>A lake's downloaded content, as the bundle cache keeps it.</summary>
+		static void CacheLakeContent(Lake lake)
+		{
+			string path = Path.Combine(ApplicationUtils.TemporaryCachePath, "RemoteBundles", "lakes_v10_" + lake.ID.ToLower());
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			File.WriteAllBytes(path, new byte[] { 1 });
+		}
+
+		static T Find<T>() where T : UnityEngine.Object
+		{
+			return UnityEngine.Object.FindObjectOfType<T>();
+		}
+
+		// Job 2
+		[Fact]
+		public void TheOverlayOpensTheShopAndDismissesItBackToTheScene()
+		{
+			NewSave();
+			var globe = Open<GlobeMapController>("GlobeMap");
+			Overlay overlay = Overlay.ActiveOverlay;
+
+			overlay.PressedShop();
+			StandInEngine.Run(2);
+			var shop = Find<ShopController>();
+			Assert.Same(shop, overlay.Owner);
+			Assert.False(globe.gameObject.activeSelf);
+
+			// Back on the shop's home page closes the shop.
+			shop.EscapePressed();
+			StandInEngine.Run(2);
+			Assert.Null(Find<ShopController>());
+			Assert.Same(globe, overlay.Owner);
+			Assert.True(globe.gameObject.activeSelf);
+			Assert.True(overlay.BottomBar.gameObject.activeSelf);
+		}
+
+		// Job 3
+		[Fact]
+		public void MainMenuPlayGoesToTheGlobeAndBackAsksToLeave()
+		{
+			NewSave();
+			var menu = Open<MainMenuController>("MainMenu");
+
+			// Back (the device's back key) asks before leaving; No stays.
+			Input.SetKey(KeyCode.Escape, true);
+			StandInEngine.Step();
+			Input.SetKey(KeyCode.Escape, false);
+			StandInEngine.Step();
+			Assert.NotNull(Find<GUIDialog>());
+			GUI.Press("No");
+			StandInEngine.Run(2);
+			Assert.Null(Find<GUIDialog>());
+			Assert.False(StandInEngine.QuitRequested);
+
+			menu.PressedPlay();
+			StandInEngine.Run(2);
+			Assert.Null(Find<MainMenuController>());
+			Assert.NotNull(Find<GlobeMapController>());
+			Assert.Null(MessageQueue.ActiveQueue);
+		}
+
+		// Job 4
+		[Fact]
+		public void GlobePicksTheSavesLakeAndGoesToALicensedLakesMap()
+		{
+			SaveGame save = NewSave();
+			Lake minnetonka = TackleBox.Instance.Lakes.Get("lakeMinnetonka");
+			Lake powell = TackleBox.Instance.Lakes.Get("lakePowell");
+			SetLevel(save, 5);
+			foreach (Lake lake in new[] { minnetonka, powell })
+				save.Lakes.UnlockLakeLocation(lake.GetLocations().First());
+			// Both lakes are open but new, today's spin is used up: the lake whose licence runs longest is the default.
+			save.GameData.DailySpin.ResetToNewDay();
+			save.GameData.DailySpin.TryCount = DailySpinData.MaxTryCount;
+			save.GameData.Schedule.LastDailySpinActivationDate = GameTime.Now;
+			save.Expirables.PurchaseInGame(powell.License);
+
+			var globe = Open<GlobeMapController>("GlobeMap");
+			var content = globe.GetComponentInChildren<ScrollRect>().content;
+			Assert.Equal(-globe.LakeIconsOnGlobe.Single(icon => icon.tackleBoxID == powell.ID).transform.localPosition.x, content.anchoredPosition.x);
+
+			globe.GotoLakeMapForSoloPlay(powell);
+			StandInEngine.Run(2);
+			Assert.Same(powell, Find<LakeMapController>().Lake);
+		}
+
+		// Job 5
+		[Fact]
+		public void GoFishFromASpotStartsItsGameAndALockedSpotIsBought()
+		{
+			SaveGame save = NewSave();
+			Lake minnetonka = TackleBox.Instance.Lakes.Get("lakeMinnetonka");
+			LakeLocation open = minnetonka.GetLocations()[0], locked = minnetonka.GetLocations()[1];
+			// Level 3: the pike challenge is the spot's (config: a challenge's fishTypes are matched against fish IDs).
+			SetLevel(save, 3);
+			save.Lakes.UnlockLakeLocation(open);
+			save.Currency.Premium.AwardInGame(20, "test");
+			CacheLakeContent(minnetonka);
+			// The map as the globe opens it.
+			SceneLoadHelper.RunOnLoad(LakeMapController.LoadedNotification, save, LakeMapController.Settings(minnetonka, null, GameTime.Now));
+			var map = Open<LakeMapController>(minnetonka.MapScene);
+
+			// The locked spot's unlock button buys it with its price in premium currency.
+			Assert.Equal(LakeData.LocationStatus.Locked, save.Lakes.GetLocationStatus(locked));
+			map.Spots[1].GetComponentInChildren<Button>().onClick.Invoke();
+			map.PurchaseLocation();
+			StandInEngine.Run(2);
+			Assert.Equal(LakeData.LocationStatus.New, save.Lakes.GetLocationStatus(locked));
+			Assert.Equal(5, save.Currency.Premium.Balance);
+
+			map.Spots[0].GetComponentInChildren<Button>().onClick.Invoke();
+			map.GoToLocation();
+			StandInEngine.Run(4);
+			Game game = Find<LakeController>().Game;
+			Assert.IsType<SoloGame>(game);
+			Assert.Same(open, game.Location);
+		}
+
+		// Job 6
+		[Fact]
+		public void ALakeWhoseContentIsPresentStartsTheFishingScene()
+		{
+			SaveGame save = NewSave();
+			Lake tutorialLake = TackleBox.Instance.Lakes.Get("lakeTutorial");
+			var game = new SoloGame(save, tutorialLake, tutorialLake.GetLocations()[0], GameTime.Now);
+
+			Assert.True(DownloadingSceneController.StartGameAfterDownload(game, LevelDownloadAllowance.WifiOnly));
+			StandInEngine.Run(2);
+			Assert.Same(game, Find<LakeController>().Game);
+		}
+
+		// Job 20
+		[Fact]
+		public void ClaimDialogListsAnUnclaimedChallengeAwardThatPaysOnce()
+		{
+			SaveGame save = NewSave();
+			Challenge challenge = TackleBox.Instance.Challenges.Get("catchBass");
+			save.GameData.UnclaimedAwards.Add(new UnclaimedAwardData(challenge, DateTime.Now));
+			var menu = Open<MainMenuController>("MainMenu");
+			Assert.Equal("1", menu.AwardsCount.text);
+			int coins = save.Currency.Basic.Balance, rap = (int)save.GameData.Player.Raputation;
+
+			menu.PressedRewards();
+			StandInEngine.Run(2);
+			var row = Find<ClaimDialog>().RewardView.ContentView.GetComponentsInChildren<ClaimDialogRow>().Single();
+			Assert.Equal(challenge.GetGoalText(null, save), row.Description.text);
+			row.ClaimAward();
+			row.ClaimAward();
+			StandInEngine.Run(2);
+
+			Assert.Equal(coins + 30, save.Currency.Basic.Balance);
+			Assert.Equal(rap + 20, (int)save.GameData.Player.Raputation);
+			Assert.Empty(save.GameData.UnclaimedAwards);
+			Assert.Equal("", menu.AwardsCount.text);
+		}
+
+		// Job 28
+		[Fact]
+		public void LiveWellListsTheLargestCatchOfEachSpecies()
+		{
+			SaveGame save = NewSave();
+			Fish bass = TackleBox.Instance.Fish.Get("largemouthbass"), pike = TackleBox.Instance.Fish.Get("northernpike");
+			Catch(save, new FishEntry(bass, new FishSize(FishSize.Level.Large, 0.2f)), new FishEntry(bass, new FishSize(FishSize.Level.Medium, 0.9f)),
+				new FishEntry(pike, new FishSize(FishSize.Level.Medium, 0.5f)));
+			var globe = Open<GlobeMapController>("GlobeMap");
+
+			globe.PressedLiveWell();
+			StandInEngine.Run(2);
+			var well = Find<LiveWellController>();
+			var rows = well.GetComponentsInChildren<LiveWellRecordDisplayer>();
+			Assert.Equal(TackleBox.Instance.Fish.Count(), rows.Length);
+			var bassRow = rows.Single(r => r.Fish == bass);
+			Assert.Equal(FishSize.Level.Large, bassRow.Record.Fish.Level);
+			Assert.Equal(0.5f, rows.Single(r => r.Fish == pike).Record.Fish.Scale);
+			Assert.Null(rows.First(r => r.Fish != bass && r.Fish != pike).Record);
+
+			// The last species caught shows first; a tap on the bass row shows its record once the pike has swum in.
+			Assert.Equal(pike.Name, well.FishNameText.text);
+			well.ShowRecord(bassRow);
+			StandInEngine.Run(40);
+			Assert.Equal(bass.Name, well.FishNameText.text);
+			Assert.Equal(Units.GetWeightString(bass.Weight[(FishEntry)bassRow.Record.Fish]), well.FishWeightText.text);
+		}
+
+		// Job 38
+		[Fact]
+		public void PlayerCardShowsTheSavesLevelAndCatches()
+		{
+			SaveGame save = NewSave();
+			SetLevel(save, 4);
+			Fish bass = TackleBox.Instance.Fish.Get("largemouthbass"), pike = TackleBox.Instance.Fish.Get("northernpike");
+			var monster = new FishEntry(bass, new FishSize(FishSize.Level.Monster, 0.5f));
+			Catch(save, new FishEntry(pike, new FishSize(FishSize.Level.Medium, 0.5f)), monster, new FishEntry(bass, new FishSize(FishSize.Level.Medium, 0.5f)));
+			Open<GlobeMapController>("GlobeMap");
+
+			// A tap on the player's name in the HUD.
+			Overlay.ActiveOverlay.HUD.DisplayPlayerCard();
+			StandInEngine.Run(2);
+			var card = Find<PlayerCardDialog>();
+			Assert.Equal("Ann", card.Name.text);
+			Assert.Equal("4", card.Level.LevelDisplay.text);
+			Assert.Equal("3", card.TotalFish.text);
+			// Each species' best catch, the biggest sizes first.
+			var rows = card.FishList.GetComponentsInChildren<PlayerCardDialogFishRow>();
+			Assert.Equal(new[] { bass.Name, pike.Name }, rows.Select(r => r.FishName.text));
+			Assert.Equal(Units.GetWeightString(bass.Weight[monster], 2, 2), rows[0].Weight.text);
+		}
+
+		// Job 39
+		[Fact]
+		public void AppearanceDialogRefusesANameWithAFilteredWord()
+		{
+			SaveGame save = NewSave();
+			save.GameData.Player.PlayerName = "";
+			Open<GlobeMapController>("GlobeMap");
+
+			// First naming, as after the first sign-in.
+			CharacterAppearanceDialog.Show(save, false, true);
+			StandInEngine.Run(2);
+			var dialog = Find<CharacterAppearanceDialog>();
+			Assert.True(dialog.PlayerName.interactable);
+
+			// Ending the edit of a name that holds a filtered word puts the stored name back and says why.
+			dialog.PlayerName.text = "BigBitchBass";
+			dialog.SetPlayerName(dialog.PlayerName.text);
+			Assert.Equal("", dialog.PlayerName.text);
+			Assert.Same(MessageQueue.SystemMessages, MessageQueue.ActiveQueue);
+			GUI.Press("OK");
+			StandInEngine.Run(2);
+
+			dialog.PlayerName.text = "Bass Master";
+			dialog.SetPlayerName(dialog.PlayerName.text);
+			dialog.Yes();
+			Assert.Equal("Bass Master", save.GameData.Player.PlayerName);
+		}
+
+		// Job 41
+		[Fact]
+		public void SettingsKeepVolumesUnitsAndVibrationAcrossASaveAndLoad()
+		{
+			NewSave();
+			var menu = Open<MainMenuController>("MainMenu");
+
+			menu.PressedSettings();
+			StandInEngine.Run(2);
+			var settings = Find<SettingsDialog>();
+			Assert.True(settings.MetricImperialUnits.isOn);
+			settings.MusicVolume.value = -30;
+			// A slider at its end mutes.
+			settings.SoundVolume.value = -40;
+			settings.UpdateVolumes();
+			settings.Vibration.isOn = false;
+			settings.SetVibrationEnabled(false);
+			settings.MetricImperialUnits.isOn = false;
+			settings.Dismiss();
+			Assert.Equal(-30f, SoundManager.Volumes[SoundCategory.Music]);
+			AldedexSaveManager.Instance.SaveData();
+
+			// The game starts again from what it saved.
+			StandInEngine.Reset();
+			new GameObject("SaveManager").AddComponent<AldedexSaveManager>();
+			PreferencesData prefs = AldedexSaveManager.Instance.CurrentSaveGame.PreferencesData;
+			Assert.Equal(-30f, prefs.MusicVolume);
+			Assert.Equal(-80f, prefs.SoundVolume);
+			Assert.False(prefs.VibrationEnabled);
+			Assert.False(prefs.ImperialUnits);
+		}
+	}
+}

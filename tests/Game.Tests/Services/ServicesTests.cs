@@ -1,0 +1,300 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Prime31;
+using Rebar;
+using Rebar.Saving;
+using Rebar.Util;
+using Servers;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>Play Games achievements, quests and leaderboards reached by the game's catches, and the Facebook sign-in flows.</summary>
+	public class ServicesTests
+	{
+		/// <summary>The stand-in user that Play Games and Facebook sign in as; null: sign-ins are cancelled.</summary>
+		static void User(string id)
+		{
+			Environment.SetEnvironmentVariable("GAME_TEST_USER_ID", id);
+			Environment.SetEnvironmentVariable("GAME_TEST_USER_NAME", id == null ? null : "Ann Angler");
+		}
+
+		static string SignIn()
+		{
+			string player = Guid.NewGuid().ToString("N");
+			User(player);
+			GameServices.Authenticate();
+			return player;
+		}
+
+		static void SignOut()
+		{
+			User(null);
+			GameServices.LogOut();
+		}
+
+		static SoloGame NewGame(SaveGame save)
+		{
+			var location = TackleBox.Instance.LakeLocations.Get<LakeLocation>("lakeMinnetonkaSpot0");
+			return new SoloGame(save, location.Lake, location, GameTime.Now);
+		}
+
+		static FishEntry Bass()
+		{
+			return new FishEntry(TackleBox.Instance.Fish.Get("largemouthbass"), new FishSize(FishSize.Level.Medium, 0.5f));
+		}
+
+		// Job 25
+		[Fact]
+		public void CatchUnlocksTheConfigAchievementOnceAndATieredTrackStepsToAClaimableAward()
+		{
+			var save = TestSupport.NewSave();
+			SignIn();
+			try
+			{
+				var game = NewGame(save);
+				game.CaughtFish(Bass());
+				game.CaughtFish(Bass());
+				Assert.True(save.Achievements.IsAchievementUnlocked(TackleBox.Instance.AllActions.Get<EvaluatedAchievement>("ach_first_catch")));
+				Assert.Single(save.GameData.UnclaimedAwards, a => a.ID == "ach_first_catch");
+				Assert.True(AchievementsManager.GetMetadata("ach_first_catch").Unlocked);
+
+				// Each catch is a step of the "catch" track on the platform; its last step queues the award.
+				Assert.Equal(2, AchievementsManager.GetMetadata("ach_catch_100").CompletedSteps);
+				TieredAchievement track = save.Achievements.GetTieredAchievements().Single(t => t.TierID == "catch");
+				Assert.Equal((0, -1), (track.InProgressIndex, track.ClaimableIndex));
+				save.GameData.Achievements.SetTrackedData("fishCaught", 99);
+				game.CaughtFish(Bass());
+				Assert.Equal((-1, 0), (track.InProgressIndex, track.ClaimableIndex));
+				Assert.True(AchievementsManager.GetMetadata("ach_catch_100").Unlocked);
+			}
+			finally
+			{
+				SignOut();
+			}
+		}
+
+		[Fact]
+		public void PlatformStepsRiseToTheTotalNeverDownAndUnlockAtTheMaximum()
+		{
+			string achievement = Guid.NewGuid().ToString("N");
+			SignIn();
+			try
+			{
+				Assert.Null(AchievementsManager.GetMetadata(achievement));
+				AchievementsManager.SetOrIncrementAchievementProgress(achievement, 1, 3, 10);
+				AchievementsManager.SetOrIncrementAchievementProgress(achievement, 1, 2, 10);
+				Assert.Equal((3, false), (AchievementsManager.GetMetadata(achievement).CompletedSteps, AchievementsManager.GetMetadata(achievement).Unlocked));
+				AchievementsManager.SetOrIncrementAchievementProgress(achievement, 1, 12, 10);
+				Assert.Equal((10, true), (AchievementsManager.GetMetadata(achievement).CompletedSteps, AchievementsManager.GetMetadata(achievement).Unlocked));
+			}
+			finally
+			{
+				SignOut();
+			}
+			Assert.Null(AchievementsManager.GetMetadata(achievement));
+		}
+
+		[Fact]
+		public void WorkWaitsForSignInAndAPromptRunsItsActionOnlyWhenItSignsIn()
+		{
+			SignOut();
+			string achievement = Guid.NewGuid().ToString("N");
+			var ran = new List<string>();
+			GameServices.RunWhenLoggedIn(() => AchievementsManager.UnlockAchievementOnce(achievement));
+			GameServices.PromptLogin("test", () => ran.Add("failed prompt"));
+			Assert.Empty(ran);
+
+			string player = Guid.NewGuid().ToString("N");
+			User(player);
+			try
+			{
+				GameServices.PromptLogin("test", () => ran.Add("prompt " + GameServices.PlayerID));
+				Assert.Equal(new[] { "prompt " + player }, ran);
+				Assert.True(AchievementsManager.GetMetadata(achievement).Unlocked);
+			}
+			finally
+			{
+				SignOut();
+			}
+		}
+
+		// Job 26
+		[Fact]
+		public void ConfigQuestEventStepsTheAcceptedQuestWhoseCompletionPaysOnce()
+		{
+			var save = TestSupport.NewSave();
+			string quest = Guid.NewGuid().ToString("N");
+			PlayGameServices.TestAddQuest(new GPGQuest { questId = quest, name = "Two fish", questDescription = "Catch 2 fish", stateEnum = GPGQuestState.Open,
+				currentMilestone = new GPGQuestMilestone { eventId = "event_fish_caught", targetCount = 2, rewardData = "{\"awd\":{\"basic\":100}}" } });
+			var completed = new List<Notification>();
+			NotificationCenter.NotificationHandler onCompleted = n => completed.Add(n);
+			NotificationCenter.DefaultCenter.AddObserver(onCompleted, GameQuests.QuestCompletedNotification, save.Quests);
+			SignIn();
+			try
+			{
+				var game = NewGame(save);
+				game.CaughtFish(Bass());
+				Assert.Equal(0, QuestsManager.AllQuests[quest].currentMilestone.currentCount);
+				QuestsManager.AcceptQuest(quest);
+				game.CaughtFish(Bass());
+				Assert.Equal(1, QuestsManager.AllQuests[quest].currentMilestone.currentCount);
+				game.CaughtFish(Bass());
+				var award = (AwardData)Assert.Single(completed).UserInfo[GameQuests.AwardKey];
+				Assert.Equal(100, award.GetCurrency(CurrencyType.Basic).Amount);
+
+				int basic = save.Currency.Basic.Balance;
+				QuestsManager.ClaimQuestReward(quest);
+				QuestsManager.ClaimQuestReward(quest);
+				Assert.Equal(basic + 100, save.Currency.Basic.Balance);
+			}
+			finally
+			{
+				NotificationCenter.DefaultCenter.RemoveObserver(onCompleted.Target);
+				SignOut();
+			}
+		}
+
+		// Job 27
+		[Fact]
+		public void CatchSubmitsTheLakeWeightBoardsScoreThatLoadsBackWithItsGearInPounds()
+		{
+			var save = TestSupport.NewSave();
+			string player = SignIn();
+			try
+			{
+				var game = NewGame(save);
+				var bass = Bass();
+				game.CaughtFish(bass);
+				List<LeaderboardScore> scores = null;
+				LeaderboardsManager.LoadScores("lb_minnetonka_largemouthbass", LeaderboardScope.Weekly, true, TimeSpan.FromMinutes(1), s => scores = s);
+				LeaderboardScore score = Assert.Single(scores);
+				Assert.Equal(player, score.PlayerID);
+				string lure = game.Player.FinalLure == null ? "" : game.Player.FinalLure.ID;
+				Assert.Equal(lure + "|" + game.Player.SelectedLine.ID + "|1", score.GetScoreContext());
+				Assert.InRange(bass.ReferenceFish.Weight[bass] - GameLeaderboards.GetScoreAsWeightInPounds(score), 0f, 0.01f);
+
+				// A new score is not hidden by the loaded copy.
+				game.CaughtFish(new FishEntry(bass.ReferenceFish, new FishSize(FishSize.Level.Monster, 0.5f)));
+				LeaderboardsManager.LoadScores("lb_minnetonka_largemouthbass", LeaderboardScope.Weekly, true, TimeSpan.FromMinutes(1), s => scores = s);
+				Assert.True(Assert.Single(scores).Value > score.Value);
+			}
+			finally
+			{
+				SignOut();
+			}
+		}
+
+		[Fact]
+		public void SignedOutSubmitFailsAndLoadAnswersEmpty()
+		{
+			SignOut();
+			bool? submitted = null;
+			string board = Guid.NewGuid().ToString("N");
+			LeaderboardsManager.SubmitScore(board, 10, null, ok => submitted = ok);
+			Assert.False(submitted);
+			List<LeaderboardScore> scores = null;
+			LeaderboardsManager.LoadScores(board, LeaderboardScope.Weekly, false, TimeSpan.Zero, s => scores = s);
+			Assert.Empty(scores);
+		}
+
+		/// <summary>The save manager with the cloud stand-in as its sync server (or none), and the overlay's dialogs.</summary>
+		static AldedexSaveManager StartManager(CloudSaveServer cloud)
+		{
+			TestSupport.Reset();
+			CognitoUnitySaveBacking.ServerURL = cloud == null ? null : cloud.BaseURL;
+			IdentityProviderFacebook.Instance.Logout(null);
+			OnlineDialogs.Reset();
+			return new GameObject("SaveManager").AddComponent<AldedexSaveManager>();
+		}
+
+		static CloudSaveServer Cloud()
+		{
+			return new CloudSaveServer(Path.Combine(Path.GetTempPath(), "GameTests", Guid.NewGuid().ToString("N")));
+		}
+
+		/// <summary>The settings dialog's sign-in/sign-out button.</summary>
+		static void PressSignInOrOut(SaveGame save)
+		{
+			FacebookSigninDialogManager.DisplayFacebookDialog(save, FacebookSigninFlowType.Abbreviated, MessageQueue.GameMessages);
+		}
+
+		// Job 40
+		[Fact]
+		public void FacebookSignInLinksTheSaveToTheUserAndSyncsIt()
+		{
+			using (var cloud = Cloud())
+			{
+				try
+				{
+					SaveGame save = StartManager(cloud).CurrentSaveGame;
+					User("1001");
+					PressSignInOrOut(save);
+					Assert.True(TestSupport.StepUntil(() => AldedexSaveManager.GetLastSyncDate(save.Identity) > DateTime.MinValue));
+					Assert.Equal("1001", save.Identity.ID);
+					Assert.Equal("Ann Angler", save.GameData.Player.PlayerName);
+					Assert.True(TestSupport.StepUntil(() => !MessageQueue.GameMessages.HasQueuedMessages));
+				}
+				finally
+				{
+					User(null);
+					IdentityProviderFacebook.Instance.Logout(null);
+					CognitoUnitySaveBacking.ServerURL = null;
+				}
+			}
+		}
+
+		[Fact]
+		public void CancelledFacebookSignInLeavesTheSaveAsItWas()
+		{
+			AldedexSaveManager manager = StartManager(null);
+			SaveGame save = manager.CurrentSaveGame;
+			save.GameData.Player.PlayerName = "Bob";
+			User(null);
+			PressSignInOrOut(save);
+			Assert.True(TestSupport.StepUntil(() => !MessageQueue.GameMessages.HasQueuedMessages));
+			Assert.Same(save, manager.CurrentSaveGame);
+			Assert.Null(save.Identity.ID);
+			Assert.Equal("Bob", save.GameData.Player.PlayerName);
+			Assert.False(IdentityProviderFacebook.Instance.Authenticated);
+		}
+
+		[Fact]
+		public void FacebookSignOutSavesAndSyncsFirstThenStartsANewSave()
+		{
+			using (var cloud = Cloud())
+			{
+				try
+				{
+					AldedexSaveManager manager = StartManager(cloud);
+					SaveGame linked = manager.CurrentSaveGame;
+					User("1002");
+					PressSignInOrOut(linked);
+					Assert.True(TestSupport.StepUntil(() => AldedexSaveManager.GetLastSyncDate(linked.Identity) > DateTime.MinValue));
+					DateTime firstSync = AldedexSaveManager.GetLastSyncDate(linked.Identity);
+					linked.Currency.Basic.AwardInGame(100, "test");
+
+					PressSignInOrOut(linked);
+					Dialog switchAccount = null;
+					Assert.True(TestSupport.StepUntil(() => (switchAccount = MessageQueue.DialogRoot.GetComponentsInChildren<Dialog>().FirstOrDefault(d => !d.Dismissed)) != null));
+					switchAccount.Yes();
+
+					Assert.True(TestSupport.StepUntil(() => manager.CurrentSaveGame != linked));
+					Assert.True(AldedexSaveManager.GetLastSyncDate(linked.Identity) > firstSync);
+					Assert.Null(manager.CurrentSaveGame.Identity.ID);
+					Assert.Equal(0, manager.CurrentSaveGame.Currency.Basic.Balance);
+					Assert.False(IdentityProviderFacebook.Instance.Authenticated);
+				}
+				finally
+				{
+					User(null);
+					IdentityProviderFacebook.Instance.Logout(null);
+					CognitoUnitySaveBacking.ServerURL = null;
+				}
+			}
+		}
+	}
+}

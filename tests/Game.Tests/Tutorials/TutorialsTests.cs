@@ -1,0 +1,172 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization.Formatters.Binary;
+using Rebar.Saving;
+using Rebar.Sauron.TeamPlay;
+using Rebar.Util;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Tests
+{
+	public class TutorialsTests
+	{
+		const long UpcomingTournamentID = 102;
+		static string TournamentsFile
+		{
+			get
+			{
+				string dir = AppContext.BaseDirectory;
+				while (!File.Exists(Path.Combine(dir, "stubs/Servers/tournaments.json")))
+					dir = Path.GetDirectoryName(dir);
+				return Path.Combine(dir, "stubs/Servers/tournaments.json");
+			}
+		}
+
+		/// <summary>A new save, the host's scenes and prefabs, and a dialog root.</summary>
+		static SaveGame NewSave()
+		{
+			TestSupport.Reset();
+			GameScenes.Register();
+			MessageQueue.DialogRoot = new GameObject("Overlay");
+			return new SaveGame(new GameData(), new PreferencesData(), new IdentityData(), new MergedTransactionData());
+		}
+
+		static void RunSeconds(float seconds)
+		{
+			StandInEngine.Run((int)Math.Ceiling(seconds / StandInEngine.FrameLength) + 1);
+		}
+
+		// Job 54
+		[Fact]
+		public void AChallengeStepMovesTheFirstTimeTutorialOnOnceAndItsFlagPersists()
+		{
+			var save = NewSave();
+			Assert.False(save.Tutorials.TutorialLakeFinished());
+
+			save.Tutorials.Step(TutorialStep.ChallengeCompleted);
+			// The tutorial lake is done at once; GUS speaks after the step's pause.
+			Assert.True(save.Tutorials.TutorialLakeFinished());
+			RunSeconds(3.2f);
+			Assert.Same(TutorialScript.Instance["CHALLENGE_COMPLETED"], GUSDialog.ActiveMessage);
+			UnityEngine.Object.FindObjectsOfType<GUSDialog>().Single(d => !d.Dismissed).Yes();
+			Assert.True(save.Tutorials.HasSeenTutorial(Tutorial.ChallengeCompleted));
+
+			// The flags travel in the save's preferences.
+			var stream = new MemoryStream();
+			new BinaryFormatter().Serialize(stream, new MainData(save, new Metadata(DateTime.UtcNow, "d", "d", AbstractSaveManager.DataVersion)));
+			stream.Position = 0;
+			var copy = (MainData)new BinaryFormatter().Deserialize(stream);
+			var reloaded = new SaveGame(new GameData(), copy.PreferencesData, new IdentityData(), new MergedTransactionData());
+			Assert.True(reloaded.Tutorials.HasSeenTutorial(Tutorial.ChallengeCompleted));
+			Assert.False(reloaded.Tutorials.HasSeenTutorial(Tutorial.LevelUp));
+
+			// Seen: the same step shows nothing again.
+			RunSeconds(1);
+			save.Tutorials.Step(TutorialStep.ChallengeCompleted);
+			RunSeconds(3.2f);
+			Assert.Null(GUSDialog.ActiveMessage);
+		}
+
+		class Scene : SceneController
+		{
+			protected override string NotificationName { get { return "TestSceneLoaded"; } }
+			public override MusicSituation MusicSituation { get { return MusicSituation.None; } }
+			protected override void Awake() { }
+		}
+
+		// Job 53
+		[Fact]
+		public void TheTickerTakesTheSystemMessageFirstThenTheScenesHintsWithinTheirLevels()
+		{
+			var save = NewSave();
+			var scene = new GameObject("Scene").AddComponent<Scene>();
+			scene.LoadScene(save, null);
+			var ticker = new MainTickerMessageSource(scene);
+			string license = TackleBox.Instance.Hints.Get("hintLicense").Text;
+			string shop = TackleBox.Instance.Hints.Get("hintShop").Text;
+			Assert.Contains(ticker.NextMessage().Text, new[] { license, shop });
+
+			save.GameData.Player.Raputation = RaputationCalculator.TotalRaputationForLevel(11);
+			Assert.StartsWith("Welcome to Level 11!", ticker.NextMessage().Text);
+			// hintShop stops at level 10; the lake's own hint never shows in a scene without that lake.
+			var texts = Enumerable.Range(0, 6).Select(i => ticker.NextMessage().Text).ToList();
+			Assert.Contains(license, texts);
+			Assert.All(texts, t => Assert.Contains(t, new[] { license, ticker.NoMessagesMessage }));
+		}
+
+		static SaveGame StartSaveManager()
+		{
+			NewSave();
+			// What the start-up scene sets going.
+			SoundManager.Initialize(new UnityEngine.Audio.AudioMixer());
+			new GameObject("SaveManager").AddComponent<AldedexSaveManager>();
+			return AldedexSaveManager.Instance.CurrentSaveGame;
+		}
+
+		// Job 50
+		[Fact]
+		public void PausingReschedulesTheRemindersTheSaveCallsFor()
+		{
+			var save = StartSaveManager();
+			var location = TackleBox.Instance.LakeLocations.Get<LakeLocation>("lakeMinnetonkaSpot0");
+			var bass = new FishEntry(TackleBox.Instance.Fish.Get("largemouthbass"), new FishSize(FishSize.Level.Medium, 0.5f));
+			Assert.True(save.DailyCatch.SaveFishForLaterRedemptionInAnySlot(bass, new SoloGame(save, location.Lake, location, GameTime.Now)));
+			AldedexLocalNotifications.Initialize();
+
+			StandInEngine.SendApplicationPause(true);
+			StandInEngine.SendApplicationPause(false);
+			StandInEngine.SendApplicationPause(true);
+			var claims = LocalNotificationManager.ScheduledLocalNotifications.Where(n => n.GetID() == "claim").ToList();
+			// Once per pause, not stacked: the fish when it is ready, then the unclaimed-reward reminders after it.
+			var ready = Assert.Single(claims, n => n.Body.Contains(TackleBox.Instance.Fish.Get("largemouthbass").Name));
+			Assert.True(ready.FireDate > DateTime.Now);
+			Assert.Equal(4, claims.Count(n => n.Body.Contains("reward") && n.FireDate > ready.FireDate));
+
+			// A tournament that has not started gets one start reminder.
+			AldedexTournament tournament = null;
+			using (var server = new Servers.TeamPlayServer(TournamentsFile))
+			{
+				TeamPlaySession.HostName = server.HostName;
+				Rebar.Sauron.Sauron.Scheme = "http://";
+				var session = new TeamPlaySession("test", null);
+				session.TournamentFactory = new AldedexTournamentFactory(session);
+				session.TournamentFactory.Get(UpcomingTournamentID, TeamPlaySession.NoTimeRequirement, null, (r, t) => tournament = (AldedexTournament)t);
+				TestSupport.StepUntil(() => tournament != null);
+			}
+			AldedexLocalNotifications.ScheduleTournamentStartNotification(tournament);
+			AldedexLocalNotifications.ScheduleTournamentStartNotification(tournament);
+			var start = Assert.Single(LocalNotificationManager.ScheduledLocalNotifications, n => n.GetID() == "startTournament" + tournament.TournamentID);
+			Assert.Equal(tournament.StartDate.AddMinutes(1), start.FireDate);
+		}
+
+		// Job 50
+		[Fact]
+		public void ALaunchFromADailyCatchNotificationOpensTheDailyCatch()
+		{
+			var save = StartSaveManager();
+			ScreensTests.InboxChecking = false;
+			foreach (Tutorial t in Enum.GetValues(typeof(Tutorial)))
+				save.Tutorials.SetHasSeenTutorial(t, true);
+			// A fresh launch: no inbox check running, and the routing looks at the launch notification once per process.
+			typeof(AldedexLocalNotifications).GetField("LaunchNotificationHandled", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+			var note = new LocalNotification();
+			note.SetID("claim");
+			// The device's part: the app was opened from this notification.
+			LocalNotificationManager.ReceiveLocalNotification(note);
+
+			// The start's routing, once the save is loaded.
+			save.Prefs.GotoFirstScene();
+			RunSeconds(1);
+			Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+			Assert.True(MessageQueue.DialogRoot.GetComponentInChildren<ClaimDialog>().DailyCatchToggle.isOn);
+			Assert.Empty(LocalNotificationManager.ReceivedLocalNotifications);
+			// Only the launch itself is routed.
+			Assert.False(AldedexLocalNotifications.HandleLaunchNotification(save, () => { }));
+			ScreensTests.LetTheInboxCheckFinish();
+		}
+	}
+}
