@@ -141,7 +141,7 @@ public class AldedexTournament : Tournament
 	/// <value>The type of the entry fee.</value>
 	public CurrencyType EntryFeeCurrency {
 		// The "premium" flag alone picks the currency. The fee amount is the same key either way.
-		get { return TournamentInfo.GetValueType<bool>("premium", false) ? CurrencyType.Premium : CurrencyType.Normal; }
+		get { return TournamentInfo.GetValueType<bool>("premium", false) ? CurrencyType.Premium : CurrencyType.Basic; }
 	}
 	
 	/// <summary>

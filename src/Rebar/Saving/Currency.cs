@@ -10,7 +10,6 @@ namespace Rebar.Saving
     {
         Basic,
         Premium,
-        Normal = Basic,
     }
 
     /// <summary>

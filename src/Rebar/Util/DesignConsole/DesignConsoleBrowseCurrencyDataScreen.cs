@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using Rebar.Saving;
 
 namespace Rebar.Util.DesignConsole
@@ -12,9 +11,9 @@ namespace Rebar.Util.DesignConsole
         private Saving.ISaveGameBase SaveGame;
         /// <summary>
         /// Enum.GetValues fixes the currency order once. newBalances is indexed by position in this
-        /// same array, so every loop here must walk it in this order. Distinct: an alias (Normal = Basic) is one currency.
+        /// same array, so every loop here must walk it in this order.
         /// </summary>
-        private CurrencyType[] currencies = ((CurrencyType[])Enum.GetValues(typeof(CurrencyType))).Distinct().ToArray();
+        private CurrencyType[] currencies = (CurrencyType[])Enum.GetValues(typeof(CurrencyType));
         private int[] newBalances;
 
         /// <summary>
