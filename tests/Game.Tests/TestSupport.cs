@@ -113,5 +113,18 @@ namespace Tests
 			}
 			return done();
 		}
+
+		/// <summary>A solo outing at the first Minnetonka spot, as the lake map starts one.</summary>
+		public static SoloGame NewSoloGame(SaveGame save)
+		{
+			var location = TackleBox.Instance.LakeLocations.Get<LakeLocation>("lakeMinnetonkaSpot0");
+			return new SoloGame(save, location.Lake, location, GameTime.Now);
+		}
+
+		/// <summary>A medium largemouth bass.</summary>
+		public static FishEntry Bass()
+		{
+			return new FishEntry(TackleBox.Instance.Fish.Get("largemouthbass"), new FishSize(FishSize.Level.Medium, 0.5f));
+		}
 	}
 }

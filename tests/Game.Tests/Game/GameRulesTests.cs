@@ -15,23 +15,12 @@ namespace Tests
             return TestSupport.NewSave(Start);
         }
 
-        static SoloGame NewGame(SaveGame save)
-        {
-            var location = TackleBox.Instance.LakeLocations.Get<LakeLocation>("lakeMinnetonkaSpot0");
-            return new SoloGame(save, location.Lake, location, GameTime.Now);
-        }
-
-        static FishEntry Bass()
-        {
-            return new FishEntry(TackleBox.Instance.Fish.Get("largemouthbass"), new FishSize(FishSize.Level.Medium, 0.5f));
-        }
-
         // Job 16
         [Fact]
         public void SoloGameSpendsLineOnceBucketsCatchesAndRecordsTheOuting()
         {
             var save = NewSave();
-            var game = NewGame(save);
+            var game = TestSupport.NewSoloGame(save);
             string line = game.Player.SelectedLine.ID;
             save.Inventory.AwardInGame(line, 5);
             var cast = new CastResult(Vector3.zero, 1f, 0, 0, HotspotType.Normal, 10f);
@@ -46,7 +35,7 @@ namespace Tests
             GameServices.Authenticate();
             try
             {
-                var bass = Bass();
+                var bass = TestSupport.Bass();
                 game.CaughtFish(bass);
                 Assert.Same(bass, game.FishBucket.LastFish);
                 // After the catch: the 100-fish achievement tracks it and the lake's bass leaderboard gets its weight.
@@ -71,16 +60,16 @@ namespace Tests
         public void MetChallengeBecomesAnUnclaimedAwardAndASkippedOneIsReplaced()
         {
             var save = NewSave();
-            var game = NewGame(save);
+            var game = TestSupport.NewSoloGame(save);
             var catchBass = TackleBox.Instance.Challenges.Get("catchBass");
             save.Challenges.SetActiveChallenge(game.Location, catchBass);
 
-            game.CaughtFish(Bass());
-            game.CaughtFish(Bass());
+            game.CaughtFish(TestSupport.Bass());
+            game.CaughtFish(TestSupport.Bass());
             Assert.Equal(2, game.CurrentChallenge.CountFishCaught());
             Assert.Empty(save.GameData.UnclaimedAwards);
 
-            game.CaughtFish(Bass());
+            game.CaughtFish(TestSupport.Bass());
             Assert.Same(catchBass, game.FinishedChallenge.Challenge);
             Assert.Equal("catchBass", Assert.Single(save.GameData.UnclaimedAwards).ID);
             Assert.NotSame(catchBass, game.CurrentChallenge.Challenge);
@@ -116,8 +105,8 @@ namespace Tests
         public void KeptFishMaturesIntoItsRewardAndFullSlotsRefuseMore()
         {
             var save = NewSave();
-            var game = NewGame(save);
-            Assert.True(save.DailyCatch.SaveFishForLaterRedemptionInAnySlot(Bass(), game));
+            var game = TestSupport.NewSoloGame(save);
+            Assert.True(save.DailyCatch.SaveFishForLaterRedemptionInAnySlot(TestSupport.Bass(), game));
             var entry = save.DailyCatch.GetFishInSlot(0);
             Assert.Equal(0f, save.DailyCatch.GetCurrentRedemptionPercent(entry));
 
@@ -131,9 +120,9 @@ namespace Tests
 
             for (int slot = 0; slot < 6; slot++)
             {
-                Assert.True(save.DailyCatch.SaveFishForLaterRedemptionInAnySlot(Bass(), game));
+                Assert.True(save.DailyCatch.SaveFishForLaterRedemptionInAnySlot(TestSupport.Bass(), game));
             }
-            Assert.False(save.DailyCatch.SaveFishForLaterRedemptionInAnySlot(Bass(), game));
+            Assert.False(save.DailyCatch.SaveFishForLaterRedemptionInAnySlot(TestSupport.Bass(), game));
         }
 
         // Job 23

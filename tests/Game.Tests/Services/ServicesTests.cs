@@ -36,17 +36,6 @@ namespace Tests
 			GameServices.LogOut();
 		}
 
-		static SoloGame NewGame(SaveGame save)
-		{
-			var location = TackleBox.Instance.LakeLocations.Get<LakeLocation>("lakeMinnetonkaSpot0");
-			return new SoloGame(save, location.Lake, location, GameTime.Now);
-		}
-
-		static FishEntry Bass()
-		{
-			return new FishEntry(TackleBox.Instance.Fish.Get("largemouthbass"), new FishSize(FishSize.Level.Medium, 0.5f));
-		}
-
 		// Job 25
 		[Fact]
 		public void CatchUnlocksTheConfigAchievementOnceAndATieredTrackStepsToAClaimableAward()
@@ -55,9 +44,9 @@ namespace Tests
 			SignIn();
 			try
 			{
-				var game = NewGame(save);
-				game.CaughtFish(Bass());
-				game.CaughtFish(Bass());
+				var game = TestSupport.NewSoloGame(save);
+				game.CaughtFish(TestSupport.Bass());
+				game.CaughtFish(TestSupport.Bass());
 				Assert.True(save.Achievements.IsAchievementUnlocked(TackleBox.Instance.AllActions.Get<EvaluatedAchievement>("ach_first_catch")));
 				Assert.Single(save.GameData.UnclaimedAwards, a => a.ID == "ach_first_catch");
 				Assert.True(AchievementsManager.GetMetadata("ach_first_catch").Unlocked);
@@ -67,7 +56,7 @@ namespace Tests
 				TieredAchievement track = save.Achievements.GetTieredAchievements().Single(t => t.TierID == "catch");
 				Assert.Equal((0, -1), (track.InProgressIndex, track.ClaimableIndex));
 				save.GameData.Achievements.SetTrackedData("fishCaught", 99);
-				game.CaughtFish(Bass());
+				game.CaughtFish(TestSupport.Bass());
 				Assert.Equal((-1, 0), (track.InProgressIndex, track.ClaimableIndex));
 				Assert.True(AchievementsManager.GetMetadata("ach_catch_100").Unlocked);
 			}
@@ -136,13 +125,13 @@ namespace Tests
 			SignIn();
 			try
 			{
-				var game = NewGame(save);
-				game.CaughtFish(Bass());
+				var game = TestSupport.NewSoloGame(save);
+				game.CaughtFish(TestSupport.Bass());
 				Assert.Equal(0, QuestsManager.AllQuests[quest].currentMilestone.currentCount);
 				QuestsManager.AcceptQuest(quest);
-				game.CaughtFish(Bass());
+				game.CaughtFish(TestSupport.Bass());
 				Assert.Equal(1, QuestsManager.AllQuests[quest].currentMilestone.currentCount);
-				game.CaughtFish(Bass());
+				game.CaughtFish(TestSupport.Bass());
 				var award = (AwardData)Assert.Single(completed).UserInfo[GameQuests.AwardKey];
 				Assert.Equal(100, award.GetCurrency(CurrencyType.Basic).Amount);
 
@@ -166,8 +155,8 @@ namespace Tests
 			string player = SignIn();
 			try
 			{
-				var game = NewGame(save);
-				var bass = Bass();
+				var game = TestSupport.NewSoloGame(save);
+				var bass = TestSupport.Bass();
 				game.CaughtFish(bass);
 				List<LeaderboardScore> scores = null;
 				LeaderboardsManager.LoadScores("lb_minnetonka_largemouthbass", LeaderboardScope.Weekly, true, TimeSpan.FromMinutes(1), s => scores = s);

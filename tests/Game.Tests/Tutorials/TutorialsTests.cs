@@ -113,7 +113,7 @@ namespace Tests
 		{
 			var save = StartSaveManager();
 			var location = TackleBox.Instance.LakeLocations.Get<LakeLocation>("lakeMinnetonkaSpot0");
-			var bass = new FishEntry(TackleBox.Instance.Fish.Get("largemouthbass"), new FishSize(FishSize.Level.Medium, 0.5f));
+			var bass = TestSupport.Bass();
 			Assert.True(save.DailyCatch.SaveFishForLaterRedemptionInAnySlot(bass, new SoloGame(save, location.Lake, location, GameTime.Now)));
 			AldedexLocalNotifications.Initialize();
 
