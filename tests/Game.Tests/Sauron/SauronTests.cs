@@ -212,5 +212,18 @@ namespace Tests
 			PushManager.Instance.SetPushesEnabled(false);
 			Assert.False(new PushManager().ArePushesEnabled());
 		}
+
+		/// <summary>Job 51: the main menu offers the prompt only after a catch of size level Monster (2) or more.</summary>
+		[Fact]
+		public void MainMenuOffersTheRatingsPromptOnlyAfterAMonsterCatch()
+		{
+			SaveGame save = TestSupport.NewSave();
+			SoloGame game = TestSupport.NewSoloGame(save);
+			Assert.False(MainMenuController.canShowRatingsPrompt(save));
+			save.GameData.Fish.CaughtFish(game, TestSupport.Bass(), null);
+			Assert.False(MainMenuController.canShowRatingsPrompt(save));
+			save.GameData.Fish.CaughtFish(game, new FishEntry(TestSupport.Bass().ReferenceFish, new FishSize(FishSize.Level.Monster, 0.5f)), null);
+			Assert.True(MainMenuController.canShowRatingsPrompt(save));
+		}
 	}
 }
