@@ -178,6 +178,9 @@ public static partial class GameScenes
 			lures.PatternDisplay = Attach<LurePatternDisplayer>(lures);
 			lures.PatternDisplay.Displayer = Attach<JigDisplayer>(lures.PatternDisplay);
 			lures.ActiveFilterRow = Attach<InventoryFilterRow>(lures);
+			// The grid's first cell is the template the rest are copied from: a toggle of the grid's group.
+			var cell = Attach<InventorySelectionInstance>(lures.Grid, "Cell");
+			cell.GetComponent<Toggle>().group = lures.Grid.gameObject.AddComponent<ToggleGroup>();
 			foreach (string page in new[] { "Rods", "Line", "BasicFunds", "PremiumFunds", "Other" })
 			{
 				var p = Attach<ShopPage>(shop, page);
@@ -264,6 +267,16 @@ public static partial class GameScenes
 
 	static void RegisterScreenPrefabs()
 	{
+		// The tutorial manager's overlays ("tutorial_*"): an animated overlay each; the shop tutorial names the lure it teaches.
+		foreach (var field in typeof(TutorialManager).GetNestedType("Name", System.Reflection.BindingFlags.NonPublic).GetFields())
+			StandInEngine.RegisterPrefab((string)field.GetValue(null), go => go.AddComponent<Animator>());
+		StandInEngine.RegisterPrefab("tutorial_shoppurchase", go => {
+			go.AddComponent<Animator>();
+			GameObject path = go;
+			foreach (string part in "Message1/DialogBox/Speech/LureNameContainer".Split('/'))
+				path = NewChild(path, part);
+			Attach<Text>(path, "LureName");
+		});
 		// Dialogs that are the plain alert with their own text and art.
 		// (WaitDialog and SwitchAccountDialog: GameScenes.Online.cs.)
 		foreach (string name in new[] { "CloudSavingDialog", "CompletedChallengeDialog", "KeepHotspotDialog", "SignInDialog", "StaticAd",
