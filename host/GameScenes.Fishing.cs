@@ -218,10 +218,12 @@ public static partial class GameScenes
 		go.AddComponent<FishThrashBehavior>().enabled = false;
 	}
 
+	/// <summary>A lure: its behaviour and decorations, and the wobble animation the shop's preview runs.</summary>
 	static void BuildLure(GameObject go)
 	{
 		LureBehavior lure = go.AddComponent<LureBehavior>();
 		lure.Decorations = Part<LureDecorations>(lure, "Decorations");
+		go.AddComponent<LureAnimation>();
 	}
 
 	/// <summary>A rod: the line leaves it at the nub, its tip.</summary>

@@ -168,16 +168,23 @@ public static partial class GameScenes
 		});
 	}
 
-	/// <summary>The shop: its home menu and the hidden pages (the lure page with its preview, pattern and filter row).</summary>
+	/// <summary>
+	/// The shop: its home menu and the hidden pages (the lure page with its preview and its turntable, pattern, filter row and the
+	/// closed filter dropdown holding its template row); its lure page shows the config's lures.
+	/// </summary>
 	static ShopController AddShop()
 	{
+		RegisterItemPrefabs();
 		return AddScene<ShopController>(shop => {
 			InventorySelectionController lures = shop.Lures = Attach<InventorySelectionController>(shop, "Lures");
 			lures.gameObject.SetActive(false);
 			lures.SelectedPreview = Attach<LurePreview>(lures);
+			StandInEngine.FillPlaceholders(lures.SelectedPreview.Pivot.gameObject.AddComponent<RotateFishOnDrag>());
 			lures.PatternDisplay = Attach<LurePatternDisplayer>(lures);
 			lures.PatternDisplay.Displayer = Attach<JigDisplayer>(lures.PatternDisplay);
 			lures.ActiveFilterRow = Attach<InventoryFilterRow>(lures);
+			lures.Dropdown.SetActive(false);
+			Attach<InventoryFilterRow>(lures.Dropdown, "Row").Title.font = new Font();
 			// The grid's first cell is the template the rest are copied from: a toggle of the grid's group.
 			var cell = Attach<InventorySelectionInstance>(lures.Grid, "Cell");
 			cell.GetComponent<Toggle>().group = lures.Grid.gameObject.AddComponent<ToggleGroup>();

@@ -1,4 +1,4 @@
-// Stand-in for the game's backend server (session control, inbox, game data transfer) and its connectivity test file: a plain HTTP server on 127.0.0.1.
+// Stand-in for the game's backend server (session control, inbox, game data transfer), its content store and its connectivity test file: a plain HTTP server on 127.0.0.1.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -54,6 +54,11 @@ namespace Servers
 				{
 					response.AddHeader("x-amz-meta-test-header", "correct");
 					answer = Encoding.UTF8.GetBytes("Success!");
+				}
+				else if (path.StartsWith("/content/"))
+				{
+					// The content store's bundles (a lake's scenes and art) are art: each is served as a blank bundle named by its path.
+					answer = Encoding.UTF8.GetBytes(path);
 				}
 				else
 				{
