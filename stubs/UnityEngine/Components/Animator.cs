@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): Animator, AnimatorStateInfo, AnimatorControllerParameter, ScriptableObject,
 // StateMachineBehaviour. No animation runs: the Animator keeps its parameters (by name and by StringToHash) and the state last played.
+// The events that a scene's clips carry are declared by the host (AddClipEvent) and raised by name, as Unity raises them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -42,6 +43,66 @@ namespace UnityEngine
 		[NonSerialized] readonly Dictionary<int, Parameter> parameters_ = new Dictionary<int, Parameter>();
 		[NonSerialized] AnimatorStateInfo[] layerStates = new AnimatorStateInfo[1];
 
+		/// <summary>An event a clip carries: the clip plays when its trigger or bool is set or its state is played ("" is the
+		/// default state, played when the animator is enabled); after the clip's time the method is sent to the animator's object.</summary>
+		sealed class ClipEvent
+		{
+			internal int key;
+			internal string methodName;
+			internal float seconds;
+		}
+
+		readonly List<ClipEvent> clipEvents = new List<ClipEvent>();
+		[NonSerialized] readonly List<KeyValuePair<float, string>> dueEvents = new List<KeyValuePair<float, string>>();
+		static readonly List<Animator> playing = new List<Animator>();
+
+		/// <summary>The host's part (a scene file's): the clip that the trigger, bool or state plays raises methodName after seconds.</summary>
+		public void AddClipEvent(string triggerOrState, string methodName, float seconds = 1f)
+		{
+			clipEvents.Add(new ClipEvent { key = StringToHash(triggerOrState), methodName = methodName, seconds = seconds });
+		}
+
+		void PlayClips(int key)
+		{
+			if (!isActiveAndEnabled)
+				return;
+			foreach (ClipEvent e in clipEvents)
+				if (e.key == key)
+				{
+					dueEvents.Add(new KeyValuePair<float, string>(Time.time + e.seconds, e.methodName));
+					if (!playing.Contains(this))
+						playing.Add(this);
+				}
+		}
+
+		void OnEnable()
+		{
+			PlayClips(0);
+		}
+
+		void OnDisable()
+		{
+			dueEvents.Clear();
+		}
+
+		/// <summary>Called by the frame loop: raises the clip events that are due, by SendMessage on the animator's object.</summary>
+		internal static void RaiseDueEvents()
+		{
+			foreach (Animator a in playing.ToArray())
+			{
+				if (a.destroyed || a.dueEvents.Count == 0)
+				{
+					playing.Remove(a);
+					continue;
+				}
+				foreach (KeyValuePair<float, string> e in a.dueEvents.Where(e => e.Key <= Time.time).ToArray())
+				{
+					a.dueEvents.Remove(e);
+					StandInEngine.SendMessageTo(a.gameObject, e.Value, null);
+				}
+			}
+		}
+
 		public float speed { get; set; } = 1f;
 
 		/// <summary>Unity's hash of a state or parameter name (CRC-32 of its UTF-8 bytes).</summary>
@@ -80,6 +141,8 @@ namespace UnityEngine
 				parameters_[id] = p = new Parameter();
 			p.name = name ?? p.name;
 			p.value = value;
+			if (value != 0f)
+				PlayClips(id);
 		}
 
 		float Value(int id)
@@ -109,6 +172,7 @@ namespace UnityEngine
 			if (layer >= layerStates.Length)
 				Array.Resize(ref layerStates, layer + 1);
 			layerStates[layer] = new AnimatorStateInfo { shortNameHash = stateNameHash };
+			PlayClips(stateNameHash);
 		}
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)

@@ -164,6 +164,7 @@ namespace UnityEngine
 				if (b.started && b.isActiveAndEnabled && !b.destroyed)
 					CallMessage(b, "Update");
 			ProcessInvokes();
+			Animator.RaiseDueEvents();
 			ResumeCoroutines(false);
 			foreach (MonoBehaviour b in LiveBehaviours())
 				if (b.started && b.isActiveAndEnabled && !b.destroyed)
