@@ -96,6 +96,9 @@ public static partial class GameScenes
 		hud.FreeGiftBanner = Attach<FreeGift>(hud, "FreeGift");
 		hud.FreeGiftBanner.gameObject.AddComponent<Animator>();
 		hud.FreeGiftBanner.Owner = hud;
+		GameObject ticker = Attach<Text>(hud, "Ticker").gameObject;
+		ticker.AddComponent<TickerMessageDisplayer>();
+		ticker.AddComponent<HUDTicker>();
 		overlay.BottomBar = Attach<BottomBar>(go);
 		overlay.QuestNotifier = Attach<QuestNotification>(go);
 		go.SetActive(true);

@@ -42,6 +42,10 @@ public static class AldedexStoreItems
             {
                 return new AldedexStoreItemBundle(config, dict, index);
             }
+            if ("offerwall".Equals(type))
+            {
+                return new StoreItemOfferWall(config, dict, index);
+            }
             return null;
         });
     }

@@ -19,11 +19,12 @@ public class CSTapjoyInit : MonoBehaviour
     private const string ENABLE_LOGGING_ANDROID = "enable_logging";
 
     /// <summary>
-    /// The handler subscribes to Tapjoy events in its own Start, so creating this object is all it
-    /// takes to begin listening.
+    /// Connects Tapjoy; the handler subscribes to Tapjoy events in its own Start, so creating this
+    /// object is all it takes to begin listening.
     /// </summary>
     void DoInitialization()
     {
+        Tapjoy.Connect();
         // Create GameObject 'TapjoyPlugin' with the CSTapjoyCallbackHandler to listen to callback events for the whole run.
         DontDestroyOnLoad(new GameObject("TapjoyPlugin", new Type[] { typeof(CSTapjoyCallbackHandler) }));
     }

@@ -1,4 +1,5 @@
 using Rebar;
+using Rebar.Analytics;
 using Rebar.Saving;
 using Rebar.Sauron;
 using Rebar.Util.DesignConsole;
@@ -18,9 +19,17 @@ public class SplashSceneController : MonoBehaviour
 	{
 		if (AldedexSaveManager.Instance == null)
 		{
+			AnalyticsManager.AnalyticsInstance = new AdjustAnalytics(new[] {
+				new AdjustToken { eventName = "Tipsheet Ad Clicked", token = "tipad1" },
+				new AdjustToken { eventName = "Inbox Ad Clicked", token = "inbad1" },
+				new AdjustToken { eventName = "Transaction Completed", token = "trans1" },
+			});
+			UserFunnel.Initialize();
+			UserFunnel.LoadingScreenShown();
 			ReflectionSerialization.Strategy = new SaveDataPlistSerializerStrategy();
 			AwardDataParser.Instance = new AldedexAwardDataParser();
 			SoundManager.Initialize(Mixer);
+			Rebar.Util.AudioUtil.Initialize();
 			DesignConsoleToggler.Initialize();
 			DesignConsoleDisplayer.SetMainScreenType<DesignConsoleAldedexScreen>();
 

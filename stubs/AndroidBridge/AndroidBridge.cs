@@ -1,6 +1,7 @@
 // Stand-in for the device side of the Android Java plugins the game calls through AndroidJavaClass: the device-ID, test-device and
 // ratings-prompt helpers, the Unity player activity, Tapjoy's push switch and the ad SDK's life-cycle forwarder. There is no device:
-// the device ID is a random ID kept in the data folder, no other app plays audio, and nobody answers the ratings prompt.
+// the device ID is a random ID kept in the data folder, another app plays music only while the host or a test says so, and nobody
+// answers the ratings prompt.
 using System;
 using System.IO;
 using UnityEngine;
@@ -69,9 +70,12 @@ namespace AndroidBridge
 	[JavaClass("UnityPlayer")]
 	public static class UnityPlayer
 	{
+		/// <summary>Host/test-only (device state, like Input): whether another app is playing music.</summary>
+		public static bool OtherMusicActive;
+
 		public class Activity
 		{
-			public bool isOtherMusicActive() { return false; }
+			public bool isOtherMusicActive() { return OtherMusicActive; }
 		}
 
 		public static Activity currentActivity

@@ -129,6 +129,18 @@ namespace Rebar.Saving
             });
         }
 
+        /// <summary>
+        /// A URL the app is opened with that starts with PromoCodeURLPrefix hands its "code" to
+        /// HandleCode, which then opens the claim list or shows the error; other URLs are left alone.
+        /// </summary>
+        public void HandleURL(string url, Dictionary<string, object> query)
+        {
+            if (url.StartsWith(PromoCodeURLPrefix))
+            {
+                HandleCode(query.Get("code", string.Empty), null);
+            }
+        }
+
         private void Redeemed(string code, AwardData award)
         {
             var contents = new AwardData();

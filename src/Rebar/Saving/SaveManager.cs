@@ -73,6 +73,7 @@ namespace Rebar.Saving
             Backing = new CognitoUnitySaveBacking(() => IdentityProvider);
             Aragog.Instance.OnPause += SaveForPause;
             Aragog.Instance.OnShutdown += SaveForPause;
+            Aragog.Instance.OnURL += HandleURL;
 
             SetCurrentGame(LoadLocal());
             SaveData();
@@ -82,6 +83,7 @@ namespace Rebar.Saving
         {
             Aragog.Instance.OnPause -= SaveForPause;
             Aragog.Instance.OnShutdown -= SaveForPause;
+            Aragog.Instance.OnURL -= HandleURL;
             if (Instance == this)
             {
                 Instance = null;
@@ -163,6 +165,14 @@ namespace Rebar.Saving
                 WillSaveForPause();
                 SaveData(false, false);
             }
+        }
+
+        /// <summary>
+        /// A URL the app is opened with goes to the current game's promo codes.
+        /// </summary>
+        private void HandleURL(string url, Dictionary<string, object> query)
+        {
+            CurrentSaveGame.PromoCodes.HandleURL(url, query);
         }
 
         /// <summary>

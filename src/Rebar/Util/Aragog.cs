@@ -6,7 +6,7 @@ namespace Rebar.Util
 {
     /// <summary>
     /// The app life-cycle hub: turns the engine's pause, focus and quit messages into events, and
-    /// hands URLs opened into the app to the one-shot callbacks registered for them. The singleton
+    /// hands URLs opened into the app to OnURL and to the one-shot callbacks registered for them. The singleton
     /// lives on its own GameObject that survives scene loads, created on first use.
     /// </summary>
     public class Aragog : MonoBehaviour
@@ -23,6 +23,10 @@ namespace Rebar.Util
         public event Action OnFocus;
         public event Action OnUnfocus;
         public event Action OnShutdown;
+        /// <summary>
+        /// Every URL the app is opened with, and its query as HandleURL decodes it.
+        /// </summary>
+        public event Action<string, Dictionary<string, object>> OnURL;
 
         public static Aragog Instance
         {
@@ -62,6 +66,7 @@ namespace Rebar.Util
         private void HandleURL(string url)
         {
             var query = ParseQuery(url);
+            OnURL?.Invoke(url, query);
             var targets = new List<Action<Dictionary<string, object>>>();
             object id;
             Action<Dictionary<string, object>> callback;

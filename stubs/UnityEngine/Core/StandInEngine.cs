@@ -41,6 +41,7 @@ namespace UnityEngine
 		static readonly List<PendingLoad> pendingLoads = new List<PendingLoad>();
 		static readonly List<KeyValuePair<Object, float>> pendingDestroys = new List<KeyValuePair<Object, float>>();
 		static readonly List<Coroutine> coroutines = new List<Coroutine>();
+		static readonly List<string> openedURLs = new List<string>();
 		static readonly Dictionary<Type, Dictionary<string, MethodInfo>> messageCache = new Dictionary<Type, Dictionary<string, MethodInfo>>();
 		static SceneData dontDestroyScene;
 		static SceneData activeScene;
@@ -83,6 +84,7 @@ namespace UnityEngine
 			pendingLoads.Clear();
 			pendingDestroys.Clear();
 			coroutines.Clear();
+			openedURLs.Clear();
 			dontDestroyScene = new SceneData("DontDestroyOnLoad", ++nextSceneHandle);
 			activeScene = new SceneData("Untitled", ++nextSceneHandle);
 			loadedScenes.Add(activeScene);
@@ -149,6 +151,9 @@ namespace UnityEngine
 			mainThreadId = System.Threading.Thread.CurrentThread.ManagedThreadId;
 			Time.Advance(FrameLength);
 			Input.BeginFrame();
+			foreach (string url in openedURLs.ToList())
+				GameObject.Find("Aragog")?.SendMessage("HandleURL", url);
+			openedURLs.Clear();
 			ProcessSceneLoads();
 
 			foreach (MonoBehaviour b in LiveBehaviours())
@@ -176,6 +181,15 @@ namespace UnityEngine
 			ResumeCoroutines(true);
 			inEndOfFrame = false;
 			ProcessDestroys();
+		}
+
+		/// <summary>
+		/// The device opens the app with url (set like Input): at the next frame the app-lifecycle plugin hands it to its "Aragog"
+		/// object's HandleURL, by UnitySendMessage as on a device.
+		/// </summary>
+		public static void OpenURL(string url)
+		{
+			openedURLs.Add(url);
 		}
 
 		public static void SendApplicationPause(bool paused)
