@@ -67,6 +67,8 @@ namespace Tests
 				SauronServer.InboxMessages.Clear();
 			// The process's inbox outlives the engine: a check an earlier test left running died with its coroutines.
 			typeof(InboxManager).GetField("checkingForMail", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(InboxManager.Instance, false);
+			// The process's app actions outlive the engine too: the overlays of earlier tests stop hearing them.
+			typeof(AdvertisingEvents).GetField("AppAction", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(AdvertisingEvents.Instance, null);
 			ConfigurationFileLoader.ServerBaseUrl = null;
 			CognitoUnitySaveBacking.ServerURL = null;
 			PromoCodeRedeemer.ServerURL = null;

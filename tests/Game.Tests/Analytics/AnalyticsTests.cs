@@ -6,6 +6,7 @@ using com.adjust.sdk;
 using Rebar;
 using Rebar.Analytics;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Tests
@@ -28,19 +29,28 @@ namespace Tests
 			return new BackEnd();
 		}
 
+		// Job 49
 		[Fact]
-		public void EventsLoggedBeforeABackEndIsSetAreDeliveredInOrderOnceItIs()
+		public void EventsLoggedBeforeTheStartReachAdjustInOrderUnderTheirTokensOnceTheStartSetsItsBackEnd()
 		{
-			var backEnd = ClearBackEnd();
-			AnalyticsManager.LogEvent(new EventParameters(AnalyticsTarget.All, "first"));
-			AnalyticsManager.LogEvent(new EventParameters(AnalyticsTarget.All, "second"));
-			Assert.Empty(backEnd.Events);
-			AnalyticsManager.AnalyticsInstance = backEnd;
-			AnalyticsManager.LogEvent(new EventParameters(AnalyticsTarget.All, "third"));
+			ClearBackEnd();
+			TestSupport.Reset();
+			GameScenes.Register();
+			int before = Adjust.TestTrackedEvents().Count;
+			AnalyticsEvents.InboxAdClicked("Facebook");
+			Assert.Equal(before, Adjust.TestTrackedEvents().Count);
+
+			SceneManager.LoadScene("GameSplashScene");
+			StandInEngine.Run(2);
+			AnalyticsEvents.TipSheetAdClicked("Facebook");
 			// Only the first back end is taken.
-			AnalyticsManager.AnalyticsInstance = new BackEnd();
-			AnalyticsManager.LogEvent(new EventParameters(AnalyticsTarget.All, "fourth"));
-			Assert.Equal(new[] { "first", "second", "third", "fourth" }, backEnd.Events);
+			var backEnd = new BackEnd();
+			AnalyticsManager.AnalyticsInstance = backEnd;
+			AnalyticsEvents.InboxAdClicked("Facebook");
+			Assert.Empty(backEnd.Events);
+			Assert.Equal(new[] { "inbad1", "tipad1", "inbad1" }, Adjust.TestTrackedEvents().Skip(before).Select(e => e.EventToken));
+			// The funnel's first step, the loading screen, is recorded.
+			Assert.Equal(0, PlayerPrefs.GetInt("UserFunnelLastStep", -1));
 		}
 
 		[Fact]

@@ -37,10 +37,12 @@ namespace Tests
 
 		public class TestRedeemer : PromoCodeRedeemer
 		{
+			/// <summary>What the codes of opened links came to: the claim list (Available) or the error shown.</summary>
+			public static readonly List<PromoCodeResult> Shown = new List<PromoCodeResult>();
 			protected override string PromoCodeURLPrefix { get { return "test://codes?"; } }
 			protected override bool CheckConnectedForDateAvailability() { return true; }
-			protected override void ClaimPromoCodes() { }
-			protected override void DisplayErrorMesssage(PromoCodeResult result) { }
+			protected override void ClaimPromoCodes() { Shown.Add(PromoCodeResult.Available); }
+			protected override void DisplayErrorMesssage(PromoCodeResult result) { Shown.Add(result); }
 		}
 
 		public class TestSave : SaveGameBase<TestMainData, TestGameData, TestTransactions, TestRedeemer>
@@ -172,7 +174,6 @@ namespace Tests
 				PromoCodeRedeemer.ServerURL = server.BaseURL;
 				try
 				{
-					var game = new TestSave();
 					Func<TestSave, string, PromoCodeResult?> redeem = (save, code) =>
 					{
 						PromoCodeResult? result = null;
@@ -181,7 +182,12 @@ namespace Tests
 						return result;
 					};
 
-					Assert.Equal(PromoCodeResult.Available, redeem(game, " spring "));
+					// A link the app is opened with: the current game redeems its code and opens the claim list.
+					TestSave game = StartManager().CurrentSaveGame;
+					TestRedeemer.Shown.Clear();
+					StandInEngine.OpenURL("test://codes?code=+spring+");
+					Assert.True(TestSupport.StepUntil(() => TestRedeemer.Shown.Count > 0));
+					Assert.Equal(PromoCodeResult.Available, TestRedeemer.Shown.Single());
 					TransactionData transaction = game.Transactions.GetUnclaimedTransactions().Single();
 					Assert.Equal(500, transaction.GetCurrency(CurrencyType.Basic));
 					Assert.Equal(0, game.Currency.Basic.Balance);
@@ -190,7 +196,11 @@ namespace Tests
 					Assert.Equal(5, game.Inventory["line"]);
 					Assert.Empty(game.Transactions.GetUnclaimedTransactions());
 
-					Assert.Equal(PromoCodeResult.AlreadyRedeemed, redeem(game, "SPRING"));
+					// The same link again shows its error; a link of another kind is no code.
+					StandInEngine.OpenURL("test://codes?code=SPRING");
+					StandInEngine.OpenURL("test://other?code=WINTER");
+					StandInEngine.Run(2);
+					Assert.Equal(new[] { PromoCodeResult.Available, PromoCodeResult.AlreadyRedeemed }, TestRedeemer.Shown);
 					var other = new TestSave();
 					other.Identity.ID = "another player";
 					Assert.Equal(PromoCodeResult.AlreadyRedeemed, redeem(other, "SPRING"));

@@ -218,18 +218,19 @@ namespace Tests
 		}
 
 		[Fact]
-		public void ATapjoyBalanceChangeBecomesPremiumCurrencyOnce()
+		public void TheOfferwallItemOpensTheOfferWallAndATapjoyBalanceChangeBecomesPremiumCurrencyOnce()
 		{
-			// The game starts as the host starts it; its offerwall handler asks for the balance.
+			// The game starts as the host starts it: it connects Tapjoy, and its offerwall handler asks for the balance.
 			TestSupport.Reset();
 			OnlineDialogs.Reset();
-			Tapjoy.Connect();
 			SceneManager.LoadScene("GameSplashScene");
 			StandInEngine.Run(2);
 			var save = AldedexSaveManager.Instance.CurrentSaveGame;
 			try
 			{
 				int premium = save.Currency.Premium.Balance;
+				// The shop's offerwall item opens the offer wall, where an offer is completed.
+				Assert.IsType<PurchaseResultSuccess>(TackleBox.Instance.Store.Get("offerwall").Purchase(save, "Shop"));
 				Tapjoy.AwardCurrency(25);
 				// The unchanged balance is asked again after 3 s.
 				StandInEngine.Run((int)(4f / StandInEngine.FrameLength));

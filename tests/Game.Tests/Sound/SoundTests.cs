@@ -14,6 +14,7 @@ namespace Tests
 			StandInEngine.Reset();
 			var mixer = new AudioMixer();
 			SoundManager.Initialize(mixer);
+			Rebar.Util.AudioUtil.Initialize();
 			return mixer;
 		}
 
@@ -66,6 +67,14 @@ namespace Tests
 			MusicManager.CurrentSituation = MusicSituation.Previous;
 			Assert.Equal(MusicSituation.MainMenu, MusicManager.CurrentSituation);
 			Assert.True(menu.isPlaying);
+
+			// Another app's music, as the device tells it when the game gets focus, stops ours until it ends.
+			AndroidBridge.UnityPlayer.OtherMusicActive = true;
+			StandInEngine.SendApplicationFocus(true);
+			Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<AudioSource>(), s => s.isPlaying);
+			AndroidBridge.UnityPlayer.OtherMusicActive = false;
+			StandInEngine.SendApplicationFocus(true);
+			Assert.Equal("MUS_Menu_Theme", Assert.Single(UnityEngine.Object.FindObjectsOfType<AudioSource>(), s => s.isPlaying).clip.name);
 
 			MusicManager.CurrentSituation = MusicSituation.LegendaryFish;
 			AudioSource fish = Assert.Single(UnityEngine.Object.FindObjectsOfType<AudioSource>(), s => s.isPlaying);

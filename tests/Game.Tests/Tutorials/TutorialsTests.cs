@@ -7,7 +7,9 @@ using Rebar.Saving;
 using Rebar.Sauron.TeamPlay;
 using Rebar.Util;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests
@@ -71,31 +73,39 @@ namespace Tests
 			Assert.Null(GUSDialog.ActiveMessage);
 		}
 
-		class Scene : SceneController
-		{
-			protected override string NotificationName { get { return "TestSceneLoaded"; } }
-			public override MusicSituation MusicSituation { get { return MusicSituation.None; } }
-			protected override void Awake() { }
-		}
-
 		// Job 53
 		[Fact]
-		public void TheTickerTakesTheSystemMessageFirstThenTheScenesHintsWithinTheirLevels()
+		public void TheHudTickerShowsTheSystemMessageFirstThenTheScenesHintsWithinTheirLevelsAndAHintsLinkActs()
 		{
-			var save = NewSave();
-			var scene = new GameObject("Scene").AddComponent<Scene>();
-			scene.LoadScene(save, null);
-			var ticker = new MainTickerMessageSource(scene);
+			var save = StartSaveManager();
+			foreach (Tutorial t in Enum.GetValues(typeof(Tutorial)))
+				save.Tutorials.SetHasSeenTutorial(t, true);
+			SceneManager.LoadScene("MainMenu");
+			StandInEngine.Run(2);
+			var ticker = UnityEngine.Object.FindObjectOfType<HUDTicker>();
+			var label = ticker.GetComponent<Text>();
+			Func<string> next = () => { RunSeconds(ticker.SecondsPerMessage); return label.text; };
 			string license = TackleBox.Instance.Hints.Get("hintLicense").Text;
 			string shop = TackleBox.Instance.Hints.Get("hintShop").Text;
-			Assert.Contains(ticker.NextMessage().Text, new[] { license, shop });
+			Assert.Contains(label.text, new[] { license, shop });
+
+			// Each round shows every hint once: the shop hint comes within three; tapped, its link opens the shop.
+			Assert.Contains(shop, new[] { label.text, next(), next() });
+			while (label.text != shop)
+				next();
+			((IPointerClickHandler)ticker.GetComponent<TickerMessageDisplayer>()).OnPointerClick(new PointerEventData(EventSystem.current));
+			StandInEngine.Run(2);
+			var shopScene = UnityEngine.Object.FindObjectOfType<ShopController>();
+			Assert.Same(shopScene, Overlay.ActiveOverlay.Owner);
+			shopScene.EscapePressed();
+			StandInEngine.Run(2);
 
 			save.GameData.Player.Raputation = RaputationCalculator.TotalRaputationForLevel(11);
-			Assert.StartsWith("Welcome to Level 11!", ticker.NextMessage().Text);
+			Assert.StartsWith("Welcome to Level 11!", next());
 			// hintShop stops at level 10; the lake's own hint never shows in a scene without that lake.
-			var texts = Enumerable.Range(0, 6).Select(i => ticker.NextMessage().Text).ToList();
+			var texts = Enumerable.Range(0, 6).Select(i => next()).ToList();
 			Assert.Contains(license, texts);
-			Assert.All(texts, t => Assert.Contains(t, new[] { license, ticker.NoMessagesMessage }));
+			Assert.All(texts, t => Assert.Contains(t, new[] { license, "Check here for regular updates" }));
 		}
 
 		static SaveGame StartSaveManager()
