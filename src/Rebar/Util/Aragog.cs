@@ -6,8 +6,8 @@ namespace Rebar.Util
 {
     /// <summary>
     /// The app life-cycle hub: turns the engine's pause, focus and quit messages into events, and
-    /// hands URLs opened into the app to OnURL and to the one-shot callbacks registered for them. The singleton
-    /// lives on its own GameObject that survives scene loads, created on first use.
+    /// hands URLs opened into the app to OnURL and to the one-shot callbacks registered for them.
+    /// The singleton lives on its own GameObject that survives scene loads, created on first use.
     /// </summary>
     public class Aragog : MonoBehaviour
     {
