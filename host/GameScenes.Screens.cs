@@ -90,6 +90,8 @@ public static partial class GameScenes
 		overlay.Owner = owner;
 		overlay.OverlayCamera = Attach<Camera>(go, "Overlay Camera");
 		overlay.OverlayCamera.gameObject.AddComponent<AudioListener>();
+		// The event system that the screens' input goes through (a drag's selected object, the drag threshold).
+		go.AddComponent<UnityEngine.EventSystems.EventSystem>();
 		HUDController hud = overlay.HUD = Attach<HUDController>(go, "HUD");
 		hud.Owner = overlay;
 		hud.RaputationDisplayer = Attach<LevelCircle>(hud, "Level");
@@ -188,13 +190,29 @@ public static partial class GameScenes
 			// The grid's first cell is the template the rest are copied from: a toggle of the grid's group.
 			var cell = Attach<InventorySelectionInstance>(lures.Grid, "Cell");
 			cell.GetComponent<Toggle>().group = lures.Grid.gameObject.AddComponent<ToggleGroup>();
-			foreach (string page in new[] { "Rods", "Line", "BasicFunds", "PremiumFunds", "Other" })
-			{
-				var p = Attach<ShopPage>(shop, page);
-				p.gameObject.SetActive(false);
-				typeof(ShopController).GetField(page).SetValue(shop, p);
-			}
+			// The other pages: each of the type its items need, its scroll view's content holding the item template.
+			shop.gameObject.AddComponent<GraphicRaycaster>();
+			shop.Rods = ShopPage<ShopPageRods>(shop, "Rods");
+			ShopDisplayItemRod rod = Attach<ShopDisplayItemRod>(shop.Rods.Content, "Rod");
+			StandInEngine.FillPlaceholders(rod.gameObject.AddComponent<ShopDisplayItemReel>());
+			foreach (ShopDisplayItem display in rod.GetComponents<ShopDisplayItem>())
+				display.Banner = Attach<SaleBanner>(display);
+			shop.Line = ShopPage<ShopPageFishingLine>(shop, "Line");
+			Attach<ShopDisplayItemFishingLine>(Attach<ShopDisplayItem>(shop.Line.Content, "Family"), "Line");
+			shop.BasicFunds = ShopPage<ShopPage>(shop, "BasicFunds");
+			shop.PremiumFunds = ShopPage<ShopPage>(shop, "PremiumFunds");
+			foreach (ShopPage funds in new[] { shop.BasicFunds, shop.PremiumFunds })
+				Attach<ShopDisplayItem>(funds.Content, "Pack");
+			shop.Other = ShopPage<ShopPage>(shop, "Other");
 		});
+	}
+
+	static T ShopPage<T>(ShopController shop, string name) where T : ShopPage
+	{
+		T page = Attach<T>(shop, name);
+		page.gameObject.SetActive(false);
+		page.gameObject.AddComponent<ScrollRect>().content = page.Content.AddComponent<RectTransform>();
+		return page;
 	}
 
 	/// <summary>The live well: the first record row (button, name label) and the 3D view with its camera; it shows the config's fish.</summary>
@@ -207,6 +225,10 @@ public static partial class GameScenes
 			Attach<Text>(well.FirstRow, "Name");
 			Camera camera = Attach<Camera>(well.Content3D, "Camera");
 			camera.tag = "MainCamera";
+			// The fish turns on a drag that starts on the glass over the 3D view; a pinch zooms the view's camera.
+			var rotate = well.FishSpawnLocation.gameObject.AddComponent<RotateFishOnDrag>();
+			rotate.ZoomCamera = camera;
+			rotate.Glass = Attach<Image>(well, "Glass").gameObject;
 		});
 	}
 
@@ -295,7 +317,19 @@ public static partial class GameScenes
 		DialogPrefab<SignInErrorDialog>("SignInErrorDialog");
 		DialogPrefab<LureWonDialog>("LureWonDialog");
 		DialogPrefab<RedeemCodeDialog>("RedeemCodeDialog");
-		DialogPrefab<RewardNotificationDialog>("RewardNotificationDialog");
+		DialogPrefab<RewardNotificationDialog>("RewardNotificationDialog", rewards => {
+			// A title per state; each unlock list: its header, then the template entry (icon, name).
+			rewards.Headers = ((RewardNotificationDialog.State[])Enum.GetValues(typeof(RewardNotificationDialog.State))).Select(state =>
+				new RewardNotificationDialog.HeaderType { State = state, HeaderContent = new[] { NewChild(rewards.gameObject, state + "Title") } }).ToArray();
+			foreach (GameObject list in new[] { rewards.UnlockedLocationsContainer, rewards.UnlockedShopContainer })
+			{
+				Attach<Text>(list, "Header");
+				GameObject entry = NewChild(list, "Entry");
+				Attach<Image>(entry, "Icon");
+				Attach<Text>(entry, "Name");
+			}
+			rewards.BorderLevelColors = new[] { Color.white, Color.green, Color.blue, Color.red, Color.black };
+		});
 		DialogPrefab<TournamentStandingsDialog>("TournamentStandingsDialog");
 		DialogPrefab<TournamentSubmissionDialog>("TournamentSubmissionDialog");
 		DialogPrefab<SettingsDialog>("SettingsDialog", settings => {
@@ -306,11 +340,21 @@ public static partial class GameScenes
 				slider.maxValue = 0;
 			}
 		});
-		DialogPrefab<LeaderboardsDialog>("LeaderboardsDialog");
+		DialogPrefab<LeaderboardsDialog>("LeaderboardsDialog", boards => {
+			// The fish boards' template row of three cells (name, icon), and the score list's template row.
+			GameObject fishRow = NewChild(boards.FishSelector, "Row");
+			for (int i = 0; i < 3; i++)
+				Attach<LeaderboardsDialogFishCell>(fishRow, "Cell" + i);
+			Attach<LeaderboardsDialogRow>(boards.Rungs, "Row");
+		});
 		DialogPrefab<PickOneDialog>("PickOneDialog");
 		DialogPrefab<TournamentPrizesDialog>("TournamentPrizesDialog", prizes => {
-			prizes.FirstPlace = Attach<TournamentPrizeRow>(prizes, "FirstPlace");
-			prizes.OtherPlaces = Attach<TournamentPrizeRow>(prizes, "OtherPlaces");
+			// The rows first in their list (a row's place is its sibling index), each prize container holding its first prize label.
+			GameObject list = NewChild(prizes.gameObject, "Places");
+			prizes.FirstPlace = Attach<TournamentPrizeRow>(list, "FirstPlace");
+			prizes.OtherPlaces = Attach<TournamentPrizeRow>(list, "OtherPlaces");
+			foreach (TournamentPrizeRow row in new[] { prizes.FirstPlace, prizes.OtherPlaces })
+				Attach<Text>(row.PrizeContainer, "Prize");
 		});
 		DialogPrefab<AcceptQuestDialog>("AcceptQuestDialog", quests => quests.FirstRow = Attach<AcceptQuestDialogRow>(quests, "FirstRow"));
 		DialogPrefab<ClaimDialog>("ClaimDialog", WireClaimDialog);
@@ -329,10 +373,17 @@ public static partial class GameScenes
 				gus.FaceIcon.Faces = new[] { new Sprite(), new Sprite(), new Sprite() };
 			}, new[] { "OK" });
 		StandInEngine.RegisterPrefab("Tip Sheet", go => {
+			// The page flip's clips load the page flipped to.
+			var animator = go.AddComponent<Animator>();
+			foreach (string flip in new[] { "FlipPageLeft", "FlipPageRight" })
+				animator.AddClipEvent(flip, "LoadFlippedPage");
 			var tipSheet = go.AddComponent<TipSheet>();
 			StandInEngine.FillPlaceholders(tipSheet);
 			tipSheet.NormalPage = Attach<TipSheetNormalPage>(go, "NormalPage");
 			tipSheet.NormalPage.Owner = tipSheet;
+			// The recent catches' first row, the fading spinner.
+			Attach<Text>(tipSheet.NormalPage.Catches, "Catch");
+			tipSheet.NormalPage.RecentCatchesLoadSpinner.AddComponent<CanvasGroup>();
 			tipSheet.AdPage = Attach<TipSheetAdPage>(go, "AdPage");
 			tipSheet.SaleBanner = Attach<SaleBanner>(go);
 			foreach (GameObject buy in new[] { tipSheet.BuyButton, tipSheet.BuyOnSaleButton })
@@ -342,11 +393,32 @@ public static partial class GameScenes
 			var poster = go.AddComponent<TournamentPoster>();
 			StandInEngine.FillPlaceholders(poster);
 			poster.CountdownTimer = Attach<CountdownTimer>(go);
+			// The fee buttons (alone, or beside sharing), each with its fee label; a row per prize group with its first prize label.
+			poster.CostButtons = new[] { poster.LockedTripCost, poster.LockedTripCostOrShare }.Select(choice => Attach<Button>(choice, "CostButton")).ToArray();
+			poster.Costs = poster.CostButtons.Select(button => Attach<Text>(button, "Cost")).ToArray();
+			poster.RewardRows = Enumerable.Range(0, 3).Select(i => {
+				GameObject row = NewChild(go, "RewardRow" + i);
+				Attach<Text>(row, "Prize");
+				return row;
+			}).ToArray();
 		});
 		StandInEngine.RegisterPrefab("GameTypeSelector", go => {
-			// The selector's panel fades in: its background image.
+			// The selector's panel fades in: its background image; its animator shows the lake's info or the tournament list.
 			go.AddComponent<RawImage>();
+			go.AddComponent<Animator>();
 			var selector = go.AddComponent<GameTypeSelector>();
+			// The solo and tournament choices on a row of their own.
+			GameObject choices = NewChild(go, "GameTypes");
+			selector.SoloTrip = Attach<Button>(choices, "SoloTrip");
+			selector.Tournaments = Attach<Button>(choices, "Tournaments");
+			// The tournament list, hidden at first: its scroll view's content holds the template row (a button, its countdown).
+			selector.TournamentList = Attach<ScrollRect>(go, "TournamentList").gameObject.AddComponent<RectTransform>();
+			selector.TournamentList.gameObject.SetActive(false);
+			RectTransform content = Attach<RectTransform>(Attach<RectTransform>(selector.TournamentList, "Viewport"), "Content");
+			selector.TournamentList.GetComponent<ScrollRect>().content = content;
+			var row = Attach<TournamentInformationRow>(content, "TournamentInformationRow");
+			row.gameObject.AddComponent<Button>();
+			row.CountdownTimer = Attach<CountdownTimer>(row, "CountdownTimer");
 			StandInEngine.FillPlaceholders(selector);
 			MapPanelController panel = selector.SoloLakeInfo = Attach<MapPanelController>(go, "SoloLakeInfo");
 			panel.Owner = selector;
