@@ -126,6 +126,9 @@ public static partial class GameScenes
 	/// <summary>The globe: the lake icons and the daily spin button on the scrolling globe, the tip sheet button's timer and banner.</summary>
 	static GlobeMapController AddGlobe()
 	{
+		// The lakes' map icons, shown by a lake's info panel.
+		foreach (Lake lake in TackleBox.Instance.Lakes.Where(lake => lake.LakeMapIconResource != null))
+			StandInEngine.RegisterPrefab(lake.LakeMapIconResource, typeof(Rebar.Config.ItemResources));
 		return AddScene<GlobeMapController>(globe => {
 			globe.TipSheetTimer = Attach<CountdownTimer>(globe, "TipSheetTimer");
 			globe.TipSheetSaleBanner = Attach<SaleBanner>(globe, "TipSheetSaleBanner");
