@@ -153,42 +153,6 @@ namespace Tests
 			Assert.True(save.Lakes.HasLicenseForLake(minnetonka));
 		}
 
-		// The tip sheet as its prefab holds it.
-		static TipSheet TipSheetFor(SaveGame save, Action onPurchase)
-		{
-			var root = new GameObject("Tip Sheet", typeof(Animator));
-			Func<string, GameObject> child = name => { var go = new GameObject(name); go.transform.SetParent(root.transform, false); return go; };
-			Func<string, Text> text = name => child(name).AddComponent<Text>();
-			var sheet = root.AddComponent<TipSheet>();
-			sheet.Date = text("Date");
-			sheet.BuyPage = child("BuyPage");
-			sheet.BackButton = child("Back");
-			sheet.NextButton = child("Next");
-			sheet.BuyButton = text("Buy").gameObject;
-			sheet.BuyOnSaleButton = text("BuyOnSale").gameObject;
-			sheet.CostText = text("Cost");
-			sheet.CostOnSaleText = text("CostOnSale");
-			sheet.CostOnSaleRegularPriceText = text("CostRegular");
-			sheet.SaleBanner = child("SaleBanner").AddComponent<SaleBanner>();
-			sheet.SaleBanner.BannerImage = child("BannerImage").AddComponent<Image>();
-			sheet.SaleBanner.BannerText = text("BannerText");
-			var page = child("NormalPage").AddComponent<TipSheetNormalPage>();
-			page.Owner = sheet;
-			page.Lake = text("Lake");
-			page.Tip = text("Tip");
-			page.ProTipTitle = text("ProTip");
-			page.LureIcon = child("LureIcon").AddComponent<Image>();
-			page.FishIcon = child("FishIcon").AddComponent<Image>();
-			page.Catches = child("Catches");
-			text("Catch").transform.SetParent(page.Catches.transform, false);
-			page.RecentCatchesLoadSpinner = child("Spinner");
-			page.RecentCatchesLoadSpinner.AddComponent<CanvasGroup>();
-			page.ViewLureButton = child("ViewLure");
-			sheet.NormalPage = page;
-			sheet.Initialize(save, GameTime.Now, onPurchase, null);
-			return sheet;
-		}
-
 		[Fact]
 		public void TheTipSheetShowsTheWeeksBestLurePerLakeOnlyOnceBought()
 		{
@@ -196,21 +160,22 @@ namespace Tests
 			save.GameData.Schedule.FreeTipSheetEarned = true;
 			SetBalance(save, CurrencyType.Premium, 10);
 			int bought = 0;
-			var sheet = TipSheetFor(save, () => bought++);
+			TipSheet.ShowTipSheet(save, GameTime.Now, () => bought++);
 			StandInEngine.Step();
+			var sheet = UnityEngine.Object.FindObjectOfType<TipSheet>();
 			Assert.True(sheet.BuyPage.activeSelf);
 			Assert.False(sheet.NormalPage.gameObject.activeSelf);
 
+			// Bought: the page flips to the first lake.
 			sheet.BuyTipSheet();
 			Assert.Equal(1, bought);
 			Assert.Equal(0, save.Currency.Premium.Balance);
-			sheet.LoadFlippedPage(); // the page flip's animation event
+			StandInEngine.Run((int)(1.1f / StandInEngine.FrameLength));
 			Assert.True(sheet.NormalPage.gameObject.activeSelf);
 
 			// The next lake (the ad page between is skipped: no ad configured).
-			StandInEngine.Run((int)(1.1f / StandInEngine.FrameLength));
 			sheet.FlipRight();
-			sheet.LoadFlippedPage();
+			StandInEngine.Run((int)(1.1f / StandInEngine.FrameLength));
 			WeeklyLakeBonus bonus = TackleBox.Instance.WeeklyLakeBonuses.GetFromLake("lakeMinnetonka", GameTime.Now);
 			Assert.Equal(bonus.ReportText, sheet.NormalPage.Tip.text);
 			Assert.Contains(TackleBox.Instance.Inventory.Get(bonus.LureID).Name, sheet.NormalPage.Tip.text);

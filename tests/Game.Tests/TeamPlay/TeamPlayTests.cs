@@ -113,39 +113,37 @@ namespace Tests
 		[Fact]
 		public void LakeTournamentsComeFromTheScheduleAndEntryNeedsLevelAndFeeSpentOnce()
 		{
-			Lake lake = TackleBox.Instance.Lakes.Get("lakeMinnetonka");
-			AldedexTournament tournament = Current(lake).Single();
+			// The lake's Tournaments button lists its running tournament first, then the upcoming one.
+			GlobeMapController globe = Globe();
+			globe.IconHit(globe.LakeIconsOnGlobe.Single(icon => icon.tackleBoxID == "lakeMinnetonka").gameObject);
+			var selector = UnityEngine.Object.FindObjectOfType<GameTypeSelector>();
+			selector.ShowTournamentList();
+			TournamentInformationRow[] rows = null;
+			StepUntil(() => (rows = selector.TournamentList.GetComponentsInChildren<TournamentInformationRow>(true).Skip(1).ToArray()).Length > 0);
+			Assert.Equal(new[] { "Minnetonka Bass Bash", "Minnetonka Pro Classic" }, rows.Select(r => r.TournamentTitle.text));
+			TournamentInformationRow row = rows[0];
+			AldedexTournament tournament = row.Tournament;
 			Assert.Equal(101, tournament.TournamentID);
-			Assert.Equal("Minnetonka Bass Bash", tournament.Title);
-
-			var row = new GameObject("Row").AddComponent<TournamentInformationRow>();
-			row.gameObject.AddComponent<Button>();
-			row.TournamentTitle = new GameObject().AddComponent<Text>();
-			row.RaputationLevel = new GameObject().AddComponent<Text>();
-			row.CountdownTimer = new GameObject().AddComponent<CountdownTimer>();
-			row.CountdownTimer.Timer = row.CountdownTimer.gameObject.AddComponent<Text>();
-			row.NotifyStart = new GameObject().AddComponent<Button>();
-			row.CountdownProgressBar = new GameObject().AddComponent<Image>();
-			row.Initialize(save, tournament);
 			Assert.False(row.GetComponent<Button>().interactable);
 			SetLevel(3);
 			row.Initialize(save, tournament);
 			Assert.True(row.GetComponent<Button>().interactable);
 
-			GlobeMapController globe = Globe();
+			selector.OpenTournament(row);
+			var poster = UnityEngine.Object.FindObjectOfType<TournamentPoster>();
 			save.Currency.Basic.Spend(save.Currency.Basic.Balance, "test");
-			globe.JoinTournament(lake, tournament);
+			poster.Enter();
 			for (int i = 0; i < 20; i++)
 				StandInEngine.Step();
 			Assert.False(save.GameData.TeamPlay.PaidForTournament(101));
 			Assert.False(tournament.Registered);
 
 			save.Currency.Basic.AwardInGame(150, "test");
-			globe.JoinTournament(lake, tournament);
+			poster.Enter();
 			StepUntil(() => save.GameData.TeamPlay.PaidForTournament(101));
 			Assert.True(tournament.Registered);
 			Assert.Equal(50, save.Currency.Basic.Balance);
-			globe.JoinTournament(lake, tournament);
+			poster.Enter();
 			for (int i = 0; i < 20; i++)
 				StandInEngine.Step();
 			Assert.Equal(50, save.Currency.Basic.Balance);
