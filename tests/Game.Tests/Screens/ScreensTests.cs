@@ -288,6 +288,22 @@ namespace Tests
 			StandInEngine.Run(40);
 			Assert.Equal(bass.Name, well.FishNameText.text);
 			Assert.Equal(Units.GetWeightString(bass.Weight[(FishEntry)bassRow.Record.Fish]), well.FishWeightText.text);
+
+			// A drag that starts on the glass turns the fish; a pinch zooms in.
+			var turner = well.FishSpawnLocation.GetComponent<RotateFishOnDrag>();
+			Quaternion facing = well.FishSpawnLocation.rotation;
+			UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(turner.Glass);
+			Input.SetMouseButton(0, true);
+			StandInEngine.Step();
+			Input.SetMousePosition(new Vector3(Screen.width / 4f, 0, 0));
+			StandInEngine.Step();
+			Input.SetMouseButton(0, false);
+			StandInEngine.Step();
+			Assert.True(Quaternion.Angle(facing, well.FishSpawnLocation.rotation) > 45);
+			float fieldOfView = turner.ZoomCamera.fieldOfView;
+			Input.SetTouches(new Touch { position = new Vector2(100, 0), deltaPosition = new Vector2(-50, 0) }, new Touch { position = new Vector2(300, 0), deltaPosition = new Vector2(50, 0) });
+			StandInEngine.Step();
+			Assert.True(turner.ZoomCamera.fieldOfView < fieldOfView);
 		}
 
 		// Job 38
