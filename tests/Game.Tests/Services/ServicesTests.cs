@@ -170,6 +170,20 @@ namespace Tests
 				game.CaughtFish(new FishEntry(bass.ReferenceFish, new FishSize(FishSize.Level.Monster, 0.5f)));
 				LeaderboardsManager.LoadScores("lb_minnetonka_largemouthbass", LeaderboardScope.Weekly, true, TimeSpan.FromMinutes(1), s => scores = s);
 				Assert.True(Assert.Single(scores).Value > score.Value);
+
+				// The lake's records on the globe: the bass cell shows its board, with the player's row.
+				OnlineDialogs.Reset();
+				UnityEngine.SceneManagement.SceneManager.LoadScene("GlobeMap");
+				StandInEngine.Run(2);
+				var globe = UnityEngine.Object.FindObjectOfType<GlobeMapController>();
+				globe.IconHit(globe.LakeIconsOnGlobe.Single(icon => icon.tackleBoxID == "lakeMinnetonka").gameObject);
+				UnityEngine.Object.FindObjectOfType<GameTypeSelector>().LakeRecords();
+				var records = UnityEngine.Object.FindObjectOfType<LeaderboardsDialog>();
+				LeaderboardsDialogFishCell cell = records.FishSelector.GetComponentsInChildren<LeaderboardsDialogFishCell>().Single();
+				Assert.Equal(bass.ReferenceFish.Name, cell.FishName.text);
+				cell.Pressed();
+				string weight = Units.GetWeightString(GameLeaderboards.GetScoreAsWeightInPounds(scores[0]));
+				Assert.Contains(records.Rungs.GetComponentsInChildren<LeaderboardsDialogRow>(), row => row.PlayerName.text == "Ann Angler" && row.Score.text == weight);
 			}
 			finally
 			{

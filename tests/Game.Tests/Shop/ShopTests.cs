@@ -64,7 +64,13 @@ namespace Tests
 			int premium = save.Currency.Premium.Balance;
 			var shown = ShownMessages();
 
-			Display(save, "rod_spinner1").Purchase();
+			// The shop's rods page: the spinner family's rod offers its first tier.
+			SceneLoadHelper.RunOnLoad(ShopController.LoadedNotification, save, ShopController.Settings());
+			SceneManager.LoadScene("ShopHome");
+			StandInEngine.Run(2);
+			var shop = UnityEngine.Object.FindObjectOfType<ShopController>();
+			shop.ShowRods();
+			shop.Rods.Content.GetComponentInChildren<ShopDisplayItemRod>().Purchase();
 			Assert.Equal(50, save.Currency.Basic.Balance);
 			Assert.Equal(rods + 1, save.Inventory["rod_spinner1"]);
 			Assert.Empty(shown);
