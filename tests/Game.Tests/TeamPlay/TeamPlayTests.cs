@@ -113,21 +113,26 @@ namespace Tests
 		[Fact]
 		public void LakeTournamentsComeFromTheScheduleAndEntryNeedsLevelAndFeeSpentOnce()
 		{
-			// The lake's Tournaments button lists its running tournament first, then the upcoming one.
+			// Below the tournaments' level a lake offers none; at level 3 its Tournaments button lists the running one, then the upcoming one.
 			GlobeMapController globe = Globe();
-			globe.IconHit(globe.LakeIconsOnGlobe.Single(icon => icon.tackleBoxID == "lakeMinnetonka").gameObject);
+			GameObject lakeIcon = globe.LakeIconsOnGlobe.Single(icon => icon.tackleBoxID == "lakeMinnetonka").gameObject;
+			globe.IconHit(lakeIcon);
 			var selector = UnityEngine.Object.FindObjectOfType<GameTypeSelector>();
+			Assert.False(selector.Tournaments.gameObject.activeInHierarchy);
+			selector.Dismiss();
+			StandInEngine.Step();
+			SetLevel(3);
+			globe.IconHit(lakeIcon);
+			selector = UnityEngine.Object.FindObjectOfType<GameTypeSelector>();
+			Assert.True(selector.Tournaments.interactable);
 			selector.ShowTournamentList();
 			TournamentInformationRow[] rows = null;
 			StepUntil(() => (rows = selector.TournamentList.GetComponentsInChildren<TournamentInformationRow>(true).Skip(1).ToArray()).Length > 0);
 			Assert.Equal(new[] { "Minnetonka Bass Bash", "Minnetonka Pro Classic" }, rows.Select(r => r.TournamentTitle.text));
+			Assert.Equal(new[] { true, false }, rows.Select(r => r.GetComponent<Button>().interactable));
 			TournamentInformationRow row = rows[0];
 			AldedexTournament tournament = row.Tournament;
 			Assert.Equal(101, tournament.TournamentID);
-			Assert.False(row.GetComponent<Button>().interactable);
-			SetLevel(3);
-			row.Initialize(save, tournament);
-			Assert.True(row.GetComponent<Button>().interactable);
 
 			selector.OpenTournament(row);
 			var poster = UnityEngine.Object.FindObjectOfType<TournamentPoster>();
