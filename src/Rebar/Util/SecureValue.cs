@@ -20,5 +20,8 @@ namespace Rebar.Util
 
         public static implicit operator SecureValue(int value) { return new SecureValue(value); }
         public static implicit operator int(SecureValue value) { return value.Masked ^ Mask; }
+
+        /// <summary>The value, as the int prints (the next level's "340/500").</summary>
+        public override string ToString() { return ((int)this).ToString(); }
     }
 }
