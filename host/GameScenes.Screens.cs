@@ -195,22 +195,23 @@ public static partial class GameScenes
 			cell.GetComponent<Toggle>().group = lures.Grid.gameObject.AddComponent<ToggleGroup>();
 			// The other pages: each of the type its items need, its scroll view's content holding the item template.
 			shop.gameObject.AddComponent<GraphicRaycaster>();
-			shop.Rods = ShopPage<ShopPageRods>(shop, "Rods");
+			shop.Rods = Page<ShopPageRods>(shop, "Rods");
 			ShopDisplayItemRod rod = Attach<ShopDisplayItemRod>(shop.Rods.Content, "Rod");
 			StandInEngine.FillPlaceholders(rod.gameObject.AddComponent<ShopDisplayItemReel>());
 			foreach (ShopDisplayItem display in rod.GetComponents<ShopDisplayItem>())
 				display.Banner = Attach<SaleBanner>(display);
-			shop.Line = ShopPage<ShopPageFishingLine>(shop, "Line");
+			shop.Line = Page<ShopPageFishingLine>(shop, "Line");
 			Attach<ShopDisplayItemFishingLine>(Attach<ShopDisplayItem>(shop.Line.Content, "Family"), "Line");
-			shop.BasicFunds = ShopPage<ShopPage>(shop, "BasicFunds");
-			shop.PremiumFunds = ShopPage<ShopPage>(shop, "PremiumFunds");
+			shop.BasicFunds = Page<ShopPage>(shop, "BasicFunds");
+			shop.PremiumFunds = Page<ShopPage>(shop, "PremiumFunds");
 			foreach (ShopPage funds in new[] { shop.BasicFunds, shop.PremiumFunds })
 				Attach<ShopDisplayItem>(funds.Content, "Pack");
-			shop.Other = ShopPage<ShopPage>(shop, "Other");
+			shop.Other = Page<ShopPage>(shop, "Other");
 		});
 	}
 
-	static T ShopPage<T>(ShopController shop, string name) where T : ShopPage
+	/// <summary>A shop page, hidden at first, its Content the content of its scroll view.</summary>
+	static T Page<T>(ShopController shop, string name) where T : ShopPage
 	{
 		T page = Attach<T>(shop, name);
 		page.gameObject.SetActive(false);
