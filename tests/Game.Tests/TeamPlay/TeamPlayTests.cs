@@ -113,39 +113,42 @@ namespace Tests
 		[Fact]
 		public void LakeTournamentsComeFromTheScheduleAndEntryNeedsLevelAndFeeSpentOnce()
 		{
-			Lake lake = TackleBox.Instance.Lakes.Get("lakeMinnetonka");
-			AldedexTournament tournament = Current(lake).Single();
-			Assert.Equal(101, tournament.TournamentID);
-			Assert.Equal("Minnetonka Bass Bash", tournament.Title);
-
-			var row = new GameObject("Row").AddComponent<TournamentInformationRow>();
-			row.gameObject.AddComponent<Button>();
-			row.TournamentTitle = new GameObject().AddComponent<Text>();
-			row.RaputationLevel = new GameObject().AddComponent<Text>();
-			row.CountdownTimer = new GameObject().AddComponent<CountdownTimer>();
-			row.CountdownTimer.Timer = row.CountdownTimer.gameObject.AddComponent<Text>();
-			row.NotifyStart = new GameObject().AddComponent<Button>();
-			row.CountdownProgressBar = new GameObject().AddComponent<Image>();
-			row.Initialize(save, tournament);
-			Assert.False(row.GetComponent<Button>().interactable);
-			SetLevel(3);
-			row.Initialize(save, tournament);
-			Assert.True(row.GetComponent<Button>().interactable);
-
+			// Below the tournaments' level a lake offers none; at level 3 its Tournaments button lists the running one, then the upcoming one.
 			GlobeMapController globe = Globe();
+			GameObject lakeIcon = globe.LakeIconsOnGlobe.Single(icon => icon.tackleBoxID == "lakeMinnetonka").gameObject;
+			globe.IconHit(lakeIcon);
+			var selector = UnityEngine.Object.FindObjectOfType<GameTypeSelector>();
+			Assert.False(selector.Tournaments.gameObject.activeInHierarchy);
+			selector.Dismiss();
+			StandInEngine.Step();
+			SetLevel(3);
+			globe.IconHit(lakeIcon);
+			selector = UnityEngine.Object.FindObjectOfType<GameTypeSelector>();
+			Assert.True(selector.Tournaments.interactable);
+			selector.ShowTournamentList();
+			TournamentInformationRow[] rows = null;
+			StepUntil(() => (rows = selector.TournamentList.GetComponentsInChildren<TournamentInformationRow>(true).Skip(1).ToArray()).Length > 0);
+			Assert.Equal(new[] { "Minnetonka Bass Bash", "Minnetonka Pro Classic" }, rows.Select(r => r.TournamentTitle.text));
+			Assert.Equal(new[] { true, false }, rows.Select(r => r.GetComponent<Button>().interactable));
+			TournamentInformationRow row = rows[0];
+			AldedexTournament tournament = row.Tournament;
+			Assert.Equal(101, tournament.TournamentID);
+
+			selector.OpenTournament(row);
+			var poster = UnityEngine.Object.FindObjectOfType<TournamentPoster>();
 			save.Currency.Basic.Spend(save.Currency.Basic.Balance, "test");
-			globe.JoinTournament(lake, tournament);
+			poster.Enter();
 			for (int i = 0; i < 20; i++)
 				StandInEngine.Step();
 			Assert.False(save.GameData.TeamPlay.PaidForTournament(101));
 			Assert.False(tournament.Registered);
 
 			save.Currency.Basic.AwardInGame(150, "test");
-			globe.JoinTournament(lake, tournament);
+			poster.Enter();
 			StepUntil(() => save.GameData.TeamPlay.PaidForTournament(101));
 			Assert.True(tournament.Registered);
 			Assert.Equal(50, save.Currency.Basic.Balance);
-			globe.JoinTournament(lake, tournament);
+			poster.Enter();
 			for (int i = 0; i < 20; i++)
 				StandInEngine.Step();
 			Assert.Equal(50, save.Currency.Basic.Balance);
