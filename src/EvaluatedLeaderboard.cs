@@ -82,8 +82,8 @@ public class EvaluatedLeaderboard : EvaluatedAction
             Fish = null;
         }
 
-        // Only location-specific weight boards check for high scores. For those, no completion
-        // callback is passed, so no rank notification is posted.
+        // Only location-specific weight boards check for high scores. For those, a completion
+        // callback posts the rank notification.
         ChecksForHighScores = Type == GameLeaderboards.LeaderboardType.FishWeight && Location != "global";
     }
 
@@ -138,7 +138,7 @@ public class EvaluatedLeaderboard : EvaluatedAction
         }
         // The score is truncated toward zero, e.g. 12.9 submits 12.
         long longScore = (long)scoreDouble;
-        LeaderboardsManager.SubmitScore(LeaderboardID, longScore, metadata.ToRaw(), !ChecksForHighScores ? FinishedSubmit(longScore, metadata) : null);
+        LeaderboardsManager.SubmitScore(LeaderboardID, longScore, metadata.ToRaw(), ChecksForHighScores ? FinishedSubmit(longScore, metadata) : null);
     }
 
     private Action<bool> FinishedSubmit(long score, GameLeaderboards.ScoreMetadata metadata)

@@ -34,6 +34,7 @@ public static class FacebookSigninDialogManager
         }
         break;
 
+      case IdentityProvider.State.NotAttempted:
       case IdentityProvider.State.NotAuthenticated:
         // A save linked to an account with no active sign-in is treated as an error rather than
         // starting a new sign-in.

@@ -53,13 +53,13 @@ public class FacebookSigninFlow {
 	}
 
 	/// <summary>
-	/// Login starts only from NotAuthenticated. From Authenticated it logs out first and retries
+	/// Login starts only from NotAuthenticated or NotAttempted. From Authenticated it logs out first and retries
 	/// only if logout left the state NotAuthenticated. Any other state gets a generic alert.
 	/// </summary>
 	public void StartFlowAfterUserChoosesToSignIn() {
 		IdentityProvider.State state = IdentityProviderFacebook.Instance.AuthenticationState;
 
-		if(state == IdentityProvider.State.NotAuthenticated) {
+		if(state == IdentityProvider.State.NotAuthenticated || state == IdentityProvider.State.NotAttempted) {
 			DoLoginWithProgressDialog(delegate {
 				if(ShouldRestartFlow()) {
 					FacebookSigninDialogManager.DisplayFacebookDialog(saveGame, flowType, Queue);
@@ -87,12 +87,15 @@ public class FacebookSigninFlow {
 	}
 
 	/// <summary>
-	/// Results other than Yes or No are ignored, so dismissing the dialog ends the flow. No leads
-	/// to the first tutorial, to nothing for NoCancelConfirmation, or to the confirm dialog.
+	/// Before the tutorial, any answer but Yes leads to the first tutorial. Otherwise results other
+	/// than Yes or No are ignored, so dismissing the dialog ends the flow. No leads to the first
+	/// tutorial, to nothing for NoCancelConfirmation, or to the confirm dialog.
 	/// </summary>
 	private void SignInDialogCallback(MessageQueue.MessageResult result) {
 		if(result.Result == DialogResult.Yes) {
             StartFlowAfterUserChoosesToSignIn();
+		} else if(flowType == FacebookSigninFlowType.BeforeTutorial) {
+			ThreadingUtil.Instance.RunLater(saveGame.Prefs.GotoFirstTutorial, 0.5f);
 		} else if(result.Result == DialogResult.No) {
 			if(flowType == FacebookSigninFlowType.BreakingTutorial) {
 				ThreadingUtil.Instance.RunLater(saveGame.Prefs.GotoFirstTutorial, 0.5f);
@@ -239,7 +242,7 @@ public class FacebookSigninFlow {
 							"Check your internet connection and try synchronizing again by restarting the application.");
 					}
 
-					if(flowType == FacebookSigninFlowType.BreakingTutorial) {
+					if(flowType == FacebookSigninFlowType.BreakingTutorial || flowType == FacebookSigninFlowType.BeforeTutorial) {
 						// The scene change waits behind a 0.5 s invisible message on GameMessages,
 						// after whatever is already queued there.
 						MessageQueue.GameMessages.QueueMessage(new InvisibleActionMessage(0.5f), _ => {

@@ -13,6 +13,8 @@ using UnityEngine.Audio;
 public class SplashSceneController : MonoBehaviour
 {
 	public AudioMixer Mixer;
+	/// <summary>Holds the dialogs shown before the first overlay (the sign-in offer before the first tutorial).</summary>
+	public GameObject DialogRoot;
 
 	void Start()
 	{
@@ -36,6 +38,7 @@ public class SplashSceneController : MonoBehaviour
 
 			DontDestroyOnLoad(new GameObject("SaveManager", typeof(AldedexSaveManager)));
 			Tapjoy.OnGetCurrencyBalanceResponse += AldedexSaveManager.Instance.SetTapjoyCurrency;
+			MessageQueue.DialogRoot = DialogRoot;
 		}
 		AldedexSaveManager.Instance.CurrentSaveGame.Prefs.GotoFirstScene();
 	}

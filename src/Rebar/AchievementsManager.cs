@@ -59,8 +59,9 @@ namespace Rebar {
 			Refresh();
 		}
 
-		/// <summary>The platform's own achievements screen; there is none to show headless.</summary>
+		/// <summary>The platform's own achievements screen.</summary>
 		public static void ShowAchievements() {
+			PlayGameServices.showAchievements();
 		}
 	}
 

@@ -79,8 +79,9 @@ namespace Rebar {
 			load.Done(scores == null ? new List<LeaderboardScore>() : new List<LeaderboardScore>(scores));
 		}
 
-		/// <summary>The platform's own leaderboards screen; there is none to show headless.</summary>
+		/// <summary>The platform's own leaderboards screen.</summary>
 		public static void ShowLeaderboards() {
+			PlayGameServices.showLeaderboards();
 		}
 	}
 

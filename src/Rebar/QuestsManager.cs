@@ -5,7 +5,7 @@ using Prime31;
 namespace Rebar {
 	/// <summary>
 	/// The signed-in player's quests on the platform and the events that count towards them. Events are
-	/// raised with a null sender.
+	/// raised with a null sender, QuestClaimed with the quest.
 	/// </summary>
 	public static class QuestsManager {
 		public static event EventHandler<QuestEventArgs> QuestAccepted;
@@ -18,6 +18,7 @@ namespace Rebar {
 				AllQuests[quest.questId] = quest;
 				QuestCompleted?.Invoke(null, new QuestEventArgs(quest));
 			};
+			GPGManager.questListLauncherAcceptedQuestEvent += quest => QuestAccepted?.Invoke(null, new QuestEventArgs(Reload(quest.questId)));
 		}
 
 		/// <summary>Quests by ID, as last loaded; empty while signed out.</summary>
@@ -53,12 +54,14 @@ namespace Rebar {
 		/// <summary>Raises QuestClaimed once for a quest whose milestone is complete.</summary>
 		public static void ClaimQuestReward(string questId) {
 			if (PlayGameServices.claimQuestMilestone(questId)) {
-				QuestClaimed?.Invoke(null, new QuestEventArgs(Reload(questId)));
+				GPGQuest quest = Reload(questId);
+				QuestClaimed?.Invoke(quest, new QuestEventArgs(quest));
 			}
 		}
 
-		/// <summary>The platform's own quests screen; there is none to show headless.</summary>
+		/// <summary>The platform's own quests screen; a quest the player accepts there raises QuestAccepted.</summary>
 		public static void ShowQuests() {
+			PlayGameServices.showQuestList();
 		}
 	}
 

@@ -1,7 +1,10 @@
-// Stand-in for Prime31's Google Play Game Services plugin (PlayGameServices, GPGManager): sign-in, achievements, leaderboards, quests and events, kept locally; nothing calls the network.
+// Stand-in for Prime31's Google Play Game Services plugin (PlayGameServices, GPGManager): sign-in, achievements, leaderboards, quests and events, kept locally, with the game's achievements and quests as defined in its data file (e.g. stubs/Prime31/playgames.json); its screens write to the log; nothing calls the network.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.Json;
+using UnityEngine;
 
 namespace Prime31 {
 	public enum GPGLeaderboardTimeScope {
@@ -38,10 +41,16 @@ namespace Prime31 {
 	/// Signed out until authenticate() is called; it then signs in as the local user named by the
 	/// environment variables GAME_TEST_USER_ID and GAME_TEST_USER_NAME, and fails as cancelled where
 	/// those are unset. It keeps what it is handed (unlocked achievements and steps per player, submitted
-	/// scores per leaderboard, quest progress) so that loading returns what was submitted. Calls complete
-	/// at once and raise their GPGManager events on the caller's (main) thread.
+	/// scores per leaderboard, quest progress per player) so that loading returns what was submitted. The
+	/// achievements and quests defined on the console are read from playgames.json in its Prime31 folder
+	/// beside the build. Calls complete at once and raise their GPGManager events on the caller's (main) thread.
 	/// </summary>
 	public static class PlayGameServices {
+		class Definitions {
+			public List<GPGAchievementMetadata> achievements;
+			public List<GPGQuest> quests;
+		}
+
 		class Submission {
 			public string leaderboardId;
 			public GPGPlayerInfo player;
@@ -55,6 +64,18 @@ namespace Prime31 {
 		static readonly Dictionary<string, GPGAchievementMetadata> definedAchievements = new Dictionary<string, GPGAchievementMetadata>();
 		static readonly List<Submission> submissions = new List<Submission>();
 		static readonly List<GPGQuest> quests = new List<GPGQuest>();
+		static readonly Dictionary<string, List<GPGQuest>> playerQuests = new Dictionary<string, List<GPGQuest>>();
+
+		/// <summary>The quest the player picks in the quest list screen, set by the host or a test like Input; null: none.</summary>
+		public static string QuestListPick;
+
+		static PlayGameServices() {
+			var definitions = JsonSerializer.Deserialize<Definitions>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Prime31", "playgames.json")), new JsonSerializerOptions { IncludeFields = true });
+			foreach (GPGAchievementMetadata achievement in definitions.achievements) {
+				definedAchievements[achievement.achievementId] = achievement;
+			}
+			quests.AddRange(definitions.quests);
+		}
 
 		public static void authenticate() {
 			string id = Environment.GetEnvironmentVariable("GAME_TEST_USER_ID");
@@ -123,6 +144,13 @@ namespace Prime31 {
 			}).ToList();
 		}
 
+		/// <summary>The achievements screen: logs the signed-in player's achievements.</summary>
+		public static void showAchievements() {
+			foreach (GPGAchievementMetadata achievement in getAllAchievementMetadata()) {
+				Debug.Log("Play Games achievement: " + achievement.name + " (" + achievement.achievementId + ") " + (achievement.isUnlocked ? "unlocked" : achievement.completedSteps + "/" + achievement.numberOfSteps));
+			}
+		}
+
 		// Test-only (not Prime31 API): achievements are defined on the Play Games console; a test's own call defines one.
 		public static void TestDefineAchievement(string achievementId, string name, string description, int numberOfSteps) {
 			definedAchievements[achievementId] = new GPGAchievementMetadata { achievementId = achievementId, name = name, achievementDescription = description, numberOfSteps = numberOfSteps };
@@ -164,18 +192,51 @@ namespace Prime31 {
 			GPGManager.LoadScoresSucceeded(leaderboardId, scores);
 		}
 
+		/// <summary>The leaderboards screen: logs each leaderboard's best score of all time.</summary>
+		public static void showLeaderboards() {
+			if (signedIn != null) {
+				foreach (Submission best in submissions.GroupBy(s => s.leaderboardId).Select(g => g.OrderByDescending(s => s.value).First())) {
+					Debug.Log("Play Games leaderboard " + best.leaderboardId + ": " + best.player.name + " " + best.value);
+				}
+			}
+		}
+
 		#endregion
 
 		#region Quests and events
 
+		/// <summary>The signed-in player's quests: each defined quest, open until the player accepts it.</summary>
+		static List<GPGQuest> Quests() {
+			List<GPGQuest> list;
+			if (!playerQuests.TryGetValue(signedIn.playerId, out list)) {
+				playerQuests[signedIn.playerId] = list = new List<GPGQuest>();
+			}
+			foreach (GPGQuest quest in quests.Where(q => !list.Any(p => p.questId == q.questId))) {
+				GPGQuestMilestone milestone = quest.currentMilestone;
+				list.Add(new GPGQuest { questId = quest.questId, name = quest.name, questDescription = quest.questDescription, stateEnum = GPGQuestState.Open,
+					currentMilestone = new GPGQuestMilestone { eventId = milestone.eventId, rewardData = milestone.rewardData, targetCount = milestone.targetCount } });
+			}
+			return list;
+		}
+
+		/// <summary>The quest list screen: logs the quests; the player accepts the open quest QuestListPick names (raising questListLauncherAcceptedQuestEvent).</summary>
+		public static void showQuestList() {
+			foreach (GPGQuest quest in getAllQuests()) {
+				Debug.Log("Play Games quest: " + quest.name + " (" + quest.questId + ") " + quest.stateEnum);
+			}
+			if (QuestListPick != null && acceptQuest(QuestListPick)) {
+				GPGManager.QuestListLauncherAcceptedQuest(Quests().Find(q => q.questId == QuestListPick));
+			}
+		}
+
 		/// <summary>The quests known to the stand-in; empty while signed out.</summary>
 		public static List<GPGQuest> getAllQuests() {
-			return signedIn == null ? new List<GPGQuest>() : new List<GPGQuest>(quests);
+			return signedIn == null ? new List<GPGQuest>() : new List<GPGQuest>(Quests());
 		}
 
 		/// <summary>Accepts an open quest; false when signed out or the quest is not open.</summary>
 		public static bool acceptQuest(string questId) {
-			GPGQuest quest = signedIn == null ? null : quests.Find(q => q.questId == questId);
+			GPGQuest quest = signedIn == null ? null : Quests().Find(q => q.questId == questId);
 			if (quest == null || quest.stateEnum != GPGQuestState.Open) {
 				return false;
 			}
@@ -194,7 +255,7 @@ namespace Prime31 {
 			if (signedIn == null) {
 				return;
 			}
-			foreach (GPGQuest quest in quests.ToList()) {
+			foreach (GPGQuest quest in Quests().ToList()) {
 				GPGQuestMilestone milestone = quest.currentMilestone;
 				if (quest.stateEnum == GPGQuestState.Accepted && milestone.stateEnum == GPGQuestMilestoneState.Accepted && milestone.eventId == eventId) {
 					milestone.currentCount = Math.Min(milestone.currentCount + steps, milestone.targetCount);
@@ -209,7 +270,7 @@ namespace Prime31 {
 
 		/// <summary>Claims the reward of a completed quest's milestone once; false otherwise.</summary>
 		public static bool claimQuestMilestone(string questId) {
-			GPGQuest quest = signedIn == null ? null : quests.Find(q => q.questId == questId);
+			GPGQuest quest = signedIn == null ? null : Quests().Find(q => q.questId == questId);
 			if (quest == null || quest.currentMilestone.stateEnum != GPGQuestMilestoneState.Completed) {
 				return false;
 			}
@@ -238,6 +299,7 @@ namespace Prime31 {
 		/// <summary>The leaderboard's id and the error.</summary>
 		public static event Action<string, string> loadScoresFailedEvent;
 		public static event Action<GPGQuest> questCompletedEvent;
+		public static event Action<GPGQuest> questListLauncherAcceptedQuestEvent;
 
 		internal static void AuthenticationSucceeded(string playerId) { authenticationSucceededEvent?.Invoke(playerId); }
 		internal static void AuthenticationFailed(string error) { authenticationFailedEvent?.Invoke(error); }
@@ -246,5 +308,6 @@ namespace Prime31 {
 		internal static void LoadScoresSucceeded(string leaderboardId, List<GPGScore> scores) { loadScoresSucceededEvent?.Invoke(leaderboardId, scores); }
 		internal static void LoadScoresFailed(string leaderboardId, string error) { loadScoresFailedEvent?.Invoke(leaderboardId, error); }
 		internal static void QuestCompleted(GPGQuest quest) { questCompletedEvent?.Invoke(quest); }
+		internal static void QuestListLauncherAcceptedQuest(GPGQuest quest) { questListLauncherAcceptedQuestEvent?.Invoke(quest); }
 	}
 }

@@ -128,7 +128,6 @@ namespace Rebar.Saving
         {
             if (PlayerPrefs.GetInt(SignedInKey, 0) == 0)
             {
-                AuthenticationState = State.NotAuthenticated;
                 return;
             }
             AuthenticationState = State.PreviouslyAuthenticated;

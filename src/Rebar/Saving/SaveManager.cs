@@ -151,6 +151,7 @@ namespace Rebar.Saving
         {
             NotificationCenter.DefaultCenter.PostNotification(SaveManagerDataWillReload, this);
             CurrentSaveGame.ResignCurrentGame();
+            game.LastSaveData = null;
             SetCurrentGame(game);
             NotificationCenter.DefaultCenter.PostNotification(SaveManagerDataDidReload, this);
             DataDidReload();

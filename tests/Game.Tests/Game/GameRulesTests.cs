@@ -38,13 +38,13 @@ namespace Tests
                 var bass = TestSupport.Bass();
                 game.CaughtFish(bass);
                 Assert.Same(bass, game.FishBucket.LastFish);
-                // After the catch: the 100-fish achievement tracks it and the lake's bass leaderboard gets its weight.
+                // After the catch: the 100-fish achievement tracks it and the lake's and the global bass leaderboards get its weight.
                 Assert.Equal(1, save.GameData.Achievements.GetTrackedData("fishCaught"));
-                Assert.Equal(1, save.GameData.Player.TotalLeaderboardScoresSubmitted);
-
-                // After the outing: the fish-caught leaderboard.
-                game.EndOuting();
                 Assert.Equal(2, save.GameData.Player.TotalLeaderboardScoresSubmitted);
+
+                // After the outing: the fish-caught and the lake's top-angler leaderboards.
+                game.EndOuting();
+                Assert.Equal(4, save.GameData.Player.TotalLeaderboardScoresSubmitted);
                 Assert.Equal(1, save.GameData.Schedule.ConsecutiveSoloGames);
             }
             finally

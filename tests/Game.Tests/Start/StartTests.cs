@@ -12,13 +12,17 @@ namespace Tests
 			return TestSupport.StepUntil(() => SceneManager.GetActiveScene().name == sceneName);
 		}
 
-		/// <summary>Job 1: the first scene's controller creates the save and routes it: the first tutorial, then the main menu.</summary>
+		/// <summary>Job 1: the first scene's controller creates the save and routes it: the sign-in offer, the first tutorial, then the main menu.</summary>
 		[Fact]
 		public void BootRoutesAFreshSaveToTheFirstTutorialAndAFinishedOneToTheMainMenu()
 		{
 			string dataDir = TestSupport.Reset();
-			GameScenes.Register();
-			Assert.True(Reaches("FishingUI"));
+			OnlineDialogs.Reset();
+			SceneManager.LoadScene("GameSplashScene");
+			Dialog offer = null;
+			Assert.True(TestSupport.StepUntil(() => (offer = MessageQueue.DialogRoot.GetComponentInChildren<Dialog>()) != null));
+			offer.No();
+			Assert.True(TestSupport.StepUntil(() => SceneManager.GetActiveScene().name == "FishingUI"));
 			Assert.IsType<TutorialGame>(Object.FindObjectOfType<LakeController>().Game);
 
 			AldedexSaveManager.Instance.CurrentSaveGame.Tutorials.SetHasSeenTutorial(Tutorial.FishingPartTwo);
