@@ -162,6 +162,44 @@ namespace Tests
 		}
 
 		[Fact]
+		public void CloudGameKeptOverAnEmptyOneIsWrittenAndLoadsAfterARelaunch()
+		{
+			using (var server = new CloudSaveServer(Path.Combine(Path.GetTempPath(), "SaveTests", Guid.NewGuid().ToString("N"))))
+			{
+				Environment.SetEnvironmentVariable("GAME_TEST_USER_ID", "1003");
+				Environment.SetEnvironmentVariable("GAME_TEST_USER_NAME", "Ann Angler");
+				IdentityProviderFacebook facebook = IdentityProviderFacebook.Instance;
+				try
+				{
+					// Device A names its player and uploads; device B, with an empty game, links the same account.
+					foreach (string name in new[] { "Ann", null })
+					{
+						string dataDir = Reset();
+						CognitoUnitySaveBacking.ServerURL = server.BaseURL;
+						facebook.Logout(null);
+						TestSaveManager manager = StartManager();
+						manager.CurrentSaveGame.GameData.Player.PlayerName = name;
+						facebook.Login(null);
+						AbstractSaveManager.SyncResult? linked = null;
+						manager.LinkAccount(facebook, r => linked = r);
+						Assert.True(TestSupport.StepUntil(() => linked != null));
+						Assert.Equal(AbstractSaveManager.SyncResult.Success, linked);
+						Assert.Equal("Ann", manager.CurrentSaveGame.GameData.Player.PlayerName);
+						Reset(dataDir);
+						Assert.Equal("Ann", StartManager().CurrentSaveGame.GameData.Player.PlayerName);
+					}
+				}
+				finally
+				{
+					facebook.Logout(null);
+					CognitoUnitySaveBacking.ServerURL = null;
+					Environment.SetEnvironmentVariable("GAME_TEST_USER_ID", null);
+					Environment.SetEnvironmentVariable("GAME_TEST_USER_NAME", null);
+				}
+			}
+		}
+
+		[Fact]
 		public void KnownCodeRedeemedOnceBecomesClaimableOthersAreRefused()
 		{
 			Reset();

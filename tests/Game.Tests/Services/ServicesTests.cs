@@ -44,6 +44,8 @@ namespace Tests
 			SignIn();
 			try
 			{
+				// The platform's achievements come with the sign-in, so the tracks are listed before any catch.
+				Assert.Single(save.Achievements.GetTieredAchievements(), t => t.TierID == "catch");
 				var game = TestSupport.NewSoloGame(save);
 				game.CaughtFish(TestSupport.Bass());
 				game.CaughtFish(TestSupport.Bass());
@@ -113,7 +115,7 @@ namespace Tests
 
 		// Job 26
 		[Fact]
-		public void ConfigQuestEventStepsTheAcceptedQuestWhoseCompletionPaysOnce()
+		public void QuestAcceptedOnThePlatformScreenStepsWithCatchesAndItsClaimRowPaysOnce()
 		{
 			var save = TestSupport.NewSave();
 			string quest = Guid.NewGuid().ToString("N");
@@ -128,20 +130,26 @@ namespace Tests
 				var game = TestSupport.NewSoloGame(save);
 				game.CaughtFish(TestSupport.Bass());
 				Assert.Equal(0, QuestsManager.AllQuests[quest].currentMilestone.currentCount);
-				QuestsManager.AcceptQuest(quest);
+				PlayGameServices.QuestListPick = quest;
+				QuestsManager.ShowQuests();
 				game.CaughtFish(TestSupport.Bass());
 				Assert.Equal(1, QuestsManager.AllQuests[quest].currentMilestone.currentCount);
 				game.CaughtFish(TestSupport.Bass());
 				var award = (AwardData)Assert.Single(completed).UserInfo[GameQuests.AwardKey];
 				Assert.Equal(100, award.GetCurrency(CurrencyType.Basic).Amount);
 
+				// The claim dialog's quest row.
 				int basic = save.Currency.Basic.Balance;
-				QuestsManager.ClaimQuestReward(quest);
-				QuestsManager.ClaimQuestReward(quest);
+				var row = new GameObject("QuestRow", typeof(Animator)).AddComponent<ClaimDialogRow>();
+				StandInEngine.FillPlaceholders(row);
+				row.Setup(save, QuestsManager.AllQuests[quest]);
+				row.ClaimAward();
+				row.ClaimAward();
 				Assert.Equal(basic + 100, save.Currency.Basic.Balance);
 			}
 			finally
 			{
+				PlayGameServices.QuestListPick = null;
 				NotificationCenter.DefaultCenter.RemoveObserver(onCompleted.Target);
 				SignOut();
 			}
@@ -149,15 +157,20 @@ namespace Tests
 
 		// Job 27
 		[Fact]
-		public void CatchSubmitsTheLakeWeightBoardsScoreThatLoadsBackWithItsGearInPounds()
+		public void CatchSubmitsTheLakeWeightBoardsScoreThatLoadsBackWithItsGearInPoundsAndIsAGreatCatch()
 		{
 			var save = TestSupport.NewSave();
+			save.Tutorials.SetHasSeenTutorial(Tutorial.ClaimDialog);
 			string player = SignIn();
 			try
 			{
 				var game = TestSupport.NewSoloGame(save);
 				var bass = TestSupport.Bass();
+				int basic = save.Currency.Basic.Balance;
 				game.CaughtFish(bass);
+				// A top-10 weekly rank on the lake's board is a great catch, with its award.
+				Assert.True(game.LastFishWasGreatCatch);
+				Assert.Equal(basic + 100, save.Currency.Basic.Balance);
 				List<LeaderboardScore> scores = null;
 				LeaderboardsManager.LoadScores("lb_minnetonka_largemouthbass", LeaderboardScope.Weekly, true, TimeSpan.FromMinutes(1), s => scores = s);
 				LeaderboardScore score = Assert.Single(scores);
@@ -170,6 +183,27 @@ namespace Tests
 				game.CaughtFish(new FishEntry(bass.ReferenceFish, new FishSize(FishSize.Level.Monster, 0.5f)));
 				LeaderboardsManager.LoadScores("lb_minnetonka_largemouthbass", LeaderboardScope.Weekly, true, TimeSpan.FromMinutes(1), s => scores = s);
 				Assert.True(Assert.Single(scores).Value > score.Value);
+			}
+			finally
+			{
+				SignOut();
+			}
+		}
+
+		[Fact]
+		public void GlobalAndOutingBoardsMakeNoGreatCatch()
+		{
+			var save = TestSupport.NewSave();
+			save.Tutorials.SetHasSeenTutorial(Tutorial.ClaimDialog);
+			SignIn();
+			try
+			{
+				// Lake Powell has no bass board of its own: the catch ranks on the global board, the outing on the fish-caught one.
+				var spot = TackleBox.Instance.LakeLocations.Get<LakeLocation>("lakePowellSpot0");
+				var game = new SoloGame(save, spot.Lake, spot, GameTime.Now);
+				game.CaughtFish(TestSupport.Bass());
+				game.EndOuting();
+				Assert.False(game.LastFishWasGreatCatch);
 			}
 			finally
 			{
