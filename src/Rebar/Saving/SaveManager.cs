@@ -151,6 +151,7 @@ namespace Rebar.Saving
         {
             NotificationCenter.DefaultCenter.PostNotification(SaveManagerDataWillReload, this);
             CurrentSaveGame.ResignCurrentGame();
+            // Not yet written on this device (e.g. the cloud's game), so the next SaveLocal writes it.
             game.LastSaveData = null;
             SetCurrentGame(game);
             NotificationCenter.DefaultCenter.PostNotification(SaveManagerDataDidReload, this);
