@@ -8,6 +8,7 @@ using Rebar.Saving;
 using Rebar.Util;
 using Servers;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Tests
@@ -247,7 +248,7 @@ namespace Tests
 
 		// Job 40
 		[Fact]
-		public void FacebookSignInLinksTheSaveToTheUserAndSyncsIt()
+		public void FacebookSignInOfferedBeforeTheTutorialLinksTheSaveSyncsItAndGoesOn()
 		{
 			using (var cloud = Cloud())
 			{
@@ -255,11 +256,14 @@ namespace Tests
 				{
 					SaveGame save = StartManager(cloud).CurrentSaveGame;
 					User("1001");
-					PressSignInOrOut(save);
+					FacebookSigninDialogManager.DisplayFacebookDialog(save, FacebookSigninFlowType.BeforeTutorial, MessageQueue.GameMessages);
+					Dialog offer = null;
+					Assert.True(TestSupport.StepUntil(() => (offer = MessageQueue.DialogRoot.GetComponentInChildren<Dialog>()) != null));
+					offer.Yes();
 					Assert.True(TestSupport.StepUntil(() => AldedexSaveManager.GetLastSyncDate(save.Identity) > DateTime.MinValue));
 					Assert.Equal("1001", save.Identity.ID);
 					Assert.Equal("Ann Angler", save.GameData.Player.PlayerName);
-					Assert.True(TestSupport.StepUntil(() => !MessageQueue.GameMessages.HasQueuedMessages));
+					Assert.True(TestSupport.StepUntil(() => SceneManager.GetActiveScene().name == "FishingUI"));
 				}
 				finally
 				{
