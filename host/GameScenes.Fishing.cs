@@ -6,6 +6,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using UnityStandardAssets.Water;
 
 public static partial class GameScenes
@@ -112,12 +113,44 @@ public static partial class GameScenes
 		TournamentProgressFishingUIDelegate progress = Child<TournamentProgressFishingUIDelegate>(lake.TournamentProgress, "Delegate");
 		progress.Lake = lake;
 		lake.TournamentProgress.Delegate = progress;
-		lake.TournamentProgress.CountdownTimer = Child<CountdownTimer>(lake.TournamentProgress, "Countdown");
+		AddTournamentProgressParts(lake.TournamentProgress);
+		// The fight ring, low in the middle of the 2D camera's view (its units): the ring's moving part, the dart areas either side
+		// (a dart is won by drawing the ring into the one on the fish's side), the dart's shadow ring, the reel and the stretchy line.
 		lake.Ring = Child<FightingRing>(lake.UI, "Ring");
+		lake.Ring.transform.localPosition = new Vector3(0, -2.5f, 0);
 		lake.Ring.Input = Child<FightingRingButton>(lake.Ring, "Button");
 		lake.Ring.MoveablePartOfRing = Child<RectTransform>(lake.Ring, "Moveable").gameObject;
+		lake.Ring.QTELeftArea = Child<RectTransform>(lake.Ring, "QTELeftArea");
+		lake.Ring.QTERightArea = Child<RectTransform>(lake.Ring, "QTERightArea");
+		foreach (RectTransform area in new[] { lake.Ring.QTELeftArea, lake.Ring.QTERightArea })
+		{
+			area.anchoredPosition = new Vector2(area == lake.Ring.QTELeftArea ? -2 : 2, 0);
+			area.sizeDelta = new Vector2(1.5f, 3);
+		}
+		lake.Ring.QTEShadowRing = Child<Animator>(lake.Ring, "QTEShadowRing");
+		lake.Ring.ReelingAnimator = Child<Animator>(lake.Ring.MoveablePartOfRing.transform, "Reel");
+		lake.Ring.Stretchy = Child<RawImage>(lake.Ring, "Stretchy");
 		lake.JigDisplayer = Child<JigDisplayer>(lake.UI, "JigDisplayer");
 		lake.JigDisplayer.Arrows = Enumerable.Range(0, 4).Select(i => Child<JigArrow>(lake.JigDisplayer, "Arrow" + i)).ToArray();
+		// The arrow and dot prefabs a jig arrow spawns: each clip that ends one (a success or a fail) destroys it at its end.
+		Animator arrowPrefab = (Animator)StandInEngine.CreatePlaceholder(typeof(Animator), "JigArrow");
+		Animator dotPrefab = (Animator)StandInEngine.CreatePlaceholder(typeof(Animator), "JigDot");
+		Part<Image>(arrowPrefab, "Arrow");
+		foreach (Animator prefab in new[] { arrowPrefab, dotPrefab })
+		{
+			prefab.gameObject.AddComponent<RectTransform>();
+			prefab.gameObject.AddComponent<DestroyOnFinish>();
+			prefab.AddClipEvent("Success", "Finished");
+			prefab.AddClipEvent("Fail", "Finished");
+		}
+		foreach (JigArrow arrow in lake.JigDisplayer.Arrows)
+		{
+			arrow.ArrowPrefab = arrowPrefab;
+			arrow.DotPrefab = dotPrefab;
+		}
+		// The fight's buzzes and the outing's recording.
+		Child<VibrationController>(lake, "Vibration").LakeController = lake;
+		Child<RecordingController>(lake, "Recording");
 
 		// Prefabs the scene links: instantiated by the phases and the lake.
 		lake.TargetingReticle = ((TargetingReticle)StandInEngine.CreatePlaceholder(typeof(TargetingReticle), "TargetingReticle")).gameObject;
@@ -142,17 +175,52 @@ public static partial class GameScenes
 			return controller;
 		}
 		View<StaticCameraController, CastLinePhase>();
-		View<FollowLureOnCastCameraController, BeforeJiggingPhase>().TimeController = time;
+		FollowLureOnCastCameraController cast = View<FollowLureOnCastCameraController, BeforeJiggingPhase>();
+		cast.TimeController = time;
 		View<JiggingCameraController, JiggingPhase>();
 		View<FishFightCameraController, FightingPhase>();
 		FollowLureCameraController net = View<FollowLureCameraController, NetPhase>();
 		net.StayUnderWater = false;
 		net.FollowSpeed = 100;
 		View<FishCaughtCameraController, FishCaughtPhase>();
+		// The splash prefab the lure's landing and a jumping fish spawn: a particle burst that goes when it is done.
+		GameObject splash = ((AutoDestroyParticle)StandInEngine.CreatePlaceholder(typeof(AutoDestroyParticle), "Splash")).gameObject;
+		ParticleSystem burst = splash.AddComponent<ParticleSystem>();
+		burst.loop = false;
+		burst.duration = 1;
+		cast.WaterSplashParticlesPrefab = lake.Input.GetComponent<FightingPhase>().JumpSplashParticle = splash;
 
 		// The scene's overlay ("screens") is awake first: the lake shows its HUD on waking.
 		AddOverlay(lake);
 		Wake(root);
+	}
+
+	/// <summary>
+	/// The tournament progress panel (in FishingUI and on a lake map): its buttons joined to its handlers, the share buttons with the
+	/// share controller beside the panel, the countdown and the scrolling list, whose first row (number, name, weight, new badge)
+	/// the others are copied from.
+	/// </summary>
+	internal static void AddTournamentProgressParts(TournamentProgressController progress)
+	{
+		Button Joined(string name, UnityEngine.Events.UnityAction pressed)
+		{
+			Button button = Attach<Button>(progress, name);
+			button.onClick.AddListener(pressed);
+			return button;
+		}
+		progress.CountdownTimer = Attach<CountdownTimer>(progress, "Countdown");
+		progress.GetTime = Joined("GetTime", progress.GetMoreTimePressed);
+		progress.Submit = Joined("Submit", progress.SubmitPressed);
+		progress.Forfeit = Joined("Forfeit", progress.ForfeitPressed);
+		progress.KeepFishing = Joined("KeepFishing", progress.KeepFishingPressed);
+		progress.ShareButtons = NewChild(progress.gameObject, "ShareButtons");
+		Attach<Button>(progress.ShareButtons, "Facebook").onClick.AddListener(progress.gameObject.AddComponent<ShareController>().PressedShareFacebook);
+		progress.Rows = NewChild(NewChild(Attach<ScrollRect>(progress, "Scroll").gameObject, "Viewport"), "Rows");
+		TournamentProgressFishRow row = Attach<TournamentProgressFishRow>(progress.Rows, "Row");
+		row.Number = Attach<Text>(row, "Number");
+		row.FishName = Attach<Text>(row, "FishName");
+		row.Weight = Attach<Text>(row, "Weight");
+		row.NewBadge = NewChild(row.gameObject, "New");
 	}
 
 	/// <summary>
@@ -183,6 +251,51 @@ public static partial class GameScenes
 		content.Splasher.gameObject.AddComponent<MeshRenderer>();
 		content.FishingLine = Child<FishingLineBehavior>(content.UnderWater.transform, "Line");
 		content.FishingLine.Boat = content.Boat.transform;
+
+		// The day's weather and water: each weather's objects (the storm's lightning, whose strikes end themselves) and ambient
+		// sounds, each water condition's objects; the lake shows the game's.
+		content.Weather = Child<WeatherSettings>(content.AboveWater.transform, "Weather");
+		content.Weather.Entries = ((WeatherType[])Enum.GetValues(typeof(WeatherType))).Select(weather => new WeatherSettings.Entry {
+			Weather = weather,
+			Objects = new[] { Child<Transform>(content.Weather, weather.ToString()).gameObject },
+			AmbientSounds = Child<AudioSource>(content.Weather, weather + "Sounds").gameObject,
+		}).ToArray();
+		LightningSystem lightning = Child<LightningSystem>(content.Weather.Entries[(int)WeatherType.Storm].Objects[0].transform, "Lightning");
+		for (int i = 0; i < 2; i++)
+		{
+			Animator strike = Child<Animator>(lightning, "Strike" + i);
+			strike.gameObject.AddComponent<DestroyOnFinish>();
+			strike.AddClipEvent("", "Finished");
+		}
+		content.WaterConditions = Child<WaterConditionsSettings>(content.UnderWater.transform, "WaterConditions");
+		content.WaterConditions.Entries = ((WaterConditionType[])Enum.GetValues(typeof(WaterConditionType))).Select(condition => new WaterConditionsSettings.Entry {
+			Condition = condition,
+			Objects = new[] { Child<Transform>(content.WaterConditions, condition.ToString()).gameObject },
+		}).ToArray();
+
+		// The lake's decorations: the ripples' mesh, the caustics' light under water with its frames, the decorative fish by cast
+		// accuracy, bats launched now and then, a gator swimming by, jumping fish, a turning windmill, the boat hiding highlights
+		// behind it, the 3D camera's fixed aspect.
+		content.Splasher.gameObject.AddComponent<RippleDeform>();
+		CausticCookie caustics = Child<Light>(content.UnderWater.transform, "Caustics").gameObject.AddComponent<CausticCookie>();
+		caustics.textures = Enumerable.Range(0, 4).Select(i => (Texture2D)StandInEngine.CreatePlaceholder(typeof(Texture2D), "Caustic" + i)).ToArray();
+		DecorativeFishSet decorativeFish = Child<DecorativeFishSet>(content.UnderWater.transform, "DecorativeFish");
+		decorativeFish.AccuracyMap = new[] { 0f, 0.5f, 1f }.Select(accuracy => new DecorativeFishSet.FishAccuracyMap {
+			Accuracy = accuracy,
+			Decorations = new[] { Child<Transform>(decorativeFish, "Fish" + accuracy).gameObject },
+		}).ToArray();
+		BatLauncher bats = Child<BatLauncher>(content.AboveWater.transform, "Bats");
+		bats.transform.position = new Vector3(-15, 6, 40);
+		bats.batPrefab = ((BatSense)StandInEngine.CreatePlaceholder(typeof(BatSense), "Bat")).gameObject;
+		bats.batPrefab.AddComponent<MeshRenderer>();
+		GatorSwim gator = Child<GatorSwim>(content.AboveWater.transform, "Gator");
+		gator.transform.position = new Vector3(-10, 0, 30);
+		gator.transform.rotation = Quaternion.Euler(0, 90, 0);
+		Child<MeshRenderer>(gator, "Body");
+		Child<ParticleSystem>(content.AboveWater.transform, "JumpingFish").gameObject.AddComponent<JumpingFishRotation>();
+		Child<RotateOverTime>(content.AboveWater.transform, "Windmill").Rotation = new Vector3(0, 0, 30);
+		content.Boat.AddComponent<HighlightOccluder>();
+		content.Camera3D.gameObject.AddComponent<CameraAspectSetter>().Aspect = 16f / 9f;
 		Wake(root);
 	}
 

@@ -143,7 +143,7 @@ public static partial class GameScenes
 
 	/// <summary>
 	/// A lake's map: a spot with its screenshot per fishing spot, the spot button templates (the locked one with its level label and
-	/// sale banner), the info panel and the hidden tournament progress panel.
+	/// sale banner), the info panel and the hidden tournament progress panel with its delegate.
 	/// </summary>
 	static LakeMapController AddLakeMap(int spots)
 	{
@@ -164,7 +164,10 @@ public static partial class GameScenes
 			map.Info.SaleBanner = Attach<SaleBanner>(map.Info);
 			map.TournamentProgress = Attach<TournamentProgressController>(map, "TournamentProgress");
 			map.TournamentProgress.gameObject.SetActive(false);
-			map.TournamentProgress.CountdownTimer = Attach<CountdownTimer>(map.TournamentProgress);
+			AddTournamentProgressParts(map.TournamentProgress);
+			var progress = Attach<TournamentProgressLakeMapDelegate>(map.TournamentProgress, "Delegate");
+			progress.LakeMap = map;
+			map.TournamentProgress.Delegate = progress;
 		});
 	}
 
