@@ -327,6 +327,7 @@ public static partial class GameScenes
 		FishSwimBehavior swim = go.AddComponent<FishSwimBehavior>();
 		swim.Decorations = Part<FishDecorations>(swim, "Decorations");
 		swim.Decorations.FishAngrySonar.AddComponent<SpriteRenderer>();
+		swim.Decorations.SadFaces.AddComponent<ParticleSystem>();
 		go.AddComponent<FishFightBehavior>().enabled = false;
 		go.AddComponent<FishThrashBehavior>().enabled = false;
 	}
