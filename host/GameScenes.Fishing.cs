@@ -264,7 +264,7 @@ public static partial class GameScenes
 		for (int i = 0; i < 2; i++)
 		{
 			Animator strike = Child<Animator>(lightning, "Strike" + i);
-			strike.gameObject.AddComponent<DestroyOnFinish>();
+			strike.gameObject.AddComponent<DestroyOnFinish>().ToDestroy = strike.gameObject;
 			strike.AddClipEvent("", "Finished");
 		}
 		content.WaterConditions = Child<WaterConditionsSettings>(content.UnderWater.transform, "WaterConditions");
