@@ -343,7 +343,7 @@ namespace Tests
 			// The fish spawned with the cast ignore the lure for their first seconds.
 			StandInEngine.Run(3 * Second);
 
-			// The lure's pattern (left, right, left, right) jigged in full makes it attractive; a fish
+			// The lure's pattern (left, right, left, right) jigged in full is recorded and makes it attractive; a fish
 			// swimming by it takes interest, strikes and bites.
 			LureBehavior lure = outing.Lake.Input.GetComponent<JiggingPhase>().Lure;
 			for (int i = 0; i < 4; i++)
@@ -352,6 +352,7 @@ namespace Tests
 				StandInEngine.Run(6);
 			}
 			Assert.True(lure.AttractionRadius > 1);
+			Assert.Equal(4, outing.Save.GameData.Equipment.GetLureStepsDiscovered("lure_originalfloater"));
 			FishSwimBehavior fish = FishByTheLure(outing, 0.15f);
 			RunUntil(() => outing.Phase is HookPhase, Second);
 			Assert.Same(fish, outing.Lake.Input.GetComponent<HookPhase>().AttackingFish);
@@ -363,10 +364,21 @@ namespace Tests
 		}
 
 		[Fact]
-		public void ReelingOnThroughAFailedDartSnapsTheLineAndTheLureAndLineAreCharged()
+		public void ADartWonByDrawingTheRingAsideRestsTheFishAndReelingOnThroughOneSnapsTheLine()
 		{
 			Outing outing = Hooked();
 			int lures = outing.Save.Inventory["lure_originalfloater"], line = outing.Save.Inventory["line_promix4"];
+			// A dart: the finger draws the ring after the shadow ring, to the side it glides to, and the fish gives up and rests.
+			FightingRing ring = outing.Lake.Ring;
+			for (int i = 0; i < 20 * Second && !ring.QTEShadowRing.GetBool("Active"); i++)
+				Reel(outing);
+			StandInEngine.Run(3);
+			Input.SetMousePosition(new Vector3((0.5f + Math.Sign(ring.QTEShadowRing.transform.localPosition.x) * 0.11f) * Screen.width, 0.2f * Screen.height, 0));
+			RunUntil(() => !ring.QTEShadowRing.GetBool("Active"), Second);
+			Assert.True(ring.LastQTESuccess);
+			Assert.False(outing.Lake.Input.GetComponent<FightingPhase>().HookedFish.Fighting);
+
+			// Reeling on, the next dart is not answered: it fails, the line strains to its limit and snaps.
 			for (int i = 0; i < 60 * Second && outing.Phase is FightingPhase; i++)
 				Reel(outing);
 			Assert.IsType<LineSnappedPhase>(outing.Phase);

@@ -153,7 +153,7 @@ namespace Tests
 
 		// Job 36
 		[Fact]
-		public void TournamentGameRanksFishByCompletionAndItsScoreShowsInTheStandings()
+		public void TournamentGameRanksFishByCompletionAndItsScoreSubmittedFromTheLakeMapShowsInTheStandings()
 		{
 			AldedexTournament tournament = Entered();
 			LakeLocation location = TackleBox.Instance.LakeLocations.Get<LakeLocation>("lakeMinnetonkaSpot0");
@@ -166,10 +166,17 @@ namespace Tests
 			Assert.Equal(caught.Where(f => bass.Weight[f] > 1).OrderByDescending(f => bass.Weight[f]), game.GetTournamentFish());
 			Assert.True(game.CanSubmit);
 
-			Response<Tournament> submitted = null;
-			game.SubmitScore((response, result) => submitted = response);
-			StepUntil(() => submitted != null);
-			Assert.Null(submitted.Error);
+			// Left part-way, the outing returns to the lake map with the game; there the progress screen's Submit sends the
+			// score, and the map's delegate ends the tournament and goes to the globe.
+			StandInEngine.Run(2);
+			SceneLoadHelper.RunOnLoad(LakeMapController.LoadedNotification, save, LakeMapController.Settings(location.Lake, null, game.ReferenceTime, tournament, game, location));
+			SceneManager.LoadScene(location.Lake.MapScene);
+			StandInEngine.Run(2);
+			LakeMapController map = UnityEngine.Object.FindObjectOfType<LakeMapController>();
+			map.GoBack();
+			StandInEngine.Step();
+			map.TournamentProgress.SubmitPressed();
+			StepUntil(() => SceneManager.GetActiveScene().name == "GlobeMap");
 			Assert.Equal(1, save.GameData.TeamPlay.GetScoreSubmissions(101));
 			bool refreshed = false;
 			tournament.RefreshScores(GameTime.Now, LeaderboardType.OverallMVPs, (response, result) => refreshed = true);
