@@ -136,11 +136,11 @@ public static partial class GameScenes
 		Animator arrowPrefab = (Animator)StandInEngine.CreatePlaceholder(typeof(Animator), "JigArrow");
 		Animator dotPrefab = (Animator)StandInEngine.CreatePlaceholder(typeof(Animator), "JigDot");
 		Part<Image>(arrowPrefab, "Arrow");
+		arrowPrefab.AddClipEvent("Success", "Finished");
 		foreach (Animator prefab in new[] { arrowPrefab, dotPrefab })
 		{
 			prefab.gameObject.AddComponent<RectTransform>();
 			prefab.gameObject.AddComponent<DestroyOnFinish>();
-			prefab.AddClipEvent("Success", "Finished");
 			prefab.AddClipEvent("Fail", "Finished");
 		}
 		foreach (JigArrow arrow in lake.JigDisplayer.Arrows)
@@ -225,7 +225,8 @@ public static partial class GameScenes
 
 	/// <summary>
 	/// A fishing spot: the boat at the origin facing +z with the fisherman's place on it, the 3D (main) camera with the water
-	/// transition, a cast area with four hotspots over the fish population, the line, the water's surface and ripples.
+	/// transition, a cast area with four hotspots over the fish population, the line, the water's surface and ripples, the
+	/// weather's and water's objects and the lake's decorations.
 	/// </summary>
 	static void BuildLocation()
 	{
