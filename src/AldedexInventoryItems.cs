@@ -63,6 +63,10 @@ public static class AldedexInventoryItems
             {
                 return new Sponsorship(dict, index);
             }
+            if ("dailyCatchSlot".Equals(type))
+            {
+                return new DailyCatchSlot(dict, index);
+            }
             return null;
         });
     }

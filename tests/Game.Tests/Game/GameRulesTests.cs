@@ -118,11 +118,20 @@ namespace Tests
             Assert.Equal(basic + 20, save.Currency.Basic.Balance);
             Assert.Null(save.DailyCatch.GetFishInSlot(0));
 
-            for (int slot = 0; slot < 6; slot++)
+            for (int slot = 0; slot < 3; slot++)
             {
                 Assert.True(save.DailyCatch.SaveFishForLaterRedemptionInAnySlot(TestSupport.Bass(), game));
             }
             Assert.False(save.DailyCatch.SaveFishForLaterRedemptionInAnySlot(TestSupport.Bass(), game));
+
+            // The fourth slot is bought (ClaimDialogDailyCatchPage.PurchaseSlot), then it takes a fish.
+            Assert.Equal(DailyCatchManager.SlotStatus.Locked, save.DailyCatch.GetSlotStatus(3));
+            var slotItem = save.DailyCatch.GetInventoryItemForSlot(3).GetStoreItem(save);
+            save.Currency.Premium.AwardInGame(slotItem.Price, "test");
+            slotItem.Purchase(save, "RedeemFish", 1);
+            Assert.Equal(0, save.Currency.Premium.Balance);
+            Assert.True(save.DailyCatch.SaveFishForLaterRedemptionInAnySlot(TestSupport.Bass(), game));
+            Assert.Equal(DailyCatchManager.SlotStatus.Locked, save.DailyCatch.GetSlotStatus(4));
         }
 
         // Job 23

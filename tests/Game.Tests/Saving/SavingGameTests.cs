@@ -140,14 +140,14 @@ namespace Tests
 			int basic = game.Currency.Basic.Balance;
 			Assert.Null(game.PlayAwards.CheckAwards());
 
-			// "thirdDay" pays 200 coins and 50 reputation three days after the first launch; "welcomeGift" waits for level 2.
-			TestSupport.SetClock(Start.AddDays(3));
+			// "welcomeGift" and "thirdDay" (200 coins and 50 reputation, announced on day 3) wait for level 2.
+			game.GameData.Player.Raputation = RaputationCalculator.TotalRaputationForLevel(2);
 			AwardData paid = game.PlayAwards.CheckAwards();
 			Assert.Equal(200, paid.GetCurrency(CurrencyType.Basic).Amount);
 			Assert.Equal(basic + 200, game.Currency.Basic.Balance);
-			Assert.Equal(50, (int)game.GameData.Player.Raputation);
+			Assert.Equal(150, (int)game.GameData.Player.Raputation);
 			Assert.True(game.GameData.PlayAwards.HasBeenAwarded("thirdDay"));
-			Assert.False(game.GameData.PlayAwards.HasBeenAwarded("welcomeGift"));
+			Assert.True(game.GameData.PlayAwards.HasBeenAwarded("welcomeGift"));
 			Assert.Null(game.PlayAwards.CheckAwards());
 		}
 
@@ -180,9 +180,9 @@ namespace Tests
 		public void GameAwardsOfACodeOrPayoutChangeTheSave()
 		{
 			SaveGame game = TestSupport.NewSave();
-			AwardData award = AwardDataParser.Instance.ConstructFromDictionary(new Dictionary<string, object> { { "rap", 300 }, { "pts", 20 }, { "basic", 50 } });
+			AwardData award = AwardDataParser.Instance.ConstructFromDictionary(new Dictionary<string, object> { { "rap", 90 }, { "pts", 20 }, { "basic", 50 } });
 			Assert.True(award.ApplyAwards(game, "test"));
-			Assert.Equal(300, (int)game.GameData.Player.Raputation);
+			Assert.Equal(90, (int)game.GameData.Player.Raputation);
 			Assert.Equal(20, game.GameData.Player.GetLakeTournamentPoints(null));
 			Assert.Equal(50, game.Currency.Basic.Balance);
 

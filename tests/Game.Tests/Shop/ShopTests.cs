@@ -211,7 +211,7 @@ namespace Tests
 			StandInEngine.Run((int)(1.1f / StandInEngine.FrameLength));
 			sheet.FlipRight();
 			sheet.LoadFlippedPage();
-			WeeklyLakeBonus bonus = TackleBox.Instance.WeeklyLakeBonuses.GetFromLake("lakeMinnetonka", GameTime.Now);
+			WeeklyLakeBonus bonus = TackleBox.Instance.WeeklyLakeBonuses.GetFromLake("lakePowell", GameTime.Now);
 			Assert.Equal(bonus.ReportText, sheet.NormalPage.Tip.text);
 			Assert.Contains(TackleBox.Instance.Inventory.Get(bonus.LureID).Name, sheet.NormalPage.Tip.text);
 			Assert.True(sheet.NormalPage.ViewLureButton.activeSelf);
