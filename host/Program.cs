@@ -4,6 +4,7 @@
 using System;
 using System.IO;
 using System.Threading;
+using Rebar.Config;
 using Rebar.Saving;
 using Rebar.Sauron;
 using Rebar.Sauron.TeamPlay;
@@ -22,10 +23,11 @@ static class Program
 		Console.WriteLine("Data folder: " + Application.persistentDataPath);
 
 		string serverData = Path.Combine(AppContext.BaseDirectory, "Servers");
-		using (var sauron = new SauronServer())
+		using (var sauron = new SauronServer(Path.Combine(serverData, "appconfig.json")))
 		using (var teamPlay = new TeamPlayServer(Path.Combine(serverData, "tournaments.json")))
 		using (var cloud = new CloudSaveServer(Path.Combine(Application.persistentDataPath, "cloud")))
 		using (var promoCodes = new PromoCodeServer(Path.Combine(serverData, "promocodes.json")))
+		using (var configs = new ConfigServer(Path.Combine(Application.persistentDataPath, "config-server")))
 		{
 			Sauron.Scheme = "http://";
 			Sauron.HostName = sauron.HostName;
@@ -33,6 +35,7 @@ static class Program
 			TeamPlaySession.HostName = TeamPlaySession.TestHostName = teamPlay.HostName;
 			CognitoUnitySaveBacking.ServerURL = cloud.BaseURL;
 			PromoCodeRedeemer.ServerURL = promoCodes.BaseURL;
+			ConfigurationFileLoader.ServerBaseUrl = configs.BaseURL;
 
 			GameScenes.Register();
 			SceneManager.LoadScene("GameSplashScene");

@@ -1,12 +1,14 @@
 // Stand-in for Prime31's Google in-app billing plugin (GoogleIAB, GoogleIABManager): a local store that answers unpaid; nothing calls the network.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
 
 namespace Prime31 {
 	/// <summary>
 	/// Billing calls complete at once and raise their GoogleIABManager events on the caller's (main) thread.
-	/// No product details are known and nothing is owned, so no purchase succeeds, unless a test's own
-	/// TestSetPurchase put a paid purchase in the store.
+	/// Product details come from the product list beside it (Prime31/products.json in the build output);
+	/// nothing is owned, so no purchase succeeds, unless a test's own TestSetPurchase put a paid purchase in the store.
 	/// </summary>
 	public static class GoogleIAB {
 		// Google Play's response code for a purchase that was not paid (user cancelled).
@@ -18,9 +20,11 @@ namespace Prime31 {
 			GoogleIABManager.BillingSupported();
 		}
 
-		/// <summary>Answers the owned (unconsumed) purchases; no SKU details are known to the stand-in.</summary>
+		/// <summary>Answers the owned (unconsumed) purchases and the details of the asked SKUs that the product list holds.</summary>
 		public static void queryInventory(string[] skus) {
-			GoogleIABManager.QueryInventorySucceeded(new List<GooglePurchase>(owned), new List<GoogleSkuInfo>());
+			string file = Path.Combine(AppContext.BaseDirectory, "Prime31", "products.json");
+			var products = File.Exists(file) ? JsonSerializer.Deserialize<List<GoogleSkuInfo>>(File.ReadAllText(file)) : new List<GoogleSkuInfo>();
+			GoogleIABManager.QueryInventorySucceeded(new List<GooglePurchase>(owned), products.FindAll(p => Array.IndexOf(skus, p.productId) >= 0));
 		}
 
 		/// <summary>Succeeds only with a purchase that a test set for this SKU; otherwise it fails unpaid.</summary>

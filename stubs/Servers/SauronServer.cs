@@ -24,9 +24,12 @@ namespace Servers
 		long lastUserID, lastAppInstanceID, appConfigID = 1;
 		string appConfigJson = "{}";
 
-		/// <summary>Starts serving at once; port 0 takes a free port.</summary>
-		public SauronServer(int port = 0)
+		/// <summary>Starts serving at once, with the app config of appConfigFile (e.g. stubs/Servers/appconfig.json: the ad
+		/// points) when one is given, else "{}"; port 0 takes a free port.</summary>
+		public SauronServer(string appConfigFile = null, int port = 0)
 		{
+			if (appConfigFile != null)
+				appConfigJson = File.ReadAllText(appConfigFile);
 			Start(port);
 		}
 

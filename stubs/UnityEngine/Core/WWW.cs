@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine.WWW, UnityEngine.Caching): web requests go through HttpClient for real (file:// reads the file);
-// downloaded bundles are cached under Application.temporaryCachePath.
+// downloaded bundles are cached in Application.temporaryCachePath/RemoteBundles, the folder Caching measures and clears.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -136,7 +136,7 @@ namespace UnityEngine
 
 		internal static string CacheFolder
 		{
-			get { return Path.Combine(Application.temporaryCachePath, "bundles"); }
+			get { return Path.Combine(Application.temporaryCachePath, "RemoteBundles"); }
 		}
 
 		public static WWW LoadFromCacheOrDownload(string url, Hash128 hash)
