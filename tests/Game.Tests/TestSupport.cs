@@ -55,6 +55,8 @@ namespace Tests
 			StandInEngine.Reset();
 			dataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "GameTests", Guid.NewGuid().ToString("N"));
 			Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
+			// A fresh launch reads its cache folder anew (ApplicationUtils keeps the first one it read).
+			typeof(ApplicationUtils).GetField("temporaryCachePath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			// A fresh launch runs its session (session times are process-wide; an earlier test may have left the app paused).
 			_ = Aragog.Instance;
 			StandInEngine.SendApplicationPause(false);

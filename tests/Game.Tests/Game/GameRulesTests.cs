@@ -63,10 +63,13 @@ namespace Tests
             var game = TestSupport.NewSoloGame(save);
             var catchBass = TackleBox.Instance.Challenges.Get("catchBass");
             save.Challenges.SetActiveChallenge(game.Location, catchBass);
+            // The goal as the spot's panel reads it, then as the catch screen does.
+            Assert.Equal("Catch 3 bass in 10 minutes", catchBass.GetGoalText(null, save));
 
             game.CaughtFish(TestSupport.Bass());
             game.CaughtFish(TestSupport.Bass());
             Assert.Equal(2, game.CurrentChallenge.CountFishCaught());
+            Assert.StartsWith("Catch 1 bass in ", game.CurrentChallenge.GetGoalText(save));
             Assert.Empty(save.GameData.UnclaimedAwards);
 
             game.CaughtFish(TestSupport.Bass());

@@ -60,7 +60,7 @@ namespace Tests
 			// A fresh launch: no inbox check is running (one an earlier test left was cut off by the reset).
 			InboxChecking = false;
 			GameScenes.Register();
-			// The bundle cache folder is the first test's for the whole process.
+			// No lake bundle an earlier test loaded stays loaded or cached.
 			RemoteBundleManager.Instance.UnloadAll(true);
 			string bundles = Path.Combine(ApplicationUtils.TemporaryCachePath, "RemoteBundles");
 			if (Directory.Exists(bundles))
@@ -174,17 +174,33 @@ namespace Tests
 			SaveGame save = NewSave();
 			Lake minnetonka = TackleBox.Instance.Lakes.Get("lakeMinnetonka");
 			Lake powell = TackleBox.Instance.Lakes.Get("lakePowell");
+			// A new player's globe starts on the starter lake, the config's first.
+			Assert.Same(minnetonka, TackleBox.Instance.Lakes.First());
+			var globe = Open<GlobeMapController>("GlobeMap");
+			var content = globe.GetComponentInChildren<ScrollRect>().content;
+			Assert.Equal(-globe.LakeIconsOnGlobe.Single(icon => icon.tackleBoxID == minnetonka.ID).transform.localPosition.x, content.anchoredPosition.x);
+
+			// From level 3 Powell's panel sells its permanent unlock for gems: confirmed, it opens Powell's spots.
+			SetLevel(save, 3);
+			save.Currency.Premium.AwardInGame(60, "test");
+			globe.IconHit(globe.LakeIconsOnGlobe.Single(icon => icon.tackleBoxID == powell.ID).gameObject);
+			Find<GameTypeSelector>().SoloLakeInfo.PurchaseLakeUnlockButtonClicked();
+			GUI.Press("Yes");
+			StandInEngine.Run(2);
+			Assert.Equal(LakeData.LocationStatus.New, save.Lakes.GetLakeStatus(powell));
+			Assert.Equal(LakeData.LocationStatus.New, save.Lakes.GetLocationStatus(powell.GetLocations()[1]));
+			Assert.Equal(0, save.Currency.Premium.Balance);
+
 			SetLevel(save, 5);
-			foreach (Lake lake in new[] { minnetonka, powell })
-				save.Lakes.UnlockLakeLocation(lake.GetLocations().First());
+			save.Lakes.UnlockLakeLocation(minnetonka.GetLocations().First());
 			// Both lakes are open but new, today's spin is used up: the lake whose licence runs longest is the default.
 			save.GameData.DailySpin.ResetToNewDay();
 			save.GameData.DailySpin.TryCount = DailySpinData.MaxTryCount;
 			save.GameData.Schedule.LastDailySpinActivationDate = GameTime.Now;
 			save.Expirables.PurchaseInGame(powell.License);
 
-			var globe = Open<GlobeMapController>("GlobeMap");
-			var content = globe.GetComponentInChildren<ScrollRect>().content;
+			globe = Open<GlobeMapController>("GlobeMap");
+			content = globe.GetComponentInChildren<ScrollRect>().content;
 			Assert.Equal(-globe.LakeIconsOnGlobe.Single(icon => icon.tackleBoxID == powell.ID).transform.localPosition.x, content.anchoredPosition.x);
 
 			globe.GotoLakeMapForSoloPlay(powell);
@@ -226,15 +242,30 @@ namespace Tests
 
 		// Job 6
 		[Fact]
-		public void ALakeWhoseContentIsPresentStartsTheFishingScene()
+		public void ALakeIsDownloadedBeforeItsFishingSceneAndDeletingAllScenesFreesIt()
 		{
 			SaveGame save = NewSave();
-			Lake tutorialLake = TackleBox.Instance.Lakes.Get("lakeTutorial");
-			var game = new SoloGame(save, tutorialLake, tutorialLake.GetLocations()[0], GameTime.Now);
+			Lake powell = TackleBox.Instance.Lakes.Get("lakePowell");
+			var game = new SoloGame(save, powell, powell.GetLocations()[0], GameTime.Now);
 
+			// Not yet present: the downloading scene fetches it from the content store, then the fishing scene starts.
 			Assert.True(DownloadingSceneController.StartGameAfterDownload(game, LevelDownloadAllowance.WifiOnly));
 			StandInEngine.Run(2);
+			Assert.Equal("DownloadingScene", SceneManager.GetActiveScene().name);
+			Assert.True(TestSupport.StepUntil(() => Find<LakeController>() != null));
 			Assert.Same(game, Find<LakeController>().Game);
+
+			// Settings shows the cached scenes; "Delete all scenes", confirmed, frees the lake, so the next start fetches it again.
+			Open<MainMenuController>("MainMenu").PressedSettings();
+			StandInEngine.Run(2);
+			Assert.True(Find<SettingsDialog>().RemoteCacheSettings.activeSelf);
+			Find<SettingsDialog>().DeleteAllScenes();
+			GUI.Press("OK");
+			StandInEngine.Run(3);
+			Assert.Equal(0, Caching.spaceOccupied);
+			Assert.True(DownloadingSceneController.StartGameAfterDownload(new SoloGame(save, powell, powell.GetLocations()[0], GameTime.Now), LevelDownloadAllowance.WifiOnly));
+			StandInEngine.Run(2);
+			Assert.Equal("DownloadingScene", SceneManager.GetActiveScene().name);
 		}
 
 		// Job 20

@@ -125,6 +125,13 @@ namespace Tests
 			var ready = Assert.Single(claims, n => n.Body.Contains(TackleBox.Instance.Fish.Get("largemouthbass").Name));
 			Assert.True(ready.FireDate > DateTime.Now);
 			Assert.Equal(4, claims.Count(n => n.Body.Contains("reward") && n.FireDate > ready.FireDate));
+			// At level 2 the free content tagged "notifyDay3" is due: its reminder comes on day 3.
+			save.GameData.Player.Raputation = RaputationCalculator.TotalRaputationForLevel(2);
+			StandInEngine.SendApplicationPause(false);
+			StandInEngine.SendApplicationPause(true);
+			var content = Assert.Single(LocalNotificationManager.ScheduledLocalNotifications, n => n.GetID() == "freeContent");
+			Assert.Equal(DateTime.Now.Date.AddDays(3 - save.Schedule.DaysSinceFirstLaunch) + new TimeSpan(9, 47, 0), content.FireDate);
+			Assert.Contains("200", content.Body);
 
 			// A tournament that has not started gets one start reminder.
 			AldedexTournament tournament = null;
