@@ -247,12 +247,14 @@ namespace Tests
 			SaveGame save = NewSave();
 			Lake powell = TackleBox.Instance.Lakes.Get("lakePowell");
 			var game = new SoloGame(save, powell, powell.GetLocations()[0], GameTime.Now);
+			var loaded = new System.Collections.Generic.List<string>();
+			UnityEngine.Events.UnityAction<Scene, LoadSceneMode> record = (scene, mode) => loaded.Add(scene.name);
+			SceneManager.sceneLoaded += record;
 
 			// Not yet present: the downloading scene fetches it from the content store, then the fishing scene starts.
 			Assert.True(DownloadingSceneController.StartGameAfterDownload(game, LevelDownloadAllowance.WifiOnly));
-			StandInEngine.Run(2);
-			Assert.Equal("DownloadingScene", SceneManager.GetActiveScene().name);
 			Assert.True(TestSupport.StepUntil(() => Find<LakeController>() != null));
+			Assert.Equal("DownloadingScene", loaded[0]);
 			Assert.Same(game, Find<LakeController>().Game);
 
 			// Settings shows the cached scenes; "Delete all scenes", confirmed, frees the lake, so the next start fetches it again.
@@ -260,12 +262,16 @@ namespace Tests
 			StandInEngine.Run(2);
 			Assert.True(Find<SettingsDialog>().RemoteCacheSettings.activeSelf);
 			Find<SettingsDialog>().DeleteAllScenes();
+			loaded.Clear();
 			GUI.Press("OK");
-			StandInEngine.Run(3);
+			// The game reloads through the loading scene.
+			Assert.True(TestSupport.StepUntil(() => loaded.Contains("LoadingScene") && SceneManager.GetActiveScene().name == "MainMenu"));
 			Assert.Equal(0, Caching.spaceOccupied);
+			loaded.Clear();
 			Assert.True(DownloadingSceneController.StartGameAfterDownload(new SoloGame(save, powell, powell.GetLocations()[0], GameTime.Now), LevelDownloadAllowance.WifiOnly));
 			StandInEngine.Run(2);
-			Assert.Equal("DownloadingScene", SceneManager.GetActiveScene().name);
+			SceneManager.sceneLoaded -= record;
+			Assert.Equal("DownloadingScene", loaded[0]);
 		}
 
 		// Job 20
