@@ -76,8 +76,11 @@ namespace Tests
 			Assert.Equal(50, save.Currency.Basic.Balance);
 			Assert.Equal(reels, save.Inventory["reel_spinner1"]);
 
-			// Billing answers unpaid: no gems, and the shop takes input again.
+			// An in-app bundle shows its store price once billing has listed the products (as at the start); billing answers
+			// unpaid: no gems, and the shop takes input again.
+			IAP.Initialize();
 			var gems = Display(save, "premium_small");
+			Assert.Equal("$0.99", gems.Price.text);
 			gems.Purchase();
 			Assert.Equal(premium, save.Currency.Premium.Balance);
 			Assert.True(gems.GetComponentInParent<GraphicRaycaster>().enabled);
@@ -103,11 +106,9 @@ namespace Tests
 		{
 			var save = Start();
 			InAppPurchaseDatabase.PublicKey = Convert.ToBase64String(StoreKey.ExportSubjectPublicKeyInfo());
-			// The store lists both products (the billing stand-in lists none); a valid and a forged purchase wait unconsumed.
+			// A valid and a forged purchase wait unconsumed; billing lists both products at the start.
 			StoreItem gems = TackleBox.Instance.Store.Get("premium_small");
 			StoreItem subscription = TackleBox.Instance.Store.Get("tipSheet90_subscription");
-			foreach (StoreItem item in new[] { gems, subscription })
-				item.Product = new IAPProduct(new GoogleSkuInfo { productId = item.ProductID, price = "$0.99" });
 			GoogleIAB.TestSetPurchase(Paid(gems.ProductID, StoreKey));
 			GoogleIAB.TestSetPurchase(Paid(subscription.ProductID, RSA.Create(2048)));
 			try
@@ -195,6 +196,16 @@ namespace Tests
 			var save = Start();
 			save.GameData.Schedule.FreeTipSheetEarned = true;
 			SetBalance(save, CurrencyType.Premium, 10);
+			// Opening the globe offers the week's report at its sale price, asking first: declined, nothing is spent and the
+			// offer is gone.
+			save.GameData.Schedule.TipSheetDiscountAvailable = true;
+			GameScenes.Register();
+			SceneManager.LoadScene("GlobeMap");
+			StandInEngine.Run(2);
+			GUI.Press("No");
+			StandInEngine.Run(2);
+			Assert.Equal(10, save.Currency.Premium.Balance);
+			Assert.False(save.GameData.Schedule.TipSheetDiscountAvailable);
 			int bought = 0;
 			var sheet = TipSheetFor(save, () => bought++);
 			StandInEngine.Step();
