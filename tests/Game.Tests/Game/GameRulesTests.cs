@@ -63,10 +63,13 @@ namespace Tests
             var game = TestSupport.NewSoloGame(save);
             var catchBass = TackleBox.Instance.Challenges.Get("catchBass");
             save.Challenges.SetActiveChallenge(game.Location, catchBass);
+            // The goal as the spot's panel reads it, then as the catch screen does.
+            Assert.Equal("Catch 3 bass in 10 minutes", catchBass.GetGoalText(null, save));
 
             game.CaughtFish(TestSupport.Bass());
             game.CaughtFish(TestSupport.Bass());
             Assert.Equal(2, game.CurrentChallenge.CountFishCaught());
+            Assert.StartsWith("Catch 1 bass in ", game.CurrentChallenge.GetGoalText(save));
             Assert.Empty(save.GameData.UnclaimedAwards);
 
             game.CaughtFish(TestSupport.Bass());
@@ -118,11 +121,20 @@ namespace Tests
             Assert.Equal(basic + 20, save.Currency.Basic.Balance);
             Assert.Null(save.DailyCatch.GetFishInSlot(0));
 
-            for (int slot = 0; slot < 6; slot++)
+            for (int slot = 0; slot < 3; slot++)
             {
                 Assert.True(save.DailyCatch.SaveFishForLaterRedemptionInAnySlot(TestSupport.Bass(), game));
             }
             Assert.False(save.DailyCatch.SaveFishForLaterRedemptionInAnySlot(TestSupport.Bass(), game));
+
+            // The fourth slot is bought (ClaimDialogDailyCatchPage.PurchaseSlot), then it takes a fish.
+            Assert.Equal(DailyCatchManager.SlotStatus.Locked, save.DailyCatch.GetSlotStatus(3));
+            var slotItem = save.DailyCatch.GetInventoryItemForSlot(3).GetStoreItem(save);
+            save.Currency.Premium.AwardInGame(slotItem.Price, "test");
+            slotItem.Purchase(save, "RedeemFish", 1);
+            Assert.Equal(0, save.Currency.Premium.Balance);
+            Assert.True(save.DailyCatch.SaveFishForLaterRedemptionInAnySlot(TestSupport.Bass(), game));
+            Assert.Equal(DailyCatchManager.SlotStatus.Locked, save.DailyCatch.GetSlotStatus(4));
         }
 
         // Job 23

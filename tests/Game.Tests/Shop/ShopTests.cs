@@ -82,8 +82,11 @@ namespace Tests
 			Assert.Equal(50, save.Currency.Basic.Balance);
 			Assert.Equal(reels, save.Inventory["reel_spinner1"]);
 
-			// Billing answers unpaid: no gems, and the shop takes input again.
+			// An in-app bundle shows its store price once billing has listed the products (as at the start); billing answers
+			// unpaid: no gems, and the shop takes input again.
+			IAP.Initialize();
 			var gems = Display(save, "premium_small");
+			Assert.Equal("$0.99", gems.Price.text);
 			gems.Purchase();
 			Assert.Equal(premium, save.Currency.Premium.Balance);
 			Assert.True(gems.GetComponentInParent<GraphicRaycaster>().enabled);
@@ -109,11 +112,9 @@ namespace Tests
 		{
 			var save = Start();
 			InAppPurchaseDatabase.PublicKey = Convert.ToBase64String(StoreKey.ExportSubjectPublicKeyInfo());
-			// The store lists both products (the billing stand-in lists none); a valid and a forged purchase wait unconsumed.
+			// A valid and a forged purchase wait unconsumed; billing lists both products at the start.
 			StoreItem gems = TackleBox.Instance.Store.Get("premium_small");
 			StoreItem subscription = TackleBox.Instance.Store.Get("tipSheet90_subscription");
-			foreach (StoreItem item in new[] { gems, subscription })
-				item.Product = new IAPProduct(new GoogleSkuInfo { productId = item.ProductID, price = "$0.99" });
 			GoogleIAB.TestSetPurchase(Paid(gems.ProductID, StoreKey));
 			GoogleIAB.TestSetPurchase(Paid(subscription.ProductID, RSA.Create(2048)));
 			try
@@ -165,6 +166,16 @@ namespace Tests
 			var save = Start();
 			save.GameData.Schedule.FreeTipSheetEarned = true;
 			SetBalance(save, CurrencyType.Premium, 10);
+			// Opening the globe offers the week's report at its sale price, asking first: declined, nothing is spent and the
+			// offer is gone.
+			save.GameData.Schedule.TipSheetDiscountAvailable = true;
+			GameScenes.Register();
+			SceneManager.LoadScene("GlobeMap");
+			StandInEngine.Run(2);
+			GUI.Press("No");
+			StandInEngine.Run(2);
+			Assert.Equal(10, save.Currency.Premium.Balance);
+			Assert.False(save.GameData.Schedule.TipSheetDiscountAvailable);
 			int bought = 0;
 			TipSheet.ShowTipSheet(save, GameTime.Now, () => bought++);
 			StandInEngine.Step();
@@ -182,7 +193,7 @@ namespace Tests
 			// The next lake (the ad page between is skipped: no ad configured).
 			sheet.FlipRight();
 			StandInEngine.Run((int)(1.1f / StandInEngine.FrameLength));
-			WeeklyLakeBonus bonus = TackleBox.Instance.WeeklyLakeBonuses.GetFromLake("lakeMinnetonka", GameTime.Now);
+			WeeklyLakeBonus bonus = TackleBox.Instance.WeeklyLakeBonuses.GetFromLake("lakePowell", GameTime.Now);
 			Assert.Equal(bonus.ReportText, sheet.NormalPage.Tip.text);
 			Assert.Contains(TackleBox.Instance.Inventory.Get(bonus.LureID).Name, sheet.NormalPage.Tip.text);
 			Assert.True(sheet.NormalPage.ViewLureButton.activeSelf);
