@@ -32,6 +32,13 @@ public static partial class GameScenes
 			var first = Tutorials<FirstTimeTutorialsNew>(go);
 			first.FingerPointer = Part<TutorialFinger>(first, "Finger");
 			first.HotspotPointer.AddComponent<ParticleSystem>();
+			// The displayer's animator: the fight's hint clips, each raising its event when shown.
+			first.Animator = first.gameObject.AddComponent<Animator>();
+			first.Animator.AddClipEvent("Fighting", "HookedShown", 1.5f);
+			first.Animator.AddClipEvent("Reeling", "StartedReeling", 0.5f);
+			first.Animator.AddClipEvent("Reeling", "PullDownShown", 1f);
+			first.Animator.AddClipEvent("PullingDown", "DoTriggerQTE", 2f);
+			first.Animator.AddClipEvent("QTESucceeded", "ShowFindicatorNote", 2f);
 		});
 		StandInEngine.RegisterPrefab("SecondTimeTutorials", go => {
 			var second = Tutorials<SecondTimeTutorials>(go, typeof(LineTensionTutorial));
@@ -97,7 +104,8 @@ public static partial class GameScenes
 		lake.FishCaught = Child<FishCaughtController>(lake.UI, "FishCaught");
 		lake.FishCaught.Lake = lake;
 		lake.FishCaught.gameObject.AddComponent<ShareController>();
-		lake.FishCaught.gameObject.AddComponent<Animator>();
+		// The fish flies in, then the measurement starts.
+		lake.FishCaught.gameObject.AddComponent<Animator>().AddClipEvent("", "StartAnimateMeasurement");
 		lake.FishCaught.Measurement = Child<MeasurementBar>(lake.FishCaught, "Measurement");
 		lake.FishCaught.Measurement.Sizes = Enumerable.Range(0, 4).Select(i => Child<RectTransform>(lake.FishCaught.Measurement, "Size" + i)).ToArray();
 		lake.Findicator = Child<FindicatorController>(lake.UI, "Findicator");

@@ -98,6 +98,8 @@ public static partial class GameScenes
 		hud.FreeGiftBanner.Owner = hud;
 		overlay.BottomBar = Attach<BottomBar>(go);
 		overlay.QuestNotifier = Attach<QuestNotification>(go);
+		// The banner's clip plays while it is shown, then hands on to the next banner.
+		overlay.QuestNotifier.gameObject.AddComponent<Animator>().AddClipEvent("", "AnimationFinished", 3f);
 		go.SetActive(true);
 		return overlay;
 	}
@@ -239,7 +241,10 @@ public static partial class GameScenes
 	{
 		RegisterItemPrefabs();
 		return AddScene<DailyCatchController>(redeem => {
-			redeem.gameObject.AddComponent<Animator>().enabled = false;
+			// Enabled to play the redeem animation, which ends in FinishedAnimatingRedeem.
+			var redeemAnimation = redeem.gameObject.AddComponent<Animator>();
+			redeemAnimation.enabled = false;
+			redeemAnimation.AddClipEvent("", "FinishedAnimatingRedeem", 1.5f);
 			RewardDisplayer(redeem.gameObject.AddComponent<DailyCatchRewardDisplayer>());
 			Attach<Text>(redeem.BonusCollectionButton, "Label");
 		});
@@ -284,6 +289,11 @@ public static partial class GameScenes
 				path = NewChild(path, part);
 			Attach<Text>(path, "LureName");
 		});
+		// The alert every DialogMessage shows (the start initialises it), with the button row's spacers: before cancel, between yes and no.
+		DialogPrefab<Dialog>("Dialog", alert => {
+			GameObject row = alert.Buttons[0].transform.parent.gameObject;
+			alert.ButtonSpacers = new[] { NewChild(row, "CancelSpacer"), NewChild(row, "NoSpacer") };
+		});
 		// Dialogs that are the plain alert with their own text and art.
 		// (WaitDialog and SwitchAccountDialog: GameScenes.Online.cs.)
 		foreach (string name in new[] { "CloudSavingDialog", "CompletedChallengeDialog", "KeepHotspotDialog", "SignInDialog", "StaticAd",
@@ -312,7 +322,10 @@ public static partial class GameScenes
 			prizes.FirstPlace = Attach<TournamentPrizeRow>(prizes, "FirstPlace");
 			prizes.OtherPlaces = Attach<TournamentPrizeRow>(prizes, "OtherPlaces");
 		});
-		DialogPrefab<AcceptQuestDialog>("AcceptQuestDialog", quests => quests.FirstRow = Attach<AcceptQuestDialogRow>(quests, "FirstRow"));
+		DialogPrefab<AcceptQuestDialog>("AcceptQuestDialog", quests => {
+			quests.FirstRow = Attach<AcceptQuestDialogRow>(quests, "FirstRow");
+			quests.FirstRow.gameObject.AddComponent<Animator>().AddClipEvent("Disappear", "FinishedHiding", 0.5f);
+		});
 		DialogPrefab<ClaimDialog>("ClaimDialog", WireClaimDialog);
 		DialogPrefab<PlayerCardDialog>("PlayerCard", WirePlayerCard);
 		DialogPrefab<CharacterAppearanceDialog>("CharacterAppearanceDialog", appearance => {
@@ -377,8 +390,14 @@ public static partial class GameScenes
 		dialog.QuestRow = Attach<ClaimDialogRow>(list, "QuestRow");
 		dialog.TournamentRow = Attach<ClaimDialogTournamentRow>(list, "TournamentRow");
 		dialog.PromoCodeRow = Attach<ClaimDialogPromoCodeRow>(list, "PromoCodeRow");
+		// A claimed row's hide clip leaves its bubbles behind, then ends in FinishedHiding.
 		foreach (GenericClaimDialogRow row in list.GetComponentsInChildren<GenericClaimDialogRow>(true))
-			row.gameObject.AddComponent<Animator>();
+		{
+			Attach<ParticleSystem>(row, "Bubbles");
+			Animator rowAnimation = row.gameObject.AddComponent<Animator>();
+			rowAnimation.AddClipEvent("Disappear", "FixParticles", 0f);
+			rowAnimation.AddClipEvent("Disappear", "FinishedHiding", 0.5f);
+		}
 		ClaimDialogDailyCatchPage page = dialog.DailyCatch = Attach<ClaimDialogDailyCatchPage>(dialog, "DailyCatch");
 		page.Owner = dialog;
 		page.gameObject.SetActive(false);

@@ -23,6 +23,7 @@ public class SplashSceneController : MonoBehaviour
 			SoundManager.Initialize(Mixer);
 			DesignConsoleToggler.Initialize();
 			DesignConsoleDisplayer.SetMainScreenType<DesignConsoleAldedexScreen>();
+			Dialog.InitializeWithDialogPrefab(Resources.Load<GameObject>("Dialog"));
 
 			GameObject initialization = new GameObject("Initialization", typeof(EvaluatorVariablesInitialization), typeof(CSTapjoyInit), typeof(ChartboostUnityAdMobMediationEventForwarder));
 			DontDestroyOnLoad(initialization);
