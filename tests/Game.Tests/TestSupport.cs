@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Rebar.Config;
@@ -119,6 +120,26 @@ namespace Tests
 		{
 			var location = TackleBox.Instance.LakeLocations.Get<LakeLocation>("lakeMinnetonkaSpot0");
 			return new SoloGame(save, location.Lake, location, GameTime.Now);
+		}
+
+		/// <summary>Alerts show the host's alert prefab, as the start initialises it (the host's prefab table registered first).</summary>
+		public static void InitializeAlerts()
+		{
+			Dialog.InitializeWithDialogPrefab(Resources.Load<GameObject>("Dialog"));
+		}
+
+		/// <summary>The alert on show, or null.</summary>
+		public static Dialog Alert()
+		{
+			return UnityEngine.Object.FindObjectsOfType<Dialog>().SingleOrDefault(d => d.GetType() == typeof(Dialog) && !d.Dismissed);
+		}
+
+		/// <summary>Answers the alert on show with its button of that label, as a tap does (its buttons answer yes, no, cancel).</summary>
+		public static void Answer(string label)
+		{
+			Dialog alert = Alert();
+			int i = Array.FindIndex(alert.Buttons, b => b.gameObject.activeSelf && b.GetComponentInChildren<UnityEngine.UI.Text>().text == label);
+			new Action[] { alert.Yes, alert.No, alert.Cancel }[i]();
 		}
 
 		/// <summary>A medium largemouth bass.</summary>

@@ -47,7 +47,7 @@ namespace Tests
 			GameScenes.Register();
 			UnityEngine.Random.InitState(1);
 			Log.Clear();
-			Dialog.InitializeWithDialogPrefab(null);
+			TestSupport.InitializeAlerts();
 			// The start-up's part: the ad system (no ad points configured) and the sound.
 			TestSupport.SauronServer.AppConfigJson = "{}";
 			Sauron.Initialize("test", "1", AppStore.Google, 1);
@@ -56,6 +56,7 @@ namespace Tests
 			// A player past the tutorials.
 			foreach (Tutorial tutorial in Enum.GetValues(typeof(Tutorial)))
 				save.Tutorials.SetHasSeenTutorial(tutorial, true);
+			save.GameData.Player.LastLevelUpDisplayed = save.GameData.Player.Level;
 			save.Inventory.AwardInGame("lure_originalfloater", 5);
 			save.Inventory.AwardInGame("rod_spinner1", 1);
 			save.Inventory.AwardInGame("reel_spinner1", 1);
@@ -149,8 +150,8 @@ namespace Tests
 
 		static string Alert()
 		{
-			GUIDialog shown = Object.FindObjectsOfType<GUIDialog>().SingleOrDefault();
-			return shown == null ? null : (string)typeof(GUIDialog).GetField("message", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(shown);
+			Dialog shown = TestSupport.Alert();
+			return shown == null ? null : shown.Message;
 		}
 
 		static void ChooseGear(Outing outing, string lure, string rod = "rod_spinner1", string reel = "reel_spinner1", string line = "line_promix4")
@@ -378,7 +379,7 @@ namespace Tests
 			Assert.Equal(line - 3, outing.Save.Inventory["line_promix4"]);
 			StandInEngine.Run(Second);
 			Assert.Equal("The fish escaped with your Original Floater and some of your ProMix 4 lb.", Alert());
-			GUI.Press("OK");
+			TestSupport.Answer("OK");
 			StandInEngine.Step();
 			Assert.Null(Alert());
 		}
@@ -398,6 +399,9 @@ namespace Tests
 			Assert.Equal("largemouthbass", saved.GameData.Fish.LastFishCaught.Fish.FishID);
 			Assert.Equal(1, saved.GameData.Fish.FishCount["lakeTutorial"]);
 
+			// The fish flies in, is measured, and then Keep and Release are offered.
+			Assert.False(outing.Lake.FishCaught.ContinueButtons.activeSelf);
+			RunUntil(() => outing.Lake.FishCaught.ContinueButtons.activeSelf, 5 * Second);
 			outing.Lake.FishCaught.KeepFish();
 			Assert.Equal(fish.ReferenceFish.ID, outing.Save.GameData.Fish.RecentCatches[0].Fish.FishID);
 		}
@@ -434,7 +438,7 @@ namespace Tests
 			outing.Lake.Leave();
 			StandInEngine.Step();
 			Assert.Equal("Return to the Map?", Alert());
-			GUI.Press("Yes");
+			TestSupport.Answer("Yes");
 			StandInEngine.Run(3);
 			Assert.Equal(soloGames + 1, outing.Save.GameData.Schedule.ConsecutiveSoloGames);
 			Assert.Equal(pond.MapScene, SceneManager.GetActiveScene().name);

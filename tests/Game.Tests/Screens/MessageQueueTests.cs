@@ -24,29 +24,38 @@ namespace Tests
 			return root.GetComponentsInChildren<Dialog>().Single(d => !d.Dismissed);
 		}
 
+		// Job 52
 		[Fact]
-		public void QueuedMessagesShowByPriorityAndReportTheirResult()
+		public void QueuedMessagesShowByPriorityOneAtATimeAndReportTheirResult()
 		{
-			var prefab = (Dialog)StandInEngine.CreatePlaceholder(typeof(Dialog), "Dialog");
-			var overlay = NewOverlay(prefab.gameObject);
+			var overlay = NewOverlay(null);
+			// The start's alert prefab, from the host's prefab table.
+			GameScenes.Register();
+			TestSupport.InitializeAlerts();
 			var results = new List<string>();
-			MessageQueue.GameMessages.QueueMessage("first game", "", r => results.Add("first game " + r.Result), "Yes", "No");
 			var skipped = new DialogMessage("skipped");
 			MessageQueue.GameMessages.QueueMessage(skipped, r => results.Add("skipped " + r.Result));
+			MessageQueue.GameMessages.QueueMessage("first game", "", r => results.Add("first game " + r.Result), "Yes", "No");
 			MessageQueue.GameMessages.QueueAlert("second game", "", r => results.Add("second game " + r.Result));
-			MessageQueue.SystemMessages.QueueAlert("system", "", r => results.Add("system " + r.Result));
 
 			// The overlay hands its object to the queue as the dialog root (Overlay.Start).
 			MessageQueue.DialogRoot = overlay;
-			Assert.Equal("system", Shown(overlay).Message);
-			Shown(overlay).Yes();
-			Assert.Equal("first game", Shown(overlay).Message);
+			Assert.Equal("skipped", Shown(overlay).Message);
+			// A removed message's alert closes.
 			MessageQueue.GameMessages.Remove(skipped);
+			Assert.Equal("first game", Shown(overlay).Message);
+			// A system message pre-empts the game's, whose alert closes until the system one is answered, then shows once.
+			MessageQueue.SystemMessages.QueueYesNoCancel("system", "", r => results.Add("system " + r.Result));
+			Assert.Equal("system", Shown(overlay).Message);
+			Shown(overlay).Cancel();
+			StandInEngine.Run(30);
+			Assert.Equal("first game", Shown(overlay).Message);
+			Assert.Single(overlay.GetComponentsInChildren<Dialog>());
 			Shown(overlay).No();
 			Assert.Equal("second game", Shown(overlay).Message);
 			Shown(overlay).Yes();
 
-			Assert.Equal(new[] { "system Yes", "skipped Dismissed", "first game No", "second game Yes" }, results);
+			Assert.Equal(new[] { "skipped Dismissed", "system Cancel", "first game No", "second game Yes" }, results);
 			Assert.Null(MessageQueue.ActiveQueue);
 			StandInEngine.Run(30);
 			Assert.Empty(overlay.GetComponentsInChildren<Dialog>());

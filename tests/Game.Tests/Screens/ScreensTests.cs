@@ -68,7 +68,7 @@ namespace Tests
 			SoundManager.Initialize(new UnityEngine.Audio.AudioMixer());
 			Rebar.Sauron.Sauron.Initialize(null, "test", Rebar.Sauron.AppStore.Google, 0);
 			typeof(Rebar.Sauron.AdManager).GetMethod("Initialize", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null);
-			Dialog.InitializeWithDialogPrefab(null);
+			TestSupport.InitializeAlerts();
 			MessageQueue.DialogRoot = null;
 			MessageQueue.SystemMessages.Clear();
 			MessageQueue.GameMessages.Clear();
@@ -154,10 +154,10 @@ namespace Tests
 			StandInEngine.Step();
 			Input.SetKey(KeyCode.Escape, false);
 			StandInEngine.Step();
-			Assert.NotNull(Find<GUIDialog>());
-			GUI.Press("No");
+			Assert.NotNull(TestSupport.Alert());
+			TestSupport.Answer("No");
 			StandInEngine.Run(2);
-			Assert.Null(Find<GUIDialog>());
+			Assert.Null(TestSupport.Alert());
 			Assert.False(StandInEngine.QuitRequested);
 
 			menu.PressedPlay();
@@ -255,6 +255,10 @@ namespace Tests
 			row.ClaimAward();
 			row.ClaimAward();
 			StandInEngine.Run(2);
+			Assert.True(row);
+			// The claimed row hides, and is gone when its clip ends.
+			StandInEngine.Run(30);
+			Assert.False(row);
 
 			Assert.Equal(coins + 30, save.Currency.Basic.Balance);
 			Assert.Equal(rap + 20, (int)save.GameData.Player.Raputation);
@@ -333,7 +337,7 @@ namespace Tests
 			dialog.SetPlayerName(dialog.PlayerName.text);
 			Assert.Equal("", dialog.PlayerName.text);
 			Assert.Same(MessageQueue.SystemMessages, MessageQueue.ActiveQueue);
-			GUI.Press("OK");
+			TestSupport.Answer("OK");
 			StandInEngine.Run(2);
 
 			dialog.PlayerName.text = "Bass Master";

@@ -6,8 +6,8 @@ namespace Tests
 	static class OnlineDialogs
 	{
 		/// <summary>
-		/// The message queues are process-wide: they are emptied (a message an earlier test left showing is dropped), alerts fall
-		/// back to the GUI dialog as in the program, and a new object stands for the overlay that hands itself to them as dialog root.
+		/// The message queues are process-wide: they are emptied (a message an earlier test left showing is dropped), alerts
+		/// show the start's alert prefab, and a new object stands for the overlay that hands itself to them as dialog root.
 		/// </summary>
 		public static GameObject Reset()
 		{
@@ -18,7 +18,7 @@ namespace Tests
 			var flush = new DialogMessage("");
 			MessageQueue.GameMessages.QueueMessage(flush);
 			MessageQueue.GameMessages.Remove(flush);
-			Dialog.InitializeWithDialogPrefab(null);
+			TestSupport.InitializeAlerts();
 			return MessageQueue.DialogRoot = new GameObject("Overlay");
 		}
 	}

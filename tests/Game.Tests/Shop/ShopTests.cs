@@ -121,7 +121,11 @@ namespace Tests
 				{
 					LostIAPConsumer.CheckForUnconsumedInAppPurchases(save);
 					StandInEngine.Step();
-					GUI.Press("Yes");
+					TestSupport.Answer("Yes");
+					StandInEngine.Run(2);
+					// The forged purchase is refused with an alert.
+					Assert.Equal("Could not verify purchase from signature", TestSupport.Alert().Message);
+					TestSupport.Answer("OK");
 					StandInEngine.Run(2);
 				}
 
