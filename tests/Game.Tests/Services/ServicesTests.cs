@@ -116,6 +116,12 @@ namespace Tests
 		public void ConfigQuestEventStepsTheAcceptedQuestWhoseCompletionPaysOnce()
 		{
 			var save = TestSupport.NewSave();
+			// The main menu's overlay, whose banner shows each quest accepted or completed in turn.
+			GameScenes.Register();
+			SoundManager.Initialize(new UnityEngine.Audio.AudioMixer());
+			UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu");
+			StandInEngine.Run(2);
+			QuestNotification banner = Overlay.ActiveOverlay.QuestNotifier;
 			string quest = Guid.NewGuid().ToString("N");
 			PlayGameServices.TestAddQuest(new GPGQuest { questId = quest, name = "Two fish", questDescription = "Catch 2 fish", stateEnum = GPGQuestState.Open,
 				currentMilestone = new GPGQuestMilestone { eventId = "event_fish_caught", targetCount = 2, rewardData = "{\"awd\":{\"basic\":100}}" } });
@@ -131,8 +137,13 @@ namespace Tests
 				QuestsManager.AcceptQuest(quest);
 				game.CaughtFish(TestSupport.Bass());
 				Assert.Equal(1, QuestsManager.AllQuests[quest].currentMilestone.currentCount);
+				Assert.Equal("Quest In Progress", banner.ClaimOrCheck.text);
 				game.CaughtFish(TestSupport.Bass());
 				var award = (AwardData)Assert.Single(completed).UserInfo[GameQuests.AwardKey];
+				Assert.Equal("Quest In Progress", banner.ClaimOrCheck.text);
+				StandInEngine.Run(100);
+				Assert.Equal("Quest Complete", banner.ClaimOrCheck.text);
+				Assert.Equal("Two fish", banner.Title.text);
 				Assert.Equal(100, award.GetCurrency(CurrencyType.Basic).Amount);
 
 				int basic = save.Currency.Basic.Balance;
