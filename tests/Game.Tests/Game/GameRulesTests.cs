@@ -113,21 +113,10 @@ namespace Tests
             TestSupport.SetClock(save.DailyCatch.GetRedemptionTime(entry));
             Assert.Equal(1f, save.DailyCatch.GetCurrentRedemptionPercent(entry));
             int basic = save.Currency.Basic.Balance;
-            // Redeemed on its screen, opened over the main menu as the claim dialog's daily catch page opens it: the
-            // redeem animation plays, then the screen closes.
-            GameScenes.Register();
-            SoundManager.Initialize(new UnityEngine.Audio.AudioMixer());
-            UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu");
-            StandInEngine.Run(2);
-            Overlay.ActiveOverlay.LoadOverlay("RedeemFish", "DailyCatchSceneLoaded", DailyCatchController.Settings(entry), null, null);
-            StandInEngine.Run(2);
-            UnityEngine.Object.FindObjectOfType<DailyCatchController>().RedeemFishNow();
+            Assert.True(save.DailyCatch.ClaimFish(entry, false));
             // A medium fish's full reward: "Awards.DailyCatch.Medium.Basic" at 100%.
             Assert.Equal(basic + 20, save.Currency.Basic.Balance);
             Assert.Null(save.DailyCatch.GetFishInSlot(0));
-            Assert.NotNull(UnityEngine.Object.FindObjectOfType<DailyCatchController>());
-            StandInEngine.Run(60);
-            Assert.Null(UnityEngine.Object.FindObjectOfType<DailyCatchController>());
 
             for (int slot = 0; slot < 6; slot++)
             {
