@@ -103,6 +103,8 @@ public static partial class GameScenes
 		ticker.AddComponent<HUDTicker>();
 		overlay.BottomBar = Attach<BottomBar>(go);
 		overlay.QuestNotifier = Attach<QuestNotification>(go);
+		// The banner's clip plays while it is shown, then hands on to the next banner.
+		overlay.QuestNotifier.gameObject.AddComponent<Animator>().AddClipEvent("", "AnimationFinished", 3f);
 		go.SetActive(true);
 		return overlay;
 	}
@@ -271,7 +273,10 @@ public static partial class GameScenes
 	{
 		RegisterItemPrefabs();
 		return AddScene<DailyCatchController>(redeem => {
-			redeem.gameObject.AddComponent<Animator>().enabled = false;
+			// Enabled to play the redeem animation, which ends in FinishedAnimatingRedeem.
+			var redeemAnimation = redeem.gameObject.AddComponent<Animator>();
+			redeemAnimation.enabled = false;
+			redeemAnimation.AddClipEvent("", "FinishedAnimatingRedeem", 1.5f);
 			RewardDisplayer(redeem.gameObject.AddComponent<DailyCatchRewardDisplayer>());
 			Attach<Text>(redeem.BonusCollectionButton, "Label");
 		});
@@ -315,6 +320,11 @@ public static partial class GameScenes
 			foreach (string part in "Message1/DialogBox/Speech/LureNameContainer".Split('/'))
 				path = NewChild(path, part);
 			Attach<Text>(path, "LureName");
+		});
+		// The alert every DialogMessage shows (the start initialises it), with the button row's spacers: before cancel, between yes and no.
+		DialogPrefab<Dialog>("Dialog", alert => {
+			GameObject row = alert.Buttons[0].transform.parent.gameObject;
+			alert.ButtonSpacers = new[] { NewChild(row, "CancelSpacer"), NewChild(row, "NoSpacer") };
 		});
 		// Dialogs that are the plain alert with their own text and art.
 		// (WaitDialog and SwitchAccountDialog: GameScenes.Online.cs.)
@@ -366,7 +376,10 @@ public static partial class GameScenes
 			foreach (TournamentPrizeRow row in new[] { prizes.FirstPlace, prizes.OtherPlaces })
 				Attach<Text>(row.PrizeContainer, "Prize");
 		});
-		DialogPrefab<AcceptQuestDialog>("AcceptQuestDialog", quests => quests.FirstRow = Attach<AcceptQuestDialogRow>(quests, "FirstRow"));
+		DialogPrefab<AcceptQuestDialog>("AcceptQuestDialog", quests => {
+			quests.FirstRow = Attach<AcceptQuestDialogRow>(quests, "FirstRow");
+			quests.FirstRow.gameObject.AddComponent<Animator>().AddClipEvent("Disappear", "FinishedHiding", 0.5f);
+		});
 		DialogPrefab<ClaimDialog>("ClaimDialog", WireClaimDialog);
 		DialogPrefab<PlayerCardDialog>("PlayerCard", WirePlayerCard);
 		DialogPrefab<CharacterAppearanceDialog>("CharacterAppearanceDialog", appearance => {
@@ -459,8 +472,14 @@ public static partial class GameScenes
 		dialog.QuestRow = Attach<ClaimDialogRow>(list, "QuestRow");
 		dialog.TournamentRow = Attach<ClaimDialogTournamentRow>(list, "TournamentRow");
 		dialog.PromoCodeRow = Attach<ClaimDialogPromoCodeRow>(list, "PromoCodeRow");
+		// A claimed row's hide clip leaves its bubbles behind, then ends in FinishedHiding.
 		foreach (GenericClaimDialogRow row in list.GetComponentsInChildren<GenericClaimDialogRow>(true))
-			row.gameObject.AddComponent<Animator>();
+		{
+			Attach<ParticleSystem>(row, "Bubbles");
+			Animator rowAnimation = row.gameObject.AddComponent<Animator>();
+			rowAnimation.AddClipEvent("Disappear", "FixParticles", 0f);
+			rowAnimation.AddClipEvent("Disappear", "FinishedHiding", 0.5f);
+		}
 		ClaimDialogDailyCatchPage page = dialog.DailyCatch = Attach<ClaimDialogDailyCatchPage>(dialog, "DailyCatch");
 		page.Owner = dialog;
 		page.gameObject.SetActive(false);

@@ -34,6 +34,7 @@ public class SplashSceneController : MonoBehaviour
 			Rebar.Util.AudioUtil.Initialize();
 			DesignConsoleToggler.Initialize();
 			DesignConsoleDisplayer.SetMainScreenType<DesignConsoleAldedexScreen>();
+			Dialog.InitializeWithDialogPrefab(Resources.Load<GameObject>("Dialog"));
 
 			GameObject initialization = new GameObject("Initialization", typeof(EvaluatorVariablesInitialization), typeof(CSTapjoyInit), typeof(ChartboostUnityAdMobMediationEventForwarder));
 			DontDestroyOnLoad(initialization);
