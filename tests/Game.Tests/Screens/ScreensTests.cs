@@ -185,7 +185,7 @@ namespace Tests
 			save.Currency.Premium.AwardInGame(60, "test");
 			globe.IconHit(globe.LakeIconsOnGlobe.Single(icon => icon.tackleBoxID == powell.ID).gameObject);
 			Find<GameTypeSelector>().SoloLakeInfo.PurchaseLakeUnlockButtonClicked();
-			GUI.Press("Yes");
+			TestSupport.Answer("Yes");
 			StandInEngine.Run(2);
 			Assert.Equal(LakeData.LocationStatus.New, save.Lakes.GetLakeStatus(powell));
 			Assert.Equal(LakeData.LocationStatus.New, save.Lakes.GetLocationStatus(powell.GetLocations()[1]));
@@ -263,7 +263,7 @@ namespace Tests
 			Assert.True(Find<SettingsDialog>().RemoteCacheSettings.activeSelf);
 			Find<SettingsDialog>().DeleteAllScenes();
 			loaded.Clear();
-			GUI.Press("OK");
+			TestSupport.Answer("OK");
 			// The game reloads through the loading scene.
 			Assert.True(TestSupport.StepUntil(() => loaded.Contains("LoadingScene") && SceneManager.GetActiveScene().name == "MainMenu"));
 			Assert.Equal(0, Caching.spaceOccupied);

@@ -176,7 +176,7 @@ namespace Tests
 			GameScenes.Register();
 			SceneManager.LoadScene("GlobeMap");
 			StandInEngine.Run(2);
-			GUI.Press("No");
+			TestSupport.Answer("No");
 			StandInEngine.Run(2);
 			Assert.Equal(10, save.Currency.Premium.Balance);
 			Assert.False(save.GameData.Schedule.TipSheetDiscountAvailable);
