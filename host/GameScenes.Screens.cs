@@ -70,6 +70,13 @@ public static partial class GameScenes
 		return Attach<T>(parent.gameObject, name);
 	}
 
+	/// <summary>A button as the screens build them: a press plays the click sound.</summary>
+	static Button Clicking(Button button)
+	{
+		button.gameObject.AddComponent<UIButtonAudioTrigger>();
+		return button;
+	}
+
 	/// <summary>A label placed on a badge of its own (the code shows or hides the badge, its parent).</summary>
 	static void OnBadge(Component label)
 	{
@@ -96,6 +103,14 @@ public static partial class GameScenes
 		hud.FreeGiftBanner = Attach<FreeGift>(hud, "FreeGift");
 		hud.FreeGiftBanner.gameObject.AddComponent<Animator>();
 		hud.FreeGiftBanner.Owner = hud;
+		// The level-up banner: its clip shows the new level, then hides the banner.
+		var banner = Attach<LevelUpBanner>(hud, "LevelUpBanner");
+		banner.Owner = hud;
+		hud.LevelUpBanner = banner.gameObject;
+		Animator bannerAnimator = banner.gameObject.AddComponent<Animator>();
+		bannerAnimator.AddClipEvent("", "UpdateDisplayedLevel", 0.5f);
+		bannerAnimator.AddClipEvent("", "FinishAnimation", 2f);
+		banner.gameObject.SetActive(false);
 		overlay.BottomBar = Attach<BottomBar>(go);
 		overlay.QuestNotifier = Attach<QuestNotification>(go);
 		go.SetActive(true);
@@ -129,7 +144,7 @@ public static partial class GameScenes
 			globe.TipSheetSaleBanner = Attach<SaleBanner>(globe, "TipSheetSaleBanner");
 			var viewport = Attach<ScrollableViewport>(globe, "Globe");
 			RectTransform content = viewport.GetComponent<ScrollRect>().content = Attach<RectTransform>(viewport, "Content");
-			globe.DailySpinButtons = new[] { Attach<Button>(content, "DailySpin").gameObject };
+			globe.DailySpinButtons = new[] { DailySpinButton(globe, content, "largemouthbass") };
 			globe.LakeIconsOnGlobe = new[] { "lakeMinnetonka", "lakePowell" }.Select((id, i) => {
 				var icon = Attach<LakeIconIdentifier>(content, id);
 				icon.tackleBoxID = id;
@@ -139,6 +154,21 @@ public static partial class GameScenes
 				return icon;
 			}).ToArray();
 		});
+	}
+
+	/// <summary>A daily spin button: its lock icon and countdown, the fish its cards show; a press opens the daily spin.</summary>
+	static GameObject DailySpinButton(GlobeMapController globe, Component parent, string fishID)
+	{
+		Button button = Clicking(Attach<Button>(parent, "DailySpin"));
+		var invoker = button.gameObject.AddComponent<PickOneInvokerButton>();
+		invoker.Owner = globe;
+		invoker.FishID = fishID;
+		invoker.LockedIcon = Attach<Image>(button, "LockedIcon").gameObject;
+		Text timer = Attach<Text>(button, "Timer");
+		invoker.Timer = timer.gameObject.AddComponent<CountdownTimer>();
+		invoker.Timer.Timer = timer;
+		button.onClick.AddPersistentListener(invoker, "OpenDialog");
+		return button.gameObject;
 	}
 
 	/// <summary>
@@ -156,7 +186,7 @@ public static partial class GameScenes
 			map.AvailableButton = Attach<Button>(templates, "AvailableButton");
 			map.LockedButton = Attach<Button>(templates, "LockedButton");
 			foreach (Button b in new[] { map.NewButton, map.AvailableButton, map.LockedButton })
-				b.gameObject.AddComponent<Animator>();
+				Clicking(b).gameObject.AddComponent<Animator>();
 			Attach<Text>(map.LockedButton, "Level");
 			Attach<SaleBanner>(map.LockedButton);
 			map.Info = Attach<LakeMapInfoPanel>(map, "Info");
@@ -241,7 +271,8 @@ public static partial class GameScenes
 		return AddScene<DailyCatchController>(redeem => {
 			redeem.gameObject.AddComponent<Animator>().enabled = false;
 			RewardDisplayer(redeem.gameObject.AddComponent<DailyCatchRewardDisplayer>());
-			Attach<Text>(redeem.BonusCollectionButton, "Label");
+			// The bonus button's label on the button itself: the code looks it up while the button is hidden.
+			redeem.BonusCollectionButton.AddComponent<Text>();
 		});
 	}
 
@@ -255,7 +286,10 @@ public static partial class GameScenes
 
 	static readonly string[] YesNoCancel = { "Yes", "No", "Cancel" };
 
-	/// <summary>A dialog prefab: its component, its buttons (yes/no/cancel, each with its label) in a row, then its own parts.</summary>
+	/// <summary>
+	/// A dialog prefab: its component, its buttons (yes/no/cancel, each with its label) in a row, each joined to the dialog's handler
+	/// of its name ("OK" answers yes), then its own parts.
+	/// </summary>
 	static void DialogPrefab<T>(string name, Action<T> wire = null, string[] buttons = null) where T : Dialog
 	{
 		StandInEngine.RegisterPrefab(name, go => {
@@ -263,8 +297,9 @@ public static partial class GameScenes
 			StandInEngine.FillPlaceholders(dialog);
 			GameObject row = NewChild(go, "Buttons");
 			dialog.Buttons = (buttons ?? YesNoCancel).Select(label => {
-				Button button = Attach<Button>(row, label);
+				Button button = Clicking(Attach<Button>(row, label));
 				Attach<Text>(button, "Label");
+				button.onClick.AddPersistentListener(dialog, label == "OK" ? "Yes" : label);
 				return button;
 			}).ToArray();
 			if (wire != null)
@@ -298,16 +333,9 @@ public static partial class GameScenes
 		DialogPrefab<RewardNotificationDialog>("RewardNotificationDialog");
 		DialogPrefab<TournamentStandingsDialog>("TournamentStandingsDialog");
 		DialogPrefab<TournamentSubmissionDialog>("TournamentSubmissionDialog");
-		DialogPrefab<SettingsDialog>("SettingsDialog", settings => {
-			// The volume sliders span the mixer's -40..0 dB (the left end mutes).
-			foreach (Slider slider in new[] { settings.SoundVolume, settings.MusicVolume, settings.BackgroundVolume })
-			{
-				slider.minValue = -40;
-				slider.maxValue = 0;
-			}
-		});
+		DialogPrefab<SettingsDialog>("SettingsDialog", WireSettings);
 		DialogPrefab<LeaderboardsDialog>("LeaderboardsDialog");
-		DialogPrefab<PickOneDialog>("PickOneDialog");
+		DialogPrefab<PickOneDialog>("PickOneDialog", WirePickOneDialog, new[] { "Dismiss" });
 		DialogPrefab<TournamentPrizesDialog>("TournamentPrizesDialog", prizes => {
 			prizes.FirstPlace = Attach<TournamentPrizeRow>(prizes, "FirstPlace");
 			prizes.OtherPlaces = Attach<TournamentPrizeRow>(prizes, "OtherPlaces");
@@ -361,7 +389,73 @@ public static partial class GameScenes
 				inbox.LoadingPrefab = Attach<Rebar.Sauron.InboxMessageDisplayer>(go, "LoadingPrefab");
 				inbox.NoActionPrefab = Attach<Rebar.Sauron.InboxMessageDisplayer>(go, "NoActionPrefab");
 				inbox.ActionPrefab = Attach<Rebar.Sauron.InboxMessageDisplayer>(go, "ActionPrefab");
+				AddInboxAdCell(inbox.MessageContainer);
 			});
+	}
+
+	/// <summary>
+	/// The settings dialog: the volume sliders span the mixer's -40..0 dB (the left end mutes); the toggles, sliders and buttons joined to
+	/// the dialog's handlers; the version label.
+	/// </summary>
+	static void WireSettings(SettingsDialog settings)
+	{
+		foreach (Slider slider in new[] { settings.SoundVolume, settings.MusicVolume, settings.BackgroundVolume })
+		{
+			slider.minValue = -40;
+			slider.maxValue = 0;
+			slider.onValueChanged.AddPersistentListener(settings, "UpdateVolumes");
+		}
+		settings.MetricImperialUnits.onValueChanged.AddPersistentListener(settings, "SetImperial");
+		settings.Vibration.onValueChanged.AddPersistentListener(settings, "SetVibrationEnabled");
+		settings.PatternDisplay.onValueChanged.AddPersistentListener(settings, "SetJigPatternDisplayEnabled");
+		Clicking(settings.GoogleButton.AddComponent<Button>()).onClick.AddPersistentListener(settings, "GoogleLoginLogout");
+		foreach (GameObject facebook in new[] { settings.FacebookConnectButton, settings.FacebookLogoutButton })
+			Clicking(facebook.AddComponent<Button>()).onClick.AddPersistentListener(settings, "FacebookLoginLogout");
+		foreach (string replay in new[] { "ReplayTutorial", "ReplayCastingTutorial" })
+			Clicking(Attach<Button>(settings, replay)).onClick.AddPersistentListener(settings, replay);
+		Clicking(Attach<Button>(settings.RemoteCacheSettings, "DeleteAllScenes")).onClick.AddPersistentListener(settings, "DeleteAllScenes");
+		Attach<VersionInfoTextField>(settings, "Version");
+	}
+
+	/// <summary>
+	/// The daily spin: the grid of nine cards (a card's press picks it; its toss clip turns it over and pays, its reveal and hide clips
+	/// turn the missed prizes over and back), the hidden retry rows with their buttons and try count.
+	/// </summary>
+	static void WirePickOneDialog(PickOneDialog dialog)
+	{
+		GridLayoutGroup grid = dialog.FishContainer.AddComponent<GridLayoutGroup>();
+		for (int i = 0; i < DailySpinData.NumberOfOptions; i++)
+		{
+			GameObject cell = NewChild(grid.gameObject, "Option" + i);
+			cell.AddComponent<RectTransform>();
+			var option = cell.AddComponent<PickOneDialogOption>();
+			option.Button = Clicking(cell.AddComponent<Button>());
+			option.Button.onClick.AddPersistentListener(dialog, "PickedOne", option);
+			option.Animator = cell.AddComponent<Animator>();
+			option.Animator.AddClipEvent("Toss", "ToggleResult", 0.5f);
+			option.Animator.AddClipEvent("Toss", "FinishedDisplay", 1f);
+			option.Animator.AddClipEvent("Reveal", "ToggleResult", 0.5f);
+			option.Animator.AddClipEvent("Hide", "ToggleResult", 0.5f);
+			StandInEngine.FillPlaceholders(option);
+		}
+		dialog.RetryCountLabels = new[] { Attach<Text>(dialog.RetryWithVideoOptions, "RetryCount") };
+		Clicking(Attach<Button>(dialog.RetryWithVideoOptions, "WatchVideo")).onClick.AddPersistentListener(dialog, "WatchVideo");
+		Clicking(Attach<Button>(dialog.RetryWithPaymentOptions, "PurchaseRetry")).onClick.AddPersistentListener(dialog, "PurchaseRetry");
+		Clicking(Attach<Button>(dialog.NoRetryOptions, "Dismiss")).onClick.AddPersistentListener(dialog, "Dismiss");
+		foreach (GameObject options in new[] { dialog.RetryWithVideoOptions, dialog.RetryWithPaymentOptions, dialog.NoRetryOptions })
+			options.SetActive(false);
+	}
+
+	/// <summary>
+	/// The inbox's native ad cell among the message cells (its title, the ad's fields, its button) and the hidden cell that takes its
+	/// place when no ad loads.
+	/// </summary>
+	static void AddInboxAdCell(GameObject messages)
+	{
+		var ad = Attach<Rebar.Sauron.InboxNativeAdDisplayer>(messages, "NativeAd");
+		ad.AdButtons = new[] { Clicking(ad.ButtonText.gameObject.AddComponent<Button>()) };
+		ad.failstateAdReplacement.transform.SetParent(messages.transform, false);
+		ad.failstateAdReplacement.SetActive(false);
 	}
 
 	/// <summary>
@@ -389,8 +483,22 @@ public static partial class GameScenes
 			RewardDisplayer(cell.gameObject.AddComponent<DailyCatchRewardDisplayer>());
 		}
 		GameObject achievements = NewChild(dialog.gameObject, "Achievements");
-		dialog.AchievementRow = Attach<TieredAchievementRow>(achievements, "AchievementRow");
-		dialog.AchievementRow.gameObject.AddComponent<Animator>();
+		achievements.SetActive(false);
+		TieredAchievementRow achievement = dialog.AchievementRow = Attach<TieredAchievementRow>(achievements, "AchievementRow");
+		achievement.gameObject.AddComponent<Animator>();
+		achievement.Stars = Enumerable.Range(0, 3).Select(i => Attach<RawImage>(achievement, "Star" + i)).ToArray();
+		achievement.Awards = new[] { Attach<Text>(achievement.WithSponsorship, "Award"), Attach<Text>(achievement.WithoutSponsorship, "Award") };
+		achievement.Sponsorships = new[] { Attach<Image>(achievement.WithSponsorship, "Sponsor") };
+		// The tabs: each shows its page.
+		ToggleGroup tabs = Attach<ToggleGroup>(dialog, "Tabs");
+		Toggle rewardsTab = Attach<Toggle>(tabs, "RewardsToggle");
+		rewardsTab.isOn = true;
+		foreach (var tab in new[] { Tuple.Create(rewardsTab, dialog.RewardView.gameObject), Tuple.Create(dialog.DailyCatchToggle, page.gameObject),
+			Tuple.Create(dialog.AchievementsToggle, achievements) })
+		{
+			tab.Item1.group = tabs;
+			tab.Item1.onValueChanged.AddPersistentListener(tab.Item2, "SetActive");
+		}
 		foreach (Text label in new[] { dialog.AwardCountLabel, dialog.DailyCatchCountLabel, dialog.AchievementCountLabel })
 			OnBadge(label);
 	}

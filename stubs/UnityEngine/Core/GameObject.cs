@@ -163,8 +163,10 @@ namespace UnityEngine
 
 		public T[] GetComponentsInChildren<T>(bool includeInactive)
 		{
-			List<T> found = new List<T>();
-			CollectInChildren(transform, includeInactive, found);
+			// As Unity: the object called on is searched whatever its active state; only inactive children are skipped.
+			List<T> found = new List<T>(GetComponents<T>());
+			foreach (Transform child in transform.children.ToArray())
+				CollectInChildren(child, includeInactive, found);
 			return found.ToArray();
 		}
 
