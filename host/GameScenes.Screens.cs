@@ -273,6 +273,10 @@ public static partial class GameScenes
 			RewardDisplayer(redeem.gameObject.AddComponent<DailyCatchRewardDisplayer>());
 			// The bonus button's label on the button itself: the code looks it up while the button is hidden.
 			redeem.BonusCollectionButton.AddComponent<Text>();
+			// Its buttons: collect, collect with the bonus, finish waiting.
+			Clicking(Attach<Button>(redeem, "Collect")).onClick.AddPersistentListener(redeem, "RedeemFishNow");
+			Clicking(redeem.BonusCollectionButton.AddComponent<Button>()).onClick.AddPersistentListener(redeem, "RedeemFishNowWithBonus");
+			Clicking(redeem.FinishWaitingButton.AddComponent<Button>()).onClick.AddPersistentListener(redeem, "FinishWaiting");
 		});
 	}
 
@@ -481,6 +485,9 @@ public static partial class GameScenes
 			var cell = Attach<ClaimDialogDailyCatchCell>(page, "Slot" + i);
 			cell.CellIndex = i;
 			RewardDisplayer(cell.gameObject.AddComponent<DailyCatchRewardDisplayer>());
+			// A kept fish's press opens its redemption; a locked slot's buy button buys the slot.
+			Clicking(cell.ActiveState.AddComponent<Button>()).onClick.AddPersistentListener(page, "GotoFishRedeemScreen", cell);
+			Clicking(cell.PurchaseButton).onClick.AddPersistentListener(page, "PurchaseSlot", cell);
 		}
 		GameObject achievements = NewChild(dialog.gameObject, "Achievements");
 		achievements.SetActive(false);
@@ -499,6 +506,9 @@ public static partial class GameScenes
 			tab.Item1.group = tabs;
 			tab.Item1.onValueChanged.AddPersistentListener(tab.Item2, "SetActive");
 		}
+		// Each row's claim button claims its award.
+		foreach (GenericClaimDialogRow row in dialog.GetComponentsInChildren<GenericClaimDialogRow>(true))
+			Clicking(row.ClaimButton.AddComponent<Button>()).onClick.AddPersistentListener(row, row is ClaimDialogPromoCodeRow ? "Claim" : "ClaimAward");
 		foreach (Text label in new[] { dialog.AwardCountLabel, dialog.DailyCatchCountLabel, dialog.AchievementCountLabel })
 			OnBadge(label);
 	}
