@@ -337,7 +337,7 @@ public static partial class GameScenes
 		DialogPrefab<RewardNotificationDialog>("RewardNotificationDialog");
 		DialogPrefab<TournamentStandingsDialog>("TournamentStandingsDialog");
 		DialogPrefab<TournamentSubmissionDialog>("TournamentSubmissionDialog");
-		DialogPrefab<SettingsDialog>("SettingsDialog", WireSettings);
+		DialogPrefab<SettingsDialog>("SettingsDialog", WireSettings, new[] { "Dismiss" });
 		DialogPrefab<LeaderboardsDialog>("LeaderboardsDialog");
 		DialogPrefab<PickOneDialog>("PickOneDialog", WirePickOneDialog, new[] { "Dismiss" });
 		DialogPrefab<TournamentPrizesDialog>("TournamentPrizesDialog", prizes => {
