@@ -99,59 +99,5 @@ namespace Tests
             Assert.Equal(LakeData.LocationStatus.New, save.Lakes.GetPermanentLocationStatus(spot1));
             Assert.Equal(LakeData.LocationStatus.Locked, save.Lakes.GetPermanentLocationStatus(powell));
         }
-
-        // Job 22
-        [Fact]
-        public void KeptFishMaturesIntoItsRewardAndFullSlotsRefuseMore()
-        {
-            var save = NewSave();
-            var game = TestSupport.NewSoloGame(save);
-            Assert.True(save.DailyCatch.SaveFishForLaterRedemptionInAnySlot(TestSupport.Bass(), game));
-            var entry = save.DailyCatch.GetFishInSlot(0);
-            Assert.Equal(0f, save.DailyCatch.GetCurrentRedemptionPercent(entry));
-
-            TestSupport.SetClock(save.DailyCatch.GetRedemptionTime(entry));
-            Assert.Equal(1f, save.DailyCatch.GetCurrentRedemptionPercent(entry));
-            int basic = save.Currency.Basic.Balance;
-            Assert.True(save.DailyCatch.ClaimFish(entry, false));
-            // A medium fish's full reward: "Awards.DailyCatch.Medium.Basic" at 100%.
-            Assert.Equal(basic + 20, save.Currency.Basic.Balance);
-            Assert.Null(save.DailyCatch.GetFishInSlot(0));
-
-            for (int slot = 0; slot < 6; slot++)
-            {
-                Assert.True(save.DailyCatch.SaveFishForLaterRedemptionInAnySlot(TestSupport.Bass(), game));
-            }
-            Assert.False(save.DailyCatch.SaveFishForLaterRedemptionInAnySlot(TestSupport.Bass(), game));
-        }
-
-        // Job 23
-        [Fact]
-        public void DailySpinPaysFromTheMatrixOnceADayAndReturnsTheNextDay()
-        {
-            var save = NewSave();
-            var spin = save.GameData.DailySpin;
-            Assert.True(save.Schedule.UpdateDailySpinAvailable());
-            Assert.Equal(DailySpinData.NumberOfOptions, spin.GetAvailableIndices().Length);
-
-            var context = new EvaluatorVariables();
-            save.AddToContext(context);
-            var dialog = new GameObject("PickOne").AddComponent<PickOneDialog>();
-            // Luck 0 of the size-0 payouts lands on the first one, spinCoins: 25 coins.
-            var award = dialog.GetAward(context, 0, 0);
-            int basic = save.Currency.Basic.Balance;
-            spin.ChoseEntry(0);
-            save.Schedule.DailySpinActivated();
-            Assert.True(award.ApplyAwards(save, "dailySpin"));
-            Assert.Equal(basic + 25, save.Currency.Basic.Balance);
-
-            // The same day: no second free pick (PickOneDialog needs all nine or a retry).
-            save.Schedule.UpdateDailySpinAvailable();
-            Assert.False(spin.GetAvailableIndices().Length == DailySpinData.NumberOfOptions || spin.HasRetry);
-
-            TestSupport.SetClock(Start.AddDays(1));
-            Assert.True(save.Schedule.UpdateDailySpinAvailable());
-            Assert.Equal(DailySpinData.NumberOfOptions, spin.GetAvailableIndices().Length);
-        }
     }
 }

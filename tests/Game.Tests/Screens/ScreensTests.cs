@@ -192,6 +192,69 @@ namespace Tests
 			Assert.Same(powell, Find<LakeMapController>().Lake);
 		}
 
+		// Job 22
+		[Fact]
+		public void KeptFishMaturesAndItsRedemptionOffersTheBonusAndPaysAndFullSlotsRefuseMore()
+		{
+			SaveGame save = NewSave();
+			TestSupport.SetClock(new DateTime(2020, 6, 1, 12, 0, 0, DateTimeKind.Utc));
+			var game = TestSupport.NewSoloGame(save);
+			Assert.True(save.DailyCatch.SaveFishForLaterRedemptionInAnySlot(TestSupport.Bass(), game));
+			var entry = save.DailyCatch.GetFishInSlot(0);
+			Assert.Equal(0f, save.DailyCatch.GetCurrentRedemptionPercent(entry));
+			TestSupport.SetClock(save.DailyCatch.GetRedemptionTime(entry));
+			Assert.Equal(1f, save.DailyCatch.GetCurrentRedemptionPercent(entry));
+
+			// The claim dialog's daily catch page: the kept fish's cell opens its redemption, which offers the bonus.
+			var menu = Open<MainMenuController>("MainMenu");
+			ClaimDialog.ShowDailyCatch(menu);
+			StandInEngine.Run(2);
+			var cell = Find<ClaimDialog>().DailyCatch.GetComponentsInChildren<ClaimDialogDailyCatchCell>().Single(c => c.CellIndex == 0);
+			cell.ActiveState.GetComponent<Button>().onClick.Invoke();
+			StandInEngine.Run(3);
+			var redeem = Find<DailyCatchController>();
+			Assert.True(redeem.BonusCollectionButton.activeSelf);
+			Assert.StartsWith("Collect\n+25", redeem.BonusCollectionButton.GetComponent<Text>().text);
+			int basic = save.Currency.Basic.Balance;
+			redeem.RedeemFishNow();
+			// A medium fish's full reward: "Awards.DailyCatch.Medium.Basic" at 100%.
+			Assert.Equal(basic + 20, save.Currency.Basic.Balance);
+			Assert.Null(save.DailyCatch.GetFishInSlot(0));
+
+			for (int slot = 0; slot < 6; slot++)
+			{
+				Assert.True(save.DailyCatch.SaveFishForLaterRedemptionInAnySlot(TestSupport.Bass(), game));
+			}
+			Assert.False(save.DailyCatch.SaveFishForLaterRedemptionInAnySlot(TestSupport.Bass(), game));
+		}
+
+		// Job 23
+		[Fact]
+		public void DailySpinFromTheGlobePaysThePickedCardOnceADay()
+		{
+			SaveGame save = NewSave();
+			UnityEngine.Random.InitState(23);
+			var globe = Open<GlobeMapController>("GlobeMap");
+			globe.DailySpinButtons.Single(b => b.activeSelf).GetComponent<Button>().onClick.Invoke();
+			StandInEngine.Run(2);
+			PickOneDialogOption[] cards = Find<PickOneDialog>().FishContainer.GetComponentsInChildren<PickOneDialogOption>();
+			Assert.Equal(DailySpinData.NumberOfOptions, cards.Length);
+			PickOneDialogOption card = cards.First(c => c.Payout.GetBasicCurrency() != null);
+			int basic = save.Currency.Basic.Balance + (int)card.Payout.GetBasicCurrency().Amount;
+
+			// The card's toss clip ends in the payout.
+			card.Button.onClick.Invoke();
+			StandInEngine.Run(40);
+			Assert.Equal(1, save.GameData.DailySpin.TryCount);
+			Assert.Equal(basic, save.Currency.Basic.Balance);
+			// The same day: no second free pick (PickOneDialog needs all nine or a retry); the next day, a new round.
+			save.Schedule.UpdateDailySpinAvailable();
+			Assert.False(save.GameData.DailySpin.GetAvailableIndices().Length == DailySpinData.NumberOfOptions || save.GameData.DailySpin.HasRetry);
+			TestSupport.SetClock(GameTime.Now.AddDays(1));
+			Assert.True(save.Schedule.UpdateDailySpinAvailable());
+			Assert.Equal(DailySpinData.NumberOfOptions, save.GameData.DailySpin.GetAvailableIndices().Length);
+		}
+
 		// Job 5
 		[Fact]
 		public void GoFishFromASpotStartsItsGameAndALockedSpotIsBought()
@@ -252,14 +315,20 @@ namespace Tests
 			StandInEngine.Run(2);
 			var row = Find<ClaimDialog>().RewardView.ContentView.GetComponentsInChildren<ClaimDialogRow>().Single();
 			Assert.Equal(challenge.GetGoalText(null, save), row.Description.text);
-			row.ClaimAward();
-			row.ClaimAward();
+			Button claim = row.ClaimButton.GetComponent<Button>();
+			claim.onClick.Invoke();
+			claim.onClick.Invoke();
 			StandInEngine.Run(2);
 
 			Assert.Equal(coins + 30, save.Currency.Basic.Balance);
 			Assert.Equal(rap + 20, (int)save.GameData.Player.Raputation);
 			Assert.Empty(save.GameData.UnclaimedAwards);
 			Assert.Equal("", menu.AwardsCount.text);
+			// The daily catch tab shows its page in place of the rewards.
+			var dialog = Find<ClaimDialog>();
+			dialog.DailyCatchToggle.OnPointerClick(null);
+			Assert.True(dialog.DailyCatch.gameObject.activeInHierarchy);
+			Assert.False(dialog.RewardView.gameObject.activeSelf);
 		}
 
 		// Job 28

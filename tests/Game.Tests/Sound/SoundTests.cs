@@ -18,11 +18,12 @@ namespace Tests
 		}
 
 		[Fact]
-		public void ASoundEffectPlaysThroughItsCategorysMixerGroup()
+		public void AButtonPressPlaysItsClickThroughTheUIMixerGroup()
 		{
 			var mixer = Start();
-			AudioSource source = SoundManager.PlaySound(SoundEffect.UIButtonDown);
-			Assert.True(source.isPlaying);
+			var button = new GameObject("Button").AddComponent<UnityEngine.UI.Button>();
+			button.gameObject.AddComponent<UIButtonAudioTrigger>().OnPointerDown(null);
+			AudioSource source = Assert.Single(UnityEngine.Object.FindObjectsOfType<AudioSource>(), s => s.isPlaying);
 			Assert.Equal("SFX_UI_Click_Forward", source.clip.name);
 			Assert.Equal("UI", source.outputAudioMixerGroup.name);
 			Assert.Same(mixer, source.outputAudioMixerGroup.audioMixer);
