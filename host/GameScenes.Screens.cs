@@ -330,7 +330,8 @@ public static partial class GameScenes
 			DialogPrefab<Dialog>(name);
 		DialogPrefab<ConfirmDialog>("ConfirmDialog");
 		DialogPrefab<CurrencyInfoDialog>("CurrencyInfo");
-		DialogPrefab<StartDialog>("StartDialog");
+		DialogPrefab<StartDialog>("StartDialog", start =>
+			Clicking(Attach<Button>(start, "LearnMore")).onClick.AddPersistentListener(start, "LearnMoreAboutCloudSaving"));
 		DialogPrefab<SignInErrorDialog>("SignInErrorDialog");
 		DialogPrefab<LureWonDialog>("LureWonDialog");
 		DialogPrefab<RedeemCodeDialog>("RedeemCodeDialog");
@@ -344,7 +345,10 @@ public static partial class GameScenes
 			prizes.FirstPlace = Attach<TournamentPrizeRow>(prizes, "FirstPlace");
 			prizes.OtherPlaces = Attach<TournamentPrizeRow>(prizes, "OtherPlaces");
 		});
-		DialogPrefab<AcceptQuestDialog>("AcceptQuestDialog", quests => quests.FirstRow = Attach<AcceptQuestDialogRow>(quests, "FirstRow"));
+		DialogPrefab<AcceptQuestDialog>("AcceptQuestDialog", quests => {
+			quests.FirstRow = Attach<AcceptQuestDialogRow>(quests, "FirstRow");
+			Clicking(quests.NativeButton.AddComponent<Button>()).onClick.AddPersistentListener(quests, "ShowNativeQuests");
+		});
 		DialogPrefab<ClaimDialog>("ClaimDialog", WireClaimDialog);
 		DialogPrefab<PlayerCardDialog>("PlayerCard", WirePlayerCard);
 		DialogPrefab<CharacterAppearanceDialog>("CharacterAppearanceDialog", appearance => {
@@ -353,6 +357,19 @@ public static partial class GameScenes
 			// The avatar sharing toggle on its own row (shown only with an identity).
 			GameObject row = NewChild(appearance.gameObject, "ShareAvatarRow");
 			appearance.ShareAvatar.transform.SetParent(row.transform, false);
+			// Each choice a toggle of its group, joined to its setter (a character's stored value is one above its index).
+			foreach (Toggle[] choices in new[] { appearance.Characters, appearance.SkinColors })
+			{
+				ToggleGroup group = Attach<ToggleGroup>(appearance, "Group");
+				for (int i = 0; i < choices.Length; i++)
+				{
+					choices[i].group = group;
+					choices[i].onValueChanged.AddPersistentListener(appearance, choices == appearance.Characters ? "SetCharacter" : "SetSkinColor",
+						choices == appearance.Characters ? i + 1 : i);
+				}
+			}
+			appearance.ShareAvatar.onValueChanged.AddPersistentListener(appearance, "SetShareAvatar");
+			Clicking(appearance.EditNameButton.AddComponent<Button>()).onClick.AddPersistentListener(appearance, "EditName");
 		});
 		foreach (string name in new[] { "GUSDialog", "GUSAltDialog" })
 			DialogPrefab<GUSDialog>(name, gus => {
@@ -506,6 +523,10 @@ public static partial class GameScenes
 			tab.Item1.group = tabs;
 			tab.Item1.onValueChanged.AddPersistentListener(tab.Item2, "SetActive");
 		}
+		// The dialog's own buttons: the bonus day's video, a promo code, the platform's achievements.
+		Clicking(dialog.DoublePayoutWatchVideoRow.AddComponent<Button>()).onClick.AddPersistentListener(dialog, "WatchDoublePayoutVideo");
+		Clicking(Attach<Button>(dialog, "RedeemCode")).onClick.AddPersistentListener(dialog, "RedeemCode");
+		Clicking(dialog.NativeAchievementsButton.AddComponent<Button>()).onClick.AddPersistentListener(dialog, "ShowNativeAchievements");
 		// Each row's claim button claims its award.
 		foreach (GenericClaimDialogRow row in dialog.GetComponentsInChildren<GenericClaimDialogRow>(true))
 			Clicking(row.ClaimButton.AddComponent<Button>()).onClick.AddPersistentListener(row, row is ClaimDialogPromoCodeRow ? "Claim" : "ClaimAward");
@@ -522,5 +543,6 @@ public static partial class GameScenes
 		card.NormalFishRow = Attach<PlayerCardDialogFishRow>(card.FishList, "NormalFishRow");
 		Attach<PlayerCardSponsorCell>(card.SponsorList);
 		card.BorderLevelColors = new[] { Color.white, Color.green, Color.blue, Color.red, Color.black };
+		Clicking(card.EditButton.AddComponent<Button>()).onClick.AddPersistentListener(card, "EditPlayer");
 	}
 }
