@@ -345,10 +345,7 @@ public static partial class GameScenes
 			prizes.FirstPlace = Attach<TournamentPrizeRow>(prizes, "FirstPlace");
 			prizes.OtherPlaces = Attach<TournamentPrizeRow>(prizes, "OtherPlaces");
 		});
-		DialogPrefab<AcceptQuestDialog>("AcceptQuestDialog", quests => {
-			quests.FirstRow = Attach<AcceptQuestDialogRow>(quests, "FirstRow");
-			Clicking(quests.NativeButton.AddComponent<Button>()).onClick.AddPersistentListener(quests, "ShowNativeQuests");
-		});
+		DialogPrefab<AcceptQuestDialog>("AcceptQuestDialog", quests => quests.FirstRow = Attach<AcceptQuestDialogRow>(quests, "FirstRow"));
 		DialogPrefab<ClaimDialog>("ClaimDialog", WireClaimDialog);
 		DialogPrefab<PlayerCardDialog>("PlayerCard", WirePlayerCard);
 		DialogPrefab<CharacterAppearanceDialog>("CharacterAppearanceDialog", appearance => {
