@@ -100,9 +100,6 @@ public static partial class GameScenes
 		HUDController hud = overlay.HUD = Attach<HUDController>(go, "HUD");
 		hud.Owner = overlay;
 		hud.RaputationDisplayer = Attach<LevelCircle>(hud, "Level");
-		hud.FreeGiftBanner = Attach<FreeGift>(hud, "FreeGift");
-		hud.FreeGiftBanner.gameObject.AddComponent<Animator>();
-		hud.FreeGiftBanner.Owner = hud;
 		// The level-up banner: its clip shows the new level, then hides the banner.
 		var banner = Attach<LevelUpBanner>(hud, "LevelUpBanner");
 		banner.Owner = hud;
@@ -111,6 +108,9 @@ public static partial class GameScenes
 		bannerAnimator.AddClipEvent("", "UpdateDisplayedLevel", 0.5f);
 		bannerAnimator.AddClipEvent("", "FinishAnimation", 2f);
 		banner.gameObject.SetActive(false);
+		hud.FreeGiftBanner = Attach<FreeGift>(hud, "FreeGift");
+		hud.FreeGiftBanner.gameObject.AddComponent<Animator>();
+		hud.FreeGiftBanner.Owner = hud;
 		overlay.BottomBar = Attach<BottomBar>(go);
 		overlay.QuestNotifier = Attach<QuestNotification>(go);
 		go.SetActive(true);
@@ -338,7 +338,26 @@ public static partial class GameScenes
 		DialogPrefab<RewardNotificationDialog>("RewardNotificationDialog");
 		DialogPrefab<TournamentStandingsDialog>("TournamentStandingsDialog");
 		DialogPrefab<TournamentSubmissionDialog>("TournamentSubmissionDialog");
-		DialogPrefab<SettingsDialog>("SettingsDialog", WireSettings, new[] { "Dismiss" });
+		DialogPrefab<SettingsDialog>("SettingsDialog", buttons: new[] { "Dismiss" }, wire: settings => {
+			// The volume sliders span the mixer's -40..0 dB (the left end mutes).
+			foreach (Slider slider in new[] { settings.SoundVolume, settings.MusicVolume, settings.BackgroundVolume })
+			{
+				slider.minValue = -40;
+				slider.maxValue = 0;
+				slider.onValueChanged.AddPersistentListener(settings, "UpdateVolumes");
+			}
+			// The toggles and buttons joined to the dialog's handlers; the version label.
+			settings.MetricImperialUnits.onValueChanged.AddPersistentListener(settings, "SetImperial");
+			settings.Vibration.onValueChanged.AddPersistentListener(settings, "SetVibrationEnabled");
+			settings.PatternDisplay.onValueChanged.AddPersistentListener(settings, "SetJigPatternDisplayEnabled");
+			Clicking(settings.GoogleButton.AddComponent<Button>()).onClick.AddPersistentListener(settings, "GoogleLoginLogout");
+			foreach (GameObject facebook in new[] { settings.FacebookConnectButton, settings.FacebookLogoutButton })
+				Clicking(facebook.AddComponent<Button>()).onClick.AddPersistentListener(settings, "FacebookLoginLogout");
+			foreach (string replay in new[] { "ReplayTutorial", "ReplayCastingTutorial" })
+				Clicking(Attach<Button>(settings, replay)).onClick.AddPersistentListener(settings, replay);
+			Clicking(Attach<Button>(settings.RemoteCacheSettings, "DeleteAllScenes")).onClick.AddPersistentListener(settings, "DeleteAllScenes");
+			Attach<VersionInfoTextField>(settings, "Version");
+		});
 		DialogPrefab<LeaderboardsDialog>("LeaderboardsDialog");
 		DialogPrefab<PickOneDialog>("PickOneDialog", WirePickOneDialog, new[] { "Dismiss" });
 		DialogPrefab<TournamentPrizesDialog>("TournamentPrizesDialog", prizes => {
@@ -409,30 +428,6 @@ public static partial class GameScenes
 				inbox.ActionPrefab = Attach<Rebar.Sauron.InboxMessageDisplayer>(go, "ActionPrefab");
 				AddInboxAdCell(inbox.MessageContainer);
 			});
-	}
-
-	/// <summary>
-	/// The settings dialog: the volume sliders span the mixer's -40..0 dB (the left end mutes); the toggles, sliders and buttons joined to
-	/// the dialog's handlers; the version label.
-	/// </summary>
-	static void WireSettings(SettingsDialog settings)
-	{
-		foreach (Slider slider in new[] { settings.SoundVolume, settings.MusicVolume, settings.BackgroundVolume })
-		{
-			slider.minValue = -40;
-			slider.maxValue = 0;
-			slider.onValueChanged.AddPersistentListener(settings, "UpdateVolumes");
-		}
-		settings.MetricImperialUnits.onValueChanged.AddPersistentListener(settings, "SetImperial");
-		settings.Vibration.onValueChanged.AddPersistentListener(settings, "SetVibrationEnabled");
-		settings.PatternDisplay.onValueChanged.AddPersistentListener(settings, "SetJigPatternDisplayEnabled");
-		Clicking(settings.GoogleButton.AddComponent<Button>()).onClick.AddPersistentListener(settings, "GoogleLoginLogout");
-		foreach (GameObject facebook in new[] { settings.FacebookConnectButton, settings.FacebookLogoutButton })
-			Clicking(facebook.AddComponent<Button>()).onClick.AddPersistentListener(settings, "FacebookLoginLogout");
-		foreach (string replay in new[] { "ReplayTutorial", "ReplayCastingTutorial" })
-			Clicking(Attach<Button>(settings, replay)).onClick.AddPersistentListener(settings, replay);
-		Clicking(Attach<Button>(settings.RemoteCacheSettings, "DeleteAllScenes")).onClick.AddPersistentListener(settings, "DeleteAllScenes");
-		Attach<VersionInfoTextField>(settings, "Version");
 	}
 
 	/// <summary>

@@ -99,5 +99,30 @@ namespace Tests
             Assert.Equal(LakeData.LocationStatus.New, save.Lakes.GetPermanentLocationStatus(spot1));
             Assert.Equal(LakeData.LocationStatus.Locked, save.Lakes.GetPermanentLocationStatus(powell));
         }
+
+        // Job 22
+        [Fact]
+        public void KeptFishMaturesIntoItsRewardAndFullSlotsRefuseMore()
+        {
+            var save = NewSave();
+            var game = TestSupport.NewSoloGame(save);
+            Assert.True(save.DailyCatch.SaveFishForLaterRedemptionInAnySlot(TestSupport.Bass(), game));
+            var entry = save.DailyCatch.GetFishInSlot(0);
+            Assert.Equal(0f, save.DailyCatch.GetCurrentRedemptionPercent(entry));
+
+            TestSupport.SetClock(save.DailyCatch.GetRedemptionTime(entry));
+            Assert.Equal(1f, save.DailyCatch.GetCurrentRedemptionPercent(entry));
+            int basic = save.Currency.Basic.Balance;
+            Assert.True(save.DailyCatch.ClaimFish(entry, false));
+            // A medium fish's full reward: "Awards.DailyCatch.Medium.Basic" at 100%.
+            Assert.Equal(basic + 20, save.Currency.Basic.Balance);
+            Assert.Null(save.DailyCatch.GetFishInSlot(0));
+
+            for (int slot = 0; slot < 6; slot++)
+            {
+                Assert.True(save.DailyCatch.SaveFishForLaterRedemptionInAnySlot(TestSupport.Bass(), game));
+            }
+            Assert.False(save.DailyCatch.SaveFishForLaterRedemptionInAnySlot(TestSupport.Bass(), game));
+        }
     }
 }

@@ -192,42 +192,6 @@ namespace Tests
 			Assert.Same(powell, Find<LakeMapController>().Lake);
 		}
 
-		// Job 22
-		[Fact]
-		public void KeptFishMaturesAndItsRedemptionOffersTheBonusAndPaysAndFullSlotsRefuseMore()
-		{
-			SaveGame save = NewSave();
-			TestSupport.SetClock(new DateTime(2020, 6, 1, 12, 0, 0, DateTimeKind.Utc));
-			var game = TestSupport.NewSoloGame(save);
-			Assert.True(save.DailyCatch.SaveFishForLaterRedemptionInAnySlot(TestSupport.Bass(), game));
-			var entry = save.DailyCatch.GetFishInSlot(0);
-			Assert.Equal(0f, save.DailyCatch.GetCurrentRedemptionPercent(entry));
-			TestSupport.SetClock(save.DailyCatch.GetRedemptionTime(entry));
-			Assert.Equal(1f, save.DailyCatch.GetCurrentRedemptionPercent(entry));
-
-			// The claim dialog's daily catch page: the kept fish's cell opens its redemption, which offers the bonus.
-			var menu = Open<MainMenuController>("MainMenu");
-			ClaimDialog.ShowDailyCatch(menu);
-			StandInEngine.Run(2);
-			var cell = Find<ClaimDialog>().DailyCatch.GetComponentsInChildren<ClaimDialogDailyCatchCell>().Single(c => c.CellIndex == 0);
-			cell.ActiveState.GetComponent<Button>().onClick.Invoke();
-			StandInEngine.Run(3);
-			var redeem = Find<DailyCatchController>();
-			Assert.True(redeem.BonusCollectionButton.activeSelf);
-			Assert.StartsWith("Collect\n+25", redeem.BonusCollectionButton.GetComponent<Text>().text);
-			int basic = save.Currency.Basic.Balance;
-			redeem.RedeemFishNow();
-			// A medium fish's full reward: "Awards.DailyCatch.Medium.Basic" at 100%.
-			Assert.Equal(basic + 20, save.Currency.Basic.Balance);
-			Assert.Null(save.DailyCatch.GetFishInSlot(0));
-
-			for (int slot = 0; slot < 6; slot++)
-			{
-				Assert.True(save.DailyCatch.SaveFishForLaterRedemptionInAnySlot(TestSupport.Bass(), game));
-			}
-			Assert.False(save.DailyCatch.SaveFishForLaterRedemptionInAnySlot(TestSupport.Bass(), game));
-		}
-
 		// Job 23
 		[Fact]
 		public void DailySpinFromTheGlobePaysThePickedCardOnceADay()
@@ -324,11 +288,19 @@ namespace Tests
 			Assert.Equal(rap + 20, (int)save.GameData.Player.Raputation);
 			Assert.Empty(save.GameData.UnclaimedAwards);
 			Assert.Equal("", menu.AwardsCount.text);
-			// The daily catch tab shows its page in place of the rewards.
+			// The daily catch tab shows its page in place of the rewards; a matured kept fish's cell opens its redemption, which offers the bonus.
+			Assert.True(save.DailyCatch.SaveFishForLaterRedemptionInAnySlot(TestSupport.Bass(), TestSupport.NewSoloGame(save)));
+			TestSupport.SetClock(save.DailyCatch.GetRedemptionTime(save.DailyCatch.GetFishInSlot(0)));
 			var dialog = Find<ClaimDialog>();
 			dialog.DailyCatchToggle.OnPointerClick(null);
+			StandInEngine.Run(1);
 			Assert.True(dialog.DailyCatch.gameObject.activeInHierarchy);
 			Assert.False(dialog.RewardView.gameObject.activeSelf);
+			dialog.DailyCatch.GetComponentsInChildren<ClaimDialogDailyCatchCell>().Single(c => c.CellIndex == 0).ActiveState.GetComponent<Button>().onClick.Invoke();
+			StandInEngine.Run(3);
+			GameObject bonus = Find<DailyCatchController>().BonusCollectionButton;
+			Assert.True(bonus.activeSelf);
+			Assert.StartsWith("Collect\n+25", bonus.GetComponent<Text>().text);
 		}
 
 		// Job 28
