@@ -70,6 +70,13 @@ public static partial class GameScenes
 		return Attach<T>(parent.gameObject, name);
 	}
 
+	/// <summary>A button as the screens build them: a press plays the click sound.</summary>
+	static Button Clicking(Button button)
+	{
+		button.gameObject.AddComponent<UIButtonAudioTrigger>();
+		return button;
+	}
+
 	/// <summary>A label placed on a badge of its own (the code shows or hides the badge, its parent).</summary>
 	static void OnBadge(Component label)
 	{
@@ -95,6 +102,14 @@ public static partial class GameScenes
 		HUDController hud = overlay.HUD = Attach<HUDController>(go, "HUD");
 		hud.Owner = overlay;
 		hud.RaputationDisplayer = Attach<LevelCircle>(hud, "Level");
+		// The level-up banner: its clip shows the new level, then hides the banner.
+		var banner = Attach<LevelUpBanner>(hud, "LevelUpBanner");
+		banner.Owner = hud;
+		hud.LevelUpBanner = banner.gameObject;
+		Animator bannerAnimator = banner.gameObject.AddComponent<Animator>();
+		bannerAnimator.AddClipEvent("", "UpdateDisplayedLevel", 0.5f);
+		bannerAnimator.AddClipEvent("", "FinishAnimation", 2f);
+		banner.gameObject.SetActive(false);
 		hud.FreeGiftBanner = Attach<FreeGift>(hud, "FreeGift");
 		hud.FreeGiftBanner.gameObject.AddComponent<Animator>();
 		hud.FreeGiftBanner.Owner = hud;
@@ -139,7 +154,7 @@ public static partial class GameScenes
 			globe.TipSheetSaleBanner = Attach<SaleBanner>(globe, "TipSheetSaleBanner");
 			var viewport = Attach<ScrollableViewport>(globe, "Globe");
 			RectTransform content = viewport.GetComponent<ScrollRect>().content = Attach<RectTransform>(viewport, "Content");
-			globe.DailySpinButtons = new[] { Attach<Button>(content, "DailySpin").gameObject };
+			globe.DailySpinButtons = new[] { DailySpinButton(globe, content, "largemouthbass") };
 			globe.LakeIconsOnGlobe = new[] { "lakeMinnetonka", "lakePowell" }.Select((id, i) => {
 				var icon = Attach<LakeIconIdentifier>(content, id);
 				icon.tackleBoxID = id;
@@ -149,6 +164,21 @@ public static partial class GameScenes
 				return icon;
 			}).ToArray();
 		});
+	}
+
+	/// <summary>A daily spin button: its lock icon and countdown, the fish its cards show; a press opens the daily spin.</summary>
+	static GameObject DailySpinButton(GlobeMapController globe, Component parent, string fishID)
+	{
+		Button button = Clicking(Attach<Button>(parent, "DailySpin"));
+		var invoker = button.gameObject.AddComponent<PickOneInvokerButton>();
+		invoker.Owner = globe;
+		invoker.FishID = fishID;
+		invoker.LockedIcon = Attach<Image>(button, "LockedIcon").gameObject;
+		Text timer = Attach<Text>(button, "Timer");
+		invoker.Timer = timer.gameObject.AddComponent<CountdownTimer>();
+		invoker.Timer.Timer = timer;
+		button.onClick.AddPersistentListener(invoker, "OpenDialog");
+		return button.gameObject;
 	}
 
 	/// <summary>
@@ -166,7 +196,7 @@ public static partial class GameScenes
 			map.AvailableButton = Attach<Button>(templates, "AvailableButton");
 			map.LockedButton = Attach<Button>(templates, "LockedButton");
 			foreach (Button b in new[] { map.NewButton, map.AvailableButton, map.LockedButton })
-				b.gameObject.AddComponent<Animator>();
+				Clicking(b).gameObject.AddComponent<Animator>();
 			Attach<Text>(map.LockedButton, "Level");
 			Attach<SaleBanner>(map.LockedButton);
 			map.Info = Attach<LakeMapInfoPanel>(map, "Info");
@@ -224,6 +254,7 @@ public static partial class GameScenes
 		T page = Attach<T>(shop, name);
 		page.gameObject.SetActive(false);
 		page.gameObject.AddComponent<ScrollRect>().content = page.Content.AddComponent<RectTransform>();
+		page.gameObject.AddComponent<HorizontalScrollSnap>().scrollRect = page.GetComponent<ScrollRect>();
 		return page;
 	}
 
@@ -278,7 +309,12 @@ public static partial class GameScenes
 			redeemAnimation.enabled = false;
 			redeemAnimation.AddClipEvent("", "FinishedAnimatingRedeem", 1.5f);
 			RewardDisplayer(redeem.gameObject.AddComponent<DailyCatchRewardDisplayer>());
-			Attach<Text>(redeem.BonusCollectionButton, "Label");
+			// The bonus button's label on the button itself: the code looks it up while the button is hidden.
+			redeem.BonusCollectionButton.AddComponent<Text>();
+			// Its buttons: collect, collect with the bonus, finish waiting.
+			Clicking(Attach<Button>(redeem, "Collect")).onClick.AddPersistentListener(redeem, "RedeemFishNow");
+			Clicking(redeem.BonusCollectionButton.AddComponent<Button>()).onClick.AddPersistentListener(redeem, "RedeemFishNowWithBonus");
+			Clicking(redeem.FinishWaitingButton.AddComponent<Button>()).onClick.AddPersistentListener(redeem, "FinishWaiting");
 		});
 	}
 
@@ -292,7 +328,10 @@ public static partial class GameScenes
 
 	static readonly string[] YesNoCancel = { "Yes", "No", "Cancel" };
 
-	/// <summary>A dialog prefab: its component, its buttons (yes/no/cancel, each with its label) in a row, then its own parts.</summary>
+	/// <summary>
+	/// A dialog prefab: its component, its buttons (yes/no/cancel, each with its label) in a row, each joined to the dialog's handler
+	/// of its name ("OK" answers yes), then its own parts.
+	/// </summary>
 	static void DialogPrefab<T>(string name, Action<T> wire = null, string[] buttons = null) where T : Dialog
 	{
 		StandInEngine.RegisterPrefab(name, go => {
@@ -300,8 +339,9 @@ public static partial class GameScenes
 			StandInEngine.FillPlaceholders(dialog);
 			GameObject row = NewChild(go, "Buttons");
 			dialog.Buttons = (buttons ?? YesNoCancel).Select(label => {
-				Button button = Attach<Button>(row, label);
+				Button button = Clicking(Attach<Button>(row, label));
 				Attach<Text>(button, "Label");
+				button.onClick.AddPersistentListener(dialog, label == "OK" ? "Yes" : label);
 				return button;
 			}).ToArray();
 			if (wire != null)
@@ -325,6 +365,9 @@ public static partial class GameScenes
 		DialogPrefab<Dialog>("Dialog", alert => {
 			GameObject row = alert.Buttons[0].transform.parent.gameObject;
 			alert.ButtonSpacers = new[] { NewChild(row, "CancelSpacer"), NewChild(row, "NoSpacer") };
+			Toggle hideForever = Attach<Toggle>(alert, "HideForever");
+			hideForever.onValueChanged.AddPersistentListener(alert, "set_HideForever");
+			alert.HideForeverToggle = hideForever.gameObject;
 		});
 		// Dialogs that are the plain alert with their own text and art.
 		// (WaitDialog and SwitchAccountDialog: GameScenes.Online.cs.)
@@ -333,7 +376,8 @@ public static partial class GameScenes
 			DialogPrefab<Dialog>(name);
 		DialogPrefab<ConfirmDialog>("ConfirmDialog");
 		DialogPrefab<CurrencyInfoDialog>("CurrencyInfo");
-		DialogPrefab<StartDialog>("StartDialog");
+		DialogPrefab<StartDialog>("StartDialog", start =>
+			Clicking(Attach<Button>(start, "LearnMore")).onClick.AddPersistentListener(start, "LearnMoreAboutCloudSaving"));
 		DialogPrefab<SignInErrorDialog>("SignInErrorDialog");
 		DialogPrefab<LureWonDialog>("LureWonDialog");
 		DialogPrefab<RedeemCodeDialog>("RedeemCodeDialog");
@@ -352,13 +396,25 @@ public static partial class GameScenes
 		});
 		DialogPrefab<TournamentStandingsDialog>("TournamentStandingsDialog");
 		DialogPrefab<TournamentSubmissionDialog>("TournamentSubmissionDialog");
-		DialogPrefab<SettingsDialog>("SettingsDialog", settings => {
+		DialogPrefab<SettingsDialog>("SettingsDialog", buttons: new[] { "Dismiss" }, wire: settings => {
 			// The volume sliders span the mixer's -40..0 dB (the left end mutes).
 			foreach (Slider slider in new[] { settings.SoundVolume, settings.MusicVolume, settings.BackgroundVolume })
 			{
 				slider.minValue = -40;
 				slider.maxValue = 0;
+				slider.onValueChanged.AddPersistentListener(settings, "UpdateVolumes");
 			}
+			// The toggles and buttons joined to the dialog's handlers; the version label.
+			settings.MetricImperialUnits.onValueChanged.AddPersistentListener(settings, "SetImperial");
+			settings.Vibration.onValueChanged.AddPersistentListener(settings, "SetVibrationEnabled");
+			settings.PatternDisplay.onValueChanged.AddPersistentListener(settings, "SetJigPatternDisplayEnabled");
+			Clicking(settings.GoogleButton.AddComponent<Button>()).onClick.AddPersistentListener(settings, "GoogleLoginLogout");
+			foreach (GameObject facebook in new[] { settings.FacebookConnectButton, settings.FacebookLogoutButton })
+				Clicking(facebook.AddComponent<Button>()).onClick.AddPersistentListener(settings, "FacebookLoginLogout");
+			foreach (string replay in new[] { "ReplayTutorial", "ReplayCastingTutorial" })
+				Clicking(Attach<Button>(settings, replay)).onClick.AddPersistentListener(settings, replay);
+			Clicking(Attach<Button>(settings.RemoteCacheSettings, "DeleteAllScenes")).onClick.AddPersistentListener(settings, "DeleteAllScenes");
+			Attach<VersionInfoTextField>(settings, "Version");
 		});
 		DialogPrefab<LeaderboardsDialog>("LeaderboardsDialog", boards => {
 			// The fish boards' template row of three cells (name, icon), and the score list's template row.
@@ -367,7 +423,7 @@ public static partial class GameScenes
 				Attach<LeaderboardsDialogFishCell>(fishRow, "Cell" + i);
 			Attach<LeaderboardsDialogRow>(boards.Rungs, "Row");
 		});
-		DialogPrefab<PickOneDialog>("PickOneDialog");
+		DialogPrefab<PickOneDialog>("PickOneDialog", WirePickOneDialog, new[] { "Dismiss" });
 		DialogPrefab<TournamentPrizesDialog>("TournamentPrizesDialog", prizes => {
 			// The rows first in their list (a row's place is its sibling index), each prize container holding its first prize label.
 			GameObject list = NewChild(prizes.gameObject, "Places");
@@ -388,6 +444,19 @@ public static partial class GameScenes
 			// The avatar sharing toggle on its own row (shown only with an identity).
 			GameObject row = NewChild(appearance.gameObject, "ShareAvatarRow");
 			appearance.ShareAvatar.transform.SetParent(row.transform, false);
+			// Each choice a toggle of its group, joined to its setter (a character's stored value is one above its index).
+			foreach (Toggle[] choices in new[] { appearance.Characters, appearance.SkinColors })
+			{
+				ToggleGroup group = Attach<ToggleGroup>(appearance, "Group");
+				for (int i = 0; i < choices.Length; i++)
+				{
+					choices[i].group = group;
+					choices[i].onValueChanged.AddPersistentListener(appearance, choices == appearance.Characters ? "SetCharacter" : "SetSkinColor",
+						choices == appearance.Characters ? i + 1 : i);
+				}
+			}
+			appearance.ShareAvatar.onValueChanged.AddPersistentListener(appearance, "SetShareAvatar");
+			Clicking(appearance.EditNameButton.AddComponent<Button>()).onClick.AddPersistentListener(appearance, "EditName");
 		});
 		foreach (string name in new[] { "GUSDialog", "GUSAltDialog" })
 			DialogPrefab<GUSDialog>(name, gus => {
@@ -456,7 +525,49 @@ public static partial class GameScenes
 				inbox.LoadingPrefab = Attach<Rebar.Sauron.InboxMessageDisplayer>(go, "LoadingPrefab");
 				inbox.NoActionPrefab = Attach<Rebar.Sauron.InboxMessageDisplayer>(go, "NoActionPrefab");
 				inbox.ActionPrefab = Attach<Rebar.Sauron.InboxMessageDisplayer>(go, "ActionPrefab");
+				AddInboxAdCell(inbox.MessageContainer);
 			});
+	}
+
+	/// <summary>
+	/// The daily spin: the grid of nine cards (a card's press picks it; its toss clip turns it over and pays, its reveal and hide clips
+	/// turn the missed prizes over and back), the hidden retry rows with their buttons and try count.
+	/// </summary>
+	static void WirePickOneDialog(PickOneDialog dialog)
+	{
+		GridLayoutGroup grid = dialog.FishContainer.AddComponent<GridLayoutGroup>();
+		for (int i = 0; i < DailySpinData.NumberOfOptions; i++)
+		{
+			GameObject cell = NewChild(grid.gameObject, "Option" + i);
+			cell.AddComponent<RectTransform>();
+			var option = cell.AddComponent<PickOneDialogOption>();
+			option.Button = Clicking(cell.AddComponent<Button>());
+			option.Button.onClick.AddPersistentListener(dialog, "PickedOne", option);
+			option.Animator = cell.AddComponent<Animator>();
+			option.Animator.AddClipEvent("Toss", "ToggleResult", 0.5f);
+			option.Animator.AddClipEvent("Toss", "FinishedDisplay", 1f);
+			option.Animator.AddClipEvent("Reveal", "ToggleResult", 0.5f);
+			option.Animator.AddClipEvent("Hide", "ToggleResult", 0.5f);
+			StandInEngine.FillPlaceholders(option);
+		}
+		dialog.RetryCountLabels = new[] { Attach<Text>(dialog.RetryWithVideoOptions, "RetryCount") };
+		Clicking(Attach<Button>(dialog.RetryWithVideoOptions, "WatchVideo")).onClick.AddPersistentListener(dialog, "WatchVideo");
+		Clicking(Attach<Button>(dialog.RetryWithPaymentOptions, "PurchaseRetry")).onClick.AddPersistentListener(dialog, "PurchaseRetry");
+		Clicking(Attach<Button>(dialog.NoRetryOptions, "Dismiss")).onClick.AddPersistentListener(dialog, "Dismiss");
+		foreach (GameObject options in new[] { dialog.RetryWithVideoOptions, dialog.RetryWithPaymentOptions, dialog.NoRetryOptions })
+			options.SetActive(false);
+	}
+
+	/// <summary>
+	/// The inbox's native ad cell among the message cells (its title, the ad's fields, its button) and the hidden cell that takes its
+	/// place when no ad loads.
+	/// </summary>
+	static void AddInboxAdCell(GameObject messages)
+	{
+		var ad = Attach<Rebar.Sauron.InboxNativeAdDisplayer>(messages, "NativeAd");
+		ad.AdButtons = new[] { Clicking(ad.ButtonText.gameObject.AddComponent<Button>()) };
+		ad.failstateAdReplacement.transform.SetParent(messages.transform, false);
+		ad.failstateAdReplacement.SetActive(false);
 	}
 
 	/// <summary>
@@ -488,10 +599,34 @@ public static partial class GameScenes
 			var cell = Attach<ClaimDialogDailyCatchCell>(page, "Slot" + i);
 			cell.CellIndex = i;
 			RewardDisplayer(cell.gameObject.AddComponent<DailyCatchRewardDisplayer>());
+			// A kept fish's press opens its redemption; a locked slot's buy button buys the slot.
+			Clicking(cell.ActiveState.AddComponent<Button>()).onClick.AddPersistentListener(page, "GotoFishRedeemScreen", cell);
+			Clicking(cell.PurchaseButton).onClick.AddPersistentListener(page, "PurchaseSlot", cell);
 		}
 		GameObject achievements = NewChild(dialog.gameObject, "Achievements");
-		dialog.AchievementRow = Attach<TieredAchievementRow>(achievements, "AchievementRow");
-		dialog.AchievementRow.gameObject.AddComponent<Animator>();
+		achievements.SetActive(false);
+		TieredAchievementRow achievement = dialog.AchievementRow = Attach<TieredAchievementRow>(achievements, "AchievementRow");
+		achievement.gameObject.AddComponent<Animator>();
+		achievement.Stars = Enumerable.Range(0, 3).Select(i => Attach<RawImage>(achievement, "Star" + i)).ToArray();
+		achievement.Awards = new[] { Attach<Text>(achievement.WithSponsorship, "Award"), Attach<Text>(achievement.WithoutSponsorship, "Award") };
+		achievement.Sponsorships = new[] { Attach<Image>(achievement.WithSponsorship, "Sponsor") };
+		// The tabs: each shows its page.
+		ToggleGroup tabs = Attach<ToggleGroup>(dialog, "Tabs");
+		Toggle rewardsTab = Attach<Toggle>(tabs, "RewardsToggle");
+		rewardsTab.isOn = true;
+		foreach (var tab in new[] { Tuple.Create(rewardsTab, dialog.RewardView.gameObject), Tuple.Create(dialog.DailyCatchToggle, page.gameObject),
+			Tuple.Create(dialog.AchievementsToggle, achievements) })
+		{
+			tab.Item1.group = tabs;
+			tab.Item1.onValueChanged.AddPersistentListener(tab.Item2, "SetActive");
+		}
+		// The dialog's own buttons: the bonus day's video, a promo code, the platform's achievements.
+		Clicking(dialog.DoublePayoutWatchVideoRow.AddComponent<Button>()).onClick.AddPersistentListener(dialog, "WatchDoublePayoutVideo");
+		Clicking(Attach<Button>(dialog, "RedeemCode")).onClick.AddPersistentListener(dialog, "RedeemCode");
+		Clicking(dialog.NativeAchievementsButton.AddComponent<Button>()).onClick.AddPersistentListener(dialog, "ShowNativeAchievements");
+		// Each row's claim button claims its award.
+		foreach (GenericClaimDialogRow row in dialog.GetComponentsInChildren<GenericClaimDialogRow>(true))
+			Clicking(row.ClaimButton.AddComponent<Button>()).onClick.AddPersistentListener(row, row is ClaimDialogPromoCodeRow ? "Claim" : "ClaimAward");
 		foreach (Text label in new[] { dialog.AwardCountLabel, dialog.DailyCatchCountLabel, dialog.AchievementCountLabel })
 			OnBadge(label);
 	}
@@ -505,5 +640,6 @@ public static partial class GameScenes
 		card.NormalFishRow = Attach<PlayerCardDialogFishRow>(card.FishList, "NormalFishRow");
 		Attach<PlayerCardSponsorCell>(card.SponsorList);
 		card.BorderLevelColors = new[] { Color.white, Color.green, Color.blue, Color.red, Color.black };
+		Clicking(card.EditButton.AddComponent<Button>()).onClick.AddPersistentListener(card, "EditPlayer");
 	}
 }

@@ -136,34 +136,5 @@ namespace Tests
             Assert.True(save.DailyCatch.SaveFishForLaterRedemptionInAnySlot(TestSupport.Bass(), game));
             Assert.Equal(DailyCatchManager.SlotStatus.Locked, save.DailyCatch.GetSlotStatus(4));
         }
-
-        // Job 23
-        [Fact]
-        public void DailySpinPaysFromTheMatrixOnceADayAndReturnsTheNextDay()
-        {
-            var save = NewSave();
-            var spin = save.GameData.DailySpin;
-            Assert.True(save.Schedule.UpdateDailySpinAvailable());
-            Assert.Equal(DailySpinData.NumberOfOptions, spin.GetAvailableIndices().Length);
-
-            var context = new EvaluatorVariables();
-            save.AddToContext(context);
-            var dialog = new GameObject("PickOne").AddComponent<PickOneDialog>();
-            // Luck 0 of the size-0 payouts lands on the first one, spinCoins: 25 coins.
-            var award = dialog.GetAward(context, 0, 0);
-            int basic = save.Currency.Basic.Balance;
-            spin.ChoseEntry(0);
-            save.Schedule.DailySpinActivated();
-            Assert.True(award.ApplyAwards(save, "dailySpin"));
-            Assert.Equal(basic + 25, save.Currency.Basic.Balance);
-
-            // The same day: no second free pick (PickOneDialog needs all nine or a retry).
-            save.Schedule.UpdateDailySpinAvailable();
-            Assert.False(spin.GetAvailableIndices().Length == DailySpinData.NumberOfOptions || spin.HasRetry);
-
-            TestSupport.SetClock(Start.AddDays(1));
-            Assert.True(save.Schedule.UpdateDailySpinAvailable());
-            Assert.Equal(DailySpinData.NumberOfOptions, spin.GetAvailableIndices().Length);
-        }
     }
 }

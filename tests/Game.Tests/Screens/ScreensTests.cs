@@ -208,6 +208,33 @@ namespace Tests
 			Assert.Same(powell, Find<LakeMapController>().Lake);
 		}
 
+		// Job 23
+		[Fact]
+		public void DailySpinFromTheGlobePaysThePickedCardOnceADay()
+		{
+			SaveGame save = NewSave();
+			UnityEngine.Random.InitState(23);
+			var globe = Open<GlobeMapController>("GlobeMap");
+			globe.DailySpinButtons.Single(b => b.activeSelf).GetComponent<Button>().onClick.Invoke();
+			StandInEngine.Run(2);
+			PickOneDialogOption[] cards = Find<PickOneDialog>().FishContainer.GetComponentsInChildren<PickOneDialogOption>();
+			Assert.Equal(DailySpinData.NumberOfOptions, cards.Length);
+			PickOneDialogOption card = cards.First(c => c.Payout.GetBasicCurrency() != null);
+			int basic = save.Currency.Basic.Balance + (int)card.Payout.GetBasicCurrency().Amount;
+
+			// The card's toss clip ends in the payout.
+			card.Button.onClick.Invoke();
+			StandInEngine.Run(40);
+			Assert.Equal(1, save.GameData.DailySpin.TryCount);
+			Assert.Equal(basic, save.Currency.Basic.Balance);
+			// The same day: no second free pick (PickOneDialog needs all nine or a retry); the next day, a new round.
+			save.Schedule.UpdateDailySpinAvailable();
+			Assert.False(save.GameData.DailySpin.GetAvailableIndices().Length == DailySpinData.NumberOfOptions || save.GameData.DailySpin.HasRetry);
+			TestSupport.SetClock(GameTime.Now.AddDays(1));
+			Assert.True(save.Schedule.UpdateDailySpinAvailable());
+			Assert.Equal(DailySpinData.NumberOfOptions, save.GameData.DailySpin.GetAvailableIndices().Length);
+		}
+
 		// Job 5
 		[Fact]
 		public void GoFishFromASpotStartsItsGameAndALockedSpotIsBought()
@@ -289,8 +316,9 @@ namespace Tests
 			StandInEngine.Run(2);
 			var row = Find<ClaimDialog>().RewardView.ContentView.GetComponentsInChildren<ClaimDialogRow>().Single();
 			Assert.Equal(challenge.GetGoalText(null, save), row.Description.text);
-			row.ClaimAward();
-			row.ClaimAward();
+			Button claim = row.ClaimButton.GetComponent<Button>();
+			claim.onClick.Invoke();
+			claim.onClick.Invoke();
 			StandInEngine.Run(2);
 			Assert.True(row);
 			// The claimed row hides, and is gone when its clip ends.
@@ -301,6 +329,19 @@ namespace Tests
 			Assert.Equal(rap + 20, (int)save.GameData.Player.Raputation);
 			Assert.Empty(save.GameData.UnclaimedAwards);
 			Assert.Equal("", menu.AwardsCount.text);
+			// The daily catch tab shows its page in place of the rewards; a matured kept fish's cell opens its redemption, which offers the bonus.
+			Assert.True(save.DailyCatch.SaveFishForLaterRedemptionInAnySlot(TestSupport.Bass(), TestSupport.NewSoloGame(save)));
+			TestSupport.SetClock(save.DailyCatch.GetRedemptionTime(save.DailyCatch.GetFishInSlot(0)));
+			var dialog = Find<ClaimDialog>();
+			dialog.DailyCatchToggle.OnPointerClick(null);
+			StandInEngine.Run(1);
+			Assert.True(dialog.DailyCatch.gameObject.activeInHierarchy);
+			Assert.False(dialog.RewardView.gameObject.activeSelf);
+			dialog.DailyCatch.GetComponentsInChildren<ClaimDialogDailyCatchCell>().Single(c => c.CellIndex == 0).ActiveState.GetComponent<Button>().onClick.Invoke();
+			StandInEngine.Run(3);
+			GameObject bonus = Find<DailyCatchController>().BonusCollectionButton;
+			Assert.True(bonus.activeSelf);
+			Assert.StartsWith("Collect\n+25", bonus.GetComponent<Text>().text);
 		}
 
 		// Job 28
