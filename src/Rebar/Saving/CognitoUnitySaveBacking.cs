@@ -57,11 +57,11 @@ namespace Rebar.Saving
         }
 
         /// <summary>
-        /// The store's id of the signed-in account, once known.
+        /// The store's id of the signed-in account: empty until known (the session's parameters send it while syncing).
         /// </summary>
         public string CognitoIdentityID
         {
-            get { return CanSync ? PlayerPrefs.GetString(IdentityIDKey + Login, null) : null; }
+            get { return CanSync ? PlayerPrefs.GetString(IdentityIDKey + Login, string.Empty) : null; }
         }
 
         public void CacheCognitoIdentityID()
@@ -85,7 +85,7 @@ namespace Rebar.Saving
                 return;
             }
             string login = Login;
-            if (CognitoIdentityID != null)
+            if (!string.IsNullOrEmpty(CognitoIdentityID))
             {
                 callback?.Invoke(CognitoIdentityID);
                 return;
