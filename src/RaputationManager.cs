@@ -18,7 +18,7 @@ public class RaputationManager
 	
 	SaveGame SaveGame;
 	
-	public AwardData LastLevelUpReward;
+	public AwardData LastLevelUpReward = new AwardData();
 	
 	public RaputationManager(SaveGame saveGame)
 	{

@@ -167,6 +167,24 @@ namespace Tests
 			Assert.Null(MessageQueue.ActiveQueue);
 		}
 
+		[Fact]
+		public void ALevelReachedInAnEarlierRunShowsItsScreenAtTheNextLaunch()
+		{
+			// The level's reward was applied in the run that reached it; this run's reward is none.
+			SaveGame save = NewSave();
+			save.GameData.Player.Raputation = RaputationCalculator.TotalRaputationForLevel(3);
+			save.Raputation.UnlockOnStart();
+			var exceptions = new System.Collections.Generic.List<string>();
+			Action<LogType, string> record = (type, message) => { if (type == LogType.Exception) exceptions.Add(message); };
+			StandInEngine.LogReceived += record;
+			Open<MainMenuController>("MainMenu");
+			Assert.True(LevelUpController.DisplayIfNecessary(save));
+			StandInEngine.Run(5);
+			StandInEngine.LogReceived -= record;
+			Assert.Equal("3", Find<LevelUpController>().LevelNumber.text);
+			Assert.Empty(exceptions);
+		}
+
 		// Job 4
 		[Fact]
 		public void GlobePicksTheSavesLakeAndGoesToALicensedLakesMap()
