@@ -282,6 +282,7 @@ public static partial class GameScenes
 	static LevelUpController AddLevelUp()
 	{
 		return AddScene<LevelUpController>(levelUp => {
+			levelUp.LevelTitle = Attach<SmallCaps>(levelUp, "LevelTitle");
 			levelUp.UnlockedContainer = UnlockList(levelUp, "Unlocked");
 			levelUp.NextLevelUnlockedContainer = UnlockList(levelUp, "NextLevelUnlocked");
 			var reward = Attach<Animator>(levelUp, "Reward");
@@ -485,6 +486,7 @@ public static partial class GameScenes
 			var poster = go.AddComponent<TournamentPoster>();
 			StandInEngine.FillPlaceholders(poster);
 			poster.CountdownTimer = Attach<CountdownTimer>(go);
+			poster.Title = Attach<AllCaps>(go, "Title");
 			// The fee buttons (alone, or beside sharing), each with its fee label; a row per prize group with its first prize label.
 			poster.CostButtons = new[] { poster.LockedTripCost, poster.LockedTripCostOrShare }.Select(choice => Attach<Button>(choice, "CostButton")).ToArray();
 			poster.Costs = poster.CostButtons.Select(button => Attach<Text>(button, "Cost")).ToArray();
