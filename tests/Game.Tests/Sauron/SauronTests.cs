@@ -174,15 +174,20 @@ namespace Tests
 			const string promptedKey = "RatingsPromptManager:lastPromptedTime";
 			Reset("{\"app\":{\"ratingsPromptEnabled\":\"true\"}}");
 			string version = Application.version;
+			// One frame 25 minutes long: a session long enough for the prompt.
+			void PlayASession()
+			{
+				StandInEngine.FrameLength = 25 * 60;
+				StandInEngine.Step();
+				StandInEngine.FrameLength = 1f / 30f;
+			}
 			try
 			{
 				Application.version = "2.0";
 				PlayerPrefs.SetString("RatingsPromptManager:lastRatedVersion", "2.0");
 				Initialize();
 				Assert.True(TestSupport.StepUntil(() => Sauron.Instance.GetAppDictionary().ContainsKey("ratingsPromptEnabled")));
-				StandInEngine.FrameLength = 25 * 60;
-				StandInEngine.Step();
-				StandInEngine.FrameLength = 1f / 30f;
+				PlayASession();
 				RatingsPromptManager.Show();
 				StandInEngine.Step();
 				Assert.False(PlayerPrefs.HasKey(promptedKey));
@@ -193,9 +198,7 @@ namespace Tests
 				RatingsPromptManager.Show();
 				StandInEngine.Step();
 				Assert.False(PlayerPrefs.HasKey(promptedKey));
-				StandInEngine.FrameLength = 25 * 60;
-				StandInEngine.Step();
-				StandInEngine.FrameLength = 1f / 30f;
+				PlayASession();
 				RatingsPromptManager.Show();
 				StandInEngine.Step();
 				Assert.True(PlayerPrefs.HasKey(promptedKey));

@@ -155,12 +155,18 @@ namespace Tests
 				}
 				finally
 				{
-					facebook.Logout(null);
-					CognitoUnitySaveBacking.ServerURL = null;
-					Environment.SetEnvironmentVariable("GAME_TEST_USER_ID", null);
-					Environment.SetEnvironmentVariable("GAME_TEST_USER_NAME", null);
+					SignOut(facebook);
 				}
 			}
+		}
+
+		/// <summary>Signs the test's Facebook user out and forgets the cloud server and the user.</summary>
+		static void SignOut(IdentityProviderFacebook facebook)
+		{
+			facebook.Logout(null);
+			CognitoUnitySaveBacking.ServerURL = null;
+			Environment.SetEnvironmentVariable("GAME_TEST_USER_ID", null);
+			Environment.SetEnvironmentVariable("GAME_TEST_USER_NAME", null);
 		}
 
 		[Fact]
@@ -193,10 +199,7 @@ namespace Tests
 				}
 				finally
 				{
-					facebook.Logout(null);
-					CognitoUnitySaveBacking.ServerURL = null;
-					Environment.SetEnvironmentVariable("GAME_TEST_USER_ID", null);
-					Environment.SetEnvironmentVariable("GAME_TEST_USER_NAME", null);
+					SignOut(facebook);
 				}
 			}
 		}
