@@ -52,4 +52,11 @@ public class SplashSceneController : MonoBehaviour
 		}
 		AldedexSaveManager.Instance.CurrentSaveGame.Prefs.GotoFirstScene();
 	}
+
+	/// <summary>The splash's dialog root goes with it: a message on show is hidden, and shown again under the next root (the overlay's).</summary>
+	void OnDestroy()
+	{
+		if (MessageQueue.DialogRoot == DialogRoot)
+			MessageQueue.DialogRoot = null;
+	}
 }

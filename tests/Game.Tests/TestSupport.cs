@@ -53,6 +53,8 @@ namespace Tests
 			// The save an earlier test made current drops its notification observers.
 			if (AldedexSaveManager.Instance != null)
 				AldedexSaveManager.Instance.CurrentSaveGame?.ResignCurrentGame();
+			// The process's message queues outlive the engine: the game's messages an earlier test left go with its world, as when a save reloads.
+			NotificationCenter.DefaultCenter.PostNotification("SaveManagerDataWillReload", null);
 			StandInEngine.Reset();
 			dataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "GameTests", Guid.NewGuid().ToString("N"));
 			Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
@@ -72,6 +74,9 @@ namespace Tests
 			typeof(InboxManager).GetField("checkingForMail", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(InboxManager.Instance, false);
 			// The process's app actions outlive the engine too: the overlays of earlier tests stop hearing them.
 			typeof(AdvertisingEvents).GetField("AppAction", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(AdvertisingEvents.Instance, null);
+			// So do its lake downloads: one that an earlier test's unlock started died with its coroutines.
+			((System.Collections.IDictionary)typeof(LevelDownloadManager<Lake>).GetField("Downloaders", BindingFlags.NonPublic | BindingFlags.Instance)
+				.GetValue(LakeDownloadManager.Instance)).Clear();
 			ConfigurationFileLoader.ServerBaseUrl = null;
 			CognitoUnitySaveBacking.ServerURL = null;
 			PromoCodeRedeemer.ServerURL = null;

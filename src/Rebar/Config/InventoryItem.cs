@@ -38,11 +38,12 @@ namespace Rebar.Config {
 		}
 
 		/// <summary>
-		/// The first store item that the save may buy now (unlocked and not hidden); null if none.
+		/// The first store item that the save is shown (not hidden), locked or not: callers check the unlock themselves and
+		/// show a locked item with its level; null if none.
 		/// </summary>
 		public StoreItem GetStoreItem(ISaveGameBase saveGame = null) {
 			return PreferredStoreItems.Select(e => ConfigurationFile.Instance.Store.Get(e))
-				.FirstOrDefault(e => e != null && e.GetUnlocked(saveGame) && !e.GetHidden(saveGame));
+				.FirstOrDefault(e => e != null && !e.GetHidden(saveGame));
 		}
 
 		/// <summary>

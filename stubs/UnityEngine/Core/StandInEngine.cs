@@ -811,8 +811,10 @@ namespace UnityEngine
 				return map.TryGetValue(unityObject, out mapped) ? mapped : value;
 			}
 			Type type = value.GetType();
-			if (type.IsValueType || depth > 10)
-				return type.IsValueType ? value : null;
+			// A [Serializable] struct of the game's is copied field by field, so its object links are mapped too.
+			bool plainValue = type.IsValueType && (type.IsPrimitive || type.IsEnum || IsEngineType(type) || !type.IsDefined(typeof(SerializableAttribute), false));
+			if (plainValue || depth > 10)
+				return plainValue ? value : null;
 			Array array = value as Array;
 			if (array != null)
 			{

@@ -42,9 +42,9 @@ namespace Tests
                 Assert.Equal(1, save.GameData.Achievements.GetTrackedData("fishCaught"));
                 Assert.Equal(2, save.GameData.Player.TotalLeaderboardScoresSubmitted);
 
-                // After the outing: the fish-caught and the lake's top-angler leaderboards.
+                // After the outing: the fish-caught, the lake's and the global top-angler leaderboards.
                 game.EndOuting();
-                Assert.Equal(4, save.GameData.Player.TotalLeaderboardScoresSubmitted);
+                Assert.Equal(5, save.GameData.Player.TotalLeaderboardScoresSubmitted);
                 Assert.Equal(1, save.GameData.Schedule.ConsecutiveSoloGames);
             }
             finally

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using Prime31;
@@ -74,6 +75,13 @@ namespace Tests
 			Assert.Equal(50, save.Currency.Basic.Balance);
 			Assert.Equal(rods + 1, save.Inventory["rod_spinner1"]);
 			Assert.Empty(shown);
+
+			// The lines page at level 1 lists the family's lines, the one unlocked at level 2 with its level badge.
+			shop.ShowLines();
+			var lines = shop.Line.Content.GetComponentsInChildren<ShopDisplayItemFishingLine>();
+			Assert.Equal(2, lines.Length);
+			Assert.Equal(new[] { false, true }, lines.Select(line => line.Locked.activeSelf));
+			Assert.Equal("LVL 2", lines[1].UnlockLevel.text);
 
 			// 100 needed, 50 held: the "not enough coins" offer, nothing spent or given.
 			Display(save, "reel_spinner1").Purchase();

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -25,11 +26,20 @@ namespace Tests
 			Assert.True(TestSupport.StepUntil(() => SceneManager.GetActiveScene().name == "FishingUI"));
 			Assert.IsType<TutorialGame>(Object.FindObjectOfType<LakeController>().Game);
 
+			// Relaunched at level 5 with a lake left locked: the missed-unlocks notice, queued at the splash, shows under the
+			// overlay with its own title alone.
 			AldedexSaveManager.Instance.CurrentSaveGame.Tutorials.SetHasSeenTutorial(Tutorial.FishingPartTwo);
+			AldedexSaveManager.Instance.CurrentSaveGame.GameData.Player.Raputation = RaputationCalculator.TotalRaputationForLevel(5);
 			AldedexSaveManager.Instance.SaveData(false);
 			TestSupport.Reset(dataDir);
 			Assert.True(Reaches("MainMenu"));
 			Assert.True(AldedexSaveManager.Instance.CurrentSaveGame.Tutorials.TutorialLakeFinished());
+			RewardNotificationDialog notice = null;
+			Assert.True(TestSupport.StepUntil(() => (notice = MessageQueue.DialogRoot.GetComponentInChildren<RewardNotificationDialog>()) != null));
+			Assert.All(notice.Headers.Select(header => header.HeaderContent.Single()), title => Assert.True(title.transform.IsChildOf(notice.transform)));
+			Assert.All(notice.Headers, header => Assert.Equal(header.State == RewardNotificationDialog.State.MissedUnlocks,
+				header.HeaderContent.Single().activeInHierarchy));
+			notice.Yes();
 		}
 	}
 }
