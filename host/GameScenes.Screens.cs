@@ -499,7 +499,7 @@ public static partial class GameScenes
 		StandInEngine.RegisterPrefab("GameTypeSelector", go => {
 			// The selector's panel fades in: its background image; its animator shows the lake's info or the tournament list.
 			go.AddComponent<RawImage>();
-			go.AddComponent<Animator>();
+			Animator animator = go.AddComponent<Animator>();
 			var selector = go.AddComponent<GameTypeSelector>();
 			// The solo and tournament choices on a row of their own.
 			GameObject choices = NewChild(go, "GameTypes");
@@ -514,11 +514,16 @@ public static partial class GameScenes
 			row.gameObject.AddComponent<Button>();
 			row.CountdownTimer = Attach<CountdownTimer>(row, "CountdownTimer");
 			StandInEngine.FillPlaceholders(selector);
+			// The lake's info panel, hidden at first.
 			MapPanelController panel = selector.SoloLakeInfo = Attach<MapPanelController>(go, "SoloLakeInfo");
+			panel.gameObject.SetActive(false);
 			panel.Owner = selector;
 			panel.ExpirationTimer = Attach<CountdownTimer>(panel, "ExpirationTimer");
 			panel.UnlockSaleBanner = Attach<SaleBanner>(panel, "UnlockSaleBanner");
 			panel.PermitSaleBanner = Attach<SaleBanner>(panel, "PermitSaleBanner");
+			// The bools' clips: each shows its part while true.
+			animator.AddBoolObject("TournamentsVisible", selector.TournamentList.gameObject);
+			animator.AddBoolObject("LakeInfoVisible", panel.gameObject);
 		});
 		foreach (string name in new[] { "Inbox", "SocialInbox" })
 			StandInEngine.RegisterPrefab(name, go => {

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine): Animator, AnimatorStateInfo, AnimatorControllerParameter, ScriptableObject,
 // StateMachineBehaviour. No animation runs: the Animator keeps its parameters (by name and by StringToHash) and the state last played.
-// The events that a scene's clips carry are declared by the host (AddClipEvent) and raised by name, as Unity raises them.
+// The events that a scene's clips carry are declared by the host (AddClipEvent) and raised by name, as Unity raises them; so are
+// the objects that a bool's clips show and hide (AddBoolObject).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -60,6 +61,21 @@ namespace UnityEngine
 		public void AddClipEvent(string triggerOrState, string methodName, float seconds = 1f)
 		{
 			clipEvents.Add(new ClipEvent { key = StringToHash(triggerOrState), methodName = methodName, seconds = seconds });
+		}
+
+		/// <summary>An object a bool's clips show: active while the bool is true, inactive while it is false.</summary>
+		sealed class BoolObject
+		{
+			internal int key;
+			internal GameObject shown;
+		}
+
+		readonly List<BoolObject> boolObjects = new List<BoolObject>();
+
+		/// <summary>The host's part (a scene file's): the bool's clips show shown while it is true and hide it while it is false.</summary>
+		public void AddBoolObject(string boolName, GameObject shown)
+		{
+			boolObjects.Add(new BoolObject { key = StringToHash(boolName), shown = shown });
 		}
 
 		void PlayClips(int key)
@@ -141,6 +157,9 @@ namespace UnityEngine
 				parameters_[id] = p = new Parameter();
 			p.name = name ?? p.name;
 			p.value = value;
+			foreach (BoolObject o in boolObjects)
+				if (o.key == id && o.shown != null)
+					o.shown.SetActive(value != 0f);
 			if (value != 0f)
 				PlayClips(id);
 		}
