@@ -102,6 +102,9 @@ public static partial class GameScenes
 		lake.Loadout.Lake = lake;
 		lake.Loadout.ChallengeDisplayer = Child<ChallengeDisplayer>(lake.Loadout, "Challenge");
 		lake.Loadout.ChallengeDisplayer.Controller = lake;
+		// The challenge's skip button: a video skips to another challenge.
+		lake.Loadout.ChallengeDisplayer.SkipChallengeButton = Clicking(Child<Button>(lake.Loadout.ChallengeDisplayer, "SkipChallenge"));
+		lake.Loadout.ChallengeDisplayer.SkipChallengeButton.onClick.AddPersistentListener(lake.Loadout.ChallengeDisplayer, "WatchSkipChallengeVideo");
 		lake.FishCaught = Child<FishCaughtController>(lake.UI, "FishCaught");
 		lake.FishCaught.Lake = lake;
 		lake.FishCaught.gameObject.AddComponent<ShareController>();
@@ -116,6 +119,12 @@ public static partial class GameScenes
 		lake.Status.Timer = Child<GameTimeDisplayer>(lake.Status, "Timer");
 		lake.Status.Timer.Lake = lake;
 		lake.Status.WelcomeBar = Child<Animator>(lake.Status, "WelcomeBar").gameObject;
+		// The status bar's buttons: recast (its title also reads gear), pause.
+		lake.Status.RecastButton = Clicking(Child<Button>(lake.Status, "Recast"));
+		lake.Status.RecastButton.onClick.AddPersistentListener(lake.Status, "Recast");
+		Button pause = Clicking(Child<Button>(lake.Status, "Pause"));
+		pause.onClick.AddPersistentListener(lake.Status, "Pause");
+		lake.Status.PauseButton = pause.gameObject;
 		lake.PauseController = Child<PauseController>(lake.UI, "Pause");
 		lake.TournamentProgress = Child<TournamentProgressController>(lake.UI, "TournamentProgress");
 		TournamentProgressFishingUIDelegate progress = Child<TournamentProgressFishingUIDelegate>(lake.TournamentProgress, "Delegate");

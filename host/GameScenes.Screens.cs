@@ -102,6 +102,8 @@ public static partial class GameScenes
 		HUDController hud = overlay.HUD = Attach<HUDController>(go, "HUD");
 		hud.Owner = overlay;
 		hud.RaputationDisplayer = Attach<LevelCircle>(hud, "Level");
+		// The currency meters' add button opens the shop's funds.
+		Clicking(hud.AddCurrency).onClick.AddPersistentListener(hud, "AddGenericCurrency");
 		// The level-up banner: its clip shows the new level, then hides the banner.
 		var banner = Attach<LevelUpBanner>(hud, "LevelUpBanner");
 		banner.Owner = hud;
@@ -140,7 +142,10 @@ public static partial class GameScenes
 
 	static MainMenuController AddMainMenu()
 	{
-		return AddScene<MainMenuController>(menu => OnBadge(menu.AwardsCount));
+		return AddScene<MainMenuController>(menu => {
+			OnBadge(menu.AwardsCount);
+			Clicking(menu.SignInSignOut).onClick.AddPersistentListener(menu, "PressedSignInSignOut");
+		});
 	}
 
 	/// <summary>The globe: the lake icons and the daily spin button on the scrolling globe, the tip sheet button's timer and banner.</summary>
@@ -151,6 +156,7 @@ public static partial class GameScenes
 			StandInEngine.RegisterPrefab(lake.LakeMapIconResource, typeof(Rebar.Config.ItemResources));
 		return AddScene<GlobeMapController>(globe => {
 			globe.TipSheetTimer = Attach<CountdownTimer>(globe, "TipSheetTimer");
+			Clicking(globe.TipSheetButton.AddComponent<Button>()).onClick.AddPersistentListener(globe, "PressedTipSheet");
 			globe.TipSheetSaleBanner = Attach<SaleBanner>(globe, "TipSheetSaleBanner");
 			var viewport = Attach<ScrollableViewport>(globe, "Globe");
 			RectTransform content = viewport.GetComponent<ScrollRect>().content = Attach<RectTransform>(viewport, "Content");
@@ -201,6 +207,10 @@ public static partial class GameScenes
 			Attach<SaleBanner>(map.LockedButton);
 			map.Info = Attach<LakeMapInfoPanel>(map, "Info");
 			map.Info.ChallengeDisplayer = Attach<ChallengeDisplayer>(map.Info);
+			Clicking(map.Info.ChallengeDisplayer.SkipChallengeButton).onClick.AddPersistentListener(map.Info.ChallengeDisplayer, "WatchSkipChallengeVideo");
+			Clicking(map.Info.GoFishButton).onClick.AddPersistentListener(map.Info, "GoFish");
+			foreach (Button unlock in new[] { map.Info.UnlockButton, map.Info.UnlockButtonSale })
+				Clicking(unlock).onClick.AddPersistentListener(map.Info, "Purchase");
 			map.Info.SaleBanner = Attach<SaleBanner>(map.Info);
 			map.TournamentProgress = Attach<TournamentProgressController>(map, "TournamentProgress");
 			map.TournamentProgress.gameObject.SetActive(false);
@@ -231,21 +241,38 @@ public static partial class GameScenes
 			// The grid's first cell is the template the rest are copied from: a toggle of the grid's group.
 			var cell = Attach<InventorySelectionInstance>(lures.Grid, "Cell");
 			cell.GetComponent<Toggle>().group = lures.Grid.gameObject.AddComponent<ToggleGroup>();
+			// The selected lure's buttons: use it, buy it (at the regular or the sale price).
+			Clicking(lures.UseButton).onClick.AddPersistentListener(lures, "Use");
+			foreach (Button buy in new[] { lures.BuyButton, lures.BuyOnSaleButton })
+				Clicking(buy).onClick.AddPersistentListener(lures, "BuyPresed");
 			// The other pages: each of the type its items need, its scroll view's content holding the item template.
 			shop.gameObject.AddComponent<GraphicRaycaster>();
 			shop.Rods = Page<ShopPageRods>(shop, "Rods");
 			ShopDisplayItemRod rod = Attach<ShopDisplayItemRod>(shop.Rods.Content, "Rod");
-			StandInEngine.FillPlaceholders(rod.gameObject.AddComponent<ShopDisplayItemReel>());
+			var reel = rod.gameObject.AddComponent<ShopDisplayItemReel>();
+			StandInEngine.FillPlaceholders(reel);
 			foreach (ShopDisplayItem display in rod.GetComponents<ShopDisplayItem>())
 				display.Banner = Attach<SaleBanner>(display);
+			JoinShopItem(rod, rod.UseButton);
+			JoinShopItem(reel, reel.UseButton);
 			shop.Line = Page<ShopPageFishingLine>(shop, "Line");
-			Attach<ShopDisplayItemFishingLine>(Attach<ShopDisplayItem>(shop.Line.Content, "Family"), "Line");
+			var line = Attach<ShopDisplayItemFishingLine>(Attach<ShopDisplayItem>(shop.Line.Content, "Family"), "Line");
+			JoinShopItem(line, line.UseButton);
 			shop.BasicFunds = Page<ShopPage>(shop, "BasicFunds");
 			shop.PremiumFunds = Page<ShopPage>(shop, "PremiumFunds");
 			foreach (ShopPage funds in new[] { shop.BasicFunds, shop.PremiumFunds })
-				Attach<ShopDisplayItem>(funds.Content, "Pack");
+				JoinShopItem(Attach<ShopDisplayItem>(funds.Content, "Pack"));
 			shop.Other = Page<ShopPage>(shop, "Other");
 		});
+	}
+
+	/// <summary>A shop item's buy buttons (at the regular and the sale price) buy it; its use button, where it has one, uses it.</summary>
+	static void JoinShopItem(ShopDisplayItem display, Button use = null)
+	{
+		foreach (Button buy in new[] { display.BuyButton, display.BuyOnSaleButton })
+			Clicking(buy).onClick.AddPersistentListener(display, "Purchase");
+		if (use != null)
+			Clicking(use).onClick.AddPersistentListener(display, "Use");
 	}
 
 	/// <summary>A shop page, hidden at first, its Content the content of its scroll view.</summary>
@@ -330,19 +357,22 @@ public static partial class GameScenes
 	static readonly string[] YesNoCancel = { "Yes", "No", "Cancel" };
 
 	/// <summary>
-	/// A dialog prefab: its component, its buttons (yes/no/cancel, each with its label) in a row, each joined to the dialog's handler
-	/// of its name ("OK" answers yes), then its own parts.
+	/// A dialog prefab: its component, its buttons (yes/no/cancel unless given; null leaves a slot empty) in a row, each joined to the
+	/// dialog's handler of its name ("OK" answers yes) and labelled as the prefab labels it (labels, in the buttons' order; none where
+	/// the code sets the label), then its own parts.
 	/// </summary>
-	static void DialogPrefab<T>(string name, Action<T> wire = null, string[] buttons = null) where T : Dialog
+	static void DialogPrefab<T>(string name, Action<T> wire = null, string[] buttons = null, string[] labels = null) where T : Dialog
 	{
 		StandInEngine.RegisterPrefab(name, go => {
 			T dialog = go.AddComponent<T>();
 			StandInEngine.FillPlaceholders(dialog);
 			GameObject row = NewChild(go, "Buttons");
-			dialog.Buttons = (buttons ?? YesNoCancel).Select(label => {
-				Button button = Clicking(Attach<Button>(row, label));
-				Attach<Text>(button, "Label");
-				button.onClick.AddPersistentListener(dialog, label == "OK" ? "Yes" : label);
+			dialog.Buttons = (buttons ?? YesNoCancel).Select((handler, i) => {
+				if (handler == null)
+					return null;
+				Button button = Clicking(Attach<Button>(row, handler));
+				Attach<Text>(button, "Label").text = labels != null && labels[i] != null ? labels[i] : "";
+				button.onClick.AddPersistentListener(dialog, handler == "OK" ? "Yes" : handler);
 				return button;
 			}).ToArray();
 			if (wire != null)
@@ -370,19 +400,31 @@ public static partial class GameScenes
 			hideForever.onValueChanged.AddPersistentListener(alert, "set_HideForever");
 			alert.HideForeverToggle = hideForever.gameObject;
 		});
-		// Dialogs that are the plain alert with their own text and art.
+		// Dialogs that are the plain alert with their own text and art, and the buttons their callbacks answer: the sign-in offers
+		// (yes signs in; no declines, or at the tutorial's break plays the tutorial; cancel closes), the notices, the challenge's
+		// result (yes opens the claim dialog: the code removes that button when there is nothing to claim), the secret hotspot's
+		// video, the starter bundle (its price is the code's label), the static ad's close.
 		// (WaitDialog and SwitchAccountDialog: GameScenes.Online.cs.)
-		foreach (string name in new[] { "CloudSavingDialog", "CompletedChallengeDialog", "KeepHotspotDialog", "SignInDialog", "StaticAd",
-			"StoreOfferDialog", "TutorialOrLogin", "UpgradingUser1_4Dialog" })
-			DialogPrefab<Dialog>(name);
-		DialogPrefab<ConfirmDialog>("ConfirmDialog");
-		DialogPrefab<CurrencyInfoDialog>("CurrencyInfo");
-		DialogPrefab<StartDialog>("StartDialog", start =>
-			Clicking(Attach<Button>(start, "LearnMore")).onClick.AddPersistentListener(start, "LearnMoreAboutCloudSaving"));
-		DialogPrefab<SignInErrorDialog>("SignInErrorDialog");
-		DialogPrefab<LureWonDialog>("LureWonDialog");
-		DialogPrefab<RedeemCodeDialog>("RedeemCodeDialog");
-		DialogPrefab<RewardNotificationDialog>("RewardNotificationDialog", rewards => {
+		DialogPrefab<Dialog>("SignInDialog", labels: new[] { "Sign In", "No Thanks", "Cancel" });
+		DialogPrefab<Dialog>("TutorialOrLogin", labels: new[] { "Sign In", "Play Tutorial", "Cancel" });
+		foreach (string name in new[] { "CloudSavingDialog", "UpgradingUser1_4Dialog" })
+			DialogPrefab<Dialog>(name, buttons: new[] { "OK" }, labels: new[] { "OK" });
+		DialogPrefab<Dialog>("CompletedChallengeDialog", buttons: new[] { "Yes", "Dismiss" }, labels: new[] { "Claim", "Continue" });
+		DialogPrefab<Dialog>("KeepHotspotDialog", buttons: new[] { "Yes", "No" }, labels: new[] { "Watch Video", "No Thanks" });
+		DialogPrefab<Dialog>("StoreOfferDialog", buttons: new[] { "Yes", "No" }, labels: new[] { null, "No Thanks" });
+		DialogPrefab<Dialog>("StaticAd", buttons: new[] { "Dismiss" }, labels: new[] { "Close" });
+		DialogPrefab<ConfirmDialog>("ConfirmDialog", buttons: new[] { "Yes", "No" }, labels: new[] { "Yes", "No" });
+		DialogPrefab<CurrencyInfoDialog>("CurrencyInfo", buttons: new[] { "OK" }, labels: new[] { "OK" });
+		DialogPrefab<StartDialog>("StartDialog", labels: new[] { "Sign In", "No Thanks", "Cancel" }, wire: start => {
+			Button learnMore = Clicking(Attach<Button>(start, "LearnMore"));
+			Attach<Text>(learnMore, "Label").text = "Learn More";
+			learnMore.onClick.AddPersistentListener(start, "LearnMoreAboutCloudSaving");
+		});
+		// Signing in again, or the code's label for the other choice (not now, or a new game).
+		DialogPrefab<SignInErrorDialog>("SignInErrorDialog", buttons: new[] { "Yes", "No" }, labels: new[] { "Sign In", null });
+		DialogPrefab<LureWonDialog>("LureWonDialog", buttons: new[] { "OK" }, labels: new[] { "OK" });
+		DialogPrefab<RedeemCodeDialog>("RedeemCodeDialog", buttons: new[] { "Yes", "Cancel" }, labels: new[] { "Redeem", "Cancel" });
+		DialogPrefab<RewardNotificationDialog>("RewardNotificationDialog", buttons: new[] { "OK" }, labels: new[] { "OK" }, wire: rewards => {
 			// A title per state; each unlock list: its header, then the template entry (icon, name).
 			rewards.Headers = ((RewardNotificationDialog.State[])Enum.GetValues(typeof(RewardNotificationDialog.State))).Select(state =>
 				new RewardNotificationDialog.HeaderType { State = state, HeaderContent = new[] { NewChild(rewards.gameObject, state + "Title") } }).ToArray();
@@ -395,9 +437,11 @@ public static partial class GameScenes
 			}
 			rewards.BorderLevelColors = new[] { Color.white, Color.green, Color.blue, Color.red, Color.black };
 		});
-		DialogPrefab<TournamentStandingsDialog>("TournamentStandingsDialog");
-		DialogPrefab<TournamentSubmissionDialog>("TournamentSubmissionDialog");
-		DialogPrefab<SettingsDialog>("SettingsDialog", buttons: new[] { "Dismiss" }, wire: settings => {
+		// The standings' join button is its yes button (shown only with the join option).
+		DialogPrefab<TournamentStandingsDialog>("TournamentStandingsDialog", buttons: new[] { "Yes", "Dismiss" }, labels: new[] { "Join", "Close" },
+			wire: standings => standings.JoinButton = standings.Buttons[0].gameObject);
+		DialogPrefab<TournamentSubmissionDialog>("TournamentSubmissionDialog", buttons: new[] { "Yes", "Cancel" }, labels: new[] { "Submit", "Cancel" });
+		DialogPrefab<SettingsDialog>("SettingsDialog", buttons: new[] { "Dismiss" }, labels: new[] { "Close" }, wire: settings => {
 			// The volume sliders span the mixer's -40..0 dB (the left end mutes).
 			foreach (Slider slider in new[] { settings.SoundVolume, settings.MusicVolume, settings.BackgroundVolume })
 			{
@@ -417,15 +461,18 @@ public static partial class GameScenes
 			Clicking(Attach<Button>(settings.RemoteCacheSettings, "DeleteAllScenes")).onClick.AddPersistentListener(settings, "DeleteAllScenes");
 			Attach<VersionInfoTextField>(settings, "Version");
 		});
-		DialogPrefab<LeaderboardsDialog>("LeaderboardsDialog", boards => {
+		// The panels close by their one button (the claim dialog's yes records the close, the appearance dialog's keeps the choices).
+		DialogPrefab<LeaderboardsDialog>("LeaderboardsDialog", buttons: new[] { "Dismiss" }, labels: new[] { "Close" }, wire: boards => {
+			// The platform's own leaderboards button.
+			Clicking(boards.NativeViewButton.AddComponent<Button>()).onClick.AddPersistentListener(boards, "ShowNativeView");
 			// The fish boards' template row of three cells (name, icon), and the score list's template row.
 			GameObject fishRow = NewChild(boards.FishSelector, "Row");
 			for (int i = 0; i < 3; i++)
 				Attach<LeaderboardsDialogFishCell>(fishRow, "Cell" + i);
 			Attach<LeaderboardsDialogRow>(boards.Rungs, "Row");
 		});
-		DialogPrefab<PickOneDialog>("PickOneDialog", WirePickOneDialog, new[] { "Dismiss" });
-		DialogPrefab<TournamentPrizesDialog>("TournamentPrizesDialog", prizes => {
+		DialogPrefab<PickOneDialog>("PickOneDialog", WirePickOneDialog, new[] { "Dismiss" }, new[] { "Close" });
+		DialogPrefab<TournamentPrizesDialog>("TournamentPrizesDialog", buttons: new[] { "Dismiss" }, labels: new[] { "Close" }, wire: prizes => {
 			// The rows first in their list (a row's place is its sibling index), each prize container holding its first prize label.
 			GameObject list = NewChild(prizes.gameObject, "Places");
 			prizes.FirstPlace = Attach<TournamentPrizeRow>(list, "FirstPlace");
@@ -433,13 +480,15 @@ public static partial class GameScenes
 			foreach (TournamentPrizeRow row in new[] { prizes.FirstPlace, prizes.OtherPlaces })
 				Attach<Text>(row.PrizeContainer, "Prize");
 		});
-		DialogPrefab<AcceptQuestDialog>("AcceptQuestDialog", quests => {
+		DialogPrefab<AcceptQuestDialog>("AcceptQuestDialog", buttons: new[] { "Dismiss" }, labels: new[] { "Close" }, wire: quests => {
 			quests.FirstRow = Attach<AcceptQuestDialogRow>(quests, "FirstRow");
 			quests.FirstRow.gameObject.AddComponent<Animator>().AddClipEvent("Disappear", "FinishedHiding", 0.5f);
+			// The platform's own quest screen.
+			Clicking(quests.NativeButton.AddComponent<Button>()).onClick.AddPersistentListener(quests, "ShowNativeQuests");
 		});
-		DialogPrefab<ClaimDialog>("ClaimDialog", WireClaimDialog);
-		DialogPrefab<PlayerCardDialog>("PlayerCard", WirePlayerCard);
-		DialogPrefab<CharacterAppearanceDialog>("CharacterAppearanceDialog", appearance => {
+		DialogPrefab<ClaimDialog>("ClaimDialog", WireClaimDialog, new[] { "Yes" }, new[] { "Close" });
+		DialogPrefab<PlayerCardDialog>("PlayerCard", WirePlayerCard, new[] { "Dismiss" }, new[] { "Close" });
+		DialogPrefab<CharacterAppearanceDialog>("CharacterAppearanceDialog", buttons: new[] { "Yes" }, labels: new[] { "Done" }, wire: appearance => {
 			appearance.Characters = new[] { Attach<Toggle>(appearance, "Character1"), Attach<Toggle>(appearance, "Character2") };
 			appearance.SkinColors = new[] { Attach<Toggle>(appearance, "Skin1"), Attach<Toggle>(appearance, "Skin2") };
 			// The avatar sharing toggle on its own row (shown only with an identity).
@@ -474,13 +523,20 @@ public static partial class GameScenes
 			StandInEngine.FillPlaceholders(tipSheet);
 			tipSheet.NormalPage = Attach<TipSheetNormalPage>(go, "NormalPage");
 			tipSheet.NormalPage.Owner = tipSheet;
+			Clicking(tipSheet.NormalPage.ViewLureButton.AddComponent<Button>()).onClick.AddPersistentListener(tipSheet.NormalPage, "ViewLure");
 			// The recent catches' first row, the fading spinner.
 			Attach<Text>(tipSheet.NormalPage.Catches, "Catch");
 			tipSheet.NormalPage.RecentCatchesLoadSpinner.AddComponent<CanvasGroup>();
 			tipSheet.AdPage = Attach<TipSheetAdPage>(go, "AdPage");
 			tipSheet.SaleBanner = Attach<SaleBanner>(go);
+			// The page buttons flip the pages; the buy buttons (each with its price label) buy the report.
+			Clicking(tipSheet.BackButton.AddComponent<Button>()).onClick.AddPersistentListener(tipSheet, "FlipLeft");
+			Clicking(tipSheet.NextButton.AddComponent<Button>()).onClick.AddPersistentListener(tipSheet, "FlipRight");
 			foreach (GameObject buy in new[] { tipSheet.BuyButton, tipSheet.BuyOnSaleButton })
+			{
 				Attach<Text>(buy, "Label");
+				Clicking(buy.AddComponent<Button>()).onClick.AddPersistentListener(tipSheet, "BuyTipSheet");
+			}
 		});
 		StandInEngine.RegisterPrefab("TournamentPoster", go => {
 			var poster = go.AddComponent<TournamentPoster>();
@@ -490,6 +546,13 @@ public static partial class GameScenes
 			// The fee buttons (alone, or beside sharing), each with its fee label; a row per prize group with its first prize label.
 			poster.CostButtons = new[] { poster.LockedTripCost, poster.LockedTripCostOrShare }.Select(choice => Attach<Button>(choice, "CostButton")).ToArray();
 			poster.Costs = poster.CostButtons.Select(button => Attach<Text>(button, "Cost")).ToArray();
+			// A fee button pays the entry; sharing (beside the fee on a first entry) invites friends instead; a paid entry enters.
+			foreach (Button cost in poster.CostButtons)
+				Clicking(cost).onClick.AddPersistentListener(poster, "Enter");
+			poster.ShareButton.transform.SetParent(poster.LockedTripCostOrShare.transform, false);
+			Clicking(poster.ShareButton).onClick.AddPersistentListener(poster, "InviteAFriendPressed");
+			poster.EnterButton.transform.SetParent(poster.UnlockedTrip.transform, false);
+			Clicking(poster.EnterButton).onClick.AddPersistentListener(poster, "Enter");
 			poster.RewardRows = Enumerable.Range(0, 3).Select(i => {
 				GameObject row = NewChild(go, "RewardRow" + i);
 				Attach<Text>(row, "Prize");
@@ -501,26 +564,34 @@ public static partial class GameScenes
 			go.AddComponent<RawImage>();
 			Animator animator = go.AddComponent<Animator>();
 			var selector = go.AddComponent<GameTypeSelector>();
-			// The solo and tournament choices on a row of their own.
+			// The solo and tournament choices on a row of their own: solo shows the lake's info, tournaments the list.
 			GameObject choices = NewChild(go, "GameTypes");
 			selector.SoloTrip = Attach<Button>(choices, "SoloTrip");
 			selector.Tournaments = Attach<Button>(choices, "Tournaments");
+			Clicking(selector.SoloTrip).onClick.AddPersistentListener(selector, "SoloPlay");
+			Clicking(selector.Tournaments).onClick.AddPersistentListener(selector, "ShowTournamentList");
 			// The tournament list, hidden at first: its scroll view's content holds the template row (a button, its countdown).
 			selector.TournamentList = Attach<ScrollRect>(go, "TournamentList").gameObject.AddComponent<RectTransform>();
 			selector.TournamentList.gameObject.SetActive(false);
 			RectTransform content = Attach<RectTransform>(Attach<RectTransform>(selector.TournamentList, "Viewport"), "Content");
 			selector.TournamentList.GetComponent<ScrollRect>().content = content;
+			// A row's press opens its tournament's poster; its notify button asks for a notice at the start.
 			var row = Attach<TournamentInformationRow>(content, "TournamentInformationRow");
-			row.gameObject.AddComponent<Button>();
+			Clicking(row.gameObject.AddComponent<Button>()).onClick.AddPersistentListener(selector, "OpenTournament", row);
+			Clicking(row.NotifyStart).onClick.AddPersistentListener(row, "RequestNotification");
 			row.CountdownTimer = Attach<CountdownTimer>(row, "CountdownTimer");
 			StandInEngine.FillPlaceholders(selector);
-			// The lake's info panel, hidden at first.
+			Clicking(selector.Leaderboards).onClick.AddPersistentListener(selector, "LakeRecords");
+			// The lake's info panel, hidden at first: its buy buttons go to the lake's map to buy a permit, its watch button earns one.
 			MapPanelController panel = selector.SoloLakeInfo = Attach<MapPanelController>(go, "SoloLakeInfo");
 			panel.gameObject.SetActive(false);
 			panel.Owner = selector;
 			panel.ExpirationTimer = Attach<CountdownTimer>(panel, "ExpirationTimer");
 			panel.UnlockSaleBanner = Attach<SaleBanner>(panel, "UnlockSaleBanner");
 			panel.PermitSaleBanner = Attach<SaleBanner>(panel, "PermitSaleBanner");
+			foreach (GameObject buy in new[] { panel.BuyButton, panel.BuyOnSaleButton })
+				Clicking(buy.AddComponent<Button>()).onClick.AddPersistentListener(panel, "PurchaseLicenseButtonClicked");
+			Clicking(panel.WatchButton.AddComponent<Button>()).onClick.AddPersistentListener(panel, "WatchLicensebuttonClicked");
 			// The bools' clips: each shows its part while true.
 			animator.AddBoolObject("TournamentsVisible", selector.TournamentList.gameObject);
 			animator.AddBoolObject("LakeInfoVisible", panel.gameObject);
