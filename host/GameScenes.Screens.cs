@@ -166,6 +166,8 @@ public static partial class GameScenes
 				icon.tackleBoxID = id;
 				icon.transform.localPosition = new Vector3(100 * (i + 1), 0, 0);
 				icon.gameObject.AddComponent<SaturationBrightnessContrast>();
+				// A press on the lake opens its game type selector.
+				Clicking(icon.gameObject.AddComponent<Button>()).onClick.AddPersistentListener(globe, "IconHit", icon.gameObject);
 				icon.SaleBanner = Attach<SaleBanner>(icon);
 				return icon;
 			}).ToArray();
