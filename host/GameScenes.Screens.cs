@@ -593,6 +593,10 @@ public static partial class GameScenes
 			panel.PermitSaleBanner = Attach<SaleBanner>(panel, "PermitSaleBanner");
 			foreach (GameObject buy in new[] { panel.BuyButton, panel.BuyOnSaleButton })
 				Clicking(buy.AddComponent<Button>()).onClick.AddPersistentListener(panel, "PurchaseLicenseButtonClicked");
+			// A locked lake's unlock button, in the locked state's part, holds its price.
+			Button unlock = Clicking(Attach<Button>(panel.LakeLocked, "UnlockButton"));
+			panel.UnlockPrice.transform.SetParent(unlock.transform, false);
+			unlock.onClick.AddPersistentListener(panel, "PurchaseLakeUnlockButtonClicked");
 			Clicking(panel.WatchButton.AddComponent<Button>()).onClick.AddPersistentListener(panel, "WatchLicensebuttonClicked");
 			// The bools' clips: each shows its part while true.
 			animator.AddBoolObject("TournamentsVisible", selector.TournamentList.gameObject);
