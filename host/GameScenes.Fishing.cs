@@ -109,6 +109,12 @@ public static partial class GameScenes
 		lake.FishCaught.gameObject.AddComponent<Animator>().AddClipEvent("", "StartAnimateMeasurement");
 		lake.FishCaught.Measurement = Child<MeasurementBar>(lake.FishCaught, "Measurement");
 		lake.FishCaught.Measurement.Sizes = Enumerable.Range(0, 4).Select(i => Child<RectTransform>(lake.FishCaught.Measurement, "Size" + i)).ToArray();
+		// The continue buttons shown after the measurement: Keep and Release, each with its click sound.
+		lake.FishCaught.ContinueButtons = Child<RectTransform>(lake.FishCaught, "ContinueButtons").gameObject;
+		lake.FishCaught.KeepButton = Clicking(Child<Button>(lake.FishCaught.ContinueButtons.transform, "Keep"));
+		lake.FishCaught.KeepButton.onClick.AddPersistentListener(lake.FishCaught, "KeepFish");
+		lake.FishCaught.ReleaseButton = Clicking(Child<Button>(lake.FishCaught.ContinueButtons.transform, "Release"));
+		lake.FishCaught.ReleaseButton.onClick.AddPersistentListener(lake.FishCaught, "ReleaseFish");
 		lake.Findicator = Child<FindicatorController>(lake.UI, "Findicator");
 		lake.Findicator.AccuracyDisplayer = Child<AccuracyDisplayer>(lake.Findicator, "Accuracy");
 		lake.Status = Child<PersistentStatusController>(lake.UI, "Status");
