@@ -36,12 +36,11 @@ namespace Tests
 		/// </summary>
 		static Outing StartOuting()
 		{
-			// As when a save reloads: the message on show goes as well.
+			// As when a save reloads (NewSave posts the reload notice): the message on show goes as well.
 			MessageQueue.DialogRoot = null;
 			MessageQueue.SystemMessages.Clear();
 			MessageQueue.GameMessages.Clear();
 			MessageQueue.LowPriorityGameMessages.Clear();
-			NotificationCenter.DefaultCenter.PostNotification("SaveManagerDataWillReload", null);
 			// A fixed day: the week's lure bonuses and the day's secret hotspot follow the game's clock.
 			SaveGame save = TestSupport.NewSave(new DateTime(2020, 6, 1, 12, 0, 0, DateTimeKind.Utc));
 			GameScenes.Register();
