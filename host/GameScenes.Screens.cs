@@ -145,6 +145,12 @@ public static partial class GameScenes
 		return AddScene<MainMenuController>(menu => {
 			OnBadge(menu.AwardsCount);
 			Clicking(menu.SignInSignOut).onClick.AddPersistentListener(menu, "PressedSignInSignOut");
+			Clicking(menu.AwardsButton).onClick.AddPersistentListener(menu, "PressedRewards");
+			foreach (string handler in new[] { "PressedPlay", "PressedSettings", "PressedInbox", "PressedShop" })
+				Clicking(Attach<Button>(menu, handler.Substring("Pressed".Length))).onClick.AddPersistentListener(menu, handler);
+			// The game-services buttons, shown while signed in.
+			foreach (string handler in new[] { "PressedQuests", "PressedAchievements", "PressedLeaderboards" })
+				Clicking(Attach<Button>(menu.GooglePlayGameServicesButtons, handler.Substring("Pressed".Length))).onClick.AddPersistentListener(menu, handler);
 		});
 	}
 

@@ -1,13 +1,15 @@
 using UnityEngine;
 
 /// <summary>
-/// The level curve and the level names. Level 1 starts at 0 raputation and each level needs 100
-/// more than the one before: level L starts at 50·L·(L−1) (2 at 100, 3 at 300, 4 at 600).
+/// The level curve and the level names. A new player is level 0 until the tutorial challenge's
+/// award; level 1 starts at 10 raputation, and from level 2 on level L starts at 50·L·(L−1)
+/// (2 at 100, 3 at 300, 4 at 600).
 /// Every five levels bring a new title, and the rank counts up within it.
 /// </summary>
 public static class RaputationCalculator
 {
 	const int LevelStep = 50;
+	const int FirstLevelRaputation = 10;
 	const int LevelsPerTitle = 5;
 
 	static readonly string[] Titles = { "Novice", "Amateur", "Angler", "Sportsman", "Pro", "Master", "Legend" };
@@ -18,11 +20,15 @@ public static class RaputationCalculator
 	/// </summary>
 	public static int TotalRaputationForLevel(int level)
 	{
-		return level <= 1 ? 0 : LevelStep * level * (level - 1);
+		return level < 1 ? 0 : level == 1 ? FirstLevelRaputation : LevelStep * level * (level - 1);
 	}
 
 	public static int LevelForRaputation(int raputation)
 	{
+		if (raputation < FirstLevelRaputation)
+		{
+			return 0;
+		}
 		int level = 1;
 		while (LevelStep * (long)(level + 1) * level <= raputation)
 		{

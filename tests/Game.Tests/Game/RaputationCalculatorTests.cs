@@ -12,7 +12,9 @@ namespace Tests
             Assert.Equal(2, RaputationCalculator.LevelForRaputation(299));
             Assert.Equal(3, RaputationCalculator.LevelForRaputation(300));
             Assert.Equal(0.5f, RaputationCalculator.CurrentLevelProgressForExperience(450));
-            Assert.Equal(1, RaputationCalculator.LevelForRaputation(-5));
+            // A new player is level 0 until the tutorial challenge's 10 raputation.
+            Assert.Equal(0, RaputationCalculator.LevelForRaputation(9));
+            Assert.Equal(1, RaputationCalculator.LevelForRaputation(10));
         }
     }
 }

@@ -138,6 +138,11 @@ namespace Tests
 			game.Tutorials.SetHasSeenTutorial(Tutorial.ClaimDialog);
 			game.WillSaveForPause();
 			int basic = game.Currency.Basic.Balance;
+			// The starting rod and reel are paid at once, unannounced.
+			Assert.NotNull(game.PlayAwards.CheckAwards());
+			Assert.Equal(1, game.Inventory["rod_spinner1"]);
+			Assert.Equal(1, game.Inventory["reel_spinner1"]);
+			Assert.Empty(game.PlayAwards.AwardsNeedingNotification);
 			Assert.Null(game.PlayAwards.CheckAwards());
 
 			// "welcomeGift" and "thirdDay" (200 coins and 50 reputation, announced on day 3) wait for level 2.
