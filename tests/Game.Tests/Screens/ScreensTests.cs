@@ -160,7 +160,7 @@ namespace Tests
 			Assert.Null(TestSupport.Alert());
 			Assert.False(StandInEngine.QuitRequested);
 
-			menu.PressedPlay();
+			menu.transform.Find("Play").GetComponent<Button>().onClick.Invoke();
 			StandInEngine.Run(2);
 			Assert.Null(Find<MainMenuController>());
 			Assert.NotNull(Find<GlobeMapController>());
@@ -323,14 +323,17 @@ namespace Tests
 		[Fact]
 		public void ClaimDialogListsAnUnclaimedChallengeAwardThatPaysOnce()
 		{
+			// A new player: level 0 until the tutorial challenge's award, claimed in the claim tutorial.
 			SaveGame save = NewSave();
-			Challenge challenge = TackleBox.Instance.Challenges.Get("catchBass");
+			SetLevel(save, 0);
+			save.Tutorials.SetHasSeenTutorial(Tutorial.ClaimDialog, false);
+			Challenge challenge = TackleBox.Instance.Challenges.Get("tutorialChallenge");
 			save.GameData.UnclaimedAwards.Add(new UnclaimedAwardData(challenge, DateTime.Now));
 			var menu = Open<MainMenuController>("MainMenu");
 			Assert.Equal("1", menu.AwardsCount.text);
-			int coins = save.Currency.Basic.Balance, rap = (int)save.GameData.Player.Raputation;
+			int coins = save.Currency.Basic.Balance;
 
-			menu.PressedRewards();
+			menu.AwardsButton.onClick.Invoke();
 			StandInEngine.Run(2);
 			var row = Find<ClaimDialog>().RewardView.ContentView.GetComponentsInChildren<ClaimDialogRow>().Single();
 			Assert.Equal(challenge.GetGoalText(null, save), row.Description.text);
@@ -343,8 +346,8 @@ namespace Tests
 			StandInEngine.Run(30);
 			Assert.False(row);
 
-			Assert.Equal(coins + 30, save.Currency.Basic.Balance);
-			Assert.Equal(rap + 20, (int)save.GameData.Player.Raputation);
+			Assert.Equal(coins + 20, save.Currency.Basic.Balance);
+			Assert.Equal(1, save.GameData.Player.Level);
 			Assert.Empty(save.GameData.UnclaimedAwards);
 			Assert.Equal("", menu.AwardsCount.text);
 			// The daily catch tab shows its page in place of the rewards; a matured kept fish's cell opens its redemption, which offers the bonus.

@@ -49,7 +49,10 @@ namespace Tests
 			var save = NewSave();
 			Assert.False(save.Tutorials.TutorialLakeFinished());
 
-			save.Tutorials.Step(TutorialStep.ChallengeCompleted);
+			// The second tutorial's one catch completes its challenge.
+			var reeds = new TutorialGame(save, 1);
+			reeds.Player.FinalLure = reeds.Player.SelectedLure;
+			reeds.CaughtFish(TestSupport.Bass());
 			// The tutorial lake is done at once; GUS speaks after the step's pause.
 			Assert.True(save.Tutorials.TutorialLakeFinished());
 			RunSeconds(3.2f);
