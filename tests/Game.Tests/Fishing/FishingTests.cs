@@ -57,8 +57,8 @@ namespace Tests
 				save.Tutorials.SetHasSeenTutorial(tutorial, true);
 			save.GameData.Player.LastLevelUpDisplayed = save.GameData.Player.Level;
 			save.Inventory.AwardInGame("lure_originalfloater", 5);
-			save.Inventory.AwardInGame("rod_spinner1", 1);
-			save.Inventory.AwardInGame("reel_spinner1", 1);
+			// The starting rod and reel, as the start pays them.
+			save.PlayAwards.CheckAwards();
 			save.Inventory.AwardInGame("line_promix4", 100);
 
 			// The tutorial lake's second spot.

@@ -25,6 +25,7 @@ namespace Tests
 			offer.No();
 			Assert.True(TestSupport.StepUntil(() => SceneManager.GetActiveScene().name == "FishingUI"));
 			Assert.IsType<TutorialGame>(Object.FindObjectOfType<LakeController>().Game);
+			Assert.Equal(0, AldedexSaveManager.Instance.CurrentSaveGame.GameData.Player.Level);
 
 			// Relaunched at level 5 with a lake left locked: the missed-unlocks notice, queued at the splash, shows under the
 			// overlay with its own title alone.
