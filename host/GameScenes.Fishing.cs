@@ -125,12 +125,15 @@ public static partial class GameScenes
 		lake.Status.Timer = Child<GameTimeDisplayer>(lake.Status, "Timer");
 		lake.Status.Timer.Lake = lake;
 		lake.Status.WelcomeBar = Child<Animator>(lake.Status, "WelcomeBar").gameObject;
-		// The status bar's buttons: recast (its title also reads gear), pause.
+		// The status bar's buttons: recast (its title also reads gear), pause, cut line (shown while a fish is on: the fight's reset asks to cut).
 		lake.Status.RecastButton = Clicking(Child<Button>(lake.Status, "Recast"));
 		lake.Status.RecastButton.onClick.AddPersistentListener(lake.Status, "Recast");
 		Button pause = Clicking(Child<Button>(lake.Status, "Pause"));
 		pause.onClick.AddPersistentListener(lake.Status, "Pause");
 		lake.Status.PauseButton = pause.gameObject;
+		Button cutLine = Clicking(Child<Button>(lake.Status, "CutLine"));
+		cutLine.onClick.AddPersistentListener(lake.Status, "Recast");
+		lake.Status.CutLineButton = cutLine.gameObject;
 		lake.PauseController = Child<PauseController>(lake.UI, "Pause");
 		lake.TournamentProgress = Child<TournamentProgressController>(lake.UI, "TournamentProgress");
 		TournamentProgressFishingUIDelegate progress = Child<TournamentProgressFishingUIDelegate>(lake.TournamentProgress, "Delegate");

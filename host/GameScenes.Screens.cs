@@ -405,7 +405,7 @@ public static partial class GameScenes
 		// Dialogs that are the plain alert with their own text and art, and the buttons their callbacks answer: the sign-in offers
 		// (yes signs in; no declines, or at the tutorial's break plays the tutorial; cancel closes), the notices, the challenge's
 		// result (yes opens the claim dialog: the code removes that button when there is nothing to claim), the secret hotspot's
-		// video, the starter bundle (its price is the code's label), the static ad's close.
+		// video, the starter bundle (its price is the code's label).
 		// (WaitDialog and SwitchAccountDialog: GameScenes.Online.cs.)
 		DialogPrefab<Dialog>("SignInDialog", labels: new[] { "Sign In", "No Thanks", "Cancel" });
 		DialogPrefab<Dialog>("TutorialOrLogin", labels: new[] { "Sign In", "Play Tutorial", "Cancel" });
@@ -414,7 +414,8 @@ public static partial class GameScenes
 		DialogPrefab<Dialog>("CompletedChallengeDialog", buttons: new[] { "Yes", "Dismiss" }, labels: new[] { "Claim", "Continue" });
 		DialogPrefab<Dialog>("KeepHotspotDialog", buttons: new[] { "Yes", "No" }, labels: new[] { "Watch Video", "No Thanks" });
 		DialogPrefab<Dialog>("StoreOfferDialog", buttons: new[] { "Yes", "No" }, labels: new[] { null, "No Thanks" });
-		DialogPrefab<Dialog>("StaticAd", buttons: new[] { "Dismiss" }, labels: new[] { "Close" });
+		// The static ad: its close button is an exit button, held back at first.
+		DialogPrefab<StaticAdDialog>("StaticAd", buttons: new[] { "Dismiss" }, labels: new[] { "Close" }, wire: ad => ad.ExitButtons = ad.Buttons);
 		DialogPrefab<ConfirmDialog>("ConfirmDialog", buttons: new[] { "Yes", "No" }, labels: new[] { "Yes", "No" });
 		DialogPrefab<CurrencyInfoDialog>("CurrencyInfo", buttons: new[] { "OK" }, labels: new[] { "OK" });
 		DialogPrefab<StartDialog>("StartDialog", labels: new[] { "Sign In", "No Thanks", "Cancel" }, wire: start => {
@@ -584,9 +585,9 @@ public static partial class GameScenes
 			row.CountdownTimer = Attach<CountdownTimer>(row, "CountdownTimer");
 			StandInEngine.FillPlaceholders(selector);
 			Clicking(selector.Leaderboards).onClick.AddPersistentListener(selector, "LakeRecords");
-			// The lake's info panel, hidden at first: its buy buttons go to the lake's map to buy a permit, its watch button earns one.
+			// The lake's info panel, shown at first: its buy buttons go to the lake's map to buy a permit, its watch button earns one,
+			// a held permit's button goes to the map.
 			MapPanelController panel = selector.SoloLakeInfo = Attach<MapPanelController>(go, "SoloLakeInfo");
-			panel.gameObject.SetActive(false);
 			panel.Owner = selector;
 			panel.ExpirationTimer = Attach<CountdownTimer>(panel, "ExpirationTimer");
 			panel.UnlockSaleBanner = Attach<SaleBanner>(panel, "UnlockSaleBanner");
@@ -598,9 +599,11 @@ public static partial class GameScenes
 			panel.UnlockPrice.transform.SetParent(unlock.transform, false);
 			unlock.onClick.AddPersistentListener(panel, "PurchaseLakeUnlockButtonClicked");
 			Clicking(panel.WatchButton.AddComponent<Button>()).onClick.AddPersistentListener(panel, "WatchLicensebuttonClicked");
-			// The bools' clips: each shows its part while true.
+			Clicking(Attach<Button>(panel.PermitExpiring, "GoButton")).onClick.AddPersistentListener(panel, "PurchaseLicenseButtonClicked");
+			// The bools' clips: each shows its part while true; the lake's info is up at first.
 			animator.AddBoolObject("TournamentsVisible", selector.TournamentList.gameObject);
 			animator.AddBoolObject("LakeInfoVisible", panel.gameObject);
+			animator.SetDefaultBool("LakeInfoVisible", true);
 		});
 		foreach (string name in new[] { "Inbox", "SocialInbox" })
 			StandInEngine.RegisterPrefab(name, go => {

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine): Animator, AnimatorStateInfo, AnimatorControllerParameter, ScriptableObject,
 // StateMachineBehaviour. No animation runs: the Animator keeps its parameters (by name and by StringToHash) and the state last played.
 // The events that a scene's clips carry are declared by the host (AddClipEvent) and raised by name, as Unity raises them; so are
-// the objects that a bool's clips show and hide (AddBoolObject).
+// the objects that a bool's clips show and hide (AddBoolObject), and a bool's start value (SetDefaultBool).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -71,6 +71,15 @@ namespace UnityEngine
 		}
 
 		readonly List<BoolObject> boolObjects = new List<BoolObject>();
+
+		// The controller's start values (copied by Instantiate, unlike the values the calls set).
+		readonly Dictionary<int, float> defaults = new Dictionary<int, float>();
+
+		/// <summary>The host's part (the controller's): the bool's value before a call sets it.</summary>
+		public void SetDefaultBool(string boolName, bool value)
+		{
+			defaults[StringToHash(boolName)] = value ? 1f : 0f;
+		}
 
 		/// <summary>The host's part (a scene file's): the bool's clips show shown while it is true and hide it while it is false.</summary>
 		public void AddBoolObject(string boolName, GameObject shown)
@@ -167,7 +176,8 @@ namespace UnityEngine
 		float Value(int id)
 		{
 			Parameter p = Get(id);
-			return p == null ? 0f : p.value;
+			float start;
+			return p != null ? p.value : defaults.TryGetValue(id, out start) ? start : 0f;
 		}
 
 		public void SetFloat(string name, float value) { Set(name, StringToHash(name), value); }

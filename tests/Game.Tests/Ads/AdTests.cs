@@ -8,6 +8,7 @@ using Rebar.Sauron;
 using Rebar.Util;
 using UnityEngine;
 using UnityEngine.Advertisements;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests
@@ -101,6 +102,18 @@ namespace Tests
 			AdManager.Instance.LoadAndShowIncentivizedInterstitial(CurrencyType.Premium, "poorhouse", (result, award) => results.Add(result));
 			Wait(0.1f);
 			Assert.Equal(new[] { IncentivizedAdResult.ContentUnavailable }, results);
+
+			// The handout's fallback, the static ad: its close button is held back for two seconds, then closes it.
+			GameScenes.Register();
+			MessageQueue.DialogRoot = new GameObject("Dialogs");
+			PoorHouse.PutThePoorToWork();
+			Wait(0.1f);
+			Button close = UnityEngine.Object.FindObjectOfType<StaticAdDialog>().ExitButtons[0];
+			Assert.False(close.interactable);
+			Wait(2);
+			Assert.True(close.interactable);
+			close.onClick.Invoke();
+			Assert.Null(MessageQueue.ActiveQueue);
 
 			bool done = false;
 			AdManager.Instance.ShowInterstitial("exitFishing", () => done = true, false, true);

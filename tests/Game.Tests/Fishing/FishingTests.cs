@@ -368,6 +368,12 @@ namespace Tests
 		{
 			Outing outing = Hooked();
 			int lures = outing.Save.Inventory["lure_originalfloater"], line = outing.Save.Inventory["line_promix4"];
+			// The cut-line button asks first; No fights on.
+			outing.Lake.Status.CutLineButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+			Assert.Equal("Cut Line?", Alert());
+			TestSupport.Answer("No");
+			StandInEngine.Step();
+			Assert.IsType<FightingPhase>(outing.Phase);
 			// A dart: the finger draws the ring after the shadow ring, to the side it glides to, and the fish gives up and rests.
 			FightingRing ring = outing.Lake.Ring;
 			for (int i = 0; i < 20 * Second && !ring.QTEShadowRing.GetBool("Active"); i++)

@@ -221,7 +221,11 @@ namespace Tests
 			content = globe.GetComponentInChildren<ScrollRect>().content;
 			Assert.Equal(-globe.LakeIconsOnGlobe.Single(icon => icon.tackleBoxID == powell.ID).transform.localPosition.x, content.anchoredPosition.x);
 
-			globe.GotoLakeMapForSoloPlay(powell);
+			// The selector opens on the lake's info; a held licence's button goes to the map.
+			globe.IconHit(globe.LakeIconsOnGlobe.Single(icon => icon.tackleBoxID == powell.ID).gameObject);
+			MapPanelController panel = Find<GameTypeSelector>().SoloLakeInfo;
+			Assert.True(panel.PermitExpiring.activeInHierarchy);
+			panel.PermitExpiring.GetComponentInChildren<Button>().onClick.Invoke();
 			StandInEngine.Run(2);
 			Assert.Same(powell, Find<LakeMapController>().Lake);
 		}

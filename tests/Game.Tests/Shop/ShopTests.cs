@@ -82,6 +82,7 @@ namespace Tests
 			Assert.Equal(2, lines.Length);
 			Assert.Equal(new[] { false, true }, lines.Select(line => line.Locked.activeSelf));
 			Assert.Equal("LVL 2", lines[1].UnlockLevel.text);
+			Assert.Equal(new[] { "ProMix Light: 4.00 lbs test", "ProMix Medium: 8.00 lbs test" }, lines.Select(line => line.Name.text + ": " + line.Description.text));
 
 			// 100 needed, 50 held: the "not enough coins" offer, nothing spent or given.
 			Display(save, "reel_spinner1").Purchase();
