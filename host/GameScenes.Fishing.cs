@@ -100,6 +100,9 @@ public static partial class GameScenes
 
 		lake.Loadout = Child<LoadoutController>(lake.UI, "Loadout");
 		lake.Loadout.Lake = lake;
+		// The loadout's buttons: back, each gear's chooser, done.
+		foreach (string handler in new[] { "PressedBack", "ChooseLure", "ChooseRod", "ChooseReel", "ChooseLine", "EquipmentSelectionFinished" })
+			Clicking(Child<Button>(lake.Loadout, handler)).onClick.AddPersistentListener(lake.Loadout, handler);
 		lake.Loadout.ChallengeDisplayer = Child<ChallengeDisplayer>(lake.Loadout, "Challenge");
 		lake.Loadout.ChallengeDisplayer.Controller = lake;
 		// The challenge's skip button: a video skips to another challenge.
@@ -191,6 +194,9 @@ public static partial class GameScenes
 		lake.Input.gameObject.AddComponent<ReelSoundManager>();
 		foreach (Type phase in FishingPhases)
 			((GenericPhase)lake.Input.gameObject.AddComponent(phase)).enabled = false;
+		// The pause panel's buttons: resume, leave.
+		Clicking(Child<Button>(lake.PauseController, "Resume")).onClick.AddPersistentListener(lake.Input.GetComponent<PausedPhase>(), "Unpause");
+		Clicking(Child<Button>(lake.PauseController, "Leave")).onClick.AddPersistentListener(lake, "Leave");
 		lake.Input.GetComponent<CastLinePhase>().ViewportReticleTouchArea = new Rect(-0.1f, -0.1f, 0.2f, 0.2f);
 		TimeScaleController time = Child<TimeScaleController>(lake.Input, "Cameras");
 		T View<T, TPhase>() where T : CameraController where TPhase : GenericPhase

@@ -271,6 +271,11 @@ public static partial class GameScenes
 			foreach (ShopPage funds in new[] { shop.BasicFunds, shop.PremiumFunds })
 				JoinShopItem(Attach<ShopDisplayItem>(funds.Content, "Pack"));
 			shop.Other = Page<ShopPage>(shop, "Other");
+			// The home page's tabs, and the funds menu's.
+			foreach (string handler in new[] { "ShowLures", "ShowRods", "ShowLines", "ShowFunds", "ShowOffers", "ShowArbitraryIncentivizedVideo", "ShowOther" })
+				Clicking(Attach<Button>(shop.Home, handler.Substring("Show".Length))).onClick.AddPersistentListener(shop, handler);
+			foreach (string handler in new[] { "ShowBasicFunds", "ShowPremiumFunds" })
+				Clicking(Attach<Button>(shop.FundsMenu, handler.Substring("Show".Length))).onClick.AddPersistentListener(shop, handler);
 		});
 	}
 

@@ -161,7 +161,7 @@ namespace Tests
 			player.SelectedRod = TackleBox.Instance.Inventory.Get<Rod>(rod);
 			player.SelectedReel = TackleBox.Instance.Inventory.Get<Reel>(reel);
 			player.SelectedLine = TackleBox.Instance.Inventory.Get<FishingLine>(line);
-			outing.Lake.Loadout.EquipmentSelectionFinished();
+			outing.Lake.Loadout.transform.Find("EquipmentSelectionFinished").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 			StandInEngine.Run(2);
 		}
 
@@ -452,7 +452,7 @@ namespace Tests
 			Assert.Equal(0f, Time.timeScale);
 
 			// The panel's leave button asks first; "Yes" ends the outing and loads the lake's map.
-			outing.Lake.Leave();
+			outing.Lake.PauseController.transform.Find("Leave").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 			StandInEngine.Step();
 			Assert.Equal("Return to the Map?", Alert());
 			TestSupport.Answer("Yes");

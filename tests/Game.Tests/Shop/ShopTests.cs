@@ -77,7 +77,7 @@ namespace Tests
 			Assert.Empty(shown);
 
 			// The lines page at level 1 lists the family's lines, the one unlocked at level 2 with its level badge.
-			shop.ShowLines();
+			shop.Home.transform.Find("Lines").GetComponent<Button>().onClick.Invoke();
 			var lines = shop.Line.Content.GetComponentsInChildren<ShopDisplayItemFishingLine>();
 			Assert.Equal(2, lines.Length);
 			Assert.Equal(new[] { false, true }, lines.Select(line => line.Locked.activeSelf));
