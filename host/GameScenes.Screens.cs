@@ -398,6 +398,11 @@ public static partial class GameScenes
 		// The tutorial manager's overlays ("tutorial_*"): an animated overlay each; the shop tutorial names the lure it teaches.
 		foreach (var field in typeof(TutorialManager).GetNestedType("Name", System.Reflection.BindingFlags.NonPublic).GetFields())
 			StandInEngine.RegisterPrefab((string)field.GetValue(null), go => go.AddComponent<Animator>());
+		// The claim tutorial and the shop's lure tutorial end in the state their third step leads to.
+		StandInEngine.RegisterPrefab("tutorial_claimdialog", go => go.AddComponent<Animator>()
+			.AddBehaviour("Step3Complete", new TutorialStepBehaviour { Step = TutorialStep.EndClaimTutorial }));
+		StandInEngine.RegisterPrefab("tutorial_shoplures", go => go.AddComponent<Animator>()
+			.AddBehaviour("Step3Complete", new TutorialStepBehaviour { Step = TutorialStep.FinishLureTutorial }));
 		StandInEngine.RegisterPrefab("tutorial_shoppurchase", go => {
 			go.AddComponent<Animator>();
 			GameObject path = go;

@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine (UnityEngine): Animator, AnimatorStateInfo, AnimatorControllerParameter, ScriptableObject,
 // StateMachineBehaviour. No animation runs: the Animator keeps its parameters (by name and by StringToHash) and the state last played.
 // The events that a scene's clips carry are declared by the host (AddClipEvent) and raised by name, as Unity raises them; so are
-// the objects that a bool's clips show and hide (AddBoolObject), and a bool's start value (SetDefaultBool).
+// the objects that a bool's clips show and hide (AddBoolObject), a bool's start value (SetDefaultBool), and the behaviours of the
+// states that triggers lead to (AddBehaviour: entered when the trigger is set).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,6 +16,9 @@ namespace UnityEngine
 
 	public abstract class StateMachineBehaviour : ScriptableObject
 	{
+		public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+		{
+		}
 	}
 
 	public class AnimatorControllerParameter
@@ -87,10 +91,20 @@ namespace UnityEngine
 			boolObjects.Add(new BoolObject { key = StringToHash(boolName), shown = shown });
 		}
 
+		readonly List<KeyValuePair<int, StateMachineBehaviour>> behaviours = new List<KeyValuePair<int, StateMachineBehaviour>>();
+
+		/// <summary>The host's part (the controller's): the behaviour of the state that the trigger or state plays.</summary>
+		public void AddBehaviour(string triggerOrState, StateMachineBehaviour behaviour)
+		{
+			behaviours.Add(new KeyValuePair<int, StateMachineBehaviour>(StringToHash(triggerOrState), behaviour));
+		}
+
 		void PlayClips(int key)
 		{
 			if (!isActiveAndEnabled)
 				return;
+			foreach (KeyValuePair<int, StateMachineBehaviour> b in behaviours.Where(b => b.Key == key).ToArray())
+				b.Value.OnStateEnter(this, new AnimatorStateInfo { shortNameHash = key }, 0);
 			foreach (ClipEvent e in clipEvents)
 				if (e.key == key)
 				{
@@ -209,10 +223,10 @@ namespace UnityEngine
 			return layerIndex >= 0 && layerIndex < layerStates.Length ? layerStates[layerIndex] : default(AnimatorStateInfo);
 		}
 
-		/// <summary>The state machine behaviours of the controller; with no controller asset there are none.</summary>
+		/// <summary>The state machine behaviours of the controller, as the host declares them.</summary>
 		public T[] GetBehaviours<T>() where T : StateMachineBehaviour
 		{
-			return new T[0];
+			return behaviours.Select(b => b.Value).OfType<T>().ToArray();
 		}
 	}
 }
