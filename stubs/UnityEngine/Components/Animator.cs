@@ -91,20 +91,27 @@ namespace UnityEngine
 			boolObjects.Add(new BoolObject { key = StringToHash(boolName), shown = shown });
 		}
 
-		readonly List<KeyValuePair<int, StateMachineBehaviour>> behaviours = new List<KeyValuePair<int, StateMachineBehaviour>>();
+		/// <summary>A behaviour of the state that a trigger or state plays.</summary>
+		sealed class StateBehaviour
+		{
+			internal int key;
+			internal StateMachineBehaviour behaviour;
+		}
+
+		readonly List<StateBehaviour> behaviours = new List<StateBehaviour>();
 
 		/// <summary>The host's part (the controller's): the behaviour of the state that the trigger or state plays.</summary>
 		public void AddBehaviour(string triggerOrState, StateMachineBehaviour behaviour)
 		{
-			behaviours.Add(new KeyValuePair<int, StateMachineBehaviour>(StringToHash(triggerOrState), behaviour));
+			behaviours.Add(new StateBehaviour { key = StringToHash(triggerOrState), behaviour = behaviour });
 		}
 
 		void PlayClips(int key)
 		{
 			if (!isActiveAndEnabled)
 				return;
-			foreach (KeyValuePair<int, StateMachineBehaviour> b in behaviours.Where(b => b.Key == key).ToArray())
-				b.Value.OnStateEnter(this, new AnimatorStateInfo { shortNameHash = key }, 0);
+			foreach (StateBehaviour b in behaviours.Where(b => b.key == key).ToArray())
+				b.behaviour.OnStateEnter(this, new AnimatorStateInfo { shortNameHash = key }, 0);
 			foreach (ClipEvent e in clipEvents)
 				if (e.key == key)
 				{
@@ -226,7 +233,7 @@ namespace UnityEngine
 		/// <summary>The state machine behaviours of the controller, as the host declares them.</summary>
 		public T[] GetBehaviours<T>() where T : StateMachineBehaviour
 		{
-			return behaviours.Select(b => b.Value).OfType<T>().ToArray();
+			return behaviours.Select(b => b.behaviour).OfType<T>().ToArray();
 		}
 	}
 }
