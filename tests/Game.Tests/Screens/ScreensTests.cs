@@ -367,6 +367,12 @@ namespace Tests
 			GameObject bonus = Find<DailyCatchController>().BonusCollectionButton;
 			Assert.True(bonus.activeSelf);
 			Assert.StartsWith("Collect\n+25", bonus.GetComponent<Text>().text);
+
+			// Closing the dialog ends the claim tutorial, and the level the claim brought shows.
+			dialog.Buttons[0].onClick.Invoke();
+			StandInEngine.Run(3);
+			Assert.True(save.Tutorials.HasSeenTutorial(Tutorial.ClaimDialog));
+			Assert.NotNull(Find<LevelUpController>());
 		}
 
 		// Job 28
