@@ -33,29 +33,28 @@ namespace Rebar.Ui
 			Alpha = values[0];
 		}
 
+		// The target is told apart by its type, not by Unity's null check: a UI graphic keeps its
+		// colour after its object is destroyed, so a fade still running then does no harm.
 		private float Alpha
 		{
 			get
 			{
-				var group = target as CanvasGroup;
-				if (group != null)
+				if (target is CanvasGroup group)
 					return group.alpha;
-				var graphic = target as Graphic;
-				return graphic != null ? graphic.color.a : ((SpriteRenderer)target).color.a;
+				return target is Graphic graphic ? graphic.color.a : ((SpriteRenderer)target).color.a;
 			}
 			set
 			{
-				var group = target as CanvasGroup;
-				if (group != null)
+				if (target is CanvasGroup group)
 				{
 					group.alpha = value;
 					return;
 				}
 				var graphic = target as Graphic;
 				var sprite = target as SpriteRenderer;
-				var color = graphic != null ? graphic.color : sprite.color;
+				var color = target is Graphic ? graphic.color : sprite.color;
 				color.a = value;
-				if (graphic != null)
+				if (target is Graphic)
 					graphic.color = color;
 				else
 					sprite.color = color;
