@@ -289,6 +289,31 @@ namespace Tests
 			Assert.Same(open, game.Location);
 		}
 
+		// Job 54
+		[Fact]
+		public void AfterTheFirstLevelUpTheShopTutorialsLureIsBoughtAndTheFirstGameStarts()
+		{
+			// Level 1 reached by the claimed tutorial challenge (its 20 coins), the level-up seen.
+			SaveGame save = NewSave();
+			save.Tutorials.SetHasSeenTutorial(Tutorial.HowToShop, false);
+			save.Tutorials.SetHasSeenTutorial(Tutorial.ToFirstGame, false);
+			save.Currency.Basic.AwardInGame(20, "test");
+			CacheLakeContent(TackleBox.Instance.Lakes.Get("lakeMinnetonka"));
+			Open<MainMenuController>("MainMenu");
+			StandInEngine.Run(2);
+
+			// The shop opens on the default lure, the one the tutorial names.
+			var shop = Find<ShopController>();
+			Text lureName = save.Tutorials.ActiveTutorial.transform.Find("Message1/DialogBox/Speech/LureNameContainer/LureName").GetComponent<Text>();
+			Assert.Equal(TackleBox.Instance.Inventory.GetDefaultLure().Name, lureName.text);
+			shop.Lures.BuyButton.onClick.Invoke();
+			StandInEngine.Run(4);
+			Assert.Equal(5, save.Inventory[AldedexInventoryItems.DefaultLureID]);
+			Game game = Find<LakeController>().Game;
+			Assert.IsType<SoloGame>(game);
+			Assert.Equal("lakeMinnetonkaSpot0", game.Location.ID);
+		}
+
 		// Job 6
 		[Fact]
 		public void ALakeIsDownloadedBeforeItsFishingSceneAndDeletingAllScenesFreesIt()
