@@ -33,6 +33,17 @@ namespace Tests
 			Assert.False(dialog.Buttons[0].gameObject.activeSelf);
 			GUSDialog.MakeGUSSay();
 			Assert.True(dialog.Dismissed);
+
+			// A non-modal line that takes a dismissed one's place, replaced in the frame it was made, goes without an error.
+			var errors = new System.Collections.Generic.List<string>();
+			Action<LogType, string> record = (type, message) => { if (type == LogType.Exception) errors.Add(message); };
+			StandInEngine.LogReceived += record;
+			GUSDialog.MakeGUSSay(welcome).Yes();
+			GUSDialog.MakeGUSSay(welcome, 0, GUSFlags.ExplicitNonModal);
+			GUSDialog.MakeGUSSay(pattern);
+			StandInEngine.Run(30);
+			StandInEngine.LogReceived -= record;
+			Assert.Empty(errors);
 		}
 	}
 }
