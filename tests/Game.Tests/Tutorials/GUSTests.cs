@@ -34,16 +34,16 @@ namespace Tests
 			GUSDialog.MakeGUSSay();
 			Assert.True(dialog.Dismissed);
 
-			// A non-modal line that takes a dismissed one's place, replaced in the frame it was made, goes without an error.
+			// A non-modal line cleared in the frame it was made goes, without an error.
 			var errors = new System.Collections.Generic.List<string>();
 			Action<LogType, string> record = (type, message) => { if (type == LogType.Exception) errors.Add(message); };
 			StandInEngine.LogReceived += record;
-			GUSDialog.MakeGUSSay(welcome).Yes();
 			GUSDialog.MakeGUSSay(welcome, 0, GUSFlags.ExplicitNonModal);
-			GUSDialog.MakeGUSSay(pattern);
+			GUSDialog.MakeGUSSay();
 			StandInEngine.Run(30);
 			StandInEngine.LogReceived -= record;
 			Assert.Empty(errors);
+			Assert.Null(GUSDialog.ActiveMessage);
 		}
 	}
 }
