@@ -124,6 +124,17 @@ namespace Tests
 			return done();
 		}
 
+		/// <summary>The exceptions the engine logged while run ran.</summary>
+		public static System.Collections.Generic.List<string> ExceptionsDuring(Action run)
+		{
+			var exceptions = new System.Collections.Generic.List<string>();
+			Action<LogType, string> record = (type, message) => { if (type == LogType.Exception) exceptions.Add(message); };
+			StandInEngine.LogReceived += record;
+			try { run(); }
+			finally { StandInEngine.LogReceived -= record; }
+			return exceptions;
+		}
+
 		/// <summary>A solo outing at the first Minnetonka spot, as the lake map starts one.</summary>
 		public static SoloGame NewSoloGame(SaveGame save)
 		{

@@ -174,13 +174,11 @@ namespace Tests
 			SaveGame save = NewSave();
 			save.GameData.Player.Raputation = RaputationCalculator.TotalRaputationForLevel(3);
 			save.Raputation.UnlockOnStart();
-			var exceptions = new System.Collections.Generic.List<string>();
-			Action<LogType, string> record = (type, message) => { if (type == LogType.Exception) exceptions.Add(message); };
-			StandInEngine.LogReceived += record;
-			Open<MainMenuController>("MainMenu");
-			Assert.True(LevelUpController.DisplayIfNecessary(save));
-			StandInEngine.Run(5);
-			StandInEngine.LogReceived -= record;
+			var exceptions = TestSupport.ExceptionsDuring(() => {
+				Open<MainMenuController>("MainMenu");
+				Assert.True(LevelUpController.DisplayIfNecessary(save));
+				StandInEngine.Run(5);
+			});
 			Assert.Equal("3", Find<LevelUpController>().LevelNumber.text);
 			Assert.Empty(exceptions);
 		}

@@ -35,14 +35,11 @@ namespace Tests
 			Assert.True(dialog.Dismissed);
 
 			// A non-modal line cleared in the frame it was made goes, without an error.
-			var errors = new System.Collections.Generic.List<string>();
-			Action<LogType, string> record = (type, message) => { if (type == LogType.Exception) errors.Add(message); };
-			StandInEngine.LogReceived += record;
-			GUSDialog.MakeGUSSay(welcome, 0, GUSFlags.ExplicitNonModal);
-			GUSDialog.MakeGUSSay();
-			StandInEngine.Run(30);
-			StandInEngine.LogReceived -= record;
-			Assert.Empty(errors);
+			Assert.Empty(TestSupport.ExceptionsDuring(() => {
+				GUSDialog.MakeGUSSay(welcome, 0, GUSFlags.ExplicitNonModal);
+				GUSDialog.MakeGUSSay();
+				StandInEngine.Run(30);
+			}));
 			Assert.Null(GUSDialog.ActiveMessage);
 		}
 	}
