@@ -33,6 +33,12 @@ namespace Rebar.Ui
 			Alpha = values[0];
 		}
 
+		private static Color WithAlpha(Color color, float alpha)
+		{
+			color.a = alpha;
+			return color;
+		}
+
 		// The target is told apart by its type, not by Unity's null check: a UI graphic keeps its
 		// colour after its object is destroyed, so a fade still running then does no harm.
 		private float Alpha
@@ -50,14 +56,13 @@ namespace Rebar.Ui
 					group.alpha = value;
 					return;
 				}
-				var graphic = target as Graphic;
-				var sprite = target as SpriteRenderer;
-				var color = target is Graphic ? graphic.color : sprite.color;
-				color.a = value;
-				if (target is Graphic)
-					graphic.color = color;
-				else
-					sprite.color = color;
+				if (target is Graphic graphic)
+				{
+					graphic.color = WithAlpha(graphic.color, value);
+					return;
+				}
+				var sprite = (SpriteRenderer)target;
+				sprite.color = WithAlpha(sprite.color, value);
 			}
 		}
 	}
