@@ -32,6 +32,7 @@ public class AchievementChallenge : Challenge
                 // success.
                 if (achievement == null || achievement.MaxSteps < 2 || achievement.TotalProgress == null)
                 {
+                    achievement = null;
                     return null;
                 }
                 Total = achievement.MaxSteps;
