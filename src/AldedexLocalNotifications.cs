@@ -124,6 +124,7 @@ public class AldedexLocalNotifications
         CancelLocalNotification(ReturnForSponsorshipID);
         CancelLocalNotification(TipSheetAvailableID);
         CancelLocalNotification(GenericComeBackID);
+        CancelLocalNotification(ComeBackForContentID);
     }
 
     /// <summary>

@@ -142,6 +142,8 @@ namespace Tests
 			save.GameData.Player.Raputation = RaputationCalculator.TotalRaputationForLevel(2);
 			StandInEngine.SendApplicationPause(false);
 			StandInEngine.SendApplicationPause(true);
+			StandInEngine.SendApplicationPause(false);
+			StandInEngine.SendApplicationPause(true);
 			var content = Assert.Single(LocalNotificationManager.ScheduledLocalNotifications, n => n.GetID() == "freeContent");
 			Assert.Equal(DateTime.Now.Date.AddDays(3 - save.Schedule.DaysSinceFirstLaunch) + new TimeSpan(9, 47, 0), content.FireDate);
 			Assert.Contains("200", content.Body);
