@@ -74,6 +74,7 @@ public class AldedexTournament : Tournament
 	{
 		// Clears the values derived from tournament data so the next read rebuilds them from the
 		// refreshed data.
+		parsedTournamentData = null;
 		EntryFeeValue = -1;
 		completionAction = null;
 		winnings = null;
