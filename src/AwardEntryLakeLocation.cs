@@ -41,7 +41,14 @@ public class AwardEntryLakeLocation : AwardEntry
 
     public override string GetDisplayString()
     {
-        return TackleBox.Instance.LakeLocations.Get(LocationID).Name;
+        // The ID names a location or, as MergedTransactionData adds it, a whole lake.
+        var location = TackleBox.Instance.LakeLocations.Get(LocationID);
+        if (location != null)
+        {
+            return location.Name;
+        }
+        var lake = TackleBox.Instance.Lakes.Get(LocationID);
+        return lake != null ? lake.Name : LocationID;
     }
 
     public override void AddToDictionary(Dictionary<string, object> dict)
