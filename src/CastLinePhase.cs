@@ -198,9 +198,9 @@ public class CastLinePhase : InputPhase
         // Not grabbing reticle.
         if (!DraggingReticle)
         {
-            // A flick can start only when the rod prefab has loaded and the tutorials allow
-            // casting.
-            if (this.Lake.Fisherman.Rod == null || !this.Lake.Tutorials.CanCast)
+            // A flick can start only when the rod and lure prefabs have loaded and the tutorials
+            // allow casting.
+            if (this.Lake.Fisherman.Rod == null || this.LurePrefab == null || !this.Lake.Tutorials.CanCast)
             {
                 CanCast = false;
                 return;
