@@ -110,7 +110,8 @@ public class ChallengeData : ReflectionSerializable
 	/// </summary>
 	public void Reset()
 	{
-		// ElapsedTime, StartDate and UpdatedDate are kept.
+		// StartDate and UpdatedDate are kept.
+		this.ElapsedTime = 0;
 		this.LastGameTime = 0;
 		this.FishCaught.Clear();
 	}
