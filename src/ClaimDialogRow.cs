@@ -26,6 +26,7 @@ public class ClaimDialogRow : GenericClaimDialogRow
 
     protected UnclaimedAwardData UnclaimedAward;
     private GPGQuest Quest;
+    private SaveGame QuestSaveGame;
 
     /// <summary>
     /// A null award keeps the previous ToAward. Incomplete rows never store the save game, so
@@ -110,6 +111,7 @@ public class ClaimDialogRow : GenericClaimDialogRow
     {
         QuestsManager.QuestClaimed += HandleQuestClaimed;
         QuestsManager.QuestsLoaded += HandleQuestsLoaded;
+        QuestSaveGame = saveGame;
         QuestSetup(saveGame, quest);
         return gameObject;
     }
@@ -160,7 +162,7 @@ public class ClaimDialogRow : GenericClaimDialogRow
         // is gone.
         if (QuestsManager.AllQuests.ContainsKey(Quest.questId))
         {
-            QuestSetup(SaveGame, QuestsManager.AllQuests[Quest.questId]);
+            QuestSetup(QuestSaveGame, QuestsManager.AllQuests[Quest.questId]);
         }
         else
         {
@@ -230,6 +232,7 @@ public class ClaimDialogRow : GenericClaimDialogRow
             // on this row do nothing.
             SaveGame save = SaveGame;
             SaveGame = null;
+            QuestSaveGame = null;
             Claimed(save);
             GetComponent<Animator>().SetTrigger("Disappear");
         }
