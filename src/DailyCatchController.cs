@@ -263,7 +263,10 @@ public class DailyCatchController : OverlaySceneController
 		// Ends any running scale first, so the scale captured below is the settled one, not a
 		// mid-shrink value.
 		FishContainer.GetActionRunner().FinishToNextBreakPoint();
-		// Requires FishContainer to hold at least one child, namely the loaded fish.
+		// FishContainer holds the loaded fish as its first child once the prefab has loaded.
+		if (FishContainer.childCount == 0) {
+			return Vector3.one;
+		}
 		var fishTransform = FishContainer.transform.GetChild(0);
 		var originalScale = fishTransform.transform.localScale;
 		FishContainer.gameObject.AddAction(new ScaleAction(fishTransform, 0.125f, Vector3.zero));
@@ -274,6 +277,9 @@ public class DailyCatchController : OverlaySceneController
 	{
 		// Cancels the shrink if it is still running, so the two scale actions do not fight.
 		FishContainer.GetActionRunner().RemoveAllActions();
+		if (FishContainer.childCount == 0) {
+			return;
+		}
 		var fishTransform = FishContainer.transform.GetChild(0);
 		FishContainer.gameObject.AddAction(new ScaleAction(fishTransform, 0.25f, scale));
 	}
