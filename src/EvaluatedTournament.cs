@@ -59,7 +59,7 @@ public class EvaluatedTournament : EvaluatedAction
             case "length": ScoreFormatter = delegate (long score) { return Units.GetLengthString(DecimalScore(score), (uint)Decimals, (uint)Decimals, true); }; break;
             case "custom":
             {
-                var customFormat = dict.Get<string, string, object>("customFormat", "{N:0} points");
+                var customFormat = dict.Get<string, string, object>("customFormat", "{0:N0} points");
                 // The descaled float is passed as format argument 0.
                 ScoreFormatter = delegate (long score) { return string.Format(customFormat, DecimalScore(score)); }; break;
             }
