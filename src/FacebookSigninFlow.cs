@@ -223,7 +223,7 @@ public class FacebookSigninFlow {
 
 					if(flowType == FacebookSigninFlowType.BreakingTutorial || flowType == FacebookSigninFlowType.OnStart) {
 						// Read before the OnStart branch below sets UserFunnelFinished.
-						bool wasInFunnel = AldedexSaveManager.Instance.CurrentSaveGame.GameData.Player.UserFunnelFinished;
+						bool wasInFunnel = !AldedexSaveManager.Instance.CurrentSaveGame.GameData.Player.UserFunnelFinished;
 
 						if(flowType == FacebookSigninFlowType.OnStart) {
 							CharacterAppearanceDialog.Show(saveGame, false, true);
