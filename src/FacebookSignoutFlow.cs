@@ -45,7 +45,11 @@ public class FacebookSignoutFlow {
 	
 	private void ShowUnsupportedErrorBeforeSigningOut() {
 		Queue.QueueMessage(new DialogMessage("Unknown error initializing game saving system. Please contact support@gamestudio.example.",
-		                                     "Error", "OK", null, "Cancel"));
+		                                     "Error", "OK", null, "Cancel"), r => {
+			if(r.Result == DialogResult.Yes) {
+				FinishSignOut();
+			}
+		});
 	}
 	
 	private void SaveGameThenSignOut() {
