@@ -163,7 +163,7 @@ public class FightingRing : MonoBehaviour
             // Have the stretchy mesh rotate to stretch between the current position and the ring
             float ang = Vector2.Angle(Vector2.up, (Vector2)Stretchy.transform.position - targetPosition);
             // Vector2.Angle is unsigned (0 to 180), so the side of the target gives the sign.
-            if (targetPosition.x < 0)
+            if (targetPosition.x < Stretchy.transform.position.x)
                 ang = -ang;
             Stretchy.transform.rotation = Quaternion.Euler(0, 0, ang);
         }
@@ -210,7 +210,7 @@ public class FightingRing : MonoBehaviour
                 Time.unscaledDeltaTime);
 
             // Animate the internal handle based on the currentReelingSpeed
-            ReelingAnimator.Play(animNameHash, 0, 1 - Mathf.Repeat(animationPhase, 1) * HandleSpeed);
+            ReelingAnimator.Play(animNameHash, 0, 1 - Mathf.Repeat(animationPhase * HandleSpeed, 1));
         }
     }
 }
