@@ -25,7 +25,7 @@ public class FightingRingButton : Selectable
 
     public override void OnPointerDown(PointerEventData eventData)
     {
-        base.OnPointerUp(eventData);
+        base.OnPointerDown(eventData);
         Touched = true;
     }
 
