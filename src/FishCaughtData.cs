@@ -140,11 +140,12 @@ public class FishCaughtData : ReflectionSerializable
 			RecentCatches = new FishCaughtEntry[MaxRecentFishCount];
 		else if (RecentCatches.Length > MaxRecentFishCount)
 			RecentCatches = RecentCatches
+				.Where(e => e != null)
 				.OrderByDescending(e => e.Fish.Level)
 				.ThenByDescending(e => e.Fish.Scale)
 				.Take(MaxRecentFishCount)
 				.ToArray();
-		else if (RecentCatches.Length < MaxRecentFishCount)
+		if (RecentCatches.Length < MaxRecentFishCount)
 			Array.Resize(ref RecentCatches, MaxRecentFishCount);
 		
 		if (FishCount == null)

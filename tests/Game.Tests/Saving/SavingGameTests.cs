@@ -64,6 +64,10 @@ namespace Tests
 			Assert.Equal(game.Currency.Basic.Balance, loaded.Currency.Basic.Balance);
 			Assert.Equal(7, loaded.Currency.Premium.Balance);
 			Assert.Equal(3, loaded.Inventory["lure_shadrap"]);
+			// Recent catches stored longer than the six slots, with empty ones among them, are cut back to six.
+			loaded.GameData.Fish.RecentCatches = new FishCaughtData.FishCaughtEntry[8];
+			Assert.True(loaded.GameData.Fish.Validate());
+			Assert.Equal(FishCaughtData.MaxRecentFishCount, loaded.GameData.Fish.RecentCatches.Length);
 		}
 
 		[Fact]
