@@ -269,7 +269,7 @@ public class FishSwimBehavior : MonoBehaviour {
 				}
 			}
 			attractionPoint = this.attractionIdleTarget;
-		} else if (this.lure != null) {
+		} else if (this.lure != null && this.CurrentAttraction != LureBehavior.AttractionType.None) {
 			attractionDirection = this.LureAttach.position;
 			attractionPoint = this.lure.CenterOfLure;
 		} else {
@@ -315,7 +315,8 @@ public class FishSwimBehavior : MonoBehaviour {
 
 				// The mouth stays open until a quarter of the bite duration and is fully closed by
 				// its end. With BiteDuration 2, it starts closing at 0.5 s and is shut at 2 s.
-				this.MouthBitePercent = Mathf.InverseLerp(this.ReferenceBiteDuration / 4, this.ReferenceBiteDuration, this.biteTimeElapsed);
+				if (this.Body != null)
+					this.MouthBitePercent = Mathf.InverseLerp(this.ReferenceBiteDuration / 4, this.ReferenceBiteDuration, this.biteTimeElapsed);
 
 				transform.LookAt(lure.CenterOfLure);
 			} else {
@@ -339,7 +340,8 @@ public class FishSwimBehavior : MonoBehaviour {
 						attractorPosition = this.attractionIdleTarget;
 						// Overrides this frame's ping-pong value, closing the mouth at 15 per
 						// second.
-						this.MouthBitePercent = Mathf.MoveTowards(this.MouthBitePercent, 0, 15 * Time.deltaTime);
+						if (this.Body != null)
+							this.MouthBitePercent = Mathf.MoveTowards(this.MouthBitePercent, 0, 15 * Time.deltaTime);
 					}
 
 					this.fishSpeed = this.ReferenceInterestSpeed;
@@ -523,6 +525,8 @@ public class FishSwimBehavior : MonoBehaviour {
 			// claims it again.
 			if (this.lure != null && this.lure.StrikingFish == this)
 				this.lure.StrikingFish = null;
+			this.IsBiting = false;
+			this.biteTimeElapsed = 0;
 
 			// The interest timer and sonar effect start only when coming from None, not when
 			// dropping from Strike to Interest.
