@@ -14,6 +14,7 @@ public class GUSDialog : Dialog {
 	private const float AppearMoveFaceOffset = 400.0f;
 
 	private GUSFlags Flags = 0;
+	private System.Action OnDismissCallback;
 	public bool RightAnchored = false;
 	public Image NonModalDarkLayer;
 	public RectTransform Face;
@@ -118,9 +119,10 @@ public class GUSDialog : Dialog {
 		// overwritten whole.
 		instance.Character = flags;
 		instance.Flags = flags;
+		instance.OnDismissCallback = onDismiss;
 		instance.InitializeAlert(parent, message, null, dismiss, null, null, delegate {
-			if (onDismiss != null) {
-				onDismiss();
+			if (instance.OnDismissCallback != null) {
+				instance.OnDismissCallback();
 			}
 		}, displayDelay);
 		return instance;
@@ -166,6 +168,7 @@ public class GUSDialog : Dialog {
 			} else { // Reuse the existing dialog
 				ExistingGUSDialog.Message = message;
 				ExistingGUSDialog.Character = flags;
+				ExistingGUSDialog.OnDismissCallback += onDismiss;
 				ExistingGUSDialog.Buttons[0].GetComponentInChildren<Text>(true).text = dismiss; // Fine for null dismiss, they'll be removed
 				return ExistingGUSDialog;
 			}

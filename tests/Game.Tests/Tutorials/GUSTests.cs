@@ -41,6 +41,13 @@ namespace Tests
 				StandInEngine.Run(30);
 			}));
 			Assert.Null(GUSDialog.ActiveMessage);
+
+			// A line that takes the place of one on show is told when it goes.
+			bool replaced = false;
+			dialog = GUSDialog.MakeGUSSay(welcome, 0, GUSFlags.None, () => { });
+			Assert.Same(dialog, GUSDialog.MakeGUSSay(welcome, 0, GUSFlags.None, () => replaced = true));
+			dialog.Yes();
+			Assert.True(replaced);
 		}
 	}
 }
