@@ -25,10 +25,10 @@ public class HintTickerMessageSource : ITickerMessageSource
 		{
 			// Determine messages that could be valid at some point
 			var lakeID = lake != null ? lake.ID : null;
-			// Only hints whose LakeID equals this lake's ID are kept. With no lake, only hints
+			// Hints with no LakeID, or whose LakeID equals this lake's ID, are kept. With no lake, only hints
 			// with a null LakeID are kept, and lake-specific hints are never included.
 			AllMessages = TackleBox.Instance.Hints
-				.Where(e => e.LakeID == lakeID) // Filter out any that are valid at no point in this lake
+				.Where(e => e.LakeID == null || e.LakeID == lakeID) // Filter out any that are valid at no point in this lake
 				.Select(e => e.CreateMessage()) // Then create their messages
 				.ToList(); // And stash them
 		}

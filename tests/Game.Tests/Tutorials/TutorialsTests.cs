@@ -109,6 +109,10 @@ namespace Tests
 			var texts = Enumerable.Range(0, 6).Select(i => next()).ToList();
 			Assert.Contains(license, texts);
 			Assert.All(texts, t => Assert.Contains(t, new[] { license, "Check here for regular updates" }));
+			// A lake map's hints are the lake's own and the general ones.
+			var lakeHints = new HintTickerMessageSource(TackleBox.Instance.Lakes.Get("lakeMinnetonka"));
+			Assert.Equal(new[] { license, TackleBox.Instance.Hints.Get("hintMinnetonkaPike").Text }.OrderBy(t => t),
+				new[] { lakeHints.NextMessage(save).Text, lakeHints.NextMessage(save).Text }.OrderBy(t => t));
 		}
 
 		static SaveGame StartSaveManager()
