@@ -34,20 +34,26 @@ public class HorizontalScrollSnap : UIBehaviour, IEventSystemHandler, IEndDragHa
 		if (scrollRect == null) {
 			throw new Exception ("Scroll Rect can not be null");
 		}
-		// Pages are taken as one viewport wide, e.g. content 3000 wide in a 1000 viewport gives 3
-		// pages.
-		var pageCount = Mathf.RoundToInt (scrollRect.content.rect.width / ((RectTransform)scrollRect.transform).rect.width);
+		// Pages are taken as one viewport long along the snap direction, e.g. content 3000 wide in a
+		// 1000 viewport gives 3 pages.
+		var pageCount = direction == SnapDirection.Horizontal
+			? Mathf.RoundToInt (scrollRect.content.rect.width / ((RectTransform)scrollRect.transform).rect.width)
+			: Mathf.RoundToInt (scrollRect.content.rect.height / ((RectTransform)scrollRect.transform).rect.height);
+		if (pageCount < 2) {
+			yield break;
+		}
 		float startNormal = direction == SnapDirection.Horizontal ? scrollRect.horizontalNormalizedPosition : scrollRect.verticalNormalizedPosition;
 		// Normalized distance between pages: 3 pages gives 0.5, so the stops are 0, 0.5 and 1.
 		float delta = 1f / (pageCount - 1);
 		var target = Mathf.RoundToInt(startNormal / delta);
 		// A fast release moves one page against the velocity's sign; slower releases snap to the
 		// nearest page.
-		if(scrollRect.velocity.x > MinSwipeToNextPageSpeed)
+		float releaseSpeed = direction == SnapDirection.Horizontal ? scrollRect.velocity.x : scrollRect.velocity.y;
+		if(releaseSpeed > MinSwipeToNextPageSpeed)
 		{
 			target -= 1;
 		}
-		else if(scrollRect.velocity.x < -MinSwipeToNextPageSpeed)
+		else if(releaseSpeed < -MinSwipeToNextPageSpeed)
 		{
 			target += 1;
 		}
