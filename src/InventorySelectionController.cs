@@ -86,8 +86,8 @@ public class InventorySelectionController : MonoBehaviour {
         UseButton.gameObject.SetActive(this.CurrentGame != null);
 
 		if (selectedLure == null) {
-			// First throws if no lure passes the active filter, so at least one must.
-			selectedLure = AllLures.First(InActiveFilter);
+			// This is null if no lure passes the active filter; SetupLures then shows the empty panel.
+			selectedLure = AllLures.FirstOrDefault(InActiveFilter);
 		} else if (selectedLure != null && ! InActiveFilter(selectedLure)) {
 			ActiveFilter = null;
 		}
@@ -144,7 +144,7 @@ public class InventorySelectionController : MonoBehaviour {
         // back off once a lure is selected.
         Grid.GetComponent<ToggleGroup>().allowSwitchOff = true;
 
-        if (!InActiveFilter(SelectedLure)) {
+        if (SelectedLure == null || !InActiveFilter(SelectedLure)) {
             // This is null when no lure passes the filter, which leads to the empty-panel branch
             // below.
             SelectedLure = lures.FirstOrDefault();
