@@ -77,7 +77,7 @@ public partial class InventorySelectionInstance : MonoBehaviour {
             DisplayedItem.LoadIcon(s => {
                 // Unity's null check catches a cell or image destroyed before the icon finished
                 // loading.
-                if (this && ItemImage) {
+                if (this && ItemImage && DisplayedItem == item) {
                     ItemImage.overrideSprite = s;
                     FixLater(0f);
                 }
@@ -105,7 +105,7 @@ public partial class InventorySelectionInstance : MonoBehaviour {
 
         // The pending bundle's banner wins if it has one; otherwise the default bundle's banner is
         // used.
-        var didShowBanner = ShowBanner(lureOfferingBundle.ShowBanner ? lureOfferingBundle : defaultLureOfferingBundle);
+        var didShowBanner = ShowBanner(lureOfferingBundle != null && lureOfferingBundle.ShowBanner ? lureOfferingBundle : defaultLureOfferingBundle);
 
         var showLocked = count > 0 || this.UnlockLevelNumber == int.MaxValue;
 
