@@ -947,7 +947,7 @@ public class LakeController : SceneController
 
         // Line already active in this game counts as present, even when none is left in the
         // inventory.
-        noLine = (!Game.ActiveLines.Contains(Game.Player.SelectedLine.ID))
+        noLine = (Game.Player.SelectedLine == null || !Game.ActiveLines.Contains(Game.Player.SelectedLine.ID))
                     && !ValidateInventory(Game.Player.SelectedLine, "line", showMessage);
 		showMessage &= !noLine;
         
