@@ -45,6 +45,7 @@ public class LakeMapInfoPanel : MonoBehaviour
         for (; i < fishCount; i++)
         {
             FishNames[i].gameObject.SetActive(true);
+            FishIcons[i].gameObject.SetActive(true);
             FishNames[i].text = fish[i].Name;
             // Cleared so an icon from the previously shown spot does not stay if the new one is
             // not set.
@@ -89,6 +90,7 @@ public class LakeMapInfoPanel : MonoBehaviour
             {
                 GoFishButton.gameObject.SetActive(false);
                 UnlockButton.gameObject.SetActive(true);
+                UnlockButtonSale.gameObject.SetActive(false);
                 UnlockCost.text = unlock.DisplayPrice;
 
                 //If it's a bundle, then we have sale display items
@@ -115,6 +117,7 @@ public class LakeMapInfoPanel : MonoBehaviour
                 GoButtonTitle.text = "Locked";
                 GoFishButton.gameObject.SetActive(true);
                 UnlockButton.gameObject.SetActive(false);
+                UnlockButtonSale.gameObject.SetActive(false);
                 GoFishButton.interactable = false;
                 SaleBanner.Initialize(null);
             }
