@@ -64,6 +64,10 @@ public class LeaderboardsDialog : StaticDialog
 		int fishSelectorCount = FishSelector.transform.childCount;
 		// The first row is the template and must exist.
 		GameObject template = FishSelector.transform.GetChild (0).gameObject;
+		for (int i = 0; i < Mathf.Min (expectedFishSelectors, fishSelectorCount); i++)
+		{
+			FishSelector.transform.GetChild (i).gameObject.SetActive (true);
+		}
 		for (int i = fishSelectorCount; i < expectedFishSelectors; i++)
 		{
 			GameObject newObject = GameObject.Instantiate (template) as GameObject;
@@ -79,6 +83,7 @@ public class LeaderboardsDialog : StaticDialog
 		foreach (EvaluatedLeaderboard weightLeaderboard in weightLeaderboards)
 		{
 			cellEnum.MoveNext ();
+			cellEnum.Current.gameObject.SetActive (true);
 			cellEnum.Current.Initialize (weightLeaderboard);
 		}
 		while (cellEnum.MoveNext())
@@ -197,10 +202,10 @@ public class LeaderboardsDialog : StaticDialog
 			// Drops a response that is out of date: the user picked another leaderboard, scope or
 			// friends filter while it loaded, or Unity's null check shows the dialog was
 			// destroyed.
-			if (leaderboard != this.LoadingLeaderboard ||
+			if (this == null ||
+				leaderboard != this.LoadingLeaderboard ||
 				scope != GetSelectedScope() ||
-				social != this.SocialLeaderboard.isOn ||
-				this == null)
+				social != this.SocialLeaderboard.isOn)
 			{
 				return;
 			}
