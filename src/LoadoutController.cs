@@ -22,6 +22,7 @@ public class LoadoutController : MonoBehaviour
         SetupInventory( Lake.Game.Player.SelectedLure, LureImage, LureText, "Lure" );
         SetupInventory( Lake.Game.Player.SelectedRod, RodImage, RodText, "Rod" );
         SetupInventory( Lake.Game.Player.SelectedLine, LineImage, LineText, "Line" );
+        SetupInventory( Lake.Game.Player.SelectedReel, ReelImage, ReelText, "Reel" );
 
 	    if( Lake.Game is SoloGame )
 	    {
