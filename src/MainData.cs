@@ -70,9 +70,9 @@ public class MainData : MainDataBase<GameData, MergedTransactionData>
 	{
 		base.ClearDataForDiff();
 		
-		// Checks the field, not the property. The bytes must already exist, since dropping the
-		// object leaves nothing to rebuild from.
-		if (preferencesBytes == null)
+		// Uses the property, not the field, so the bytes are produced from the object first, since
+		// dropping the object leaves nothing to rebuild from.
+		if (PreferencesBytes == null)
 		{
 			throw new InvalidOperationException(
 				"Clearing data will result in an invalid object without data or bytes for preferences");
