@@ -183,7 +183,8 @@ public class MainMenuController : SceneController {
         if (backgroundLoading) yield break;
         backgroundLoading = true;
         yield return new WaitForSeconds(0.5f);
-        yield return SceneManager.LoadSceneAsync("MainMenuBackground", LoadSceneMode.Additive);
+        if (!SceneManager.GetSceneByName("MainMenuBackground").isLoaded)
+            yield return SceneManager.LoadSceneAsync("MainMenuBackground", LoadSceneMode.Additive);
         // The first root object of the background scene is treated as the whole 3D background.
         Background3DContent = SceneManager.GetSceneByName("MainMenuBackground").GetRootGameObjects()[0];
         backgroundLoading = false;
@@ -367,6 +368,8 @@ public class MainMenuController : SceneController {
 
     public override void SetSceneContentVisible(bool visible) {
         gameObject.SetActive(visible);
+        // Hiding stops the load coroutine, so showing again must be able to restart it.
+        if (!visible) backgroundLoading = false;
         // Once the 3D background exists the placeholder is no longer needed; if it is still
         // missing, showing the menu starts loading it.
         if (Background3DContent) {
