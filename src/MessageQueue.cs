@@ -460,6 +460,14 @@ public class MessageQueue : IQueueableMessageDisplayer {
 	/// Messages whose callbacks have not yet been delivered receive a result of <see cref="DialogResult.Destroyed"/>.
 	/// </remarks>
 	public void Clear() {
+		Clear(true);
+	}
+
+	/// <summary>
+	/// ClearGameMessages passes false, so that no other queue's message shows between the clears;
+	/// it refreshes the display once all are done.
+	/// </summary>
+	private void Clear(bool refreshDisplay) {
 		if (messages.Count > 0) {
 			// Callbacks are collected, the list is cleared, and only then are they invoked.
 			// Callbacks therefore see an empty queue and can't modify the list during iteration.
@@ -470,8 +478,7 @@ public class MessageQueue : IQueueableMessageDisplayer {
 				}
 			}
 
-			// Clear doesn't refresh the displayed message itself. ClearGameMessages follows it
-			// with UpdateDisplayedMessage.
+			// The displayed message is refreshed once the clear completes, unless the caller does it.
 			messages.Clear();
 			foreach (var callbackMessage in callbackMessages) {
 				callbackMessage.CallbackDelivered = true;
@@ -484,6 +491,9 @@ public class MessageQueue : IQueueableMessageDisplayer {
 				Debug.LogError("Messages added while clearing the queue. These messages will not receive callbacks.");
 				messages.Clear();
 			}
+			if (refreshDisplay) {
+				UpdateDisplayedMessage();
+			}
 		}
 	}
 
@@ -495,9 +505,9 @@ public class MessageQueue : IQueueableMessageDisplayer {
 	/// Clears all messages from all queues in response to the save file reloading.
 	/// </summary>
 	private static void ClearGameMessages(Rebar.Util.Notification note) {
-		foreach (var queue in activeMessageQueues) {
+		foreach (var queue in activeMessageQueues.ToArray()) {
 			if (queue.ClearOnGameReload) {
-				queue.Clear();
+				queue.Clear(false);
 			}
 		}
 		UpdateDisplayedMessage();

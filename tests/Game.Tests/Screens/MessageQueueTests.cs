@@ -59,6 +59,12 @@ namespace Tests
 			Assert.Null(MessageQueue.ActiveQueue);
 			StandInEngine.Run(30);
 			Assert.Empty(overlay.GetComponentsInChildren<Dialog>());
+
+			// Clearing the queue on show brings up the next queue's message.
+			MessageQueue.LowPriorityGameMessages.QueueAlert("later", "");
+			MessageQueue.GameMessages.QueueAlert("cleared", "");
+			MessageQueue.GameMessages.Clear();
+			Assert.Equal("later", Shown(overlay).Message);
 		}
 
 		[Fact]
