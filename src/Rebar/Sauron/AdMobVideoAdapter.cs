@@ -89,6 +89,7 @@ namespace Rebar.Sauron
 
         void HandleAdFailedToLoad (object sender, AdFailedToLoadEventArgs e)
         {
+            ad = null;
             // Any message containing "fill", in any case, counts as no-fill. Every other message
             // is a misc failure.
             if (e.Message.ToLower().IndexOf("fill") > -1)

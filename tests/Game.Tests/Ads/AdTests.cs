@@ -75,13 +75,16 @@ namespace Tests
 		public void ACompletedRewardedVideoRewardsOnceAndACancelledOneNot()
 		{
 			Start("{'adPoints': {'bonus': {'configs': {'video': {'type': 'AdMobVideo', 'key': 'bonus-unit'}}}, 'later': {'configs': {'unity': {'type': 'Unity', 'zoneID': 'later'}}}}}");
-			RewardBasedVideoAd.TestMakeAdAvailable("bonus-unit", "premium", 5);
 			var results = new List<IncentivizedAdResult>();
 			var awards = new List<AwardData>();
+			// A request the network cannot fill fails, and the next one asks the network again.
 			AdManager.Instance.LoadAndShowIncentivizedInterstitial(CurrencyType.Premium, "bonus", (result, award) => { results.Add(result); awards.Add(award); });
 			Wait(1);
-			Assert.Equal(new[] { IncentivizedAdResult.Completed }, results);
-			Assert.NotNull(awards[0]);
+			RewardBasedVideoAd.TestMakeAdAvailable("bonus-unit", "premium", 5);
+			AdManager.Instance.LoadAndShowIncentivizedInterstitial(CurrencyType.Premium, "bonus", (result, award) => { results.Add(result); awards.Add(award); });
+			Wait(1);
+			Assert.Equal(new[] { IncentivizedAdResult.ContentUnavailable, IncentivizedAdResult.Completed }, results);
+			Assert.NotNull(awards[1]);
 
 			// Cancelled while the ad is still loading: the ad that arrives later is not shown.
 			var later = new List<IncentivizedAdResult>();
