@@ -94,7 +94,10 @@ namespace Rebar.Sauron
 
 			foreach(Image image in Images)
 			{
-				image.gameObject.SetActive(false);
+				if (image != null)
+				{
+					image.gameObject.SetActive(false);
+				}
 			}
 
 			// Inactive children are included. A component is configured only when the message has
