@@ -119,6 +119,7 @@ namespace Rebar.Sauron
             pausedForTesting = false;
             if (runLaterReceipt != null)
             {
+                ThreadingUtil.Instance.CancelRunLater(runLaterReceipt);
                 this.runLaterReceipt = ThreadingUtil.Instance.RunLater(ThreadingUtil.FlattenCoroutine(Send(timeout: 15)));
             }
         }
