@@ -136,7 +136,7 @@ namespace Rebar.Util {
             Debug.AssertFormat(((Manifests != null) && (Manifests.Length > 0)),
                 "Trying to load asset bundle \"{0}\" but no manifest was found.", name);
 
-            if ((Manifests == null) || (Manifests.Length == 0)) {
+            if ((Manifests == null) || (Manifests.Length == 0) || (Array.IndexOf(Manifests, null) >= 0)) {
                 if (callback != null) {
                     callback(null);
                 }
