@@ -56,9 +56,10 @@ namespace Rebar.Util.CTL.ExpressionTree
          // Builds an open instance delegate Func<TTarget, params..., TResult>, so one delegate
          // serves any target. FunctionExpression invokes it on the evaluated target.
          var paramsType = method.GetParameters().Select(e => e.ParameterType).ToList();
-         paramsType.Insert(0, targetArg.GetReturnType());
+         Type targetType = targetArg.GetReturnType();
+         paramsType.Insert(0, targetType.IsValueType ? targetType.MakeByRefType() : targetType);
          paramsType.Add(method.ReturnType);
-         Type fnType = Expression.GetFuncType(paramsType.ToArray());
+         Type fnType = Expression.GetDelegateType(paramsType.ToArray());
          Delegate fnc = Delegate.CreateDelegate(fnType, method);
          return FunctionExpression.CreateFunctionExpression(fnc, ReturnType, logErrors, false, Args, targetArg);
       }
