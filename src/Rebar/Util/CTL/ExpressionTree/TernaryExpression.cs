@@ -39,7 +39,7 @@ namespace Rebar.Util.CTL.ExpressionTree
 
       protected override IEvaluatorExpression<TResult> CreateNonConstant()
       {
-         return new TernaryExpression<TArg1, TArg2, TArg3, TResult>(Function, A.Condense(), B.Condense(), C.Condense());
+         return new TernaryExpression<TArg1, TArg2, TArg3, TResult>(Function, A.Condense(), B.Condense(), C.Condense(), Constant);
       }
    }
 }
