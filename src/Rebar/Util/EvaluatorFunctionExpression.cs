@@ -80,10 +80,10 @@ namespace Rebar.Util
             int fixedCount = parameters.Length - (varargs ? 1 : 0);
             int contextOffset = firstIsContext ? 1 : 0;
 
-            // Extra arguments are accepted here because varargs can absorb them; only too few
-            // arguments is rejected. This path returns a double default whatever the delegate's
+            // Extra arguments are accepted only when varargs can absorb them; too few arguments
+            // is always rejected. This path returns a double default whatever the delegate's
             // return type.
-            if (fixedCount - contextOffset > args.Length)
+            if (fixedCount - contextOffset > args.Length || (!varargs && fixedCount - contextOffset < args.Length))
             {
                 if (logErrors)
                 {
@@ -167,15 +167,13 @@ namespace Rebar.Util
             if (Varargs)
             {
                 int varargsIndex = parameters.Length - 1;
-                // Args has no context entry, so this index is the first varargs argument only when
-                // the function takes no context; with one it points one argument past the first
-                // varargs argument and the first is dropped. With no extra arguments the array is
-                // empty.
-                int varargsCount = Args.Length - varargsIndex;
+                // Args has no context entry, so the first varargs argument sits at varargsIndex
+                // less the offset. With no extra arguments the array is empty.
+                int varargsCount = Args.Length - (varargsIndex - offset);
                 Array varargsValues = Array.CreateInstance(parameters[varargsIndex].ParameterType.GetElementType(), varargsCount);
                 for (int i = 0; i < varargsCount; i++)
                 {
-                    varargsValues.SetValue(Args[varargsIndex + i].GetValue(ref context), i);
+                    varargsValues.SetValue(Args[varargsIndex - offset + i].GetValue(ref context), i);
                 }
                 values[parameters.Length - 1] = varargsValues;
             }
