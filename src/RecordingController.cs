@@ -127,7 +127,7 @@ public class RecordingController : MonoBehaviour {
 		if (Everyplay.IsRecording()) {
 			Everyplay.StopRecording();
 		}
-		if (on) {
+		if (on && !EveryplayDisabled) {
 			Everyplay.SetMaxRecordingMinutesLength(2);
 			Everyplay.StartRecording();
 		}
