@@ -36,7 +36,7 @@ public class SoundManager {
 			Groups[c] = FindGroup(c);
 			// Each category drives a mixer parameter named after it plus "Volume", such as
 			// "MasterVolume". This also pushes any volumes set before a mixer existed.
-			Mixer.SetFloat(c + "Volume", Volumes[c]);
+			Mixer.SetFloat(c + "Volume", c == SoundCategory.Master && MutedCount > 0 ? -80 : Volumes[c]);
 		}
 		
 		// always mute when an ad becomes visible
@@ -45,14 +45,14 @@ public class SoundManager {
 	}
 	
 	/// <summary>
-	/// Mutes nest: two Mute calls need two Unmute calls before Master goes back to 0.
+	/// Mutes nest: two Mute calls need two Unmute calls before Master goes back to its stored volume.
 	/// </summary>
 	private static int MutedCount = 0;
 	public static void Mute()
 	{
 		MutedCount++;
-		if (MutedCount == 1)
-			Volumes[SoundCategory.Master] = -80;
+		if (MutedCount == 1 && Mixer != null)
+			Mixer.SetFloat(SoundCategory.Master + "Volume", -80);
 	}
 	public static void Unmute()
 	{
@@ -63,8 +63,8 @@ public class SoundManager {
 			MutedCount = 0;
 			Debug.LogWarning("Unmute without previous matching mute");
 		}
-		if (MutedCount == 0)
-			Volumes[SoundCategory.Master] = 0;
+		if (MutedCount == 0 && Mixer != null)
+			Mixer.SetFloat(SoundCategory.Master + "Volume", Volumes[SoundCategory.Master]);
 	}
 	
 	public static void RemapAudioSources(GameObject root)

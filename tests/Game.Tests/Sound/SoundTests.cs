@@ -49,7 +49,8 @@ namespace Tests
 			Assert.Equal(-80, volume);
 			SoundManager.Unmute();
 			mixer.GetFloat("MasterVolume", out volume);
-			Assert.Equal(0, volume);
+			Assert.Equal(-5, volume);
+			SoundManager.Volumes[SoundCategory.Master] = 0;
 			SoundManager.Volumes[SoundCategory.Music] = 0;
 		}
 
