@@ -27,7 +27,7 @@ public class TipSheetAdPage : MonoBehaviour
 		if (!string.IsNullOrEmpty(placementID))
 		{
 			var page = firstPage;
-			if (index >= 0)
+			if (index > 0)
 			{
 				page = Instantiate(firstPage);
 				page.transform.SetParent(firstPage.transform.parent, false);
