@@ -170,6 +170,7 @@ public class TournamentProgressController : MonoBehaviour
 
             game.AddTime(amount);
 
+            CanKeepFishing = true;
             GetTime.gameObject.SetActive(false);
             KeepFishing.gameObject.SetActive(true);
 
