@@ -87,16 +87,16 @@ public class TutorialFinger : MonoBehaviour
     }
 
     /// <summary>
-    /// Sets localScale to the reciprocal of the current world scale, so a lossy scale of 2 becomes
+    /// Sets localScale to the reciprocal of the parent's world scale, so a parent scale of 2 gives
     /// 0.5.
     /// </summary>
     void ResetScale()
     {
         var scale = transform.lossyScale;
 
-        scale.x = 1/scale.x;
-        scale.y = 1/scale.y;
-        scale.z = 1/scale.z;
+        scale.x = transform.localScale.x/scale.x;
+        scale.y = transform.localScale.y/scale.y;
+        scale.z = transform.localScale.z/scale.z;
 
         transform.localScale = scale;
     }
