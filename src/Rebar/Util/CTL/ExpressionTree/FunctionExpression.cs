@@ -116,8 +116,9 @@ namespace Rebar.Util.CTL.ExpressionTree
             pi++;
          }
          var parametersLength = parameters.Length - (hasVarargs ? 1 : 0);
-         // With fewer args than fixed parameters, a default node is returned instead of throwing.
-         if (parametersLength - pi > args.Length)
+         // With fewer args than fixed parameters, or more without varargs to take them, a default
+         // node is returned instead of throwing.
+         if (parametersLength - pi > args.Length || (!hasVarargs && parametersLength - pi < args.Length))
          {
             if (logErrors)
             {
