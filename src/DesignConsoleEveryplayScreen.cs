@@ -48,12 +48,12 @@ public partial class DesignConsoleEveryplayScreen : DesignConsoleScreen
 	}
 	
 	/// <summary>
-	/// In always-on mode, recording restarts whenever the Everyplay view closes and nothing is
-	/// recording.
+	/// In always-on mode, recording restarts whenever the Everyplay view closes, nothing is
+	/// recording and Everyplay is not turned off or disabled.
 	/// </summary>
 	private void ShowWasClosed()
 	{
-		if ( GameplayConfigurationConstants.Instance.AlwaysOnRecording && !Everyplay.IsRecording() )
+		if ( GameplayConfigurationConstants.Instance.AlwaysOnRecording && !Everyplay.IsRecording() && !RecordingController.EveryplayDisabled )
 		{
 			Everyplay.StartRecording();
 		}
