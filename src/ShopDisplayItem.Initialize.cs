@@ -16,7 +16,7 @@ public partial class ShopDisplayItem
 		if (Name) { Name.text = item.Name; }
 		if (Description) { Description.text = item.Description; }
 		if (Image) {
-			item.LoadIcon(sprite => { if (Image) { Image.texture = sprite.texture; } });
+			item.LoadIcon(sprite => { if (Image && DisplayedItem == item) { Image.texture = sprite.texture; } });
 		} else if (FormattedImage) {
 			item.LoadIcon(FormattedImage);
 		}
