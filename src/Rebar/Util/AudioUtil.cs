@@ -8,10 +8,10 @@ namespace Rebar.Util {
             UpdateOtherAppPlayingAudio();
         }
 
-        private static Action<bool> aut;
+        private static Action<bool> otherAppPlayingAudioChanged;
         public static event Action<bool> OtherAppPlayingAudioChanged {
-            add { aut += value; }
-            remove { aut -= value; }
+            add { otherAppPlayingAudioChanged += value; }
+            remove { otherAppPlayingAudioChanged -= value; }
         }
         public static bool OtherAppPlayingAudio { get; private set; }
 
@@ -34,8 +34,8 @@ namespace Rebar.Util {
                 Debug.LogException(e);
             }
 #endif
-            if (old != OtherAppPlayingAudio && aut != null) {
-                aut(OtherAppPlayingAudio);
+            if (old != OtherAppPlayingAudio && otherAppPlayingAudioChanged != null) {
+                otherAppPlayingAudioChanged(OtherAppPlayingAudio);
             }
         }
 
