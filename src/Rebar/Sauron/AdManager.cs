@@ -176,12 +176,12 @@ namespace Rebar.Sauron {
 			}
 		}
 		
-		private void HandleOnApplicationPauseEvent(bool paused) {
+		private void HandleOnApplicationPauseEvent(bool resumed) {
 			foreach (var adPoint in bannerPoints.Values) {
-				adPoint.HandleOnApplicationPauseEvent(paused);
+				adPoint.HandleOnApplicationPauseEvent(resumed);
 			}
 			foreach (var adPoint in interstitialPoints.Values) {
-				adPoint.HandleOnApplicationPauseEvent(paused);
+				adPoint.HandleOnApplicationPauseEvent(resumed);
 			}
 		}
 
