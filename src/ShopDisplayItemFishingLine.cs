@@ -25,24 +25,23 @@ public class ShopDisplayItemFishingLine : ShopDisplayItem
 	
 	public void Initialize (SaveGame saveGame, Game currentGame, FishingLine fishingLine, string source)
 	{
-		var dl = (AldedexStoreItemBundle)fishingLine.GetStoreItem(saveGame);
+		var lineBundle = (AldedexStoreItemBundle)fishingLine.GetStoreItem(saveGame);
 		var preferredStoreItems = fishingLine.PreferredStoreItems;
 		// Becomes the smallest unlock level above the player's level among the preferred items. It
 		// stays int.MaxValue when no such requirement exists.
 		int lowestLevelFound = int.MaxValue;
 		foreach(var item in preferredStoreItems)
 		{
-			var sawp = TackleBox.Instance.Store.Get<AldedexStoreItemBundle>(item);
-			int requirement = TackleBox.Instance.GetIntValue(sawp.UnlockedVariable, null, 0);
+			var preferredBundle = TackleBox.Instance.Store.Get<AldedexStoreItemBundle>(item);
+			int requirement = TackleBox.Instance.GetIntValue(preferredBundle.UnlockedVariable, null, 0);
 			if (requirement > saveGame.GameData.Player.Level && requirement < lowestLevelFound)
 			{
 				lowestLevelFound = requirement;
 			}
 		}
 
-		base.Initialize (saveGame, currentGame, dl, Source);
-		Name.text = dl.Description;
-		var sbw = dl as StoreItemBundle;
+		base.Initialize (saveGame, currentGame, lineBundle, Source);
+		Name.text = lineBundle.Description;
 		Description.text = GetDescriptionWithCorrectUnit(fishingLine.Description);
 		
 		int quantity = saveGame.Inventory[fishingLine.ID];
@@ -54,8 +53,8 @@ public class ShopDisplayItemFishingLine : ShopDisplayItem
 		}
 		
 		// True when no preferred item needs a higher level. The lock badge is then hidden.
-		bool isLocked = lowestLevelFound == int.MaxValue;
-		if (isLocked)
+		bool isUnlocked = lowestLevelFound == int.MaxValue;
+		if (isUnlocked)
 		{
 			Locked.SetActive(false);
 		}
@@ -66,7 +65,7 @@ public class ShopDisplayItemFishingLine : ShopDisplayItem
 		}
 		// The bar shows stock against one pack. For example, 3 left of a 5-pack gives 0.6. A
 		// zero-size pack shows an empty bar, and Full is then always true.
-		int numPerPack = (int)System.Linq.Enumerable.First(sbw.Contents).Amount;
+		int numPerPack = (int)System.Linq.Enumerable.First(lineBundle.Contents).Amount;
 		if (numPerPack > 0)
 		{
 			DurabilityBar.fillAmount = ((float)quantity) / ((float)numPerPack);
