@@ -123,10 +123,10 @@ public class FightingRing : MonoBehaviour
         Vector3 pos = MoveablePartOfRing.transform.localPosition;
 
         success = QTEShadowRingInPlace && QTEAreaRect.Contains(pos);
-        bool timeExceeded = QTEInvalidAreaRect.Contains(pos);
+        bool inInvalidArea = QTEInvalidAreaRect.Contains(pos);
 
         LastQTESuccess = success;
-        return success || timeExceeded;
+        return success || inInvalidArea;
     }
 
     public void UpdatePosition(Vector2 differenceFromStart, float clampAmount)

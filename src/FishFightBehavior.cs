@@ -722,10 +722,10 @@ public class FishFightBehavior : MonoBehaviour
 			
 				if (returningToWaterAfterJump)
 				{
-					Vector3 vel = transform.position;
+					Vector3 position = transform.position;
 					// JumpFinishDepth serves both as the depth that ends the jump and as the dive
 					// speed.
-					if (vel.y < JumpFinishDepth)
+					if (position.y < JumpFinishDepth)
 					{
 						Jumping = false;
 						BigJump = UnityEngine.Random.value > 0.9f;

@@ -571,11 +571,11 @@ public class GlobeMapController : SceneController
 
 	public void IconHit(GameObject icon)
 	{
-		LakeIconIdentifier lakeID = icon.GetComponent<LakeIconIdentifier>();
+		LakeIconIdentifier identifier = icon.GetComponent<LakeIconIdentifier>();
 		ShowingDialog = true;
 
-		string lakeName = lakeID.tackleBoxID;
-		Lake lake = TackleBox.Instance.Lakes.Get(lakeName);
+		string lakeID = identifier.tackleBoxID;
+		Lake lake = TackleBox.Instance.Lakes.Get(lakeID);
 
 		ShowGameTypeSelector();
 		ActiveGameTypeSelector.Initialize(this, lake, null);

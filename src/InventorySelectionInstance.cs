@@ -107,11 +107,11 @@ public partial class InventorySelectionInstance : MonoBehaviour {
         // used.
         var didShowBanner = ShowBanner(lureOfferingBundle != null && lureOfferingBundle.ShowBanner ? lureOfferingBundle : defaultLureOfferingBundle);
 
-        var showLocked = count > 0 || this.UnlockLevelNumber == int.MaxValue;
+        var isUnlocked = count > 0 || this.UnlockLevelNumber == int.MaxValue;
 
         var colorBlock = Toggle.colors;
         // Owned uses Available, no pending unlock uses NoneOwned, and anything else uses Locked.
-        CurrentColor = colorBlock.pressedColor = colorBlock.highlightedColor = colorBlock.normalColor = count > 0 ? Available : (showLocked ? NoneOwned : Locked);
+        CurrentColor = colorBlock.pressedColor = colorBlock.highlightedColor = colorBlock.normalColor = count > 0 ? Available : (isUnlocked ? NoneOwned : Locked);
 
         Toggle.colors = colorBlock;
 
@@ -120,7 +120,7 @@ public partial class InventorySelectionInstance : MonoBehaviour {
             Lock.SetActive(false);
             // Unlimited items show ∞, and counts above 999 show "999+".
             Count.text = item.UnlimitedUse ? "∞" : (count <= 999 ? count.ToString() : "999+");
-        } else if (showLocked) {
+        } else if (isUnlocked) {
             QuantityData.SetActive(false);
             // The "NEW" banner never replaces a store banner.
             if (! didShowBanner) {

@@ -241,8 +241,8 @@ public class PickOneDialog : StaticDialog
     {
         // Under five tries: reveal the missed prizes for 2 s, hide them, wait 1 s, then offer a
         // retry. Otherwise reveal them and show only the no-retry options.
-        int canUse = DailySpin.TryCount;
-        if (canUse < 5)
+        int tryCount = DailySpin.TryCount;
+        if (tryCount < 5)
         {
             UnityObjectActionRunnerAdditions.AddAction(gameObject, Reveal);
             UnityObjectActionRunnerAdditions.AddWait(gameObject, 2.0f);

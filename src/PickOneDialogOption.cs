@@ -67,15 +67,15 @@ public class PickOneDialogOption : MonoBehaviour
         {
             payout = value;
             // Only the first inventory entry is displayed.
-            AwardEntryInventory stuffSwap = payout.GetInventory().FirstOrDefault();
-            if (stuffSwap != null)
+            AwardEntryInventory inventoryEntry = payout.GetInventory().FirstOrDefault();
+            if (inventoryEntry != null)
             {
-                InventoryItem item = TackleBox.Instance.Inventory.Get(stuffSwap.ItemID);
+                InventoryItem item = TackleBox.Instance.Inventory.Get(inventoryEntry.ItemID);
                 if (item != null)
                 {
                     item.LoadIcon(InventoryIcon, false);
                 }
-                InventoryAmount.text = ((int)stuffSwap.Amount).ToString();
+                InventoryAmount.text = ((int)inventoryEntry.Amount).ToString();
                 InventoryName.text = item != null ? item.Name : string.Empty;
             }
 
