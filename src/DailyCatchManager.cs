@@ -65,7 +65,7 @@ public class DailyCatchManager
 	{
 		// There are always six slots, 0 to 5. Out-of-range indices yield null rather than an array
 		// index error.
-		if (slot < 0 || slot >= 6)
+		if (slot < 0 || slot >= FishCaughtData.MaxRecentFishCount)
 		{
 			return null;
 		}
@@ -92,7 +92,7 @@ public class DailyCatchManager
 	/// <param name="slot">The index of the slot to check.</param>
 	public SlotStatus GetSlotStatus(int slot)
 	{
-		if (slot < 0 || slot >= 6)
+		if (slot < 0 || slot >= FishCaughtData.MaxRecentFishCount)
 		{
 			// Out-of-range slots report Locked, so a -1 from FirstSlotAvailable is never written
 			// to.
@@ -278,7 +278,7 @@ public class DailyCatchManager
 		get 
 		{
 			// The lowest available index wins.
-			for(int i = 0; i < 6; i++)
+			for(int i = 0; i < FishCaughtData.MaxRecentFishCount; i++)
 			{
 				if(SaveGame.DailyCatch.GetSlotStatus(i) == SlotStatus.Available)
 				{

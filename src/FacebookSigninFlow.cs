@@ -182,10 +182,10 @@ public class FacebookSigninFlow {
 				//Set the player name from FB if they don't already have one
 				if(string.IsNullOrEmpty(saveGame.GameData.Player.PlayerName)) {
 					string proposedName = IdentityProviderFacebook.Instance.HumanReadableIdentity;
-					if(proposedName.Length > 15) {
+					if(proposedName.Length > CharacterAppearanceDialog.NameLengthLimit) {
 						proposedName = IdentityProviderFacebook.Instance.ShortHumanReadableIdentity;
-						if(proposedName.Length > 15) {
-							proposedName = proposedName.Substring(0, 15);
+						if(proposedName.Length > CharacterAppearanceDialog.NameLengthLimit) {
+							proposedName = proposedName.Substring(0, CharacterAppearanceDialog.NameLengthLimit);
 						}
 					}
 					saveGame.GameData.Player.PlayerName = proposedName;

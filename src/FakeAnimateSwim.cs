@@ -15,7 +15,7 @@ public class FakeAnimateSwim : MonoBehaviour
 	{
 		DisplayedFishBody = GetComponentInChildren<SkinnedMeshRenderer>();
 		Thrasher = GetComponentInChildren<FishThrashBehavior>();
-		ThrashTimer = 4.61f;
+		ThrashTimer = ThrashToggleTime;
 	}
 
 	private void Update()
@@ -26,7 +26,7 @@ public class FakeAnimateSwim : MonoBehaviour
 		if (ThrashTimer < 0f)
 		{
 			Thrasher.enabled = !Thrasher.enabled;
-			ThrashTimer = 4.61f;
+			ThrashTimer = ThrashToggleTime;
 			return;
 		}
 		if (!Thrasher.enabled)

@@ -362,7 +362,7 @@ public class FirstTimeTutorialsNew : TutorialsController.AbstractTutorialsDispla
             GUSDialog.MakeGUSSay();
         }
         
-        else if (JigCount == 9)
+        else if (JigCount == JigCountBeforeAttractive)
         {
 		    Hide(JiggingArrows, 0.25f, false);
             ((InputPhase)CurrentPhase).InputDisabled = true;

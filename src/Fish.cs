@@ -298,7 +298,7 @@ public class Fish : Item
     public Lure GetLure(FishEntry fishEntry)
     {
         // Only Medium and Large fish give a lure. Monster and Legendary always return null.
-        if ((int)fishEntry.Size.FishLevel <= 1)
+        if (fishEntry.Size.FishLevel <= FishSize.Level.Large)
         {
             // Look up lure in TackleBox
             var lure = TackleBox.Instance.Inventory.Get<Lure>(LureID);

@@ -723,8 +723,6 @@ public class FishFightBehavior : MonoBehaviour
 				if (returningToWaterAfterJump)
 				{
 					Vector3 position = transform.position;
-					// JumpFinishDepth serves both as the depth that ends the jump and as the dive
-					// speed.
 					if (position.y < JumpFinishDepth)
 					{
 						Jumping = false;
@@ -735,7 +733,7 @@ public class FishFightBehavior : MonoBehaviour
 					}
 					else
 					{
-						tryingToSwimInDirection3D.y = JumpFinishDepth;
+						tryingToSwimInDirection3D.y = FallDownAfterJumpSpeed;
 						// Keeps riseTime positive so the random rise below cannot override the
 						// dive.
 						riseTime = 1;
@@ -751,7 +749,7 @@ public class FishFightBehavior : MonoBehaviour
 						// giving an arc.
 						jumpElapsed += Time.deltaTime;
 						// jump up
-						tryingToSwimInDirection3D.y = Mathf.Lerp(SwimUpToJumpSpeed, JumpFinishDepth, JumpElapsedPercent);
+						tryingToSwimInDirection3D.y = Mathf.Lerp(SwimUpToJumpSpeed, FallDownAfterJumpSpeed, JumpElapsedPercent);
 						
 						if (jumpElapsed >= (BigJump ? GameplayConfigurationConstants.Instance.FishBigJumpDuration : GameplayConfigurationConstants.Instance.FishLittleJumpDuration))
 						{

@@ -122,7 +122,7 @@ public class LakeStatusManager
 			return status;
 		}
 		
-		bool ownsMagicBait = this.SaveGame.Inventory.OwnAny("unlockall");
+		bool ownsMagicBait = this.SaveGame.Inventory.OwnAny(AldedexInventoryItems.UnlockAllID);
 		if(ownsMagicBait)
 		{
 			return LakeData.LocationStatus.Available;
@@ -188,7 +188,7 @@ public class LakeStatusManager
 	{
 		// A hotspot counts as discovered while its expiration date is today or later. Owning
 		// "unlockall" counts as discovered everywhere.
-		return this.SaveGame.Inventory.OwnAny("unlockall") ||
+		return this.SaveGame.Inventory.OwnAny(AldedexInventoryItems.UnlockAllID) ||
 		       (this.SaveGame.GameData.Lakes.GetHotSpotExpirationDate(game.Location.ID) >= game.ReferenceTime.Date);
 	}
 	

@@ -19,6 +19,6 @@ public class LiveWellRecordDisplayer : MonoBehaviour
 		
 		GetComponentInChildren<Text>().text = fishName;
 		// A row with no recorded catch is clickable only if the player owns the "unlockall" item.
-		GetComponent<Button>().interactable = Record != null || saveGame.Inventory.OwnAny("unlockall");
+		GetComponent<Button>().interactable = Record != null || saveGame.Inventory.OwnAny(AldedexInventoryItems.UnlockAllID);
 	}
 }

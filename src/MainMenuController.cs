@@ -80,10 +80,10 @@ public class MainMenuController : SceneController {
     }
 
     public static bool canShowRatingsPrompt(SaveGame saveGame) {
-        // LastFishCaught is null until a fish is caught, so the prompt needs a level 2 or higher
+        // LastFishCaught is null until a fish is caught, so the prompt needs a Monster or larger
         // catch.
         var lastCaught = saveGame.GameData.Fish.LastFishCaught;
-        return lastCaught != null && (int)lastCaught.Fish.Level >= 2;
+        return lastCaught != null && lastCaught.Fish.Level >= FishSize.Level.Monster;
     }
 
     private void SetupOverlay() {

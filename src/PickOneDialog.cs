@@ -140,7 +140,7 @@ public class PickOneDialog : StaticDialog
 
         // A fresh round has all nine cells; after that, picking is allowed only while a retry is
         // held.
-        bool canPick = availableIndices.Length == 9 || DailySpin.HasRetry;
+        bool canPick = availableIndices.Length == DailySpinData.NumberOfOptions || DailySpin.HasRetry;
 
         AwardData[] awards = new AwardData[availableIndices.Length];
         for (int i = 0; i < availableIndices.Length; ++i)
@@ -242,7 +242,7 @@ public class PickOneDialog : StaticDialog
         // Under five tries: reveal the missed prizes for 2 s, hide them, wait 1 s, then offer a
         // retry. Otherwise reveal them and show only the no-retry options.
         int tryCount = DailySpin.TryCount;
-        if (tryCount < 5)
+        if (tryCount < DailySpinData.MaxTryCount)
         {
             UnityObjectActionRunnerAdditions.AddAction(gameObject, Reveal);
             UnityObjectActionRunnerAdditions.AddWait(gameObject, 2.0f);
@@ -308,7 +308,7 @@ public class PickOneDialog : StaticDialog
         Vector2 move = size / 2;
 
         // Final cells come from a shuffled 0..8, so no two options end in the same cell.
-        List<int> indicies = Enumerable.Range(0, 9).ToShuffledList();
+        List<int> indicies = Enumerable.Range(0, DailySpinData.NumberOfOptions).ToShuffledList();
 
         int i = 0;
         float maxDuration = 0.0f;
