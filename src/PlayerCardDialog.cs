@@ -195,7 +195,7 @@ public class PlayerCardDialog : Dialog
                     // are hidden after the loop.
                     row = (PlayerCardDialogFishRow)Instantiate(LegendaryFishRow, LegendaryFishRow.transform.parent, false);
                 }
-                else if( (int)entry.Fish.Level >= (int)FishSize.Level.Monster )
+                else if( entry.Fish.Level >= FishSize.Level.Monster )
                 {
                     row = (PlayerCardDialogFishRow)Instantiate(MonsterFishRow, MonsterFishRow.transform.parent, false);
                 }

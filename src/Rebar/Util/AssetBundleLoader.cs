@@ -41,14 +41,12 @@ namespace Rebar.Util {
 		/// large enough, the value stays at 10.
 		/// </summary>
 		public static void SetDesignResolution(int designResolution) {
-			float resolutionScale = (float)Screen.height / (float)designResolution;
+			float resolutionScale = (float)Screen.height / designResolution;
             float bestScale = 10.0f;
 
             foreach (float scale in AssetBundleBuildInfo.BundleScales) {
-                float candidateScale = (float)scale;
-
-                if (candidateScale >= resolutionScale && candidateScale < bestScale) {
-                    bestScale = candidateScale;
+                if (scale >= resolutionScale && scale < bestScale) {
+                    bestScale = scale;
                 }
             }
 
