@@ -29,7 +29,6 @@ namespace Tests
 			return new BackEnd();
 		}
 
-		// Job 49
 		[Fact]
 		public void EventsLoggedBeforeTheStartReachAdjustInOrderUnderTheirTokensOnceTheStartSetsItsBackEnd()
 		{

@@ -86,7 +86,6 @@ namespace Tests
             StandInEngine.Step();
         }
 
-        // Job 57
         [Fact]
         public void TogglerOpensTheMainScreenOnlyOnATestDevice()
         {
@@ -121,7 +120,6 @@ namespace Tests
             }
         }
 
-        // Job 58
         [Fact]
         public void CurrencyAndInventoryScreensChangeTheSave()
         {
@@ -152,7 +150,6 @@ namespace Tests
             File.WriteAllText(TackleBox.TackleBoxLoader.CachePath, root.ToJsonString());
         }
 
-        // Job 59
         [Fact]
         public void TackleboxScreenBrowsesTheLoadedConfigAndReloadsIt()
         {
@@ -178,7 +175,6 @@ namespace Tests
             Assert.Equal("Edited Lake", TackleBox.Instance.Lakes.First().Name);
         }
 
-        // Job 60
         [Fact]
         public void GamePlayFlagsChangeTheConstantsAndPersist()
         {

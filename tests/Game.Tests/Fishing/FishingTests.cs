@@ -15,7 +15,7 @@ using Object = UnityEngine.Object;
 namespace Tests
 {
 	/// <summary>
-	/// The fishing scene (jobs 7-14) through LakeController and GamePhaseController: the FishingUI scene and the
+	/// The fishing scene through LakeController and GamePhaseController: the FishingUI scene and the
 	/// tutorial lake's location scene are built as their scene files would hold them, the player's touches go
 	/// through Input, and frames run on the engine stand-in.
 	/// </summary>

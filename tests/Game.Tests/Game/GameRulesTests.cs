@@ -15,7 +15,6 @@ namespace Tests
             return TestSupport.NewSave(Start);
         }
 
-        // Job 16
         [Fact]
         public void SoloGameSpendsLineOnceBucketsCatchesAndRecordsTheOuting()
         {
@@ -55,7 +54,6 @@ namespace Tests
             }
         }
 
-        // Job 17
         [Fact]
         public void MetChallengeBecomesAnUnclaimedAwardAndASkippedOneIsReplaced()
         {
@@ -87,7 +85,6 @@ namespace Tests
             Assert.Same(Challenge.DefaultChallenge, save.Challenges.SelectActiveChallenge(reeds, true).Challenge);
         }
 
-        // Job 19
         [Fact]
         public void RaputationCrossingALevelUnlocksThatLevelsSpots()
         {
@@ -103,7 +100,6 @@ namespace Tests
             Assert.Equal(LakeData.LocationStatus.Locked, save.Lakes.GetPermanentLocationStatus(powell));
         }
 
-        // Job 22
         [Fact]
         public void KeptFishMaturesIntoItsRewardAndFullSlotsRefuseMore()
         {

@@ -216,7 +216,7 @@ namespace Tests
 			Assert.False(new PushManager().ArePushesEnabled());
 		}
 
-		/// <summary>Job 51: the main menu offers the prompt only after a catch of size level Monster (2) or more.</summary>
+		/// <summary>The main menu offers the prompt only after a catch of size level Monster (2) or more.</summary>
 		[Fact]
 		public void MainMenuOffersTheRatingsPromptOnlyAfterAMonsterCatch()
 		{

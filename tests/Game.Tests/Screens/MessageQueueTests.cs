@@ -24,7 +24,6 @@ namespace Tests
 			return root.GetComponentsInChildren<Dialog>().Single(d => !d.Dismissed);
 		}
 
-		// Job 52
 		[Fact]
 		public void QueuedMessagesShowByPriorityOneAtATimeAndReportTheirResult()
 		{

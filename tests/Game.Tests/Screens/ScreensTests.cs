@@ -119,7 +119,6 @@ namespace Tests
 			return UnityEngine.Object.FindObjectOfType<T>();
 		}
 
-		// Job 2
 		[Fact]
 		public void TheOverlayOpensTheShopAndDismissesItBackToTheScene()
 		{
@@ -142,7 +141,6 @@ namespace Tests
 			Assert.True(overlay.BottomBar.gameObject.activeSelf);
 		}
 
-		// Job 3
 		[Fact]
 		public void MainMenuPlayGoesToTheGlobeAndBackAsksToLeave()
 		{
@@ -183,7 +181,6 @@ namespace Tests
 			Assert.Empty(exceptions);
 		}
 
-		// Job 4
 		[Fact]
 		public void GlobePicksTheSavesLakeAndGoesToALicensedLakesMap()
 		{
@@ -228,7 +225,6 @@ namespace Tests
 			Assert.Same(powell, Find<LakeMapController>().Lake);
 		}
 
-		// Job 23
 		[Fact]
 		public void DailySpinFromTheGlobePaysThePickedCardOnceADay()
 		{
@@ -255,7 +251,6 @@ namespace Tests
 			Assert.Equal(DailySpinData.NumberOfOptions, save.GameData.DailySpin.GetAvailableIndices().Length);
 		}
 
-		// Job 5
 		[Fact]
 		public void GoFishFromASpotStartsItsGameAndALockedSpotIsBought()
 		{
@@ -287,7 +282,6 @@ namespace Tests
 			Assert.Same(open, game.Location);
 		}
 
-		// Job 54
 		[Fact]
 		public void AfterTheFirstLevelUpTheShopTutorialsLureIsBoughtAndTheFirstGameStarts()
 		{
@@ -312,7 +306,6 @@ namespace Tests
 			Assert.Equal("lakeMinnetonkaSpot0", game.Location.ID);
 		}
 
-		// Job 6
 		[Fact]
 		public void ALakeIsDownloadedBeforeItsFishingSceneAndDeletingAllScenesFreesIt()
 		{
@@ -346,7 +339,6 @@ namespace Tests
 			Assert.Equal("DownloadingScene", loaded[0]);
 		}
 
-		// Job 20
 		[Fact]
 		public void ClaimDialogListsAnUnclaimedChallengeAwardThatPaysOnce()
 		{
@@ -398,7 +390,6 @@ namespace Tests
 			Assert.NotNull(Find<LevelUpController>());
 		}
 
-		// Job 28
 		[Fact]
 		public void LiveWellListsTheLargestCatchOfEachSpecies()
 		{
@@ -442,7 +433,6 @@ namespace Tests
 			Assert.True(turner.ZoomCamera.fieldOfView < fieldOfView);
 		}
 
-		// Job 38
 		[Fact]
 		public void PlayerCardShowsTheSavesLevelAndCatches()
 		{
@@ -466,7 +456,6 @@ namespace Tests
 			Assert.Equal(Units.GetWeightString(bass.Weight[monster], 2, 2), rows[0].Weight.text);
 		}
 
-		// Job 39
 		[Fact]
 		public void AppearanceDialogRefusesANameWithAFilteredWord()
 		{
@@ -494,7 +483,6 @@ namespace Tests
 			Assert.Equal("Bass Master", save.GameData.Player.PlayerName);
 		}
 
-		// Job 41
 		[Fact]
 		public void SettingsKeepVolumesUnitsAndVibrationAcrossASaveAndLoad()
 		{

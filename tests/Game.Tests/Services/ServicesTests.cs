@@ -37,7 +37,6 @@ namespace Tests
 			GameServices.LogOut();
 		}
 
-		// Job 25
 		[Fact]
 		public void CatchUnlocksTheConfigAchievementOnceAndATieredTrackStepsToAClaimableAward()
 		{
@@ -114,7 +113,6 @@ namespace Tests
 			}
 		}
 
-		// Job 26
 		[Fact]
 		public void QuestAcceptedOnThePlatformScreenStepsWithCatchesAndItsClaimRowPaysOnce()
 		{
@@ -167,7 +165,6 @@ namespace Tests
 			}
 		}
 
-		// Job 27
 		[Fact]
 		public void CatchSubmitsTheLakeWeightBoardsScoreThatLoadsBackWithItsGearInPoundsAndIsAGreatCatch()
 		{
@@ -271,7 +268,6 @@ namespace Tests
 			FacebookSigninDialogManager.DisplayFacebookDialog(save, FacebookSigninFlowType.Abbreviated, MessageQueue.GameMessages);
 		}
 
-		// Job 40
 		[Fact]
 		public void FacebookSignInOfferedBeforeTheTutorialLinksTheSaveSyncsItAndGoesOn()
 		{

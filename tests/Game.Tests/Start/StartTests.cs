@@ -13,7 +13,7 @@ namespace Tests
 			return TestSupport.StepUntil(() => SceneManager.GetActiveScene().name == sceneName);
 		}
 
-		/// <summary>Job 1: the first scene's controller creates the save and routes it: the sign-in offer, the first tutorial, then the main menu.</summary>
+		/// <summary>The first scene's controller creates the save and routes it: the sign-in offer, the first tutorial, then the main menu.</summary>
 		[Fact]
 		public void BootRoutesAFreshSaveToTheFirstTutorialAndAFinishedOneToTheMainMenu()
 		{

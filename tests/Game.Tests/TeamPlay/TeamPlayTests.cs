@@ -89,7 +89,6 @@ namespace Tests
 			return tournaments.Cast<AldedexTournament>().ToArray();
 		}
 
-		// Job 34
 		[Fact]
 		public void NewPlayerRegistersLogsInAndProfileChangeReachesTheServer()
 		{
@@ -109,7 +108,6 @@ namespace Tests
 			Assert.Contains("\"xp\":500", (string)server.Player(id)["profile"]);
 		}
 
-		// Job 35
 		[Fact]
 		public void LakeTournamentsComeFromTheScheduleAndEntryNeedsLevelAndFeeSpentOnce()
 		{
@@ -154,7 +152,6 @@ namespace Tests
 			Assert.Equal(50, save.Currency.Basic.Balance);
 		}
 
-		// Job 36
 		[Fact]
 		public void TournamentGameRanksFishByCompletionAndItsScoreSubmittedFromTheLakeMapShowsInTheStandings()
 		{
@@ -189,7 +186,6 @@ namespace Tests
 			Assert.True(top.IsLocalPlayerScore);
 		}
 
-		// Job 37
 		[Fact]
 		public void EndedTournamentBecomesAnUnclaimedPrizeThatPaysOnce()
 		{

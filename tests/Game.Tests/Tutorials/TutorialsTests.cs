@@ -42,7 +42,6 @@ namespace Tests
 			StandInEngine.Run((int)Math.Ceiling(seconds / StandInEngine.FrameLength) + 1);
 		}
 
-		// Job 54
 		[Fact]
 		public void AChallengeStepMovesTheFirstTimeTutorialOnOnceAndItsFlagPersists()
 		{
@@ -76,7 +75,6 @@ namespace Tests
 			Assert.Null(GUSDialog.ActiveMessage);
 		}
 
-		// Job 53
 		[Fact]
 		public void TheHudTickerShowsTheSystemMessageFirstThenTheScenesHintsWithinTheirLevelsAndAHintsLinkActs()
 		{
@@ -124,7 +122,6 @@ namespace Tests
 			return AldedexSaveManager.Instance.CurrentSaveGame;
 		}
 
-		// Job 50
 		[Fact]
 		public void PausingReschedulesTheRemindersTheSaveCallsFor()
 		{
@@ -169,7 +166,6 @@ namespace Tests
 			Assert.Equal(tournament.StartDate.AddMinutes(1), start.FireDate);
 		}
 
-		// Job 50
 		[Fact]
 		public void ALaunchFromADailyCatchNotificationOpensTheDailyCatch()
 		{
