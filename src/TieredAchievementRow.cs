@@ -45,18 +45,18 @@ public class TieredAchievementRow : GenericClaimDialogRow
     // A negative ClaimableIndex means no tier is waiting to be claimed. The row then shows the
     // in-progress tier, or the last tier when none is in progress.
     var claimable = achievement.ClaimableIndex;
-    var unclaimed = claimable < 0;
-    var claimableIndex = unclaimed ? achievement.InProgressIndex : -1;
-    var overlayClaimable = unclaimed && claimableIndex >= 0;
+    var nothingToClaim = claimable < 0;
+    var inProgressIndex = nothingToClaim ? achievement.InProgressIndex : -1;
+    var showInProgress = nothingToClaim && inProgressIndex >= 0;
 
     int displayIndex;
-    if (!unclaimed)
+    if (!nothingToClaim)
     {
       displayIndex = claimable;
     }
-    else if (overlayClaimable)
+    else if (showInProgress)
     {
-      displayIndex = claimableIndex;
+      displayIndex = inProgressIndex;
     }
     else
     {
@@ -69,7 +69,7 @@ public class TieredAchievementRow : GenericClaimDialogRow
     if (data != null)
     {
       Name.text = data.Name;
-      Description.text = overlayClaimable ? data.UnachievedDescription : data.Description;
+      Description.text = showInProgress ? data.UnachievedDescription : data.Description;
     }
     else
     {
@@ -80,7 +80,7 @@ public class TieredAchievementRow : GenericClaimDialogRow
 
     // Tiers before the shown one count as earned. With three stars and displayIndex 2, two stars
     // are full and one is empty. When every tier is done, all stars are full.
-    var numFullStars = unclaimed && !overlayClaimable ? Stars.Length : Mathf.Min(displayIndex, Stars.Length);
+    var numFullStars = nothingToClaim && !showInProgress ? Stars.Length : Mathf.Min(displayIndex, Stars.Length);
     for (var n = 0; n < numFullStars; ++n)
     {
       Stars[n].texture = FullStar.texture;
@@ -90,9 +90,9 @@ public class TieredAchievementRow : GenericClaimDialogRow
       Stars[n].texture = EmptyStar.texture;
     }
 
-    NotFinished.SetActive(!unclaimed || overlayClaimable);
-    ClaimButton.SetActive(!unclaimed);
-    InProgress.SetActive(overlayClaimable);
+    NotFinished.SetActive(!nothingToClaim || showInProgress);
+    ClaimButton.SetActive(!nothingToClaim);
+    InProgress.SetActive(showInProgress);
 
     var finished = achievement.Actions[displayIndex];
     var award = finished.Award;
@@ -101,8 +101,8 @@ public class TieredAchievementRow : GenericClaimDialogRow
     var sponsor = inventoryAward == null ? null : TackleBox.Instance.Inventory.Get(inventoryAward.ItemID);
 
     var sponsorship = sponsor != null;
-    FinishedWithSponsorship.SetActive(sponsorship && unclaimed && !overlayClaimable);
-    FinishedWithoutSponsorship.SetActive(!sponsorship && unclaimed && !overlayClaimable);
+    FinishedWithSponsorship.SetActive(sponsorship && nothingToClaim && !showInProgress);
+    FinishedWithoutSponsorship.SetActive(!sponsorship && nothingToClaim && !showInProgress);
     WithSponsorship.SetActive(sponsorship);
     WithoutSponsorship.SetActive(!sponsorship);
     if (sponsorship)
@@ -116,7 +116,7 @@ public class TieredAchievementRow : GenericClaimDialogRow
       });
     }
 
-    if (overlayClaimable)
+    if (showInProgress)
     {
       float progressPercent;
       // A single-step tier has no partial progress and always shows 0. Otherwise 30 of 120 steps
@@ -141,7 +141,7 @@ public class TieredAchievementRow : GenericClaimDialogRow
     }
 
     // ToAward and UnclaimedAward are assigned only when a tier is claimable.
-    if (!unclaimed)
+    if (!nothingToClaim)
     {
       ToAward = award;
       UnclaimedAward = saveGame.GameData.UnclaimedAwards.FirstOrDefault(e =>
