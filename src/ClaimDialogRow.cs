@@ -141,16 +141,16 @@ public class ClaimDialogRow : GenericClaimDialogRow
 
         if (!complete)
         {
-            long big = Quest.currentMilestone.currentCount;
-            long little = Quest.currentMilestone.targetCount;
-            float amountComplete = (float)big / (float)little;
-            if (big > 999L || little > 999L)
+            long current = Quest.currentMilestone.currentCount;
+            long target = Quest.currentMilestone.targetCount;
+            float amountComplete = (float)current / (float)target;
+            if (current > 999L || target > 999L)
             {
                 ProgressAmount.text = amountComplete.ToString("P0");
             }
             else
             {
-                ProgressAmount.text = string.Format("{0:N0}/{1:N0}", big, little);
+                ProgressAmount.text = string.Format("{0:N0}/{1:N0}", current, target);
             }
             ProgressBar.fillAmount = amountComplete;
         }
