@@ -81,8 +81,7 @@ public class DailyCatchManager
 	{
 		// For example, slot 2 maps to the item ID "dailycatch_slot2".
 		var inventoryID = string.Format(SlotInventoryItemIDFormat, slot);
-		var ret = TackleBox.Instance.Inventory.Get(inventoryID);
-		return ret;
+		return TackleBox.Instance.Inventory.Get(inventoryID);
 	}
 
 	/// <summary>
@@ -185,9 +184,7 @@ public class DailyCatchManager
 		// The config key embeds the level as the enum's text. The default array is indexed by its
 		// numeric value, so a level above 3 fails when no config value exists.
 		var value = TackleBox.Instance.GetValue("DailyCatch."+ entry.Fish.Level + ".RedemptionTime", Context, DefaultRedemptionTimes[(int)entry.Fish.Level]);
-		var timeSpan = System.TimeSpan.FromSeconds(value);
-
-		return timeSpan;
+		return System.TimeSpan.FromSeconds(value);
 	}
 
 	/// <summary>
@@ -216,8 +213,7 @@ public class DailyCatchManager
 		var progress = now - start;
 		// Elapsed over total wait, capped at 1; e.g. 2 h into an 8 h wait gives 0.25. There is no
 		// lower bound, so a clock earlier than DateCaught gives a negative value.
-		var ret = Math.Min(1.0f, (float)(progress.TotalSeconds / totalWaitTime.TotalSeconds));
-		return ret;
+		return Math.Min(1.0f, (float)(progress.TotalSeconds / totalWaitTime.TotalSeconds));
 	}
 
 	/// <summary>

@@ -16,10 +16,9 @@ public class DesignConsoleTeamPlayDataScreen : DesignConsoleScreen
         AddULongTextField("Player ID", () => saveGame.GameData.TeamPlay.PlayerID, value => saveGame.GameData.TeamPlay.PlayerID = value);
         foreach (long tournament in saveGame.GameData.TeamPlay.Tournaments)
         {
-            long t = tournament;
             // The ID is passed as a boxed long context. GotoTournamentInfoScreen casts it back to
             // long, and any other boxed type throws InvalidCastException.
-            this.AddButton(t.ToString(), GotoTournamentInfoScreen, t);
+            this.AddButton(tournament.ToString(), GotoTournamentInfoScreen, tournament);
         }
         int tournamentNumber = 0;
         // int.TryParse sets the result to 0 on failure, so unparsable text makes the join button

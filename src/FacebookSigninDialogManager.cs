@@ -77,7 +77,6 @@ public static class FacebookSigninDialogManager
     var gameDataId = saveGame.Identity.ID;
 
     // A save with no linked ID counts as a mismatch when the provider has an identity.
-    var failed = gameDataId != idProviderId;
-    return failed;
+    return gameDataId != idProviderId;
   }
 }

@@ -301,8 +301,7 @@ public class Fish : Item
         if (fishEntry.Size.FishLevel <= FishSize.Level.Large)
         {
             // Look up lure in TackleBox
-            var lure = TackleBox.Instance.Inventory.Get<Lure>(LureID);
-            return lure;
+            return TackleBox.Instance.Inventory.Get<Lure>(LureID);
         }
 
         return null;
@@ -341,8 +340,7 @@ public class Fish : Item
         secondName = validEndNames.Length > 0 ?
             validEndNames.RandomElement() : FinalDualLegendaryNames[1].RandomElement();
 
-        string output = firstName + " " + secondName;
-        return output;
+        return firstName + " " + secondName;
     }
 
     private static string RandomEntry(string[] list)

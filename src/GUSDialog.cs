@@ -82,9 +82,7 @@ public class GUSDialog : Dialog {
 		var move = fade & new Move2DAction(textTransform, 0.25f, textTransform.anchoredPosition + Vector2.down * AppearMoveTextOffset);
 		// Hiding moves back to the same offsets DisplayDialogBox starts from.
 		var faceMove = move & new Move2DAction(Face, 0.25f, new Vector2(RightAnchored ? AppearMoveFaceOffset : -AppearMoveFaceOffset, Face.anchoredPosition.y));
-		var delayed = faceMove.EaseIn();
-
-		return delayed;
+		return faceMove.EaseIn();
 	}
 
 	/// <summary>

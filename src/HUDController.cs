@@ -155,8 +155,7 @@ public class HUDController : MonoBehaviour
 	
 	float FillForRaputation(int rap)
 	{
-		var prog = RaputationCalculator.CurrentLevelProgressForExperience(rap);
-		return prog;
+		return RaputationCalculator.CurrentLevelProgressForExperience(rap);
 	}
 	
 	void SetFill(float fill)

@@ -44,8 +44,7 @@ namespace Rebar.Util.CTL.ExpressionTree {
         }
 
         public override TResult GetValue(ref EvaluatorVariables context) {
-            var val = Arg.GetValue(ref context);
-            return Convert(val);
+            return Convert(Arg.GetValue(ref context));
         }
 
         public override bool IsConstant {
