@@ -246,9 +246,10 @@ public static partial class GameScenes
 			lures.ActiveFilterRow = Attach<InventoryFilterRow>(lures);
 			lures.Dropdown.SetActive(false);
 			Attach<InventoryFilterRow>(lures.Dropdown, "Row").Title.font = new Font();
-			// The grid's first cell is the template the rest are copied from: a toggle of the grid's group.
+			// The grid's first cell is the template the rest are copied from: a toggle of the grid's group that selects its lure.
 			var cell = Attach<InventorySelectionInstance>(lures.Grid, "Cell");
 			cell.GetComponent<Toggle>().group = lures.Grid.gameObject.AddComponent<ToggleGroup>();
+			cell.GetComponent<Toggle>().onValueChanged.AddPersistentListener(lures, "NewLureSelected", cell.gameObject);
 			// The selected lure's buttons: use it, buy it (at the regular or the sale price).
 			Clicking(lures.UseButton).onClick.AddPersistentListener(lures, "Use");
 			foreach (Button buy in new[] { lures.BuyButton, lures.BuyOnSaleButton })
