@@ -77,6 +77,14 @@ public static partial class GameScenes
 		return button;
 	}
 
+	/// <summary>A button under parent for each of target's handlers, named after it less the prefix ("PressedPlay": "Play"), that
+	/// calls it with the click sound.</summary>
+	static void HandlerButtons(GameObject parent, UnityEngine.Object target, string prefix, params string[] handlers)
+	{
+		foreach (string handler in handlers)
+			Clicking(Attach<Button>(parent, handler.Substring(prefix.Length))).onClick.AddPersistentListener(target, handler);
+	}
+
 	/// <summary>A label placed on a badge of its own (the code shows or hides the badge, its parent).</summary>
 	static void OnBadge(Component label)
 	{
@@ -146,11 +154,9 @@ public static partial class GameScenes
 			OnBadge(menu.AwardsCount);
 			Clicking(menu.SignInSignOut).onClick.AddPersistentListener(menu, "PressedSignInSignOut");
 			Clicking(menu.AwardsButton).onClick.AddPersistentListener(menu, "PressedRewards");
-			foreach (string handler in new[] { "PressedPlay", "PressedSettings", "PressedInbox", "PressedShop" })
-				Clicking(Attach<Button>(menu, handler.Substring("Pressed".Length))).onClick.AddPersistentListener(menu, handler);
+			HandlerButtons(menu.gameObject, menu, "Pressed", "PressedPlay", "PressedSettings", "PressedInbox", "PressedShop");
 			// The game-services buttons, shown while signed in.
-			foreach (string handler in new[] { "PressedQuests", "PressedAchievements", "PressedLeaderboards" })
-				Clicking(Attach<Button>(menu.GooglePlayGameServicesButtons, handler.Substring("Pressed".Length))).onClick.AddPersistentListener(menu, handler);
+			HandlerButtons(menu.GooglePlayGameServicesButtons, menu, "Pressed", "PressedQuests", "PressedAchievements", "PressedLeaderboards");
 		});
 	}
 
@@ -273,10 +279,8 @@ public static partial class GameScenes
 				JoinShopItem(Attach<ShopDisplayItem>(funds.Content, "Pack"));
 			shop.Other = Page<ShopPage>(shop, "Other");
 			// The home page's tabs, and the funds menu's.
-			foreach (string handler in new[] { "ShowLures", "ShowRods", "ShowLines", "ShowFunds", "ShowOffers", "ShowArbitraryIncentivizedVideo", "ShowOther" })
-				Clicking(Attach<Button>(shop.Home, handler.Substring("Show".Length))).onClick.AddPersistentListener(shop, handler);
-			foreach (string handler in new[] { "ShowBasicFunds", "ShowPremiumFunds" })
-				Clicking(Attach<Button>(shop.FundsMenu, handler.Substring("Show".Length))).onClick.AddPersistentListener(shop, handler);
+			HandlerButtons(shop.Home, shop, "Show", "ShowLures", "ShowRods", "ShowLines", "ShowFunds", "ShowOffers", "ShowArbitraryIncentivizedVideo", "ShowOther");
+			HandlerButtons(shop.FundsMenu, shop, "Show", "ShowBasicFunds", "ShowPremiumFunds");
 		});
 	}
 
