@@ -31,11 +31,17 @@ public class AwardEntryLakeLocation : AwardEntry
 
     public override void Apply(ISaveGameBase saveGame, string source)
     {
-        // IDs that match no known location are skipped without error.
+        // The ID names a location or a whole lake; a locked lake is stored New, as unlocking one of
+        // its locations does. IDs that match neither are skipped without error.
         var location = TackleBox.Instance.LakeLocations.Get(LocationID);
+        var lake = TackleBox.Instance.Lakes.Get(LocationID);
         if (location != null)
         {
             ((SaveGame)saveGame).Lakes.UnlockLakeLocation(location);
+        }
+        else if (lake != null && ((SaveGame)saveGame).GameData.Lakes.GetStatus(lake.ID) == LakeData.LocationStatus.Locked)
+        {
+            ((SaveGame)saveGame).GameData.Lakes.SetStatus(lake.ID, LakeData.LocationStatus.New);
         }
     }
 

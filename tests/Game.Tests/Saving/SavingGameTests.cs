@@ -189,8 +189,12 @@ namespace Tests
 		public void GameAwardsOfACodeOrPayoutChangeTheSave()
 		{
 			SaveGame game = TestSupport.NewSave();
-			AwardData award = AwardDataParser.Instance.ConstructFromDictionary(new Dictionary<string, object> { { "rap", 90 }, { "pts", 20 }, { "basic", 50 } });
+			Lake powell = TackleBox.Instance.Lakes.Get("lakePowell");
+			Assert.Equal(LakeData.LocationStatus.Locked, game.Lakes.GetLakeStatus(powell));
+			// A "loc" entry may name a whole lake: the locked lake opens.
+			AwardData award = AwardDataParser.Instance.ConstructFromDictionary(new Dictionary<string, object> { { "rap", 90 }, { "pts", 20 }, { "basic", 50 }, { "loc", new List<object> { powell.ID } } });
 			Assert.True(award.ApplyAwards(game, "test"));
+			Assert.Equal(LakeData.LocationStatus.New, game.Lakes.GetLakeStatus(powell));
 			Assert.Equal(90, (int)game.GameData.Player.Raputation);
 			Assert.Equal(20, game.GameData.Player.GetLakeTournamentPoints(null));
 			Assert.Equal(50, game.Currency.Basic.Balance);
