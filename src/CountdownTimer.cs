@@ -145,11 +145,13 @@ public class CountdownTimer : MonoBehaviour
 		}
 		ActiveTimerSwap.Clear();
 
+		// This callback has already fired, so its handle is cleared rather than cancelled, also when
+		// no timer is left, so that the next StartCounter schedules a tick again.
+		ActiveCounter = null;
+
 		// Resume counter
 		if (ActiveTimers.Count > 0)
 		{
-			// This callback has already fired, so its handle is cleared rather than cancelled.
-			ActiveCounter = null;
 			ScheduleTick(realNow, now);
 		}
 	}

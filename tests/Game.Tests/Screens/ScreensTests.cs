@@ -226,6 +226,32 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ACountdownStartedAfterTheLastOneRanOutStillTicks()
+		{
+			NewSave();
+			DateTime start = new DateTime(2020, 6, 1, 12, 0, 0, DateTimeKind.Utc);
+			TestSupport.SetClock(start);
+			Func<CountdownTimer> timer = () => {
+				var t = new GameObject("Timer").AddComponent<CountdownTimer>();
+				t.Timer = t.gameObject.AddComponent<Text>();
+				return t;
+			};
+			CountdownTimer first = timer();
+			first.ToDate = start.AddSeconds(1);
+			TestSupport.SetClock(start.AddSeconds(2));
+			StandInEngine.Run(40);
+			Assert.Equal("0:00:00", first.Timer.text);
+
+			CountdownTimer second = timer();
+			second.ToDate = start.AddSeconds(10);
+			StandInEngine.Step();
+			Assert.Equal("0:00:08", second.Timer.text);
+			TestSupport.SetClock(start.AddSeconds(3));
+			StandInEngine.Run(40);
+			Assert.Equal("0:00:07", second.Timer.text);
+		}
+
+		[Fact]
 		public void DailySpinFromTheGlobePaysThePickedCardOnceADay()
 		{
 			SaveGame save = NewSave();
@@ -298,6 +324,12 @@ namespace Tests
 			var shop = Find<ShopController>();
 			Text lureName = save.Tutorials.ActiveTutorial.transform.Find("Message1/DialogBox/Speech/LureNameContainer/LureName").GetComponent<Text>();
 			Assert.Equal(TackleBox.Instance.Inventory.GetDefaultLure().Name, lureName.text);
+			// A rod bought first leaves the walkthrough waiting for the lure.
+			save.Currency.Basic.AwardInGame(100, "test");
+			shop.ShowRods();
+			shop.Rods.Content.GetComponentInChildren<ShopDisplayItemRod>().Purchase();
+			Assert.Equal(20, save.Currency.Basic.Balance);
+			shop.ShowLures();
 			shop.Lures.BuyButton.onClick.Invoke();
 			StandInEngine.Run(4);
 			Assert.Equal(5, save.Inventory[AldedexInventoryItems.DefaultLureID]);
