@@ -156,7 +156,7 @@ namespace Rebar.Sauron
 			AdvertisingEvents.Instance.ParseAdvertisingAction(Message.AppAction, out type, out info);
 
 			// Only interstitial actions are preloaded. The button stays disabled and shows
-			// "Loading..." until the ad is ready.
+			// "Loading..." until the ad is ready or fails to load.
 			if (type == "ShowInterstitial")
 			{
 				AdManager.Instance.EnsureInterstitialLoading(info);
@@ -193,13 +193,14 @@ namespace Rebar.Sauron
 			AdvertisingEvents.Instance.ParseAdvertisingAction(Message.AppAction, out type, out info);
 
 			bool loaded = false;
-			// Polls once per frame until the ad point reports an ad. The coroutine ends if this
-			// object is destroyed first.
+			// Polls once per frame until the ad point reports an ad or has stopped loading without
+			// one; either way the button is enabled again. The coroutine ends if this object is
+			// destroyed first.
 			while (!loaded)
 			{
 				yield return null;
 				InterstitialAdPointStatus status = AdManager.Instance.GetAdPointStatus(info);
-				if (status.HasAd)
+				if (status.HasAd || status.LoadingAdAdapter == null)
 				{
 					UpdateButtonForInterstitialLoading(false);
 					loaded = true;

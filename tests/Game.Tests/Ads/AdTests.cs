@@ -100,7 +100,7 @@ namespace Tests
 		[Fact]
 		public void WithNoAdAvailableTheCallerGoesOnAtOnce()
 		{
-			Start("{'adPoints': {'poorhouse': {'configs': {'admob': {'type': 'AdMobInterstitial', 'key': 'unit-without-ads'}}}}}");
+			Start("{'adPoints': {'poorhouse': {'configs': {'admob': {'type': 'AdMobInterstitial', 'key': 'unit-without-ads'}}}, 'inbox': {'configs': {'admob': {'type': 'AdMobInterstitial', 'key': 'unit-without-ads'}}}}}");
 			var results = new List<IncentivizedAdResult>();
 			AdManager.Instance.LoadAndShowIncentivizedInterstitial(CurrencyType.Premium, "poorhouse", (result, award) => results.Add(result));
 			Wait(0.1f);
@@ -121,6 +121,18 @@ namespace Tests
 			bool done = false;
 			AdManager.Instance.ShowInterstitial("exitFishing", () => done = true, false, true);
 			Assert.True(done);
+
+			// An inbox message whose button shows an interstitial: loading, then, with no ad to be had, the button is back.
+			var cell = new GameObject("Message").AddComponent<InboxMessageDisplayer>();
+			cell.Images = new Image[0];
+			cell.Button = new GameObject("Button", typeof(Button)).AddComponent<Text>();
+			cell.Button.transform.SetParent(cell.transform, false);
+			string error;
+			cell.SetInboxMessage(InboxMessage.GenerateMessage(JSONObject.Parse("{\"messageID\": 1, \"title\": \"Free\", \"buttonTitle\": \"Watch\", \"appAction\": \"ShowInterstitial:inbox\"}"), out error));
+			Assert.Equal("Loading...", cell.Button.text);
+			Wait(0.1f);
+			Assert.Equal("Watch", cell.Button.text);
+			Assert.True(cell.Button.GetComponent<Button>().interactable);
 		}
 	}
 }
