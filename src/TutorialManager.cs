@@ -459,12 +459,12 @@ public class TutorialManager {
     }
 
     private void ShopItemPurchased(Notification note) {
-        // The observer is removed first, so only one purchase is handled. A non-lure purchase does
-        // not resume the walkthrough.
-        NotificationCenter.DefaultCenter.RemoveObserver(this, ShopDisplayItem.ShopItemPurchasedNotification);
+        // Only a lure purchase resumes the walkthrough and removes the observer; a non-lure
+        // purchase leaves it waiting for the lure.
         AldedexStoreItemBundle item = note.UserInfo.Get("item", (AldedexStoreItemBundle)null);
         InventoryItem tutorial = TackleBox.Instance.Inventory.Get(item.PrimaryInventoryItem);
         if (tutorial is Lure) {
+            NotificationCenter.DefaultCenter.RemoveObserver(this, ShopDisplayItem.ShopItemPurchasedNotification);
             Overlay.ActiveOverlay.DismissOverlay();
             if (IsActiveTutorial(Name.ShopPurchase)) {
                 FinishTutorial(Tutorial.HowToShop, Name.ShopPurchase);
