@@ -99,8 +99,14 @@ public class TutorialsController : MonoBehaviour
 
     public bool AnyShowing()
     {
-        foreach (Transform child in transform)
-            if (child.gameObject.activeSelf)
+        return AnyShowing(transform);
+    }
+
+    bool AnyShowing(Transform t)
+    {
+        // As HideAll leaves displayers active, a displayer counts only through its own children.
+        foreach (Transform child in t)
+            if (child.gameObject.activeSelf && (child.GetComponent<AbstractTutorialsDisplayer>() == null || AnyShowing(child)))
                 return true;
 
         return false;

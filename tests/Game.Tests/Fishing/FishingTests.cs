@@ -310,6 +310,8 @@ namespace Tests
 		public void ACastAtTheHotspotScoresItAndSpendsTheLineOnce()
 		{
 			Outing outing = ReadyToCast();
+			// Nothing else showing, the reminder tutorials show the cast hint.
+			RunUntil(() => outing.Lake.Tutorials.GetComponentInChildren<EarlyTutorials>().SwipeUpToCast.activeSelf, Second);
 			LakeCastArea area = outing.Lake.LakeCastArea;
 			Vector3 hotspot = area.GetAreaCenter(area.ActiveHotspot);
 			Aim(outing, hotspot);
