@@ -394,6 +394,10 @@ public class Fish : Item
         public FishExpression(string infix)
         {
             Source = infix;
+            if (Expression == null)
+            {
+                throw new ArgumentException("Fish expression " + infix + " does not parse");
+            }
         }
 
         public IEvaluatorExpression<double> Expression { get; private set; }
@@ -409,7 +413,7 @@ public class Fish : Item
                 return source;
             }
             // Text that fails to parse leaves the previous source and expression in place. On
-            // first construction, this leaves Expression null.
+            // first construction, the constructor then throws, as for other bad fish data.
             set
             {
                 IEvaluatorExpression<double> expr

@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using Rebar.Config;
 using UnityEngine;
 using Xunit;
@@ -54,6 +56,20 @@ namespace Tests
             // Default cutoffs leave no room for monsters or legends.
             Assert.All(population, e => Assert.True(e.Fish.Size.FishLevel <= FishSize.Level.Large));
             FishEntry bass = population[0].Fish;
+            Assert.Equal(1 + 3 * (int)bass.Size.FishLevel + 3 * (1 + bass.Size.FishScale), bass.ReferenceFish.Weight[bass], 3);
+        }
+
+        [Fact]
+        public void ANewerConfigWithAFishExpressionThatDoesNotParseIsNotUsed()
+        {
+            Reset();
+            JsonNode root = JsonNode.Parse(File.ReadAllText(Path.Combine(StandInEngine.ResourcesPath, "tacklebox.json")));
+            root["revision"] = 2;
+            root["fish"][0]["weight"] = "1 + 3 *";
+            File.WriteAllText(TackleBox.TackleBoxLoader.CachePath, root.ToJsonString());
+            TackleBox.Reinitialize();
+            Assert.Equal(1, TackleBox.TackleBoxLoader.LoadedRevision);
+            FishEntry bass = TestSupport.Bass();
             Assert.Equal(1 + 3 * (int)bass.Size.FishLevel + 3 * (1 + bass.Size.FishScale), bass.ReferenceFish.Weight[bass], 3);
         }
 
