@@ -33,7 +33,7 @@ public class AcceptQuestDialog : StaticDialog
 		// Includes inactive rows. Index 0 is always FirstRow, the hidden template, so quests fill
 		// rows from index 1. Rows already marked Finished are left out.
 		var rows = FirstRow.transform.parent.GetComponentsInChildren<AcceptQuestDialogRow>(true).Where(e => !e.Finished).ToArray();
-		var activeQuests = QuestsManager.AllQuests.Values.Where(e => e.stateEnum == GPGQuestState.ACCEPTED).ToArray();
+		var activeQuests = QuestsManager.AllQuests.Values.Where(e => e.stateEnum == GPGQuestState.Open).ToArray();
 		NothingHere.SetActive(activeQuests.Length == 0);
 
 		int i;
@@ -82,8 +82,8 @@ public class AcceptQuestDialog : StaticDialog
 	void HandleQuestAccepted (object sender, QuestEventArgs a)
 	{
 		AnyQuestAccepted = true;
-		// Rechecks whether any quest is still in the ACCEPTED state.
-		NothingHere.SetActive(!QuestsManager.AllQuests.Values.Any(q => q.stateEnum == GPGQuestState.ACCEPTED));
+		// Rechecks whether any quest is still open to accept.
+		NothingHere.SetActive(!QuestsManager.AllQuests.Values.Any(q => q.stateEnum == GPGQuestState.Open));
 	}
 
 	void HandleQuestsLoaded (object sender, EventArgs e)

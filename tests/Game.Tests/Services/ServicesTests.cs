@@ -135,8 +135,17 @@ namespace Tests
 				var game = TestSupport.NewSoloGame(save);
 				game.CaughtFish(TestSupport.Bass());
 				Assert.Equal(0, QuestsManager.AllQuests[quest].currentMilestone.currentCount);
+				// The menu's Quests button lists the open quests (the platform's own and this one); the platform's screen accepts
+				// this one, and its row goes.
 				PlayGameServices.QuestListPick = quest;
-				QuestsManager.ShowQuests();
+				UnityEngine.Object.FindObjectOfType<MainMenuController>().PressedQuests();
+				StandInEngine.Run(2);
+				var dialog = UnityEngine.Object.FindObjectOfType<AcceptQuestDialog>();
+				Func<string[]> rows = () => dialog.GetComponentsInChildren<AcceptQuestDialogRow>().Select(r => r.Title.text).OrderBy(t => t, StringComparer.Ordinal).ToArray();
+				Assert.Equal(new[] { "Two Fish", "Two fish" }, rows());
+				dialog.NativeButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+				StandInEngine.Run(30);
+				Assert.Equal(new[] { "Two Fish" }, rows());
 				game.CaughtFish(TestSupport.Bass());
 				Assert.Equal(1, QuestsManager.AllQuests[quest].currentMilestone.currentCount);
 				Assert.Equal("Quest In Progress", banner.ClaimOrCheck.text);
