@@ -460,7 +460,7 @@ public class TeamPlay
             localPlayerDirty = true;
         }
 
-        if(AldedexSaveManager.Instance.IdentityProvider.Authenticated) {
+        if(AldedexSaveManager.Instance.IdentityProvider != null && AldedexSaveManager.Instance.IdentityProvider.Authenticated) {
             if(player.GetSocialNetworkID(SocialNetwork.Facebook) != IdentityProviderFacebook.Instance.Identity) {
                 player.SetSocialNetworkID(SocialNetwork.Facebook, IdentityProviderFacebook.Instance.Identity, true);
                 localPlayerDirty = true;
